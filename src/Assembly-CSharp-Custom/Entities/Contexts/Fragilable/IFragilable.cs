@@ -1,0 +1,7 @@
+namespace SydaVio.Interfaces
+{
+    public interface IFragilable
+    {
+        bool IsFragilable();
+    }
+}

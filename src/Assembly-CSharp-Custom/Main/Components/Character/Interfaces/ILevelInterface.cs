@@ -1,0 +1,7 @@
+namespace SydaVio.Main.Components.Character.Interfaces
+{
+    public interface ILevelInterface
+    {
+        int GetLevel();
+    }
+}

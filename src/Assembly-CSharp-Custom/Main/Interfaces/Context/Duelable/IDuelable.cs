@@ -1,0 +1,10 @@
+namespace SydaVio.Main.Interfaces
+{
+    public interface IDuelable
+    {
+        void EndDuel();
+        void StartDuel(GameEntity entity);
+        void ReadyToDuel(TimerResult result);
+        void StopAction();
+    }
+}

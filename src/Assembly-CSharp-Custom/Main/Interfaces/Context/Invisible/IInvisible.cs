@@ -1,0 +1,7 @@
+namespace SydaVio.Main.Interfaces
+{
+    public interface IInvisible
+    {
+        bool IsInvisible();
+    }
+}

@@ -1,0 +1,11 @@
+namespace SydaVio.UI.Interfaces
+{
+    public interface ITabbedWindow
+    {
+        bool RequestClose();
+
+        bool Close();
+
+        bool Open();
+    }
+}

@@ -1,0 +1,4 @@
+namespace SydaVio.UI.Inventory
+{
+    public delegate void UIPopupActionExecuteDelegate();
+}

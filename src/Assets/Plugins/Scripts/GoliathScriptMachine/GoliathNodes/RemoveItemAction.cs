@@ -1,0 +1,22 @@
+using SydaVio;
+using SydaVio.Profile;
+using SydaVio.QuestSystem;
+using SydaVio.Services.UIWindow;
+using QuestProject;
+using SydaVio.Services.Inventory;
+
+namespace SydaVio.GoliathScriptMachine.Actions
+{
+	class RemoveItemAction : QuestPackNode
+	{
+		public override void Do()
+		{
+			string keys = GetValueMeta("item") as string;
+			int values = int.Parse(GetValueMeta("count") as string);
+			if(!string.IsNullOrEmpty(keys) && values > 0)
+			{
+				Core.GameController.Service<SydaVio.Extensions.Components.Inventory.InventoryService>().RemoveItems(keys, values);
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using GoliathScriptMachine;
+using SydaVio.Script.ObjectialSystem;
+using UnityEngine;
+
+namespace SydaVio.GoliathScriptMachine.Actions
+{
+	class ResultAction : ScriptNode
+	{
+		public override int Result()
+		{
+			return GetValue("result", "") == "true" ? 1 : 0;
+		}
+	}
+}

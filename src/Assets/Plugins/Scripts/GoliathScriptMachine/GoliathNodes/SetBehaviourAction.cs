@@ -1,0 +1,23 @@
+using GoliathScriptMachine;
+using SydaVio.Entities.Enemies;
+using UnityEngine;
+
+namespace SydaVio.GoliathScriptMachine.Actions
+{
+	class SetBehaviourAction : ScriptNode
+	{
+		public override void Do()
+		{
+			string behaviour = GetValueMeta("behaviour") as string;
+			EnemyEntity enemyEntity = GetMeta("Entity") as EnemyEntity;
+			if(enemyEntity != null)
+			{
+				enemyEntity.SetBehaviourTree("data/config/behaviours/" + behaviour);
+			}
+			else
+			{
+				UnityEngine.Debug.LogError("Entity is not enemy entity!");
+			}
+		}
+	}
+}

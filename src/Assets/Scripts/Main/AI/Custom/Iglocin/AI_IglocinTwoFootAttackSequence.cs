@@ -1,0 +1,69 @@
+using SydaVio.AI.Weapon;
+using SydaVio.AI.Timeout;
+using SydaVio.BTrees;
+using SydaVio.Components.Weapons;
+using SydaVio.Main.AI.Custom.Iglocin;
+using SydaVio.UI.BattleLogic;
+using System.Xml;
+using UnityEngine;
+
+namespace SydaVio.AI.Custom.Iglocin
+{
+	public class AI_IglocinTwoFootAttackSequence : BTSequence
+	{
+		private WeaponManager weaponManager;
+	
+		public AI_IglocinTwoFootAttackSequence(GameEntity entity) : base(entity, null)
+		{
+			weaponManager = entity.GetComponent<WeaponManager>();
+		}
+		
+		public override void SetXML(XmlNode nNode)
+		{
+			base.SetXML(nNode);
+
+		    childNodes = new BTNode[] {
+				new BTConditionalNode(entity, (gameEntity, node) => CheckReload()),
+                new Targeting.AI_GetEnemyTarget(entity),
+                new BTConditionalNode(entity, ConditionCheck),
+                new AI_SelectWeapon(entity, GetConfigString("weapon")),
+		        new AI_RandomTimeout(entity, GetRandomPrepareTimeout),
+			    new AI_IglocinTwoFootAttackNode(entity),
+                new AI_RandomTimeout(entity, GetRandomAttackTimeout),
+			    new AI_StartReload(entity, GetRandomReloadTimeout)
+			};
+			SetParentToChilds();
+		}
+		
+		private float GetRandomReloadTimeout()
+		{
+			return UnityEngine.Random.Range(weaponManager.GetCurrent().config.GetFloat("minReloadTimeout", 0f), weaponManager.GetCurrent().config.GetFloat("maxReloadTimeout", 1f));
+		}
+
+        private bool ConditionCheck(GameEntity tmpEntity, BTNode node)
+        {
+            GameEntity target = entity.GetPriorityEnemy();
+            if (target == null)
+            {
+                return false;
+            }
+            float dist = tmpEntity.GetEffectiveDistance(target.gameObject);
+            return dist < GetConfigFloat("distance");
+        }
+
+		private float GetRandomPrepareTimeout()
+		{
+			return UnityEngine.Random.Range(weaponManager.GetCurrent().config.GetFloat("minAttackPrepareTimeout", 0f), weaponManager.GetCurrent().config.GetFloat("maxAttackPrepareTimeout", 1f));
+		}
+	
+		private float GetRandomAttackTimeout()
+		{
+			return UnityEngine.Random.Range(weaponManager.GetCurrent().config.GetFloat("minAttackTimeout", 0f), weaponManager.GetCurrent().config.GetFloat("maxAttackTimeout", 1f));
+		}
+
+        public override bool RequestInterrupt()
+        {
+            return ConditionCheck(entity, this) && CheckReload();
+        }
+    }
+}

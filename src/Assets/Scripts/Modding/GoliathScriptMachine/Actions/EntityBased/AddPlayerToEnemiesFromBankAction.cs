@@ -1,0 +1,45 @@
+using UnityEngine;
+
+using SydaVio.Entities.Enemies;
+using SydaVio.Core;
+
+namespace SydaVio.GoliathScriptMachine.Actions.EntityBased
+{
+    class AddPlayerToEnemiesFromBankAction : global::GoliathScriptMachine.ScriptNode
+    {
+        public override void Do()
+        {
+            GameEntity player = GameController.instance.playerEntity.GetCurrentCharacter();
+
+            if (player == null)
+            {
+				Debug.LogError("This action used only for entity-based scripts!");
+                return;
+            }
+
+			string key = this.GetValueMeta("variable") as string;
+
+			if(string.IsNullOrEmpty(key))
+			{
+				return;
+			}
+
+			GameEntity[] entities = this.GetMeta(key) as GameEntity[];
+			
+			if(entities == null)
+			{
+				return;
+			}
+
+			for(int i=0; i<entities.Length; ++i)
+			{
+				EnemyEntity enemy = entities[i] as EnemyEntity;
+				
+				if(enemy != null)
+				{
+					enemy.AddTarget(player);
+				}
+			}
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using UnityEngine;
+using SydaVio;
+using SydaVio.Components.Weapons;
+using SydaVio.Entities;
+using SydaVio.Entities.Player;
+using SydaVio.AI;
+using SydaVio.Services;
+using SydaVio.DamageSystem;
+using SydaVio.Core;
+
+namespace SydaVio.BTrees
+{
+	public class BTSelector:BTNode
+	{
+		int idx;
+		BTNode lastChild;
+		bool isReactive = false;
+
+		public BTSelector(GameEntity entity, BTNode[] childNodes, bool isReactive = false):base(entity, childNodes)
+		{
+			this.idx = 0;
+			this.isReactive = isReactive;
+		}
+
+		public override void Reset()
+		{
+			base.Reset ();
+			this.idx = 0;
+			this.lastChild = null;
+		}
+
+		public override void Stop ()
+		{
+			if (this.status == BTStatus.NODE_RUNNING) {
+				for(int i = 0; i < childNodes.Length; i++) {	
+					if(childNodes[i].status == BTStatus.NODE_RUNNING)
+						childNodes[i].Stop();
+				}
+			}
+		}
+		
+
+		public override void Visit()
+		{
+			if (this.status != BTStatus.NODE_RUNNING || isReactive)
+				this.idx = 0;
+			
+			while (this.idx < childNodes.Length) {
+				BTNode child = childNodes[this.idx];
+				BTStatus childStatus = BTStatus.NODE_FAILURE;
+				if(this.lastChild != child) {
+					if(this.lastChild != null)
+						this.lastChild.Stop();
+					this.lastChild = child;
+				}
+
+				if(!child.IsSleeping()){
+					child.isCurrentNode = true;
+					child.Visit();
+					childStatus = child.status;
+				}
+
+				if(childStatus == BTStatus.NODE_RUNNING || childStatus == BTStatus.NODE_SUCCESS) {
+					this.status = child.status;
+					return;
+				}
+
+				idx++;
+			}
+
+			this.status = BTStatus.NODE_FAILURE;
+		}
+	}
+}

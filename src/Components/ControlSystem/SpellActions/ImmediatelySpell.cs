@@ -1,0 +1,26 @@
+using SydaVio.Core;
+using SydaVio.Entities.Player;
+using SydaVio.Extensions;
+using SydaVio.UI.UISystem.MechMakerSystem;
+
+namespace SydaVio.Components.ControlSystem.SpellActions
+{
+	public class ImmediatelySpell : SpellAction
+	{
+		public ImmediatelySpell(string name, string path, CharacterEntity characterEntity)
+			: base(name, path, characterEntity)
+		{
+		}
+
+		public override bool CanUseWithoutAction()
+		{
+			return true;
+		}
+
+		public override void UseWithoutAction()
+		{
+			characterEntity.cachedTransform.AudioPostEvent("Play_Spell_" + GetSoundKey() + "_Start");
+			AddSelfEffect();
+		}
+	}
+}

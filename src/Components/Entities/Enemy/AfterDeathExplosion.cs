@@ -1,0 +1,38 @@
+using SydaVio.Common;
+using SydaVio.Components.Weapons;
+using SydaVio.DamageSystem;
+using SydaVio.Extensions;
+using SydaVio.Extensions.Global;
+using SydaVio.Main.Components.Behaviour;
+using SydaVio.Main.Enums;
+using SydaVio.Services;
+using SydaVio.Services.Counters;
+using SydaVio.Services.SkillService;
+using SydaVio.Services.SoundControllers;
+using SydaVio.Services.SoundControllers.Api;
+using UnityEngine;
+using SydaVio.DamageSystem.Components;
+using SydaVio.DamageSystem.Api;
+using SydaVio.Main.Helpers;
+
+namespace SydaVio.Components.Enemy
+{
+	public class AfterDeathExplosion : BaseComponent
+	{
+		private bool exploded = false;
+		public void OnRespawnComplete(TimerResult result)
+		{
+			this.exploded = false;
+		}
+
+		public void OnDeathComplete()
+		{
+            this.Entity.GetComponent<WeaponManager>().SetWeapon(this.Entity.config.GetString("deathWeapon", ""), null);
+            DamageBlock data = this.Entity.GetComponent<WeaponManager>().GetCurrent().GetDamageBlock(0, false);
+            GameEntity[] rangedEntities = DamageSenderHelper.GetRangedEntities(this.Entity, 360f, 2f, this.Entity.GetComponent<WeaponManager>().GetCurrent().GetAttackRange(0));
+			foreach (GameEntity entity in rangedEntities) {
+	            this.Entity.GetComponent<DamageProcessor>().SendDamage(entity, data, null);
+            }
+        }
+	}
+}

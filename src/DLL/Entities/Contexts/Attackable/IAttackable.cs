@@ -1,0 +1,9 @@
+namespace SydaVio.Interfaces
+{
+	public interface IAttackable
+	{
+        bool IsAttackable(GameEntity byEntity = null);
+	}
+
+
+}

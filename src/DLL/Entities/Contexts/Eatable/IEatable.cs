@@ -1,0 +1,8 @@
+namespace SydaVio.Interfaces
+{
+	public interface IEatable
+	{
+        bool IsEatable();
+        void OnEat(GameEntity source);
+	}
+}

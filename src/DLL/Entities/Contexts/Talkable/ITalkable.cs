@@ -1,0 +1,9 @@
+namespace SydaVio.Interfaces
+{
+	public interface ITalkable
+	{
+        bool IsTalkable();
+	}
+
+
+}

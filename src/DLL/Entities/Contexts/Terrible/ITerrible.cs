@@ -1,0 +1,7 @@
+namespace SydaVio.Interfaces
+{
+	public interface ITerrible
+	{
+        bool IsTerrible();
+	}
+}

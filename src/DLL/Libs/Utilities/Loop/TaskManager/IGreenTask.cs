@@ -1,0 +1,7 @@
+namespace SydaVio.Libs.TaskManager
+{
+    public interface IGreenTask
+    {
+        int Tick();
+    }
+}

@@ -1,0 +1,8 @@
+namespace SydaVio.Main.Interfaces
+{
+    public interface IPlayable
+    {
+        bool IsPlayNow();
+        bool IsPlayable();
+    }
+}

@@ -1,0 +1,8 @@
+namespace SydaVio.Main.Interfaces
+{
+	public interface ITargetable
+	{
+		bool IsTargetable(GameEntity byEntity = null);
+	}
+
+}

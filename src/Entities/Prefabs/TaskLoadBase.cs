@@ -1,0 +1,30 @@
+using UnityEngine;
+using SydaVio.Components.Character;
+using SydaVio.UI.UISystem.Inventory;
+using SydaVio.Entities.Camera;
+using SydaVio.Data.NewInventory;
+using SydaVio.Extensions.Components.Inventory;
+using I2.Loc;
+using SydaVio.Components;
+using SydaVio.Services;
+using SydaVio.UI.UISystem;
+using SydaVio.Entities;
+using SydaVio.UI.UISystem.Hotbar;
+using SydaVio.UI.UISystem.HeroWindow;
+
+namespace SydaVio.Core.LoaderTasks
+{
+	public class TaskLoadBase : BaseLoaderTask
+	{
+
+		
+		public override int Tick ()
+		{
+			
+
+
+            return 100;
+		}
+
+    }
+}

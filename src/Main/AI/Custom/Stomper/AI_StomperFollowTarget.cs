@@ -1,0 +1,15 @@
+namespace SydaVio.Main.AI.Custom.Stomper
+{
+	using SydaVio.Animations;
+	using SydaVio.BTrees;
+	using SydaVio.Core;
+	using SydaVio.Main.AI.Moving;
+	using SydaVio.Main.Components.Sounds;
+
+	public class AI_StomperFollowTarget : AI_BaseMoveNode
+	{
+		public AI_StomperFollowTarget(GameEntity entity, bool isRunEnabled = true) : base(entity, isRunEnabled)
+		{
+		}
+	}
+}

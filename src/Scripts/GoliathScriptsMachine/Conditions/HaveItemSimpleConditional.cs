@@ -1,0 +1,44 @@
+using UnityEngine;
+using GoliathScriptMachine;
+
+using SydaVio.Core;
+using SydaVio.Helpers;
+using SydaVio.Extensions.Components.Interactions;
+using SydaVio.Entities.Bosses;
+using SydaVio.Components.Character;
+using SydaVio.Services;
+using SydaVio.Extensions.Components.Inventory;
+using SydaVio.Services.Quest;
+using SydaVio.QuestSystem;
+using SydaVio.Extensions;
+using SydaVio.Main.QuestSystem;
+using SydaVio.Entities.Camera;
+using SydaVio.Main.Services;
+using SydaVio.Zentevel.WorldStream.Grid;
+using SydaVio.Extensions.Components.Constructions;
+using SydaVio.Extensions.Components.Inventory.Data;
+using SydaVio.Extensions.Components.Utils;
+
+namespace SydaVio.GoliathScriptMachine.Conditions
+{
+	internal class HaveItemSimpleConditional : QuestPackNode
+	{
+		public override bool Check()
+		{
+			bool isHave = false;
+			string itemName = GetValueMeta("item") as string;
+			int needCount = int.Parse(GetValueMeta("count") as string);
+
+			isHave = GameController.Service<InventoryService>().GetItemCount(itemName) >= needCount;
+
+			if (GetValue("Not", "") == "true")
+			{
+				return !isHave;
+			}
+			else
+			{
+				return isHave;
+			}
+		}
+	}
+}

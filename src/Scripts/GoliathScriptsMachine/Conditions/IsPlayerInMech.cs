@@ -1,0 +1,43 @@
+using UnityEngine;
+using GoliathScriptMachine;
+
+using SydaVio.Core;
+using SydaVio.Helpers;
+using SydaVio.Extensions.Components.Interactions;
+using SydaVio.Entities.Bosses;
+using SydaVio.Components.Character;
+using SydaVio.Services;
+using SydaVio.Extensions.Components.Inventory;
+using SydaVio.Services.Quest;
+using SydaVio.QuestSystem;
+using SydaVio.Extensions;
+using SydaVio.Main.QuestSystem;
+using SydaVio.Entities.Camera;
+using SydaVio.Main.Services;
+using SydaVio.Zentevel.WorldStream.Grid;
+using SydaVio.Extensions.Components.Constructions;
+using SydaVio.Extensions.Components.Inventory.Data;
+using SydaVio.Extensions.Components.Utils;
+using SydaVio.Entities.Characters.Data;
+
+namespace SydaVio.GoliathScriptMachine.Conditions
+{
+	internal class IsPlayerInMech : QuestPackNode
+	{
+		public override bool Check()
+		{
+			bool isInMech = false;
+
+			isInMech = GameController.instance.playerEntity.GetCurrentCharacter().characterClass > CharacterClass.human;
+
+			if (GetValue("Not", "") == "true")
+			{
+				return !isInMech;
+			}
+			else
+			{
+				return isInMech;
+			}
+		}
+	}
+}

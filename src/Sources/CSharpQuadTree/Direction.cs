@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace CSharpQuadTree
+{
+  public enum Direction
+  {
+    NW,
+    NE,
+    SW,
+    SE
+  }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace SydaVio.Components.Character.Custom
+{
+	public interface ICustomMech
+	{
+        void OnSelection();
+        void OnDeselection();
+	}	
+}

@@ -1,0 +1,49 @@
+using System.Collections;
+using SydaVio.Helpers;
+using UnityEngine;
+using SydaVio.Core;
+using SydaVio.DamageSystem.Common;
+using SydaVio.DamageSystem.Components;
+using SydaVio.Services.QuestServices;
+using SydaVio.Services;
+using SydaVio.Entities.Player;
+using SydaVio.Main.Services;
+using SydaVio.Managers;
+using SydaVio.Zentevel.Resources;
+using SydaVio.Zentevel.WorldStream.Grid;
+using SydaVio.Components.Character;
+using SydaVio.Components.Generalized;
+using SydaVio.Extensions;
+using SydaVio.Helpers.Physics;
+using Hashtable = System.Collections.Hashtable;
+using SydaVio.Extensions.Optimization;
+using SydaVio.Main.Helpers;
+using SydaVio.Main.Controllers;
+using SydaVio.DamageSystem;
+using SydaVio.DamageSystem.Effects;
+using SydaVio.Helpers.Physics.Raycasters;
+using SydaVio.Items;
+
+namespace SydaVio.Components.Weapons
+{
+	public class ShootWeaponManager : WeaponManager
+	{
+        public override void OnSave(SpaceStorage storage)
+        {
+            if (GetCurrent() != null)
+            {
+                storage.SetString("currentWeaponShoot", GetCurrent().Name);
+                storage.SetObject("currentWeaponDataShoot", GetCurrent().data);
+            }
+        }
+
+        public override void OnLoad(SpaceStorage storage)
+        {
+            string tempWeapon = storage.GetString("currentWeaponShoot", "");
+            if (!string.IsNullOrEmpty(tempWeapon))
+            {
+                SetWeapon(tempWeapon, (Hashtable)(storage.GetObject("currentWeaponDataShoot")));
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace SydaVio.UI.UISystem.GlobalMap
+{
+    public class GraphNode
+    {
+        public GraphNode()
+        {
+        }
+    }
+}

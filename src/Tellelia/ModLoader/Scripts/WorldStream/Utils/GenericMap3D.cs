@@ -1,0 +1,55 @@
+namespace SydaVio.Zentevel.WorldStream.Utils
+{
+    public class GenericMap3D<T>
+    {
+        private T[] mMap;
+        private int mWidth;
+        private int mHeight;
+        private int mDepth;
+
+        public int width
+        {
+            get { return mWidth; }
+        }
+
+        public int height
+        {
+            get { return mHeight; }
+        }
+
+        public int depth
+        {
+            get { return mDepth; }
+        }
+
+
+        public GenericMap3D(int width, int height, int depth)
+        {
+            mWidth = width;
+            mHeight = height;
+            mDepth = depth;
+            mMap = new T[width * height * depth];
+        }
+
+        public T GetCell(int x, int y, int z)
+        {
+            if (x < 0 || y < 0 || z < 0 || x >= mWidth || y >= mHeight || z >= mDepth)
+                return default(T);
+
+            return mMap[x + mWidth * (y + mHeight * z)];
+        }
+
+        public int GetCellId(int x, int y, int z)
+        {
+            return x + mWidth * (y + mHeight * z);
+        }
+
+        public void SetCell(int x, int y, int z, T val)
+        {
+            if (x < 0 || y < 0 || z < 0 || x >= mWidth || y >= mHeight || z >= mDepth)
+                return;
+
+            mMap[x + mWidth * (y + mHeight * z)] = val;
+        }
+    }
+}

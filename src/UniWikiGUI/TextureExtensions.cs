@@ -1,0 +1,26 @@
+using System.Linq;
+using UnityEngine;
+
+public static class Texture2DExtensions
+{
+    public enum Rotation { Right, HalfCircle, Left }
+
+    public static void Rotate(this Texture2D texture, Rotation rotation)
+    {
+        SydaVio.Helpers.DebugProfileTimer.StaticStart("ROTATE TEXTURE");
+        var originalPixels = texture.GetPixels32();
+        var rotatedPixels =
+            rotation == Rotation.HalfCircle ? originalPixels.Reverse()
+                :
+                Enumerable.Repeat(
+                    Enumerable.Range(0, texture.height).Select(i => i * texture.width).Reverse().ToArray(),
+                    texture.width)
+                .SelectMany(
+                    (rowStarts, rowIndex) => rowStarts.Select(i => originalPixels[i + rowIndex])
+                );
+
+        texture.SetPixels32((rotation == Rotation.Right ? rotatedPixels.Reverse() : rotatedPixels).ToArray());
+        texture.Apply();
+        SydaVio.Helpers.DebugProfileTimer.StaticResult();
+    }
+}

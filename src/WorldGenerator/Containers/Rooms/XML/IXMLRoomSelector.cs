@@ -1,0 +1,9 @@
+using System.Xml;
+
+namespace SydaVio.WorldGenerator.Containers
+{
+    public interface IXMLRoomSelector
+    {
+        XmlNode[] SelectRooms();
+    }
+}

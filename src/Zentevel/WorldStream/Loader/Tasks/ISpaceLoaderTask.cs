@@ -1,0 +1,9 @@
+namespace SydaVio.Zentevel.WorldStream.Loader
+{
+    public interface ISpaceLoaderTask
+    {
+        bool Process();
+
+        bool IsOpposite(ISpaceLoaderTask task);
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+
+namespace SydaVio.Core
+{
+    public class EventContainer
+    {
+        //! The name of the object
+        public String name;
+
+        private List<Action<string, object[]>> funcs;
+
+        public EventContainer(String name)
+        {
+            this.name = name;
+            this.funcs = new List<Action<string, object[]>>();
+        }
+
+        public void Execute(Object[] param)
+        {
+            for (int i = 0; i < funcs.Count; i++)
+            {
+                funcs[i](this.name, param);
+            }
+        }
+
+        public void Add(Action<string, object[]> func)
+        {
+            this.funcs.Add(func);
+        }
+
+        public void Del(Action<string, object[]> func)
+        {
+            this.funcs.Remove(func);
+        }
+
+        public void ExecuteOverrideName(String overridedName, Object[] param)
+        {
+            for (int i = 0; i < funcs.Count; i++)
+            {
+                funcs[i](overridedName, param);
+            }
+        }
+    }
+}

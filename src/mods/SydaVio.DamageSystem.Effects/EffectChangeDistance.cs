@@ -1,0 +1,29 @@
+using SydaVio.DamageSystem.Components;
+using UnityEngine;
+using SydaVio.Main.Services;
+
+namespace SydaVio.DamageSystem.Effects
+{
+
+    public class EffectChangeDistance : DamageEffect
+    {
+        GameObject source;
+        public EffectChangeDistance(string name)
+            : base(name)
+        {
+            unique = false;
+        }
+        public override void Start(DamageEffectProcessor effectProcessor)
+        {
+            source = effectProcessor.gameObject;
+            Core.GameController.Service<WeaponModifierService>().AddDistanceAffector(source, name, 1 + GetFloat("value") / 100);
+            base.Start(effectProcessor);
+        }
+
+        public override void Stop()
+        {
+            Core.GameController.Service<WeaponModifierService>().RemoveDistanceAffector(source, name);
+            base.Stop();
+        }
+    }
+}

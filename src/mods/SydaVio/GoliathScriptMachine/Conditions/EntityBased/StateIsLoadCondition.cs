@@ -1,0 +1,20 @@
+using SydaVio.Core;
+using GoliathScriptMachine;
+
+namespace SydaVio.GoliathScriptMachine.Conditions.EntityBased
+{	
+	public class StateIsLoadCondition : ScriptNode
+	{
+
+		public override bool Check()
+		{
+			bool res = false;
+
+			string state = GetMeta("STATE") as string;
+
+			res = ( state == "LOAD" );
+						
+			if (this.GetValue("Not", "") == "true"){ return !res; }else{ return res; }
+		}
+	}
+}

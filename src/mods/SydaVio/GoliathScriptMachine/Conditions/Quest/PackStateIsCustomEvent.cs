@@ -1,0 +1,20 @@
+using SydaVio.Core;
+using GoliathScriptMachine;
+
+namespace SydaVio.GoliathScriptMachine.Conditions.Quest
+{	
+	public class PackStateIsCustomEvent : ScriptNode
+	{
+
+		public override bool Check()
+		{
+			bool res = false;
+
+			string packState = GetMeta("PACKSTATE") as string;
+
+			res = ( packState == "RUNEVENT" && (GetMeta("PACKEVENT") as string) == GetValueMeta("event") as string);
+						
+			if (this.GetValue("Not", "") == "true"){ return !res; }else{ return res; }
+		}
+	}
+}
