@@ -165,8 +165,8 @@ namespace SydaVio.UI.UISystem.HeroWindow
 
             if (mainWindow != null)
             {
-                GetControl<UITextControl>("inventory-contents/left/info-header/header-text").SetText(SydaVio.Core.TranslationsDataBase.GetString(slot1.GetName(), true));
-                GetControl<UITextControl>("inventory-contents/left/info-panel/desc-text").SetText(SydaVio.Core.TranslationsDataBase.GetString(slot1.GetDescription(), true));
+                GetControl<UITextControl>("inventory-contents/left/info-header/header-text").SetText(SydaVio.TranslationsDataBase.GetString(slot1.GetName(), true));
+                GetControl<UITextControl>("inventory-contents/left/info-panel/desc-text").SetText(SydaVio.TranslationsDataBase.GetString(slot1.GetDescription(), true));
             }
 
             GlobalEvents.Execute(EVENT_MECH_SELECTOR_CHANGED, m_Selected);
@@ -177,8 +177,8 @@ namespace SydaVio.UI.UISystem.HeroWindow
             if (mainWindow != null)
             {
                 CharacterEntity slot1 = GetCurrentCharacter();
-                GetControl<UITextControl>("inventory-contents/left/info-header/header-text").SetText(SydaVio.Core.TranslationsDataBase.GetString(slot1.GetName(), true));
-                GetControl<UITextControl>("inventory-contents/left/info-panel/desc-text").SetText(SydaVio.Core.TranslationsDataBase.GetString(slot1.GetDescription(), true));
+                GetControl<UITextControl>("inventory-contents/left/info-header/header-text").SetText(SydaVio.TranslationsDataBase.GetString(slot1.GetName(), true));
+                GetControl<UITextControl>("inventory-contents/left/info-panel/desc-text").SetText(SydaVio.TranslationsDataBase.GetString(slot1.GetDescription(), true));
             }
         }
 

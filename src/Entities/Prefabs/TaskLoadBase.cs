@@ -4,7 +4,6 @@ using SydaVio.UI.UISystem.Inventory;
 using SydaVio.Entities.Camera;
 using SydaVio.Data.NewInventory;
 using SydaVio.Extensions.Components.Inventory;
-using I2.Loc;
 using SydaVio.Components;
 using SydaVio.Services;
 using SydaVio.UI.UISystem;

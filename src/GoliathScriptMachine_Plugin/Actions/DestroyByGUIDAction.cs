@@ -4,7 +4,6 @@ using SydaVio.Extensions;
 using SydaVio.Services;
 using UnityEngine;
 using SydaVio.QuestSystem;
-using Apex.Utilities;
 
 namespace SydaVio.GoliathScriptMachine.Actions
 {

@@ -2,7 +2,6 @@ using SydaVio.Core;
 using SydaVio.Entities.Camera;
 using UnityEngine;
 using SydaVio.Components;
-using Apex.Utilities;
 
 namespace SydaVio.GoliathScriptMachine.Actions
 {

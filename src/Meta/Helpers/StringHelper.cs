@@ -32,7 +32,7 @@ namespace SydaVio.Helpers
 			return source;
 		}
 
-        public static string TemplateTranslated(string source, params IDictionary[] args)
+        public static string TemplateTranslated(this string source, params IDictionary[] args)
         {
             if (args == null)
                 return source;

@@ -6,7 +6,6 @@ using SydaVio.Extensions;
 using SydaVio.ModSupport;
 using SydaVio.UI;
 using SydaVio.Zentevel.WorldStream.Grid;
-using UnityStandardAssets.ImageEffects;
 using Random = UnityEngine.Random;
 
 namespace SydaVio.WorldGenerator.Utils

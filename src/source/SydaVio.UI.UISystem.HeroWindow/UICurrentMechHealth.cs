@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UnityEngine.Assertions;
 using SydaVio.UI.UISystem.Base;
 using SydaVio.UI.Inventory;
 using SydaVio.Entities.Player;

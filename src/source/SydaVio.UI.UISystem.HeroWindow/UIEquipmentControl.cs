@@ -6,7 +6,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UnityEngine.Assertions;
 using SydaVio.UI.UISystem.Base;
 using SydaVio.UI.Inventory;
 using SydaVio.UI.UISystem.ChestWindow;

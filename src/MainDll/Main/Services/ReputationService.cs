@@ -5,6 +5,7 @@ using SydaVio.Services;
 using SydaVio.Achievements;
 using SydaVio.Core;
 using SydaVio.Main.Helpers;
+using SydaVio.Helpers;
 using System;
 using SydaVio.Entities.Enemies;
 

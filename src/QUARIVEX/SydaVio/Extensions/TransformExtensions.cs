@@ -7,7 +7,6 @@ using SydaVio.Helpers;
 using SydaVio.Entities;
 using SydaVio.Entities.Player;
 using SydaVio.Components.Weapons;
-using Apex.AI;
 using SydaVio.Components.Character;
 using SydaVio.Scripts.UI;
 using SydaVio.Entities.Drop;

@@ -11,6 +11,7 @@ using SydaVio.Extensions;
 using SydaVio.Profile;
 using SydaVio.Services;
 using UnityEngine;
+using Assets.Scripts.IngameMenu;
 
 namespace SydaVio.Main.Helpers
 {

@@ -1,8 +1,6 @@
 using SydaVio.Core;
 using SydaVio.Core.LoaderTasks;
 using Apex.WorldGeometry;
-using Apex.DataStructures;
-using Apex.LoadBalancing;
 using UnityEngine;
 using SydaVio.Main.Helpers;
 using SydaVio.Helpers;

@@ -6,7 +6,6 @@ using SydaVio.Services;
 using SydaVio.Core;
 using SydaVio.Helpers;
 using System.Collections;
-using Steamworks;
 using SydaVio.Main.Services;
 using UnityEngine;
 using SydaVio.Main.Helpers;

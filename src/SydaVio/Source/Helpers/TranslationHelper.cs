@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 namespace SydaVio.Helpers {
     public static class T {
-        public static string _(string msg) { return _(msg, msg); }
+        public static string _(this string msg) { return _(msg, msg); }
         public static string _(string msg, string def)
         {
             return TranslationsDataBase.GetString(msg, def, true);

@@ -27,6 +27,7 @@ using UnityEngine.UI;
 using SydaVio.Main.Helpers;
 using SydaVio.Main.Services;
 using SydaVio.Helpers;
+using Assets.Scripts.IngameMenu;
 
 namespace SydaVio.Services
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Goliath.Extensions;
+using SydaVio.Helpers;
 using SydaVio.Core;
 using SydaVio.Entities.Camera;
 using Goliath.UnityExt.TweenerExt;
@@ -32,7 +32,7 @@ namespace SydaVio.Services
 
             SydaVio.Main.Helpers.MegaConsole.AddFunc("Cutscene Controller", MegaConsoleGui);
 
-            Goliath.Extensions.XmlConfigDatabase.GetConfigAccessor("data/config/cutscenes/cutscenes.xml");
+            XmlConfigDatabase.GetConfigAccessor("data/config/cutscenes/cutscenes.xml");
 		}
 
         int MegaConsoleGui()

@@ -6,7 +6,6 @@ using SydaVio.DamageSystem.Components;
 using SydaVio.Core;
 using SydaVio.Entities.Player;
 
-using Pathfinding.Serialization.JsonFx;
 
 using SydaVio.Achievements;
 using SydaVio.Services;

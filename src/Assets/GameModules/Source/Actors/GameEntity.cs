@@ -16,7 +16,6 @@ using SydaVio.State;
 using SydaVio.Components.Cameras;
 using SydaVio.Interactions;
 
-using UltimateRagdoll;
 using SydaVio.Components.Weapons;
 using SydaVio.Zentevel.WorldStream.Grid;
 using SydaVio.UI.InGame;

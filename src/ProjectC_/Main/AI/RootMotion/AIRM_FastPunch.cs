@@ -5,7 +5,6 @@ using SydaVio.Extensions;
 using SydaVio.Components.Weapons;
 using UnityEngine;
 using SydaVio.Main.Interfaces;
-using Apex.Steering.Agents.Components;
 using Apex.Common;
 
 namespace SydaVio.Main.AI.RootMotion

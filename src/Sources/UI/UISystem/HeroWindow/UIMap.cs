@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Ionic.Zip;
 using System.Collections.Generic;
 using System.Reflection;
 using System;

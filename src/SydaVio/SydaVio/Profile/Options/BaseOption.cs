@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Ionic.Zip;
 using SydaVio.Helpers;
 using SydaVio.Main;
 using SydaVio.Main.Profile;

@@ -39,6 +39,7 @@ using SydaVio.Main.Logging;
 using SydaVio.UI.UISystem;
 using SydaVio.UI.UISystem.Container;
 using SydaVio.UI.UISystem.Inventory;
+using Assets.Scripts.IngameMenu;
 
 namespace SydaVio.Core
 {

@@ -10,13 +10,8 @@ using SydaVio.Helpers;
 using SydaVio.Behaviours;
 using SydaVio.Extensions;
 using SydaVio.WorldGenerator.Containers;
-using Pathfinding;
-using Apex.StreamingUtils;
 using Apex.WorldGeometry;
-using Apex.LoadBalancing;
 using System.Linq;
-using Apex.Pathfinding;
-using Apex.Serialization;
 using Assets.Scripts.Models.Entity;
 
 namespace SydaVio.Services

@@ -10,12 +10,7 @@ using SydaVio.Helpers;
 using SydaVio.Behaviours;
 using SydaVio.Extensions;
 using SydaVio.WorldGenerator.Containers;
-using Pathfinding;
-using Apex.StreamingUtils;
 using Apex.WorldGeometry;
-using Apex.LoadBalancing;
-using Apex.Pathfinding;
-using Apex.Serialization;
 using Assets.Scripts.Models.Entity;
 
 namespace SydaVio.Services

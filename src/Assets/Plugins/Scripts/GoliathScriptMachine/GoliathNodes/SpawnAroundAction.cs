@@ -5,7 +5,6 @@ using SydaVio;
 using SydaVio.Core;
 using SydaVio.Services;
 using SydaVio.GUI;
-using SydaVio.Min.WorldTrees;
 using Camera = UnityEngine.Camera;
 using SydaVio.Entities.Enemies;
 using SydaVio.Helpers;
@@ -43,7 +42,7 @@ namespace SydaVio.GoliathScriptMachine.Actions
 			for(int i = 0, j = 0; i < values && j < values * 10; j++)
 			{
 				Vector3 position = GetFreePosition(middleOnScreens);
-				IWorldTree<WorldTreeElement<BaseEntity>> worldTree = GameController.instance.worldTree;
+				var worldTree = GameController.instance.worldTree;
 				if (worldTree.Query(position).Count == 0)
 				{
 					Hashtable storage = new Hashtable();

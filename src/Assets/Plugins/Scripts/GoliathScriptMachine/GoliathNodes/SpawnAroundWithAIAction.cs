@@ -5,7 +5,6 @@ using SydaVio;
 using SydaVio.Core;
 using SydaVio.Services;
 using SydaVio.GUI;
-using SydaVio.Min.WorldTrees;
 using Camera = UnityEngine.Camera;
 using SydaVio.Entities.Enemies;
 using SydaVio.Helpers;
@@ -25,7 +24,7 @@ namespace SydaVio.GoliathScriptMachine.Actions
 
 
 			Vector3 position = GetFreePosition(new Vector3[] { hitPointExactlyCenter });
-			IWorldTree<WorldTreeElement<BaseEntity>> worldTree = GameController.instance.worldTree;
+			var worldTree = GameController.instance.worldTree;
 			if (worldTree.Query(position).Count > 0)
 			{
 				position = GameController.instance.worldTree.GetFreePlace(GameController.instance.playerEntity.transform.position, 1f, 15, 10, 3f);

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 
 using SydaVio.Main.QuestSystem;
 using SydaVio.WorldGenerator.Containers;
-using Ionic.Zip;
 using SydaVio.Zentevel.WorldStream.Grid;
 using SydaVio.Extensions;
 using SydaVio.Main.Profile;

@@ -18,7 +18,6 @@ using SydaVio.QuestSystem;
 using SydaVio.Services;
 using SydaVio.UI.UISystem.Base;
 using UnityEngine;
-using UnityEngine.Serialization;
 using Icon = SydaVio.Extensions.Components.Icon;
 using UnityEngine.UI;
 

@@ -8,6 +8,7 @@ using SydaVio.UI.UISystem.HeroWindow;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Assets.Scripts.IngameMenu;
 
 namespace SydaVio.UI.UISystem.LoadWindow
 {

@@ -51,7 +51,6 @@ using SydaVio.UI.Utilities;
 using SydaVio.WorldGenerator;
 using SydaVio.WorldGenerator.Containers;
 using SydaVio.Zentevel.WorldStream.Grid;
-using SkinnedWater;
 
 using UISlot = SydaVio.UI.UISystem.HeroWindow.UISlot;
 

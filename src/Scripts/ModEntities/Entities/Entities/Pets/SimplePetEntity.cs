@@ -13,7 +13,6 @@ using SydaVio.Services;
 using SydaVio.WorldComponents.Data.Providers;
 using UnityEngine;
 using SydaVio.Effects;
-using static UnityEngine.GraphicsBuffer;
 namespace SydaVio.Entities.Pets
 {
     public class SimplePetEntity : EnemyEntity, SydaVio.Interfaces.IInteractable, SydaVio.Interfaces.ITakeable

@@ -4,7 +4,6 @@ using System.Collections;
 using SydaVio.Entities.Camera;
 using SydaVio.Extensions;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using SydaVio.Core;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 namespace SydaVio.UI.UISystem.HeroWindow.Contents

@@ -2,7 +2,6 @@ using SydaVio.Core;
 using System;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 namespace SydaVio.UI.UISystem.HeroWindow.Contents

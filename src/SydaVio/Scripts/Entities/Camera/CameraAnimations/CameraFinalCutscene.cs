@@ -11,7 +11,7 @@ using SydaVio.UI.UISystem.StoryWindow;
 using UnityEngine;
 using UnityEngine.UI;
 using Goliath;
-using Goliath.Extensions;
+using SydaVio.Helpers;
 using SydaVio.Core;
 using SydaVio.Services;
 

@@ -6,7 +6,7 @@ using System.Collections;
 using SydaVio.Entities.Player;
 using SydaVio.Core;
 using Goliath;
-using Goliath.Extensions;
+using SydaVio.Helpers;
 
 namespace SydaVio.Entities.Camera.CameraAnimations
 {

@@ -1,5 +1,5 @@
 using Goliath;
-using Goliath.Extensions;
+using SydaVio.Helpers;
 using InControl;
 using SydaVio.Services;
 using UnityEngine;

@@ -8,7 +8,7 @@ using SydaVio.QuestSystem;
 using SydaVio.Services;
 using UnityEngine;
 using Goliath;
-using Goliath.Extensions;
+using SydaVio.Helpers;
 using SydaVio.Core;
 
 namespace SydaVio.Entities.Camera.CameraAnimations

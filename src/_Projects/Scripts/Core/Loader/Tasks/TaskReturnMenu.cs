@@ -1,5 +1,6 @@
 using SydaVio.Core;
 using SydaVio.Libs.TaskManager;
+using Assets.Scripts.IngameMenu;
 
 
 namespace SydaVio.Core.LoaderTasks

@@ -12,6 +12,7 @@ using SydaVio.Helpers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Assets.Scripts.IngameMenu;
 
 namespace SydaVio.UI.UISystem.PauseMenu
 {

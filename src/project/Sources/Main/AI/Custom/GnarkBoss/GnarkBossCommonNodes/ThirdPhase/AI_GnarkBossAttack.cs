@@ -2,7 +2,6 @@ using UnityEngine;
 using SydaVio.BTrees;
 using SydaVio.Entities.Player;
 using SydaVio.Entities.AreaAffectors;
-using Holoville.HOTween;
 using SydaVio.Extensions;
 using SydaVio.Entities.Enemies;
 using SydaVio.Components.ControlSystem;

@@ -1,0 +1,44 @@
+using System;
+using System.Collections;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Assets.Scripts.IngameMenu
+{
+    // The loading screen that lives across scenes: loads a scene, then runs the callback set for it.
+    public class Preloader : MonoBehaviour
+    {
+        public static Preloader instance;
+
+        private Action m_LevelLoadedCallback;
+
+        public void Awake()
+        {
+            instance = this;
+            DontDestroyOnLoad(transform.root.gameObject);
+        }
+
+        public void SetLevelLoadedCallback(Action callback)
+        {
+            m_LevelLoadedCallback = callback;
+        }
+
+        public void LoadScene(string name)
+        {
+            SceneManager.LoadScene(name);
+            StartCoroutine(WaitLevelLoaded());
+        }
+
+        // A scene loaded by LoadScene is in place on the next frame.
+        private IEnumerator WaitLevelLoaded()
+        {
+            yield return null;
+            Action callback = m_LevelLoadedCallback;
+            m_LevelLoadedCallback = null;
+            if (callback != null)
+            {
+                callback();
+            }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for Unity's Application (UnityEngine): the game root is SYDAVIO_ROOT or the current directory.
+using System;
+using System.IO;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public static bool isEditor { get { return false; } }
+        public static string loadedLevelName { get { return SceneManager.GetActiveScene().name; } }
+        public static string dataPath { get { return Environment.GetEnvironmentVariable("SYDAVIO_ROOT") ?? Directory.GetCurrentDirectory(); } }
+        public static string persistentDataPath { get { return Path.Combine(dataPath, "Profile"); } }
+
+        public static void Quit() { Engine.Quit(); }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for Unity's YieldInstruction (UnityEngine).
+namespace UnityEngine
+{
+    public class YieldInstruction
+    {
+    }
+}

@@ -1,0 +1,140 @@
+// Stand-in for Unity's Animator (UnityEngine): parameters in dictionaries and a current state per layer whose
+// normalised time runs with Time over a 1-second clip. There is no controller asset: the states a controller would
+// hold (for HasState and state tags) are declared with AddState; Play/CrossFade record any state name.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+
+    public class AnimatorControllerParameter
+    {
+        public string name { get; set; }
+        public AnimatorControllerParameterType type { get; set; }
+    }
+
+    public struct AnimatorClipInfo
+    {
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string stateName, stateTag;
+        public float normalizedTime { get; internal set; }
+        public bool IsName(string name) { return stateName != null && (name == stateName || name.EndsWith("." + stateName)); }
+        public bool IsTag(string tag) { return stateTag != null && tag == stateTag; }
+    }
+
+    public class Animator : Behaviour
+    {
+        class State { public string name, tag; public float time; }
+
+        readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        readonly List<AnimatorControllerParameter> declared = new List<AnimatorControllerParameter>();
+        readonly Dictionary<int, string> tags = new Dictionary<int, string>();
+        readonly List<HashSet<int>> layerStates = new List<HashSet<int>> { new HashSet<int>() };
+        readonly Dictionary<int, State> current = new Dictionary<int, State>();
+        float speedValue = 1f, lastTime = float.NaN;
+
+        public bool applyRootMotion { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public float speed { get { Advance(); return speedValue; } set { Advance(); speedValue = value; } }
+        public int layerCount { get { return layerStates.Count; } }
+        public AnimatorControllerParameter[] parameters { get { return declared.ToArray(); } }
+
+        // Stand-in set-up: declares a state of the (absent) controller on a layer, with its tag.
+        public void AddState(string name, string tag = null, int layer = 0)
+        {
+            while (layerStates.Count <= layer) layerStates.Add(new HashSet<int>());
+            layerStates[layer].Add(StringToHash(name));
+            if (tag != null) tags[StringToHash(name)] = tag;
+        }
+
+        public bool HasState(int layerIndex, int stateID) { return layerIndex >= 0 && layerIndex < layerStates.Count && layerStates[layerIndex].Contains(stateID); }
+
+        // Unity's hash of a state or parameter name: the CRC-32 of its UTF-8 bytes.
+        public static int StringToHash(string name) { return (int)Crc32.Of(Encoding.UTF8.GetBytes(name)); }
+
+        void Set(string name, object value, AnimatorControllerParameterType type)
+        {
+            if (!values.ContainsKey(name)) declared.Add(new AnimatorControllerParameter { name = name, type = type });
+            values[name] = value;
+        }
+        T Get<T>(string name) { object v; return values.TryGetValue(name, out v) && v is T t ? t : default(T); }
+
+        public void SetFloat(string name, float value) { Set(name, value, AnimatorControllerParameterType.Float); }
+        // Damped: moves toward value by deltaTime / dampTime of the way.
+        public void SetFloat(string name, float value, float dampTime, float deltaTime)
+        {
+            float cur = GetFloat(name);
+            SetFloat(name, dampTime <= 0f ? value : cur + (value - cur) * Math.Min(1f, deltaTime / dampTime));
+        }
+        public float GetFloat(string name) { return Get<float>(name); }
+        public void SetBool(string name, bool value) { Set(name, value, AnimatorControllerParameterType.Bool); }
+        public bool GetBool(string name) { return Get<bool>(name); }
+        public void SetInteger(string name, int value) { Set(name, value, AnimatorControllerParameterType.Int); }
+        public int GetInteger(string name) { return Get<int>(name); }
+        public void SetTrigger(string name) { Set(name, true, AnimatorControllerParameterType.Trigger); }
+        public void ResetTrigger(string name) { Set(name, false, AnimatorControllerParameterType.Trigger); }
+
+        int LayerOf(string name, int layer)
+        {
+            if (layer >= 0) return layer;
+            int h = StringToHash(name);
+            for (int i = 0; i < layerStates.Count; i++) if (layerStates[i].Contains(h)) return i;
+            return 0;
+        }
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            Advance();
+            string tag;
+            tags.TryGetValue(StringToHash(stateName), out tag);
+            current[LayerOf(stateName, layer)] = new State { name = stateName, tag = tag, time = float.IsInfinity(normalizedTime) ? 0f : normalizedTime };
+        }
+
+        // The transition is taken at once: the new state is current straight away.
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1) { Play(stateName, layer, 0f); }
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1) { Play(stateName, layer, 0f); }
+        public bool IsInTransition(int layerIndex) { return false; }
+
+        // Back to the default: no current state, every parameter at its default value.
+        public void Rebind()
+        {
+            current.Clear();
+            foreach (AnimatorControllerParameter p in declared)
+                values[p.name] = p.type == AnimatorControllerParameterType.Float ? 0f : p.type == AnimatorControllerParameterType.Int ? (object)0 : false;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            Advance();
+            State s;
+            return current.TryGetValue(layerIndex, out s) ? new AnimatorStateInfo { stateName = s.name, stateTag = s.tag, normalizedTime = s.time } : new AnimatorStateInfo();
+        }
+
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
+        {
+            Advance();
+            return current.ContainsKey(layerIndex) ? new[] { new AnimatorClipInfo() } : new AnimatorClipInfo[0];
+        }
+
+        // Runs the states on by deltaTime * speed (clips are 1 second long).
+        public void Update(float deltaTime)
+        {
+            Advance();
+            foreach (State s in current.Values) s.time += deltaTime * speedValue;
+        }
+
+        // Catches up with the game clock while enabled.
+        void Advance()
+        {
+            float now = Time.time;
+            if (now > lastTime && enabled) foreach (State s in current.Values) s.time += (now - lastTime) * speedValue;
+            lastTime = now;
+        }
+    }
+}

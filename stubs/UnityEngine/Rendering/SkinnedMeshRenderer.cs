@@ -1,0 +1,10 @@
+// Stand-in for Unity's SkinnedMeshRenderer (UnityEngine).
+namespace UnityEngine
+{
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+        public Transform[] bones { get; set; } = new Transform[0];
+        public Transform rootBone { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for Unity's CursorMode (UnityEngine).
+namespace UnityEngine
+{
+    public enum CursorMode { Auto, ForceSoftware }
+}
