@@ -77,7 +77,7 @@ namespace SydaVio.UI.UISystem.HeroWindow
                     m_Objectives[i].gameObject.SetActive(true);
                     m_Objectives[i].GetComponentInChildren<Text>().text = tasks[i].GetObjective();
                     m_Objectives[i].Find("icon").gameObject.GetComponent<Image>().sprite =
-                        tasks[i].GetStatus() != QuestStatus.QS_None ? checkImage : unCheckImage;
+                        tasks[i].GetStatus() != eQuestStatus.RUNNING ? checkImage : unCheckImage;
                 }
             }
 

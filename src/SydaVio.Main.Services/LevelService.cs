@@ -5,6 +5,7 @@ using SydaVio.Main.Components.Character.Interfaces;
 using SydaVio.Main.Core;
 using SydaVio.Configuration;
 using SydaVio.Helpers;
+using SydaVio.Extensions;
 using System.Xml;
 
 namespace SydaVio.Main.Services

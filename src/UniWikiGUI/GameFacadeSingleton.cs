@@ -10,6 +10,7 @@ public class GameFacadeSingleton
 
     public readonly BundleDatabase bundleDatabase = new BundleDatabase();
     public readonly TextureDatabase textureDatabase = new TextureDatabase();
+    public CharacterGear characterGear = new CharacterGear();
 
     public static GameFacadeSingleton Instance
     {

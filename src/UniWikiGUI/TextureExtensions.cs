@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 
+namespace SydaVio.Extensions;
 public static class Texture2DExtensions
 {
     public enum Rotation { Right, HalfCircle, Left }

@@ -5,7 +5,6 @@ using SydaVio.AI.Fight.bouncing;
 using SydaVio.AI.Moving;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
-using SydaVio.AI.Weapon;
 using SydaVio.BTrees;
 using SydaVio.Components.Damage;
 using SydaVio.Components.Weapons;

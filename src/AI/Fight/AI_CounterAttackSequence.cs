@@ -1,6 +1,5 @@
 using SydaVio.AI.Fight.block;
 using SydaVio.AI.Moving;
-using SydaVio.AI.Weapon;
 using SydaVio.BTrees;
 using SydaVio.Components.Damage;
 using SydaVio.Components.Weapons;

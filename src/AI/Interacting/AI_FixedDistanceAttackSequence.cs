@@ -1,7 +1,6 @@
 using System;
 using SydaVio.AI.Moving;
 using SydaVio.AI.Timeout;
-using SydaVio.AI.Weapon;
 using SydaVio.Components.Weapons;
 using SydaVio.Main.AI.Interacting;
 using UnityEngine;

@@ -11,7 +11,7 @@ using SydaVio.Entities.Camera;
 namespace SydaVio.Helpers
 {
 
-	public class RaycastHelper
+	public static class RaycastHelper
 	{
 		static List<GameEntity> _queryCache = new List<GameEntity>(1024);
 
@@ -94,7 +94,7 @@ namespace SydaVio.Helpers
 			return GameController.instance.worldTree.Query(position, radius).ToArray();
 		}
 
-		public static GameEntity[] GetEntitiesInRadiusByTypes(Vector3 position, IEnumerable<string> types, float radius)
+		public static GameEntity[] GetEntitiesInRadiusByTypes(this Vector3 position, IEnumerable<string> types, float radius)
 		{
             _queryCache.Clear();
             _queryCache.AddRange(GameController.instance.worldTree.Query(position, radius));

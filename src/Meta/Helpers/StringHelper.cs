@@ -82,7 +82,7 @@ namespace SydaVio.Helpers
             return source;
         }
 
-        public static string TemplateAdvanced(string template, System.Func<string, string> getKeyFunc, System.Func<string, bool> isShowingFunc)
+        public static string TemplateAdvanced(this string template, System.Func<string, string> getKeyFunc, System.Func<string, bool> isShowingFunc)
         {
             string pattern = @"\{\{([a-zA-Z0-9\_\#]+)\}\}";
 

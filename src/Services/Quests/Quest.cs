@@ -27,7 +27,7 @@ namespace SydaVio.Services.Quest
         public string poiId;
         public float iconRadius;
         public string iconPath;
-        public GoliathScriptMachine.ScriptMachine machine;
+        public global::GoliathScriptMachine.ScriptMachine machine;
         public string nativeWorldGUID = "";
 
         public bool isOld = false;
@@ -52,7 +52,7 @@ namespace SydaVio.Services.Quest
             if (!string.IsNullOrEmpty(gdsName))
             {
                 gdsName = PathUtils.GetPath(gdsName);
-                machine = GoliathScriptMachine.ScriptMachine.Deserialize(gdsName);
+                machine = global::GoliathScriptMachine.ScriptMachine.Deserialize(gdsName);
                 machine.CreateNodeAssembly(GameController.Service<GlobalStorageService>().GetScriptMachineContext(gdsName+name));
             }
 

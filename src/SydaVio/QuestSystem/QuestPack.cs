@@ -5,6 +5,7 @@ using GoliathScriptMachine;
 using SydaVio.Core;
 using SydaVio.QuestSystem.Quests;
 using SydaVio.Services;
+using SydaVio.Extensions;
 using System.Collections.Generic;
 using SydaVio.UI;
 using SydaVio.UI.Dialogue;

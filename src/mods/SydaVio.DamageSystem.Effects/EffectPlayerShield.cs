@@ -165,7 +165,7 @@ namespace SydaVio.DamageSystem.Effects
         public override void PassReceive(Damage damage)
         {
             base.PassReceive(damage);
-            if (damage.damageSubType == DamageSubType.CUSTOM || damage.damageValue <= 0f) return;
+            if (damage.damageSubType == Damage.eDamageSubType.CUSTOM || damage.damageValue <= 0f) return;
 
             if ((damage.parentBlock.sourceEntity != sourceEntity) && currentShieldCount > 0)
             {

@@ -3,6 +3,8 @@ using UnityEngine;
 
 public class DepthOfFieldScatter : MonoBehaviour
 {
+    public float focalLength = 10f;
     public float focalSize = 0.05f;
+    public Transform focalTransform;
     public float aperture = 11.5f;
 }

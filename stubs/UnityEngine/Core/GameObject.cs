@@ -114,6 +114,13 @@ namespace UnityEngine
             components.Add(c);
             if (c is MonoBehaviour b)
             {
+                // Unity's serializer gives a script's public arrays and lists an empty value, never null.
+                foreach (var f in componentType.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+                {
+                    if (f.IsInitOnly || f.GetValue(c) != null) continue;
+                    if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
+                }
                 Engine.behaviours.Add(b);
                 MonoBehaviour.Refresh(b);
             }

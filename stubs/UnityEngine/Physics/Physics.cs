@@ -115,6 +115,11 @@ namespace UnityEngine
             return OverlapSphere(position, radius, layerMask).Length > 0;
         }
 
+        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
+        {
+            return ignored.Contains((collider1, collider2));
+        }
+
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
         {
             if (ignore) { ignored.Add((collider1, collider2)); ignored.Add((collider2, collider1)); }

@@ -82,7 +82,7 @@ namespace SydaVio.Main.Services
             }
         }
 
-        public void ShowCard(string header, string description, string icon, string rareColor = null) {
+        public void ShowCard(string header, string description, string icon = null, string rareColor = null) {
             ShowCard(new NotificationCard(icon, header, description, rareColor));
         }
 

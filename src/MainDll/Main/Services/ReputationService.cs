@@ -129,7 +129,7 @@ namespace SydaVio.Main.Services
             GameController.Service<AchievementService>().SetRealtimeCounter("REPUTATION_" + fraction.ToString().ToUpper(), reputation[(int)fraction]);
             int minimal = Mathf.Min(reputation[0], reputation[1], reputation[2]);
             GameController.Service<AchievementService>().SetRealtimeCounter("MINIMAL_REPUTATION", minimal);
-            GameController.Service<QuestSystem.QuestSystem>().ProcessEvent("REPUTATION_CHANGED", null);
+            GameController.Service<SydaVio.QuestSystem.QuestSystem>().ProcessEvent("REPUTATION_CHANGED", null);
             GlobalEvents.Execute("REPUTATION_CHANGED");
         }
 

@@ -10,7 +10,6 @@ using SydaVio.UI.UISystem.IngameWindows.Inventory;
 using System.Collections.Generic;
 using SydaVio.Components.ControlSystem.SpellActions;
 using SydaVio.Libs.Input;
-using SydaVio.Libs.Input.ControlSchemes;
 
 namespace SydaVio.Main.Services
 {

@@ -29,7 +29,7 @@ namespace SydaVio.Extensions
             return string.Format("{0}:{1}:{2}", vec.x, vec.y, vec.z);
         }
 
-        public static Vector3 GetFromString(string s) 
+        public static Vector3 GetFromString(this string s) 
         {
             string[] coords = s.Split(':');
             return new Vector3(float.Parse(coords[0]), float.Parse(coords[1]), float.Parse(coords[2]));

@@ -219,7 +219,7 @@ namespace SydaVio.Achievements
         }
 
         #region Handle Events
-        public void ProcessEvent(string eventName, object[] data)
+        public void ProcessEvent(string eventName, params object[] data)
         {
             if (m_SchemeToRules.ContainsKey(eventName))
             {

@@ -429,7 +429,7 @@ namespace SydaVio.Components.Weapons
             return false;
         }
 
-        public DamageBlock GetDamageBlock(int punchIndex, bool isImproved = false)
+        public DamageBlock GetDamageBlock(int punchIndex = 0, bool isImproved = false)
         {
             var subType = (this is ShootingWeapon) ? Damage.eDamageSubType.RANGED : Damage.eDamageSubType.MELEE;
             string tempSubType = config.GetString("damageSubType", "");

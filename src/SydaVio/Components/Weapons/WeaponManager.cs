@@ -47,7 +47,7 @@ namespace SydaVio.Components.Weapons
             ConfigDatabase.instance.OnDatabaseReloaded -= OnDatabaseReloaded;
         }
 
-        public virtual void SetWeapon(string weaponName, Hashtable data)
+        public virtual void SetWeapon(string weaponName, Hashtable data = null)
         {
             if (_currentWeapon != null)
                 _currentWeapon.OnDeactivate(gameObject.GetGameEntity());

@@ -17,7 +17,7 @@ namespace SydaVio.Main.Helpers
 		public string table;
 		public string section;
 
-		public EntityConfig(string table, string section, Hashtable internalData, params object[] args)
+		public EntityConfig(string table, string section, Hashtable internalData = null, params object[] args)
 		{
 			this.table = table;
 			this.section = section;

@@ -216,7 +216,7 @@ namespace SydaVio.Extensions.Components.Inventory
             }
         }
 
-        public Item AddItem(string name, int count, Hashtable data, string container = "inventory", bool autoDrop = true, bool notify = true)
+        public Item AddItem(string name, int count = 1, Hashtable data = null, string container = "inventory", bool autoDrop = true, bool notify = true)
         {
             Item item = new Item(name, count, data);
             if (!string.IsNullOrEmpty(item.GetString("tag")) && item.GetString("tag") == "money")
@@ -621,7 +621,7 @@ namespace SydaVio.Extensions.Components.Inventory
 
     public class Item
     {
-        public Item(string name, int count, Hashtable data)
+        public Item(string name, int count, Hashtable data = null)
         {
             this.Name = name;
             this.Count = count;

@@ -370,6 +370,11 @@ using EntityConfig = SydaVio.Main.Helpers.EntityConfig;
             return GUID;
         }
 
+        public virtual bool CheckType(string type)
+        {
+            return type.ToLower() == name.ToLower() || GUID == type;
+        }
+
         public void OnSoundEvent(string ev)
         {
         }

@@ -520,7 +520,7 @@ public class GameEntity : BaseEntity, ISpatialData, IVisible, IEnable
         return new String[0];
     }
 
-    public bool CheckType(string type)
+    public override bool CheckType(string type)
     {
         type = type.ToLower();
         if (type == this.name.ToLower() || this.GUID == type)
@@ -713,7 +713,7 @@ public class GameEntity : BaseEntity, ISpatialData, IVisible, IEnable
         mover.SetSpeed(value);
     }
 
-    public void SetInput(Vector3 vec, bool st)
+    public void SetInput(Vector3 vec, bool st = true)
     {
         mover.SetInput(vec, st);
     }

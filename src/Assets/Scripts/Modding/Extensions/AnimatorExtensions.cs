@@ -4,7 +4,7 @@ namespace SydaVio.Extensions
 {
     public static class AnimatorExtensions
     {
-        public static void CrossFadeIfExist(this Animator self, string name, float transitionDuration, int layer = 0)
+        public static void CrossFadeIfExist(this Animator self, string name, float transitionDuration = 0f, int layer = 0)
         {
             if (layer == -1)
             {

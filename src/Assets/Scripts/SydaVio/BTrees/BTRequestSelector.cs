@@ -15,7 +15,7 @@ namespace SydaVio.BTrees
 		int idx;
 		BTNode lastChild;
 
-		public BTRequestSelector(GameEntity entity, BTNode[] childNodes):base(entity, childNodes)
+		public BTRequestSelector(GameEntity entity, params BTNode[] childNodes):base(entity, childNodes)
 		{
 			this.idx = 0;
 		}

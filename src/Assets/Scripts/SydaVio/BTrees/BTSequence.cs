@@ -15,7 +15,7 @@ namespace SydaVio.BTrees
 		protected int idx;
 		protected BTNode lastChild;
 
-		public BTSequence(GameEntity entity, BTNode[] childNodes):base(entity, childNodes)
+		public BTSequence(GameEntity entity, params BTNode[] childNodes):base(entity, childNodes)
 		{
 			this.idx = 0;
 		}

@@ -22,7 +22,7 @@ namespace SydaVio.DamageSystem
 		{
 			SHOOT,
 			MELEE,
-			SPELL
+			SPELL, CUSTOM, RANGED = SHOOT
 		}
 
 		public eDamageSubType damageSubType;

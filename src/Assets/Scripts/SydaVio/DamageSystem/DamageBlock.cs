@@ -87,7 +87,7 @@ namespace SydaVio.DamageSystem
 			return damageList.Count;
 		}
 		
-		public Damage GetDamage(int idx)
+		public Damage GetDamage(int idx = 0)
 		{
 			return damageList [idx];
 		}

@@ -11,7 +11,7 @@ namespace SydaVio.Helpers {
     {
         #region Attackable
 
-        public static bool IsAttackable(GameEntity entity, GameEntity byEntity = null)
+        public static bool IsAttackable(this GameEntity entity, GameEntity byEntity = null)
         {
             if (entity == null)
             {
@@ -21,7 +21,7 @@ namespace SydaVio.Helpers {
             return IsAttackable(entity.gameObject, byEntity) && !IsInvisible(entity);
         }
 
-        public static bool IsAttackable(GameObject gameObject, GameEntity byEntity = null)
+        public static bool IsAttackable(this GameObject gameObject, GameEntity byEntity = null)
         {
             if (gameObject == null)
                 return false;
@@ -140,7 +140,7 @@ namespace SydaVio.Helpers {
         }
         #endregion
         #region Targetable
-        public static bool IsTargetable(GameEntity gameObject, GameEntity byEntity = null)
+        public static bool IsTargetable(this GameEntity gameObject, GameEntity byEntity = null)
         {
             if (gameObject == null) return false;
 
@@ -204,7 +204,7 @@ namespace SydaVio.Helpers {
         }
         #endregion
         #region Invisible
-        public static bool IsInvisible(GameEntity gameObject)
+        public static bool IsInvisible(this GameEntity gameObject)
         {
             if (gameObject == null) return false;
 

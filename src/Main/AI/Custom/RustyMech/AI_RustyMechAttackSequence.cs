@@ -3,7 +3,6 @@ namespace SydaVio.Main.AI.Custom.RustyMech
 	using SydaVio.AI.Moving;
 	using SydaVio.AI.Targeting;
     using SydaVio.AI.Timeout;
-    using SydaVio.AI.Weapon;
     using SydaVio.BTrees;
 	using SydaVio.Components.Weapons;
 	using SydaVio.Main.AI.Interacting;

@@ -67,7 +67,7 @@ namespace SydaVio.Main.AI.Moving
 				status = BTStatus.NODE_RUNNING;
 				mover.ResetMoveType();
 				mover.ResetSpeed();
-				Vector3 pos = -target.cachedTransform.position + target.GetComponent<GroupAi>().GetAttackPlace(entity).transform.position;
+				Vector3 pos = -target.cachedTransform.position + target.GetComponent<GroupAi.GroupAi>().GetAttackPlace(entity).transform.position;
 				pos.y = 0;
 				pos.Normalize();
 				Vector3 attackPos = target.cachedTransform.position + pos*5;
@@ -94,7 +94,7 @@ namespace SydaVio.Main.AI.Moving
 				}
 				else
 				{
-					Vector3 pos2 = -target.cachedTransform.position + target.GetComponent<GroupAi>().GetAttackPlace(entity).transform.position;
+					Vector3 pos2 = -target.cachedTransform.position + target.GetComponent<GroupAi.GroupAi>().GetAttackPlace(entity).transform.position;
 					pos2.y = 0;
 					pos2.Normalize();
 					Vector3 attackPos2 = target.cachedTransform.position + pos2*5;

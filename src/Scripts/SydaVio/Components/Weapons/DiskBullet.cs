@@ -4,6 +4,7 @@ using UnityEngine;
 
 using SydaVio.Core.ECS;
 using SydaVio.Helpers;
+using SydaVio.Extensions;
 using SydaVio.Entities.Player;
 using SydaVio.Entities.Enemies;
 using SydaVio.Services;

@@ -83,7 +83,7 @@ namespace SydaVio.UI.Narrative
             for (int i = 0; i < items.Count; i++) {
                 if(quests.Length > i) {
                     items[i].SetActive(true);
-                    checkboxes[i].sprite = quests[i].GetStatus() != IQuestInterface.Statuses.InProgress ? checkImage : unCheckImage;
+                    checkboxes[i].sprite = quests[i].GetStatus() != eQuestStatus.RUNNING ? checkImage : unCheckImage;
                     texts[i].text = quests[i].GetObjective();
                 } else {
                     items[i].SetActive(false);
@@ -157,7 +157,7 @@ namespace SydaVio.UI.Narrative
                for (int i = 0; i < items.Count; i++) {
                if(quests.Length > i) {
                    items[i].SetActive(true);
-                   checkboxes[i].sprite = quests[i].GetStatus() != IQuestInterface.Statuses.InProgress ? checkImage : unCheckImage;
+                   checkboxes[i].sprite = quests[i].GetStatus() != eQuestStatus.RUNNING ? checkImage : unCheckImage;
                    texts[i].text = quests[i].GetObjective();
                } else {
                    items[i].SetActive(false);

@@ -1,7 +1,6 @@
 using SydaVio.AI.Moving;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
-using SydaVio.AI.Weapon;
 using SydaVio.BTrees;
 using SydaVio.Components.Character;
 using SydaVio.Components.Damage;

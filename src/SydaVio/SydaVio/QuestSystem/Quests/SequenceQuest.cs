@@ -11,7 +11,7 @@ namespace SydaVio.QuestSystem.Quests
     {
         private List<IQuestInterface> questList = new List<IQuestInterface>();
         
-        public SequenceQuest(QuestSystem system, IQuestInterface[] subQuests = null) : base(system)
+        public SequenceQuest(QuestSystem system, params IQuestInterface[] subQuests) : base(system)
         {
             if(subQuests != null)
                 questList = new List<IQuestInterface>(subQuests);

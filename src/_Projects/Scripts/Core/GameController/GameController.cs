@@ -382,9 +382,9 @@ namespace SydaVio.Core
                     this.loadTime = 0;
                 }
 
-                if (this.Service<Fader>() != null)
+                if (Service<Fader>() != null)
                 {
-                    this.Service<Fader>().Update();
+                    Service<Fader>().Update();
                 }
 
                 float task_count = (1.0f / loadTaskCount);

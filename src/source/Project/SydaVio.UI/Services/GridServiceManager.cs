@@ -76,7 +76,7 @@ namespace SydaVio.Services
             }
         }
 
-        public InventoryGrid GetGrid(string guid, string xmlPath, int defaultIntData = 0)
+        public InventoryGrid GetGrid(string guid, string xmlPath = null, int defaultIntData = 0)
         {
             if (!_hash.ContainsKey(guid))
             {

@@ -174,7 +174,7 @@ namespace SydaVio.QuestSystem {
 			return null;
 		}
 		
-		public void ProcessEvent(string eventName,string[] parameters=null){
+		public void ProcessEvent(string eventName,params string[] parameters){
 			ProcessEvent(new QuestSystemEvent(eventName,parameters));
 		}
 		

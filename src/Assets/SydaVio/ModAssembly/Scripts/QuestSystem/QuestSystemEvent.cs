@@ -9,7 +9,7 @@ namespace SydaVio.QuestSystem {
 			return eventName.ToString() + eventParams.ToString();
 		}
 
-		public QuestSystemEvent(string eventName, string[] eventParams){
+		public QuestSystemEvent(string eventName, params string[] eventParams){
 			this.eventName = eventName;
 			this.eventParams = eventParams;
 			if (this.eventParams == null){

@@ -23,6 +23,7 @@ namespace SydaVio.Components.Nature
 	{
 		public string[] stateNames;
 		public int currentState = 0;
+		public static class EnviromentState { public const int EnviromentState_None = 0, EnviromentState_Day = 1; }
 		
 		public List<string> stateTransform = new List<string>();
 		List<string> stateAction = new List<string>();

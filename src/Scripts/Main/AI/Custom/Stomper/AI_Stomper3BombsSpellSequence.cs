@@ -2,7 +2,6 @@ using System;
 using SydaVio.AI.Moving;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
-using SydaVio.AI.Weapon;
 using SydaVio.BTrees;
 using SydaVio.Components.Character;
 using SydaVio.Components.Weapons;

@@ -7,7 +7,6 @@ using SydaVio.Components.Damage;
 using SydaVio.Components.Weapons;
 using UnityEngine;
 using SydaVio.AI.Targeting;
-using SydaVio.AI.Weapon;
 
 namespace SydaVio.Main.AI.RootMotion.Jump
 {

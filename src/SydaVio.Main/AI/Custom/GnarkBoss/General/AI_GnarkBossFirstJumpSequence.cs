@@ -5,7 +5,6 @@ using SydaVio.Extensions;
 using SydaVio.Data;
 using SydaVio.Core;
 using SydaVio.AI.Targeting;
-using SydaVio.AI.Weapon;
 using SydaVio.AI.Timeout;
 using SydaVio.Components.Weapons;
 

@@ -5,7 +5,6 @@ using SydaVio.Data;
 using SydaVio.Core;
 using SydaVio.AI.Timeout;
 using SydaVio.AI.Targeting;
-using SydaVio.AI.Weapon;
 using SydaVio.AI.Rotation;
 using SydaVio.AI.Moving;
 using SydaVio.Main.AI.Transparent;

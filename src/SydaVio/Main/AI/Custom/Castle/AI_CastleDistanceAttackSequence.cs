@@ -1,6 +1,5 @@
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
-using SydaVio.AI.Weapon;
 using SydaVio.BTrees;
 using SydaVio.Components.Weapons;
 using SydaVio.Core;
@@ -247,7 +246,7 @@ namespace SydaVio.Main.AI.Custom.Castle
 
                     for (int i = 0; i < array.Length; i++)
                     {
-                        if (array[i].gameObject != entity.gameObject && !(array[i] is Entities.Enemies.Giant.GiantBossPart))
+                        if (array[i].gameObject != entity.gameObject && !(array[i] is SydaVio.Entities.Enemies.Giant.GiantBossPart))
                         {
                             damageProcessor.SendDamage(array[i], weaponManager.GetCurrent().GetDamageBlock(0));
                         }
@@ -257,7 +256,7 @@ namespace SydaVio.Main.AI.Custom.Castle
 
                     for (int i = 0; i < array.Length; i++)
                     {
-                        if (array[i].gameObject != entity.gameObject && !(array[i] is Entities.Enemies.Giant.GiantBossPart))
+                        if (array[i].gameObject != entity.gameObject && !(array[i] is SydaVio.Entities.Enemies.Giant.GiantBossPart))
                         {
                             damageProcessor.SendDamage(array[i], weapon.GetDamageBlock(0));
                         }
@@ -556,7 +555,7 @@ namespace SydaVio.Main.AI.Custom.Castle
 
             for (int i = 0; i < array.Length; i++)
             {
-                if (entity.GUID == array[i].GUID || array[i] is Entities.Enemies.Giant.GiantBossPart)
+                if (entity.GUID == array[i].GUID || array[i] is SydaVio.Entities.Enemies.Giant.GiantBossPart)
                     continue;
 
                 if (InteractionHelper.IsAttackable(array[i], entity))

@@ -1,4 +1,3 @@
-using SydaVio.AI.Weapon;
 using SydaVio.Animators;
 using SydaVio.BTrees;
 using SydaVio.Components.Weapons;

@@ -1,4 +1,3 @@
-using SydaVio.AI.Weapon;
 using SydaVio.BTrees;
 using SydaVio.BTrees.Nodes;
 using SydaVio.Components.Weapons;

@@ -1,4 +1,3 @@
-using SydaVio.AI.Weapon;
 using SydaVio.AI.Timeout;
 using SydaVio.BTrees;
 using SydaVio.Main.AI.Custom.Iglocin;

@@ -1,5 +1,4 @@
 using SydaVio.AI.Timeout;
-using SydaVio.AI.Weapon;
 using SydaVio.BTrees;
 using SydaVio.Components.Weapons;
 using SydaVio.Main.AI.Custom.Iglocin;

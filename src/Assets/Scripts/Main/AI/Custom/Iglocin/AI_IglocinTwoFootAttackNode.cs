@@ -4,6 +4,7 @@ using SydaVio.Core;
 using SydaVio.DamageSystem.Components;
 using SydaVio.Entities.Enemies.Giant;
 using SydaVio.Helpers;
+using SydaVio.Extensions;
 using SydaVio.Main.Helpers;
 using SydaVio.Main.Services;
 using System;

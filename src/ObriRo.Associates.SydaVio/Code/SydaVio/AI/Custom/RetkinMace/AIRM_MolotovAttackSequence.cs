@@ -5,7 +5,6 @@ using SydaVio.AI.Aggression;
 using SydaVio.AI.Movement;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
-using SydaVio.AI.Weapon;
 using SydaVio.Components.Damage;
 using SydaVio.Components.Weapons;
 using SydaVio.Core;

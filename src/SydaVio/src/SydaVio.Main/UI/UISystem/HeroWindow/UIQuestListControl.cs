@@ -32,7 +32,7 @@ namespace SydaVio.Main.UI.UISystem.HeroWindow
             ((Component)base.transform.GetChild(0)).gameObject.AddComponent<UIQuestListElement>();
             m_Pool.Setup(((Component)base.transform.GetChild(0)).gameObject, 10);
             
-            QuestSystem.QuestSystem questService = GameController.Service<QuestSystem.QuestSystem>();
+            SydaVio.QuestSystem.QuestSystem questService = GameController.Service<SydaVio.QuestSystem.QuestSystem>();
             
             IEnumerable<IQuestInterface> runningQuests = questService.GetRunningQuests();
 
@@ -84,7 +84,7 @@ namespace SydaVio.Main.UI.UISystem.HeroWindow
             MoveSelected(0);
 
             bool autoTrack = quest.GetAutoTrack();
-            QuestSystem.QuestSystem mQuestService = GameController.Service<QuestSystem.QuestSystem>();
+            SydaVio.QuestSystem.QuestSystem mQuestService = GameController.Service<SydaVio.QuestSystem.QuestSystem>();
 
             if (mQuestService.GetTrackingQuest() == null | autoTrack)
             {
@@ -119,7 +119,7 @@ namespace SydaVio.Main.UI.UISystem.HeroWindow
                     GameController.Service<UIWindowServices>().GetWindow<UIHeroWindow>().GetControl<UIQuestDescriptionControl>().Reset();
                 }
 
-                QuestSystem.QuestSystem questService = GameController.Service<QuestSystem.QuestSystem>();
+                SydaVio.QuestSystem.QuestSystem questService = GameController.Service<SydaVio.QuestSystem.QuestSystem>();
                 if (questService.IsTracking(quest))
                 {
                     questService.UntrackQuest();
@@ -227,7 +227,7 @@ namespace SydaVio.Main.UI.UISystem.HeroWindow
         {
             if (m_QuestList.Count != 0 && m_ObjectList.Count != 0)
             {
-                GameController.Service<QuestSystem.QuestSystem>().TrackQuest(m_QuestList[delta]);
+                GameController.Service<SydaVio.QuestSystem.QuestSystem>().TrackQuest(m_QuestList[delta]);
             }
         }
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using SydaVio.BTrees;
 using SydaVio.Components.Weapons;
 using SydaVio.Extensions;
-using SydaVio.AI.Weapon;
 using SydaVio.AI.Timeout;
 using SydaVio.Main.AI.Custom.GnarkBoss.General;
 using SydaVio.AI.Targeting;

@@ -3,7 +3,6 @@ using SydaVio.AI.Reload;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
 using SydaVio.AI.TurnTo;
-using SydaVio.AI.Weapon;
 using SydaVio.BTrees;
 using SydaVio.Main.AI.Custom.GnarkBoss.General;
 using SydaVio.Main.AI.Custom.GnarkBoss.FirstPhase;

@@ -8,7 +8,6 @@ using SydaVio.AI.Reload;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.TurnTo;
 using SydaVio.AI.Timeout;
-using SydaVio.AI.Weapon;
 using SydaVio.Main.AI.Custom.GnarkBoss.General;
 using SydaVio.Components.Character;
 using SydaVio.Components.Weapons;
