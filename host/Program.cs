@@ -122,7 +122,7 @@ namespace SydaVio.Host
             return go;
         }
 
-        static readonly System.Reflection.Assembly[] Assemblies = { typeof(GameObject).Assembly, typeof(GameEntity).Assembly, typeof(AkSoundEngine).Assembly };
+        static readonly System.Reflection.Assembly[] Assemblies = { typeof(GameObject).Assembly, typeof(ConfigDatabase).Assembly, typeof(AkSoundEngine).Assembly };
 
         static Type Type(string name)
         {

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using SydaVio.Zentevel.WorldStream.Grid;
 using SydaVio.UI.UISystem.Base;
 using SydaVio.Entities.Camera;
-using SydaVio.Entities.EntityListeners;
 using SydaVio.Helpers;
 using SydaVio.Core;
 using SydaVio.Extensions;

@@ -6,8 +6,6 @@ using Apex.WorldGeometry;
 using Object = UnityEngine.Object;
 using SydaVio.Services;
 using SydaVio.Components.Character;
-using SydaVio.Components.Finders;
-using SydaVio.Constants;
 using Apex.Common;
 
 namespace SydaVio.Helpers

@@ -2,18 +2,13 @@ using SydaVio.Entities.Player;
 using SydaVio.Extensions;
 using SydaVio.Core;
 using SydaVio.Extensions.Components.Inventory;
-using SydaVio.Main.Conditions.Actions.Popup;
 using SydaVio.Main.DownPanel;
 using SydaVio.Main.Interfaces;
 using SydaVio.UI.Inventory;
-using SydaVio.UI.UIComponents.Popup.Popups.Selector;
 using SydaVio.UI.UISystem.Base;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using SydaVio.UI.Popup;
-using SydaVio.Core.Config;
-using SydaVio.Modules.Base;
 using SydaVio.Main.UI.UISystem.HeroWindow;
 using UnityEngine.EventSystems;
 

@@ -10,7 +10,6 @@ using SydaVio.Zentevel.WorldStream.Grid;
 using SydaVio.Extensions;
 using SydaVio.Helpers;
 using SydaVio.Main.Interfaces;
-using SydaVio.Main.Components.Character.FP;
 using SydaVio.Entities.Camera;
 using SydaVio.Components.ShaderManagerComponent;
 
@@ -89,7 +88,7 @@ namespace SydaVio.Main.Services
             shaderData = new Dictionary<GameObject, List<ShaderEffectData>>();
         }
 
-        public void AttachEffects(GameObject target, string path, string[] effects)
+        public void AttachEffects(GameObject target, string path, params string[] effects)
         {
             try
             {
@@ -205,7 +204,7 @@ namespace SydaVio.Main.Services
         }
 
         // Только для дополнительно лениво навешиваемых эффектов
-        public void DeattachEffects(GameObject target, string path, string[] effects)
+        public void DeattachEffects(GameObject target, string path, params string[] effects)
         {
             if (fxData.ContainsKey(target))
             {

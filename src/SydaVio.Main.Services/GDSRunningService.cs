@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SydaVio.Core;
 using GoliathScriptMachine;
-using SydaVio.Entities.Character.FP;
 using SydaVio.Services;
 using SydaVio.Zentevel;
 using SydaVio.Extensions;

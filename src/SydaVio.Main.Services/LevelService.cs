@@ -2,8 +2,6 @@ using SydaVio.Core;
 using SydaVio.Services;
 using SydaVio.Components.Character;
 using SydaVio.Main.Components.Character.Interfaces;
-using SydaVio.Main.Core;
-using SydaVio.Configuration;
 using SydaVio.Helpers;
 using SydaVio.Extensions;
 using System.Xml;

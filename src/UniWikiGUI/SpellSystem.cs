@@ -5,11 +5,9 @@ using UnityEngine.UI;
 
 using SydaVio;
 using SydaVio.Components;
-using SydaVio.Components.UI;
 using SydaVio.Components.ControlSystem;
 using SydaVio.Components.ControlSystem.SpellActions;
 using SydaVio.Core;
-using SydaVio.Entities.Interactive;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions;
 using SydaVio.Helpers;

@@ -6,7 +6,6 @@ using SydaVio.AI.Moving;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
 using SydaVio.BTrees;
-using SydaVio.Components.Damage;
 using SydaVio.Components.Weapons;
 using SydaVio.Helpers;
 using SydaVio.Main.AI.Interacting;

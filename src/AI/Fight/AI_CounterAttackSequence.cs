@@ -1,7 +1,6 @@
 using SydaVio.AI.Fight.block;
 using SydaVio.AI.Moving;
 using SydaVio.BTrees;
-using SydaVio.Components.Damage;
 using SydaVio.Components.Weapons;
 using UnityEngine;
 using SydaVio.AI.Timeout;

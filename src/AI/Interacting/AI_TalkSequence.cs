@@ -1,5 +1,4 @@
 using System.Xml;
-using SydaVio.Components.Damage;
 using UnityEngine;
 using SydaVio.BTrees;
 

@@ -1,11 +1,8 @@
-using SydaVio.Components.ControlSystem.Conditions;
-using SydaVio.Components.ControlSystem.Probes;
 using SydaVio.Core;
 using SydaVio.Entities.Camera;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions;
 using SydaVio.Main;
-using SydaVio.Main.Extensions;
 using SydaVio.Main.Services;
 using System;
 using System.Collections.Generic;

@@ -15,10 +15,6 @@ using SydaVio.Entities.Player;
 using SydaVio.QuestSystem;
 using SydaVio.Zentevel;
 using SydaVio.Zentevel.WorldStream.Grid;
-using SydaVio.Components.Quests;
-using SydaVio.Engine;
-using SydaVio.Core.Tweens;
-using SydaVio.Core.Tweens.Tasks;
 
 namespace SydaVio.Components.Character 
 {
@@ -518,7 +514,7 @@ namespace SydaVio.Components.Character
 			return -1;
 		}
 
-		public GameObject CreateEmptyMech(string entityName, bool mechmaker)
+		public GameObject CreateEmptyMech(string entityName, bool mechmaker = false)
 		{
 			string bundleName = ConfigDatabase.instance.GetSection("heroes", entityName).GetString("bundle", "");
 			GameObject target = BundleUtils.CreateFromBundle(bundleName);

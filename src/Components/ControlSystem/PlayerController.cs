@@ -14,7 +14,6 @@ using SydaVio.Extensions;
 using SydaVio.Helpers;
 using SydaVio.Interfaces;
 using SydaVio.Libs.Input;
-using SydaVio.Main.Body;
 using SydaVio.Main.Components.ControlSystem.ActionMachine.Actions;
 using SydaVio.Main.Services;
 using SydaVio.Services;
@@ -28,7 +27,6 @@ using SydaVio.BTrees;
 using SydaVio.Main.AI.Custom.Mech;
 using SydaVio.Main.AI.Following;
 using SydaVio.UI.UISystem.HeroWindow;
-using SydaVio.Utilites;
 using Action = SydaVio.Components.ControlSystem.ActionMachine.BaseAction;
 using SydaVio;
 

@@ -6,7 +6,6 @@ using SydaVio.Components.Character;
 using SydaVio.Helpers;
 using SydaVio.UI.UISystem.CampWindow;
 using SydaVio.UI.UISystem.HeroWindow;
-using SydaVio.Main.Items;
 using SydaVio.Services;
 using SydaVio.Components.Nature;
 

@@ -2,7 +2,6 @@ using SydaVio.Core;
 using SydaVio.Entities;
 using SydaVio.Extensions;
 using SydaVio.Interfaces;
-using SydaVio.Main.Items;
 using SydaVio.Main.Interfaces;
 using SydaVio.Services;
 using UnityEngine;

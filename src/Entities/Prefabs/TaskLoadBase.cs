@@ -1,14 +1,11 @@
 using UnityEngine;
 using SydaVio.Components.Character;
-using SydaVio.UI.UISystem.Inventory;
 using SydaVio.Entities.Camera;
-using SydaVio.Data.NewInventory;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Components;
 using SydaVio.Services;
 using SydaVio.UI.UISystem;
 using SydaVio.Entities;
-using SydaVio.UI.UISystem.Hotbar;
 using SydaVio.UI.UISystem.HeroWindow;
 
 namespace SydaVio.Core.LoaderTasks

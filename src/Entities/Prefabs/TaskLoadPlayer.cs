@@ -1,14 +1,10 @@
 using UnityEngine;
 using SydaVio.Helpers;
-using SydaVio.Items;
-using SydaVio.Items.Methods;
 using SydaVio.Components.Character;
 using SydaVio.Components;
 using SydaVio.Entities;
 using SydaVio.Services;
-using SydaVio.UI.UISystem.Inventory;
 using SydaVio.Extensions;
-using SydaVio.Data.NewInventory;
 using SydaVio.Extensions.Components.Inventory;
 using System;
 using SydaVio.Entities.Player;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Linq;
 using GoliathScriptMachine;
-using SydaVio.Conditions;
 using SydaVio.Core;
 using SydaVio.Services;
 using SydaVio.Services.Base;

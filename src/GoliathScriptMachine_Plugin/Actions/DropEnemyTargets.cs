@@ -1,4 +1,3 @@
-using SydaVio.Conditions;
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
 using SydaVio.Extensions;

@@ -1,7 +1,5 @@
 using UnityEngine;
-using SydaVio.Main.Controllers.Character;
 using SydaVio.Components.Character;
-using SydaVio.Extensions.Components.Character;
 
 namespace SydaVio.Main.Interfaces
 {

@@ -1,5 +1,4 @@
 using SydaVio.Extensions;
-using SydaVio.Extensions.Components.Interactions;
 using SydaVio.Core;
 using System.Collections.Generic;
 using UnityEngine;

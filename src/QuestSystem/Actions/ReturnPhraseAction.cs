@@ -1,7 +1,6 @@
 using SydaVio.QuestSystem;
 using Random = UnityEngine.Random;
 using GoliathScriptMachine;
-using SydaVio.Behaviours;
 
 namespace SydaVio.GoliathScriptMachine.Actions.Quest
 {

@@ -6,7 +6,6 @@ using SydaVio.Main.Services;
 using SydaVio.Main.Interfaces;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using SydaVio.GameInventory;
 using SydaVio.Services.DropSequence;
 
 namespace SydaVio.GoliathScriptMachine.Actions.Quest

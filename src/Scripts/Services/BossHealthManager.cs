@@ -1,6 +1,4 @@
 using SydaVio.Core;
-using SydaVio.Extensions.Components.Character;
-using SydaVio.Services.QualitySettings;
 using SydaVio.UI.UISystem;
 using SydaVio.WorldGenerator;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using SydaVio.Extensions;
-using SydaVio.Entities.GameEntity;
-using SydaVio.Console;
 using SydaVio.Services;
 using UnityEngine.UI;
 

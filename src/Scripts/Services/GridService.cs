@@ -1,5 +1,4 @@
 using UnityEngine;
-using SydaVio.Zentevel.Items.L1.Weapons;
 using SydaVio.Services;
 using Apex.WorldGeometry;
 using SydaVio.Helpers;

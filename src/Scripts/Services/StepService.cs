@@ -1,6 +1,5 @@
 using UnityEngine;
 using SydaVio.Core;
-using SydaVio.Entities.GameEntity;
 using SydaVio.Services;
 
 namespace SydaVio.Main.Services

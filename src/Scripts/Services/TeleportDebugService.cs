@@ -7,12 +7,8 @@ using SydaVio.Helpers;
 using SydaVio.Main.Helpers;
 using SydaVio.Services;
 using SydaVio.Zentevel.WorldStream.Grid;
-using SydaVio.Inventory;
-using SydaVio.Inventory.Util;
 using SydaVio.Entities.Player;
-using SydaVio.Entities.GameEntity;
 using SydaVio.Extensions;
-using SydaVio.Main.Services.Models;
 
 namespace SydaVio.Main.Services
 {

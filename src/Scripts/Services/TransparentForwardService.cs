@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using SydaVio.Zentevel.Items.L1.Weapons;
-using SydaVio.Entities.GameEntity;
 using SydaVio.Extensions;
 using SydaVio.Services;
 using SydaVio.Core;

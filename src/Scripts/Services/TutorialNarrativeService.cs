@@ -7,6 +7,7 @@ using SydaVio.Extensions;
 using SydaVio.Helpers;
 using SydaVio.UI.UISystem.MechWindow;
 using System;
+using SydaVio.UI.UISystem.TutorialHelpers;
 namespace SydaVio.Services
 {
 	public class TutorialNarrativeService : BaseService

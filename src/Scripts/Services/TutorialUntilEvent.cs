@@ -1,6 +1,7 @@
 using System.Xml;
 using SydaVio.Extensions;
 using UnityEngine;
+using SydaVio.UI.UISystem.TutorialHelpers;
 namespace SydaVio.Services
 {
 	public class TutorialUntilEvent : TutorialNarrativeCardText

@@ -1,6 +1,7 @@
 using System.Xml;
 using SydaVio.Core;
 using UnityEngine;
+using SydaVio.UI.UISystem.TutorialHelpers;
 namespace SydaVio.Services
 {
 	public class TutorialUntilHeal : TutorialNarrativeCardText

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SydaVio.Zentevel.Items.L1.Weapons;
 using Apex.WorldGeometry;
 using SydaVio.Core;
 using SydaVio.Services;

@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
-using SydaVio.Main.Extensions;
 using SydaVio.Extensions;
-using SydaVio.Entities.GameEntity;
-using SydaVio.Console;
 using SydaVio.Services;
 
 namespace SydaVio.Main.Services

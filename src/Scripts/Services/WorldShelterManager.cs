@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using SydaVio.Core;
-using SydaVio.Extensions.Components.Character;
-using SydaVio.Services.QualitySettings;
 using SydaVio.UI.UISystem;
 using SydaVio.WorldGenerator;
 using UnityEngine;

@@ -8,7 +8,6 @@ using SydaVio.Services;
 using SydaVio.Extensions;
 using System.Collections.Generic;
 using SydaVio.UI;
-using SydaVio.UI.Dialogue;
 using UnityEngine;
 
 namespace SydaVio.QuestSystem

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using SydaVio.core.Extensions;
-using SydaVio.Main.Core.Extensions;
 using UnityEngine;
 namespace SydaVio.Services
 {

@@ -1,4 +1,3 @@
-using SydaVio.core.Extensions;
 using SydaVio.Core;
 using SydaVio.Entities.Camera;
 using SydaVio.Extensions;

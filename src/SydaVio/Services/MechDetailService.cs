@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using SydaVio.Achievements;
 using SydaVio.Components;
-using SydaVio.core.Extensions;
 using SydaVio.DamageSystem.Components;
-using SydaVio.Main.Core.Extensions;
 using SydaVio.Extensions;
 using UnityEngine;
 
@@ -92,7 +90,7 @@ namespace SydaVio.Services
             }
         }
 
-        internal string[] GetConfigStringArray(string mechType, string head, string body, string hand, string leg, string key, float default_val, bool track = false)
+        internal string[] GetConfigStringArray(string mechType, string head, string body, string hand, string leg, string key, float default_val = 0f, bool track = false)
         {
             List<string> data = new List<string>();
             data.AddRange(GetConfig(mechType, head, "Head").GetStringArray(key));
@@ -103,7 +101,7 @@ namespace SydaVio.Services
             return data.ToArray();
         }
 
-        internal float GetConfigSumFloatValue(string mechType, string head, string body, string hand, string leg, string key, float default_val, bool track = false) {
+        internal float GetConfigSumFloatValue(string mechType, string head, string body, string hand, string leg, string key, float default_val = 0f, bool track = false) {
             float result = 0;
             result += GetConfig(mechType, head, "Head").GetFloat(key, default_val);
             result += GetConfig(mechType, body, "Body").GetFloat(key, default_val);

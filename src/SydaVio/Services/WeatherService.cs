@@ -1,8 +1,6 @@
 using System;
 using System.Xml;
-using SydaVio.core.Extensions;
 using SydaVio.Core;
-using SydaVio.Entities.Chunks;
 using SydaVio.Extensions;
 using SydaVio.Helpers;
 using SydaVio.Main.Helpers;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SydaVio.Core;
 using SydaVio.Extensions;
-using SydaVio.ModSupport;
 using SydaVio.UI;
 using SydaVio.Zentevel.WorldStream.Grid;
 using Random = UnityEngine.Random;

@@ -1,8 +1,5 @@
 using 
 UnityEngine;
-using Assets.Scripts.AudioSystem;
-using Assets.Scripts.Content;
-using Assets.Scripts.Helpers;
 using SydaVio.Profile;
 using UnityEngine.UI;
 using SydaVio.Core;

@@ -1,5 +1,4 @@
 using System.Collections;
-using SydaVio.Collections;
 using SydaVio.Core;
 using SydaVio.DamageSystem.Components;
 using SydaVio.Entities;

@@ -32,6 +32,6 @@ namespace UnityEngine
         public void Clear(bool withChildren = true) { }
 
         // Fast-forwarding leaves the system paused, as in Unity.
-        public void Simulate(float t, bool withChildren, bool restart) { Each(withChildren, p => p.playing = p.paused = true); }
+        public void Simulate(float t, bool withChildren, bool restart = true) { Each(withChildren, p => p.playing = p.paused = true); }
     }
 }

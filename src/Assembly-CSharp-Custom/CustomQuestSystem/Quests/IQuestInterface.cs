@@ -89,6 +89,6 @@ namespace SydaVio.QuestSystem.Quests
 
     public enum eQuestStatus
     {
-        RUNNING, COMPLETED, FAILED, TIMEOUT
+        RUNNING, COMPLETED, FAILED, TIMEOUT, NONE = RUNNING
     }
 }

@@ -1,5 +1,3 @@
-using SydaVio.Extensions.Components.Character;
-using SydaVio.Extensions.Components.Environment;
 
 namespace SydaVio.Entities.Gadgets
 {

@@ -1,15 +1,11 @@
 #region
 
 using SydaVio.Core;
-using SydaVio.Cutscene;
 using SydaVio.Helpers;
 using SydaVio.Interfaces;
 using SydaVio.Main.Services;
 using SydaVio.Profile;
 using SydaVio.QuestSystem;
-using SydaVio.Scripts.Maze;
-using SydaVio.UI.UISystem.InventorySystem.Views;
-using SydaVio.Cinematics.Elements;
 
 #endregion
 

@@ -1,7 +1,6 @@
 #region
 
 using SydaVio.Core;
-using SydaVio.Cutscene;
 using SydaVio.Helpers;
 using SydaVio.Interfaces;
 using SydaVio.Main.Services;

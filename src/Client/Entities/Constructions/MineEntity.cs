@@ -1,7 +1,6 @@
 #region
 
 using SydaVio.Achievements;
-using SydaVio.Cinematics;
 using SydaVio.Components.Character;
 using SydaVio.Components.Nature;
 using SydaVio.Components.Weapons;

@@ -5,7 +5,6 @@ using SydaVio.Extensions;
 using SydaVio.Libs.Input;
 using SydaVio.Main.Helpers;
 using SydaVio.Services;
-using SydaVio.UI.UISystem.MechMakerSystem;
 using UnityEngine;
 
 namespace SydaVio.Components.ControlSystem.SpellActions

@@ -6,7 +6,6 @@ using SydaVio.QuestSystem.Quests;
 using SydaVio.Services;
 using SydaVio.Services.Base;
 using SydaVio.UI.UISystem.BaseWindow;
-using SydaVio.UI.UISystem.CraftSystem;
 using UnityEngine;
 
 namespace SydaVio.Components.ControlSystem.SpellActions

@@ -1,7 +1,6 @@
 using SydaVio.Core;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions;
-using SydaVio.UI.UISystem.MechMakerSystem;
 
 namespace SydaVio.Components.ControlSystem.SpellActions
 {

@@ -1,18 +1,9 @@
-using SydaVio.Common;
 using SydaVio.Components.Weapons;
 using SydaVio.DamageSystem;
 using SydaVio.Extensions;
-using SydaVio.Extensions.Global;
-using SydaVio.Main.Components.Behaviour;
-using SydaVio.Main.Enums;
 using SydaVio.Services;
-using SydaVio.Services.Counters;
-using SydaVio.Services.SkillService;
-using SydaVio.Services.SoundControllers;
-using SydaVio.Services.SoundControllers.Api;
 using UnityEngine;
 using SydaVio.DamageSystem.Components;
-using SydaVio.DamageSystem.Api;
 using SydaVio.Main.Helpers;
 
 namespace SydaVio.Components.Enemy

@@ -1,6 +1,5 @@
 using SydaVio.Components.Weapons;
 using SydaVio.DamageSystem;
-using SydaVio.DamageSystem.Api;
 using SydaVio.DamageSystem.Components;
 using SydaVio.Helpers;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using SydaVio.Extensions;
-using SydaVio.Main.Enums;
 
 
 namespace SydaVio.Components.Enemy

@@ -9,11 +9,8 @@ using SydaVio.Extensions;
 using SydaVio.Helpers;
 using SydaVio.Main.Components.ControlSystem.ActionMachine.Actions;
 using SydaVio.Main.Interfaces;
-using SydaVio.Services.SoundControllers;
-using SydaVio.Services.SoundControllers.Api;
 using SydaVio.Achievements;
 using UnityEngine;
-using SydaVio.DamageSystem.Api;
 namespace SydaVio.Components.Enemy
 {
     public class EnemyRamComponent : BaseComponent

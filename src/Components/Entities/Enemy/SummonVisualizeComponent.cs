@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using SydaVio.Core;
-using SydaVio.Main.Constants;
 using UnityEngine;
 namespace SydaVio.Components.Enemy
 {

@@ -1,6 +1,5 @@
 using SydaVio.Core;
 using SydaVio.Extensions.Components.Inventory;
-using SydaVio.Main.Constants;
 using SydaVio.Services;
 using SydaVio.Components.Nature;
 

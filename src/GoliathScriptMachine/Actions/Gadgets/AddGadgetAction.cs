@@ -1,7 +1,5 @@
 using GoliathScriptMachine;
 using SydaVio.Core;
-using SydaVio.Controllers;
-using SydaVio.Main.Random;
 
 namespace SydaVio.GoliathScriptMachine.Actions.Gadgets
 {

@@ -1,5 +1,4 @@
 using System.Collections;
-using SydaVio.Behaviours;
 using GoliathScriptMachine;
 using SydaVio.Core;
 using SydaVio.DialogueSystem;

@@ -6,7 +6,6 @@ using SydaVio.UI.UISystem.HeroWindow;
 using SydaVio.Entities.Player;
 using SydaVio.Components.ControlSystem;
 using SydaVio.Components.Character;
-using SydaVio.UI.UISystem.IngameWindows.Inventory;
 using System.Collections.Generic;
 using SydaVio.Components.ControlSystem.SpellActions;
 using SydaVio.Libs.Input;

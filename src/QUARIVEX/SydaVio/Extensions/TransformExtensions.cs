@@ -8,24 +8,13 @@ using SydaVio.Entities;
 using SydaVio.Entities.Player;
 using SydaVio.Components.Weapons;
 using SydaVio.Components.Character;
-using SydaVio.Scripts.UI;
 using SydaVio.Entities.Drop;
 using SydaVio.Components.FX;
 using Assets.Scripts.goliath.core.utils;
 using UnityEngine.UI;
-using SydaVio.Components.Interactions;
-using SydaVio.Main.Quests;
-using SydaVio.Main.NPC;
-using SydaVio.Components.Limits;
 using SydaVio.Entities.Enemies;
-using SydaVio.Entities.Declarande;
-using SydaVio.Helpers.ObjMarker;
-using SydaVio.Main.Workshop;
 using SydaVio.Main.Services;
 using System.Reflection;
-using SydaVio.IO;
-using twoDconfuz;
-using SydaVio.Main.Arena;
 
 namespace SydaVio.Extensions
 {
@@ -112,7 +101,7 @@ namespace SydaVio.Extensions
             return colMgr;
         }
 
-        public static void LockPathByRadius(this Transform transform, bool needLock, float radius, float customSensitivity = 1.0f)
+        public static void LockPathByRadius(this Transform transform, bool needLock, float radius = 0f, float customSensitivity = 1.0f)
         {
             CustomDynamicObstacle colMgr = GetDynamicObstacleOrCreate(transform, customSensitivity);
 

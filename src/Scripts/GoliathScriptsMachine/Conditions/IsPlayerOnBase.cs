@@ -3,8 +3,6 @@ using GoliathScriptMachine;
 
 using SydaVio.Core;
 using SydaVio.Helpers;
-using SydaVio.Extensions.Components.Interactions;
-using SydaVio.Entities.Bosses;
 using SydaVio.Components.Character;
 using SydaVio.Services;
 using SydaVio.Extensions.Components.Inventory;
@@ -15,9 +13,6 @@ using SydaVio.Main.QuestSystem;
 using SydaVio.Entities.Camera;
 using SydaVio.Main.Services;
 using SydaVio.Zentevel.WorldStream.Grid;
-using SydaVio.Extensions.Components.Constructions;
-using SydaVio.Extensions.Components.Inventory.Data;
-using SydaVio.Extensions.Components.Utils;
 
 namespace SydaVio.GoliathScriptMachine.Conditions
 {

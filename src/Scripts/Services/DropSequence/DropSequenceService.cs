@@ -10,9 +10,7 @@ using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Helpers;
 using SydaVio.Main.Helpers;
 using SydaVio.Main.Services;
-using SydaVio.Modules.ContentManager.Components.Inventory;
 using SydaVio.UI.UISystem;
-using SydaVio.UI.UISystem.Windows;
 using UnityEngine;
 
 namespace SydaVio.Services.DropSequence

@@ -4,10 +4,8 @@ using SydaVio.Achievements;
 using SydaVio.Components.Character;
 using SydaVio.Core;
 using SydaVio.Helpers;
-using SydaVio.UI.UI3D;
 using SydaVio.UI.UISystem;
 using SydaVio.UI.UISystem.HeroWindow;
-using SydaVio.UI.UISystem.Voters;
 using UnityEngine;
 
 namespace SydaVio.Services.Money

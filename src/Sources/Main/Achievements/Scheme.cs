@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Xml;
 using SydaVio.Core;
-using SydaVio.Events;
 using SydaVio.Extensions;
-using SydaVio.Utilities;
 
 namespace SydaVio.Achievements
 {

@@ -9,6 +9,7 @@ using System.Collections;
 using SydaVio.Main.Services;
 using UnityEngine;
 using SydaVio.Main.Helpers;
+using SydaVio.Achievements;
 
 namespace SydaVio.Main.Achievements
 {

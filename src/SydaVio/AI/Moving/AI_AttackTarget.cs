@@ -1,5 +1,4 @@
 using SydaVio.Core;
-using SydaVio.AI.Animation;
 using SydaVio.BTrees;
 using SydaVio.Components.Character;
 using SydaVio.Components.Weapons;

@@ -1,8 +1,6 @@
-using SydaVio.AI.Events;
 using SydaVio.BTrees;
 using SydaVio.Main.Interfaces;
 using SydaVio.QuestSystem;
-using SydaVio.StatSystem;
 using UnityEngine;
 using Mathf = UnityEngine.Mathf;
 using SydaVio.Core;

@@ -2,27 +2,17 @@ using System.Collections;
 using SydaVio.Helpers;
 using UnityEngine;
 using SydaVio.Core;
-using SydaVio.DamageSystem.Common;
 using SydaVio.DamageSystem.Components;
-using SydaVio.Services.QuestServices;
 using SydaVio.Services;
 using SydaVio.Entities.Player;
 using SydaVio.Main.Services;
-using SydaVio.Managers;
-using SydaVio.Zentevel.Resources;
 using SydaVio.Zentevel.WorldStream.Grid;
 using SydaVio.Components.Character;
-using SydaVio.Components.Generalized;
 using SydaVio.Extensions;
-using SydaVio.Helpers.Physics;
 using Hashtable = System.Collections.Hashtable;
-using SydaVio.Extensions.Optimization;
 using SydaVio.Main.Helpers;
-using SydaVio.Main.Controllers;
 using SydaVio.DamageSystem;
 using SydaVio.DamageSystem.Effects;
-using SydaVio.Helpers.Physics.Raycasters;
-using SydaVio.Items;
 
 namespace SydaVio.Components.Weapons
 {

@@ -7,16 +7,14 @@ using SydaVio.Entities;
 using SydaVio.Extensions;
 using SydaVio.Main.Helpers;
 using SydaVio.DamageSystem;
-using SydaVio.DamageSystem.Common;
 using UnityEngine;
-using SydaVio.Helpers.Math;
 using SydaVio.Core;
 using SydaVio.Zentevel.WorldStream;
 using SydaVio.Components.Character;
-using SydaVio.Zentevel.WorldStream.Quests;
 using SydaVio.Components.ControlSystem;
 using SydaVio.DamageSystem.Components;
 using SydaVio.Entities.Player;
+using SydaVio.Main.Services;
 
 namespace SydaVio.Components.Weapons
 {

@@ -2,23 +2,15 @@ using UnityEngine;
 using SydaVio.Main.Services;
 using SydaVio.Main.Helpers;
 using SydaVio.Extensions;
-using SydaVio.Helpers.Physics;
 using SydaVio.Core;
 using SydaVio.Services;
-using SydaVio.Services.OptimizationServices;
 using SydaVio.Components.Character;
 using SydaVio.Components.ControlSystem;
 using System;
 using SydaVio.Entities;
-using SydaVio.Debuging;
 using SydaVio.Helpers;
-using SydaVio.Items;
-using SydaVio.Items.Interface;
-using SydaVio.Items.Weapons;
-using SydaVio.Managers;
 using SydaVio.Zentevel.WorldStream.Grid;
 using System.Collections;
-using SydaVio.Submodules.Stamina;
 
 namespace SydaVio.Components.Weapons
 {

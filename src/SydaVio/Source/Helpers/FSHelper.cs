@@ -1,5 +1,3 @@
-using Assets.Scripts.Content;
-using Assets.Scripts.Helpers;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using SydaVio.Main.Services;
-using SydaVio.Core.DataStorage;
 using SydaVio.Extensions;
 using SydaVio.Components.Character;
 using SydaVio.Entities.Player;

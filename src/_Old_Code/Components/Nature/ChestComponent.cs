@@ -3,14 +3,12 @@ using SydaVio.Components.GDS;
 using SydaVio.Core;
 using SydaVio.Extensions;
 using SydaVio.Extensions.Components.Inventory;
-using SydaVio.Extensions.Components.Interface;
 using SydaVio.Helpers;
 using SydaVio.Main.Helpers;
 using SydaVio.Services;
 using SydaVio.Services.DropSequence;
 using SydaVio.UI.UISystem;
 using SydaVio.UI.UISystem.HeroWindow;
-using SydaVio.Extensions.Audio;
 using SydaVio.Zentevel.WorldStream.Grid;
 
 namespace SydaVio.Components.Nature

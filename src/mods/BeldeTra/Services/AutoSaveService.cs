@@ -1,25 +1,15 @@
 using System.IO;
 using SydaVio.Libs;
-using Goliath;
-using Goliath.Data;
 using UnityEngine;
 using SydaVio.Extensions;
 using SydaVio.Core;
-using Goliath.UI.Data;
 
-using SydaVio.Entities.Characters;
-using SydaVio.Components.Buffs;
-using SydaVio.Components.Damage;
-using SydaVio.Components.Damage.Effects;
 using SydaVio.Components.ControlSystem;
 
 using SydaVio.Extensions.Components.Inventory;
 
 using SydaVio.Entities.Constructions;
-using SydaVio.Entities.Dynamics.LifeTree;
-using SydaVio.Entities.Trees;
 using SydaVio.Entities;
-using SydaVio.Blueprints;
 using SydaVio.QuestSystem;
 using SydaVio.Entities.Enemies;
 using SydaVio.Profile;

@@ -1,23 +1,11 @@
 using UnityEngine;
-using Goliath.Handler;
 using SydaVio.Core;
-using SydaVio.Ui;
-using Goliath.UI;
-using SydaVio.Ui.Windows;
-using Goliath.Constants.UI;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Main.Services;
 using SydaVio.Extensions;
-using SydaVio.Components.Buffs.Perks;
-using SydaVio.Ui.Debug;
-using SydaVio.Extensions.Components.UI;
 using SydaVio.Entities.Constructions;
 using SydaVio.Entities;
 using SydaVio.Profile;
-using SydaVio.Components.Buffs;
-using SydaVio.Entities.Items;
-using SydaVio.Crafting;
-using Goliath.UI.Data;
 
 namespace SydaVio.Services
 {

@@ -2,13 +2,10 @@ using UnityEngine;
 using SydaVio.Helpers;
 using SydaVio.Core;
 using SydaVio.Entities.Camera;
-using Goliath.UnityExt.TweenerExt;
 using SydaVio.Entities.Camera.CameraAnimations;
 using SydaVio.Main.Services;
 using System;
-using Goliath;
 using System.Collections.Generic;
-using SydaVio.Ui.Debug;
 using SydaVio.Components.ControlSystem;
 using SydaVio.Extensions;
 
@@ -91,7 +88,7 @@ namespace SydaVio.Services
             doc.Save(PathUtils.GetPath("data/config/cutscenes/cutscenes.xml"));
         }
 
-        public void Show(string scene, object[] parameters = null)
+        public void Show(string scene, params object[] parameters)
         {
             XmlConfigAccessor config_accessor = XmlConfigDatabase.GetConfigAccessor("data/config/cutscenes/cutscenes.xml");
             XmlSectionAccessor section_accessor = config_accessor.GetSection(scene);

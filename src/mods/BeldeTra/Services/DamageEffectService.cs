@@ -1,5 +1,3 @@
-using SydaVio.Components.Damage;
-using SydaVio.Components.Damage.Effects;
 using SydaVio.Core;
 using System;
 

@@ -7,7 +7,6 @@ using SydaVio.Main.Services;
 using SydaVio.QuestSystem.Quests;
 using SydaVio.Services;
 using SydaVio.Services.Money;
-using SydaVio.Services.Spawn;
 using SydaVio.UI.FloatDamage;
 using SydaVio.UI.InGame.Character;
 using SydaVio.Zentevel.WorldStream.Grid;

@@ -10,7 +10,6 @@ using SydaVio.Core;
 using SydaVio.DialogueSystem;
 using SydaVio.Main.Helpers;
 using SydaVio.Zentevel.WorldStream.Grid;
-using SydaVio.Components.Weather;
 using EntityConfig = SydaVio.Main.Helpers.EntityConfig;
 /* BaseEntity
  * Базовый класс для всех сущностей в игре.

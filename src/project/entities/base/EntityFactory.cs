@@ -168,6 +168,11 @@ public static class EntityFactory
 
     // Takes the entity out of the world and back to its pool. isUnload: its chunk is unloading and has saved it,
     // so its storage stays registered; otherwise the entity is gone from the world for good.
+    public static void Destroy(GameObject go, bool isUnload = false)
+    {
+        Destroy(go == null ? null : go.GetComponent<BaseEntity>(), isUnload);
+    }
+
     public static void Destroy(BaseEntity entity, bool isUnload = false)
     {
         if (entity == null || entity.__isDestroyed)

@@ -7,7 +7,6 @@ using SydaVio.Core;
 using SydaVio.Extensions;
 using SydaVio.Entities.Camera;
 using SydaVio.Helpers;
-using Assets.Scripts.Content;
 using SydaVio.Services;
 using SydaVio.Main.Services;
 

@@ -12,7 +12,6 @@ using SydaVio.Components.FX;
 using SydaVio.Helpers;
 using SydaVio.Entities;
 using SydaVio.DamageSystem.Components;
-using Assets.Scripts.Content;
 using System.Collections;
 using SydaVio.Main.Services;
 using SydaVio.Main.Helpers;

@@ -5,32 +5,23 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SydaVio.Core;
-using SydaVio.Main.Debugging;
 using SydaVio.Components;
 using SydaVio.DamageSystem.Components;
 
 using SydaVio.Main.Interfaces;
 using SydaVio.Main.Helpers;
 using SydaVio.Services;
-using SydaVio.State;
-using SydaVio.Components.Cameras;
-using SydaVio.Interactions;
 
 using SydaVio.Components.Weapons;
 using SydaVio.Zentevel.WorldStream.Grid;
 using SydaVio.UI.InGame;
-using BehaviorTree;
 using SydaVio.NewScattering;
 
 using SydaVio.Helpers;
 using SydaVio.Components.FX;
 
 using components = SydaVio.Components;
-using SydaVio.MaterialParameters;
-using SydaVio.MaterialParameters.DecoratorForPostProcess;
 using SydaVio.Extensions;
-using SydaVio.FPSController.Components;
-using SydaVio.Components.Cameras.Helpers;
 
 /** 
  * base class for all living game entities

@@ -2,7 +2,6 @@ using UnityEngine;
 using SydaVio.Core;
 using SydaVio.Main.Helpers;
 using UnityEngine.UI;
-using SydaVio.Interactions;
 
 public static class SpellCursor
 {

@@ -7,7 +7,6 @@ using SydaVio.Components.Weapons;
 using SydaVio.Entities;
 using SydaVio.Entities.Player;
 using SydaVio.AI;
-using SydaVio.DamageSystem.Perks;
 using SydaVio.DamageSystem.Effects;
 using SydaVio.Services;
 using SydaVio.Core;

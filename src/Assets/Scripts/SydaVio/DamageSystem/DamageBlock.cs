@@ -5,7 +5,6 @@ using SydaVio;
 using SydaVio.Components.Weapons;
 using SydaVio.Components.Character;
 using SydaVio.Entities;
-using SydaVio.DamageSystem.Perks;
 using SydaVio.Services;
 using SydaVio.Core;
 

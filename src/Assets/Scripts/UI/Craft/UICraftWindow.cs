@@ -10,7 +10,6 @@ using SydaVio.Main.UI.Craft;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Services;
 using SydaVio.Services.Craft;
-using SydaVio.Services.Input;
 
 namespace SydaVio.UI.Craft {
   public class UICraftWindow : MonoBehaviourService {

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using SydaVio.UI.UISystem.Base;
 
-using SydaVio.UI.UISystem.GameSplashStates;
 using SydaVio.Core;
 using SydaVio.Entities.Camera.CameraAnimations;
 using SydaVio.Entities.Camera;

@@ -2,8 +2,6 @@ using SydaVio.Core;
 using SydaVio.Interfaces;
 using UnityEngine;
 using SydaVio.Extensions;
-using SydaVio.Misc;
-using SydaVio.Core.Vital;
 using SydaVio.Main.Interfaces;
 
 namespace SydaVio.Helpers {

@@ -1,10 +1,8 @@
 namespace SydaVio.Main.AI.Custom.Stomper
 {
-	using SydaVio.Animations;
 	using SydaVio.BTrees;
 	using SydaVio.Core;
 	using SydaVio.Main.AI.Moving;
-	using SydaVio.Main.Components.Sounds;
 
 	public class AI_StomperFollowTarget : AI_BaseMoveNode
 	{

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using SydaVio.Configs;
 using SydaVio.Core;
 using SydaVio.DamageSystem;
 using SydaVio.DamageSystem.Components;

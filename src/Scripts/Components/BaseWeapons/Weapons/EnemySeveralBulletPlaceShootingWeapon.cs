@@ -5,7 +5,6 @@ using UnityEngine;
 using SydaVio.Entities;
 using SydaVio.Entities.Enemies;
 using SydaVio.Entities.Player;
-using SydaVio.Core.ECS;
 using SydaVio.Extensions;
 using SydaVio.Helpers;
 using SydaVio.Main.Helpers;

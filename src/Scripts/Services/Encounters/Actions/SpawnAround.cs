@@ -5,6 +5,7 @@ using SydaVio.Entities.Enemies;
 using SydaVio.Extensions;
 using SydaVio.Helpers;
 using UnityEngine;
+using System.Collections;
 
 namespace SydaVio.Services.Encounters.Actions {
 

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using SydaVio.Core;
 using SydaVio.DialogueSystem;
 using SydaVio.Entities;
-using SydaVio.Quests;
 using SydaVio.UI.UISystem;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using SydaVio.Entities.Player;
-using SydaVio.Core.ECS;
 using System.Collections.Generic;
 using SydaVio.Zentevel.WorldStream.Grid;
 

@@ -4,17 +4,14 @@ using System.IO;
 using GoliathScriptMachine;
 using SydaVio.Components.Character;
 using SydaVio.Core;
-using SydaVio.Core.ECS;
 using SydaVio.Entities;
 using SydaVio.Entities.Enemies;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions;
 using SydaVio.QuestSystem;
 using SydaVio.Services;
-using SydaVio.Scripting.Nodes.Components;
 using SydaVio.Zentevel.WorldStream.Grid;
 using UnityEngine;
-using SydaVio.Components.Quest;
 
 namespace SydaVio.Components.GDS
 {

@@ -1,5 +1,4 @@
 using SydaVio.Core;
-using SydaVio.Core.ECS;
 using SydaVio.Services;
 using SydaVio.Zentevel.WorldStream.Grid;
 using SydaVio.Main.Services;

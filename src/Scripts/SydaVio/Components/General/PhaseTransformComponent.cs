@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SydaVio.Core.ECS;
 using UnityEngine;
 using SydaVio.Services;
 using SydaVio.Core;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using SydaVio.Core.ECS;
 using SydaVio.Zentevel.WorldStream.Grid;
 
 namespace SydaVio.Components.General

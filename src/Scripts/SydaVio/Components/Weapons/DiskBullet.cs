@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using SydaVio.Core.ECS;
 using SydaVio.Helpers;
 using SydaVio.Extensions;
 using SydaVio.Entities.Player;
@@ -11,6 +10,7 @@ using SydaVio.Services;
 using SydaVio.Entities;
 using SydaVio.Entities.Camera;
 using SydaVio.Main.Helpers;
+using SydaVio.Core;
 
 namespace SydaVio.Components.Weapons
 {

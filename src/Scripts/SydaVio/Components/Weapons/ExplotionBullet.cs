@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using SydaVio.Core;
-using SydaVio.Core.ECS;
 using SydaVio.Services;
 using SydaVio.Entities.Player;
 using SydaVio.Entities.Enemies;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using SydaVio.Core.ECS;
 using SydaVio.Helpers;
 using SydaVio.Entities.Player;
 using SydaVio.Entities.Enemies;

@@ -9,9 +9,6 @@ using UnityEngine;
 using SydaVio.Components.Character;
 using SydaVio.Entities.Player;
 using SydaVio.Core;
-using SydaVio.Inventory.Core.Generators;
-using SydaVio.Input.Core;
-using SydaVio.Assets.Features.Serializables;
 
 namespace SydaVio.UI.UISystem.Garage
 {

@@ -2,13 +2,11 @@ using SydaVio.Components.Character;
 using SydaVio.Core;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions;
-using SydaVio.Props;
 using SydaVio.Services;
 using SydaVio.UI.UISystem.Base;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using SydaVio.Data.GameObjects.Inventory;
 
 namespace SydaVio.UI.UISystem.HeroWindow
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using SydaVio.Assets.Features.Story;
 using SydaVio.UI.UISystem.Base;
 using SydaVio.Libs.Input;
 using UnityEngine;

@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using SydaVio.Helpers;
-using SydaVio.ExcelGeneration;
 using SydaVio.Extensions;
 using SydaVio.NewScattering;
 using SydaVio.Core;
 using Voronoi;
-using SydaVio.States;
 
 namespace SydaVio.WorldGenerator.Utils
 {

@@ -1,7 +1,5 @@
 using SydaVio.Core;
-using SydaVio.Core.Actions;
 using SydaVio.BTrees;
-using SydaVio.Components.DataComponents;
 using SydaVio.Components.Character;
 using SydaVio.Helpers;
 

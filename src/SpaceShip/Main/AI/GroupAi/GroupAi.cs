@@ -11,9 +11,7 @@ using SydaVio.Extensions;
 using SydaVio.Main.Interfaces;
 using SydaVio.Components.Character;
 using SydaVio.Components.Weapons;
-using SydaVio.Main.Constants;
 using SydaVio.Helpers;
-using SydaVio.Components.Level1;
 
 
 namespace SydaVio.Main.AI.GroupAi

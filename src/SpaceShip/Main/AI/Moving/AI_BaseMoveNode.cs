@@ -8,7 +8,6 @@ using Apex.Common;
 using SydaVio.Main.Helpers;
 using SydaVio.Extensions;
 using SydaVio.Main.Interfaces;
-using SydaVio.Components.Movement;
 using SydaVio.Components.Character;
 using SydaVio.Components.Weapons;
 using SydaVio.Entities.Player;

@@ -1,10 +1,8 @@
 using SydaVio.BTrees;
 using UnityEngine;
 using SydaVio.Main.Interfaces;
-using SydaVio.Main.Constants;
 using SydaVio.Core;
 using SydaVio.Main.Helpers;
-using SydaVio.Components.Level1;
 using SydaVio.Components;
 using SydaVio.Helpers;
 

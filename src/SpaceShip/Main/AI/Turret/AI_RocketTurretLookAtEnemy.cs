@@ -9,7 +9,6 @@ using Apex.Common;
 using SydaVio.Main.Helpers;
 using SydaVio.Extensions;
 using SydaVio.Main.Interfaces;
-using SydaVio.Components.Movement;
 using SydaVio.Components.Character;
 using SydaVio.Main.AI.Moving;
 using System.Xml;

@@ -20,7 +20,6 @@ using SydaVio.Core;
 using SydaVio.Main.Components.Enemy;
 using SydaVio.DamageSystem;
 using SydaVio.Main.Interfaces;
-using SydaVio.Components.Damage;
 using SydaVio.Components.ControlSystem.ActionMachine;
 using SydaVio.Components.ControlSystem.ActionMachine.Actions;
 using SydaVio.Components.Nature;

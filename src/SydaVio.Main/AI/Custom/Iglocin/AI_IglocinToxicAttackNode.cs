@@ -5,21 +5,13 @@ using SydaVio.Extensions;
 using SydaVio.AI;
 using SydaVio.AI.Targeting;
 using SydaVio.Core;
-using SydaVio.Component;
 using SydaVio.Components.Weapons;
 using SydaVio.DamageSystem;
-using SydaVio.Data;
 using SydaVio.Entities;
-using SydaVio.FX;
 using SydaVio.Helpers;
-using SydaVio.Items;
 using SydaVio.Main.Components;
 using SydaVio.Main.Services;
-using SydaVio.Projectiles;
-using SydaVio.Scenario;
 using SydaVio.Services;
-using SydaVio.Utils;
-using SydaVio.Ballistics;
 using SydaVio.DamageSystem.Components;
 
 namespace SydaVio.Main.AI.Custom.Iglocin

@@ -1,4 +1,3 @@
-using SydaVio.Components.AI;
 
 namespace SydaVio.Main.AI.Blocks
 {

@@ -1,6 +1,5 @@
 using SydaVio.AI.Fight.block;
 using SydaVio.BTrees;
-using SydaVio.Components.Damage;
 using System.Collections.Generic;
 using System.Xml;
 

@@ -1,6 +1,5 @@
 using SydaVio.AI.Timeout;
 using SydaVio.BTrees;
-using SydaVio.Components.Damage;
 using SydaVio.DamageSystem.Components;
 using SydaVio.Main.AI.Custom.GnarkBoss;
 using System.Collections.Generic;

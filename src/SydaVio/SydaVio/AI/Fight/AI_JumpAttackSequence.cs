@@ -3,7 +3,6 @@ using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
 using SydaVio.BTrees;
 using SydaVio.Components.Character;
-using SydaVio.Components.Damage;
 using SydaVio.Components.Weapons;
 using SydaVio.Helpers;
 using System.Xml;

@@ -1,7 +1,6 @@
 using System.Collections;
 using SydaVio.Entities.Enemies;
 using SydaVio.Extensions;
-using SydaVio.Tools;
 using UnityEngine;
 using SydaVio.Main.Services;
 using SydaVio.QuestSystem;

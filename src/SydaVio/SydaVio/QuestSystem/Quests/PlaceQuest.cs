@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using SydaVio.Core;
 using SydaVio.Helpers;
-using SydaVio.QuestSystem.Handlers;
 using SydaVio.Services;
 using UnityEngine;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Xml;
 using SydaVio.Core;
 using SydaVio.Helpers;
 using SydaVio.Main.Services;
-using SydaVio.QuestSystem.Handlers;
 using SydaVio.Services;
 using UnityEngine;
 using System.Linq;

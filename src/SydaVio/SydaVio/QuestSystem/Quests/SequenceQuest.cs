@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using SydaVio.QuestSystem.Handlers;
 using System.Linq;
 using System.Collections;
 using SydaVio.Core;

@@ -3,15 +3,12 @@ namespace SydaVio.UI.UISystem.MechMaker
 	using UnityEngine;
 	using UnityEngine.UI;
 	using UnityEngine.EventSystems;
-	using SydaVio.Models;
 	using SydaVio.UI.UISystem.Base;
-	using SydaVio.UI.UISystem.Windows;
 	using System.Collections.Generic;
 	using SydaVio.Services;
 	using SydaVio.Core;
 	using SydaVio;
 	using SydaVio.Helpers;
-	using SydaVio.Services.DI;
 	using System;
     
     using SydaVio.Extensions.Components.Inventory;

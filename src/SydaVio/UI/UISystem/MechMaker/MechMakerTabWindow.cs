@@ -4,13 +4,8 @@ namespace SydaVio.UI.UISystem.MechMaker
 	using UnityEngine.UI;
 	using SydaVio;
 	using SydaVio.Core;
-	using SydaVio.Models;
-	using SydaVio.UI.UI2DTools;
 	using SydaVio.UI.UISystem.Base;
-	using SydaVio.UI.UISystem.Common;
-	using SydaVio.UI.UISystem.Windows;
 	using SydaVio.Helpers;
-	using SydaVio.Core.Events;
 	using SydaVio.Extensions;
     
     class MechMakerTabWindow : UIControl

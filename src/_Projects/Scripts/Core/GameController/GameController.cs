@@ -22,23 +22,14 @@ using SydaVio.Entities.Camera;
 using SydaVio.NewScattering;
 using SydaVio.Extensions;
 using SydaVio.Entities.Player;
-using SydaVio.Entities.Items;
-using SydaVio.Entities.Chests;
 using SydaVio.UI.UISystem.HeroWindow;
 using SydaVio.UI;
 using SydaVio.Main.Helpers;
 using SydaVio.Libs.Input;
-using SydaVio.Libs.FX;
-using SydaVio.Libs.Sound;
 using SydaVio.Main.Services;
 using SydaVio.Main.Profile;
 using SydaVio.Profile;
-using SydaVio.Services.Managers;
-using SydaVio.Main.Core;
-using SydaVio.Main.Logging;
 using SydaVio.UI.UISystem;
-using SydaVio.UI.UISystem.Container;
-using SydaVio.UI.UISystem.Inventory;
 using Assets.Scripts.IngameMenu;
 
 namespace SydaVio.Core

@@ -3,7 +3,6 @@ using SydaVio.Components.Icon;
 using SydaVio.Components.Character;
 
 using SydaVio.Core;
-using SydaVio.Mechs;
 using UnityEngine;
 
 namespace SydaVio.Services

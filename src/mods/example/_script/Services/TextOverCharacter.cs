@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using SydaVio.Core;
 using SydaVio.Entities.Camera;
-using SydaVio.Extensions.Components.Animations;
 
 namespace SydaVio.Services
 {

@@ -5,10 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using SydaVio.Main.Helpers;
-using SydaVio.UI.Helpers;
 using SydaVio.Helpers;
-using SydaVio.Freelook;
-using SydaVio.QuestSystem.UI;
 using SydaVio.WorldGenerator.Containers;
 
 namespace SydaVio.Services

@@ -2,7 +2,6 @@ using UnityEngine;
 using SydaVio.Core;
 using SydaVio.DungeonGenerator;
 using SydaVio.UI.UISystem;
-using SydaVio.UI.UISystem.SecondScreen;
 using Apex.WorldGeometry;
 using System.Linq;
 

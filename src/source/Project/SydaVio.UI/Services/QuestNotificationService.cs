@@ -7,9 +7,7 @@ using SydaVio.WorldGenerator.Containers;
 using SydaVio.WorldGenerator;
 using UnityEngine.UI;
 using SydaVio.Helpers;
-using SydaVio.UI.Services;
 using SydaVio.UI.UISystem;
-using SydaVio.UI.UISystem.Extensions;
 using SydaVio.QuestSystem;
 using SydaVio.Libs.Input;
 

@@ -3,16 +3,13 @@ using System.Xml;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;
-using Assets.Scripts.Utils;
 using SydaVio;
 using SydaVio.Core;
 using SydaVio.Helpers;
-using SydaVio.Behaviours;
 using SydaVio.Extensions;
 using SydaVio.WorldGenerator.Containers;
 using Apex.WorldGeometry;
 using System.Linq;
-using Assets.Scripts.Models.Entity;
 
 namespace SydaVio.Services
 {

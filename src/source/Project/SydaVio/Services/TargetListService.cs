@@ -3,15 +3,12 @@ using System.Xml;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;
-using Assets.Scripts.Utils;
 using SydaVio;
 using SydaVio.Core;
 using SydaVio.Helpers;
-using SydaVio.Behaviours;
 using SydaVio.Extensions;
 using SydaVio.WorldGenerator.Containers;
 using Apex.WorldGeometry;
-using Assets.Scripts.Models.Entity;
 
 namespace SydaVio.Services
 {

@@ -4,7 +4,6 @@ using SydaVio;
 using SydaVio.Extensions;
 using SydaVio.Helpers;
 using SydaVio.Zentevel.WorldStream.Grid;
-using SydaVio.Zentevel.WorldStream.Managers;
 using UnityEngine;
 
 namespace SydaVio.Components.Character

@@ -4,8 +4,8 @@ using System.Xml;
 using SydaVio.Extensions;
 using SydaVio.Helpers;
 using SydaVio.Services;
-using SydaVio.Zentevel.WorldStream.Managers;
 using UnityEngine;
+using SydaVio.Core;
 
 namespace SydaVio.Components.Character
 {

@@ -8,8 +8,6 @@ using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Helpers;
 using SydaVio.Services;
 using SydaVio.Zentevel.WorldStream.Grid;
-using SydaVio.Zentevel.WorldStream.IO.Format;
-using SydaVio.Zentevel.WorldStream.Managers;
 using UnityEngine;
 
 namespace SydaVio.Components.Character

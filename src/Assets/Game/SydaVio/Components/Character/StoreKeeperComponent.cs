@@ -1,4 +1,3 @@
-using SydaVio.Extensions.Components.Lifetime;
 using SydaVio.Services;
 using SydaVio.Zentevel.WorldStream.Grid;
 using SydaVio.Helpers;

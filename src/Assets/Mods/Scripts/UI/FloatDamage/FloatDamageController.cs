@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using Assets.Mods.Scripts.UI.Prefabs;
 using SydaVio.Core;
 using SydaVio.Extensions;
 using SydaVio.Services;

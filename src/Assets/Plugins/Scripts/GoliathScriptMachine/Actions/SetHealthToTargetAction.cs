@@ -1,6 +1,5 @@
 using GoliathScriptMachine;
 using SydaVio;
-using SydaVio.Services.UIWindow;
 using UnityEngine;
 using SydaVio.Components.Character;
 

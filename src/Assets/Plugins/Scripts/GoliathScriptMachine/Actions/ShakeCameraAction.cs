@@ -1,7 +1,6 @@
 using SydaVio.Entities.Camera;
 using SydaVio.Profile;
 using SydaVio.QuestSystem;
-using QuestProject;
 
 namespace SydaVio.GoliathScriptMachine.Actions
 {

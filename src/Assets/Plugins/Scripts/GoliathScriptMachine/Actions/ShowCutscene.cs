@@ -1,5 +1,4 @@
 using SydaVio.Services;
-using QuestProject;
 
 namespace SydaVio.GoliathScriptMachine.Actions
 {

@@ -3,8 +3,6 @@ using SydaVio;
 using SydaVio.Main.Services;
 using SydaVio.Profile;
 using SydaVio.QuestSystem;
-using SydaVio.Services.UIWindow;
-using QuestProject;
 
 namespace SydaVio.GoliathScriptMachine.Actions
 {

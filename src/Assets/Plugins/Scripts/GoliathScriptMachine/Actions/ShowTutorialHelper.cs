@@ -1,6 +1,5 @@
 using SydaVio.Profile;
 using SydaVio.QuestSystem;
-using QuestProject;
 
 namespace SydaVio.GoliathScriptMachine.Actions
 {

@@ -1,4 +1,3 @@
-using SydaVio.Services.UIWindow;
 using GoliathScriptMachine;
 using SydaVio.UI.UISystem.Base;
 using SydaVio.Services;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Linq;
 using SydaVio;
 using SydaVio.QuestSystem;
-using QuestProject;
 using UnityEngine;
 using SydaVio.Services;
 using System;

@@ -5,7 +5,6 @@ using SydaVio;
 using SydaVio.Core;
 using SydaVio.QuestSystem;
 using SydaVio.Services;
-using SydaVio.GUI;
 using WorldPlaceManager = SydaVio.Services.WorldPlaceManager;
 using SydaVio.Entities.Enemies;
 

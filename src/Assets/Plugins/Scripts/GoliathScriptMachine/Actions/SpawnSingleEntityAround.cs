@@ -1,5 +1,4 @@
 using SydaVio.QuestSystem;
-using QuestProject;
 using System;
 using UnityEngine;
 using System.Linq;

@@ -1,7 +1,6 @@
 using SydaVio.Core;
 using SydaVio.QuestSystem;
 using SydaVio.Services;
-using QuestProject;
 using UnityEngine;
 
 namespace SydaVio.GoliathScriptMachine.Actions

@@ -1,6 +1,4 @@
 using SydaVio.QuestSystem;
-using SydaVio.Services.CharacterTasks;
-using QuestProject;
 
 namespace SydaVio.GoliathScriptMachine.Actions
 {

@@ -1,5 +1,4 @@
 using SydaVio.QuestSystem;
-using QuestProject;
 
 namespace SydaVio.GoliathScriptMachine.Actions
 {

@@ -1,8 +1,6 @@
 using SydaVio;
 using SydaVio.Profile;
 using SydaVio.QuestSystem;
-using SydaVio.Services.UIWindow;
-using QuestProject;
 
 namespace SydaVio.GoliathScriptMachine.Actions
 {

@@ -1,9 +1,6 @@
 using SydaVio;
 using SydaVio.Profile;
 using SydaVio.QuestSystem;
-using SydaVio.Services.UIWindow;
-using QuestProject;
-using SydaVio.Services.Inventory;
 
 namespace SydaVio.GoliathScriptMachine.Actions
 {

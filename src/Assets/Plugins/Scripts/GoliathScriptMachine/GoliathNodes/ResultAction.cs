@@ -1,5 +1,4 @@
 using GoliathScriptMachine;
-using SydaVio.Script.ObjectialSystem;
 using UnityEngine;
 
 namespace SydaVio.GoliathScriptMachine.Actions

@@ -4,7 +4,6 @@ using UnityEngine;
 using SydaVio;
 using SydaVio.Core;
 using SydaVio.Services;
-using SydaVio.GUI;
 using Camera = UnityEngine.Camera;
 using SydaVio.Entities.Enemies;
 using SydaVio.Helpers;

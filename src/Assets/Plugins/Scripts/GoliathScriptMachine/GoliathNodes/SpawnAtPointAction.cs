@@ -3,7 +3,6 @@ using System.Linq;
 using GoliathScriptMachine;
 using SydaVio.Core;
 using SydaVio.QuestSystem;
-using QuestProject;
 using UnityEngine;
 using System;
 

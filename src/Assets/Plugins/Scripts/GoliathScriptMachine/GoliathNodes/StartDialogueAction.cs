@@ -1,6 +1,5 @@
 using SydaVio.Core;
 using SydaVio.DialogueSystem;
-using QuestProject;
 using UnityEngine;
 
 namespace SydaVio.GoliathScriptMachine.Actions

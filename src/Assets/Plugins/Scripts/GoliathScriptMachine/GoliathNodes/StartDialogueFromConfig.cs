@@ -1,6 +1,5 @@
 using GoliathScriptMachine;
 using SydaVio.DialogueSystem;
-using QuestProject;
 using UnityEngine;
 
 namespace SydaVio.GoliathScriptMachine.Actions

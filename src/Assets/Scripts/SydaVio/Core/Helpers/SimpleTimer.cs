@@ -1,5 +1,4 @@
 using System;
-using SydaVio.Core.Behaviours.TimerEvents;
 using UnityEngine;
 
 namespace SydaVio.Helpers { 

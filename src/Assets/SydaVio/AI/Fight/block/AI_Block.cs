@@ -1,6 +1,5 @@
 using SydaVio.BTrees;
 using SydaVio.Components.Character;
-using SydaVio.Components.Damage;
 using SydaVio.Components.Enemy;
 using SydaVio.Core;
 using SydaVio.DamageSystem.Components;

@@ -1,6 +1,5 @@
 using System;
 using SydaVio.BTrees;
-using SydaVio.Components.Damage;
 using SydaVio.DamageSystem.Components;
 using SydaVio.Extensions;
 using UnityEngine;

@@ -6,7 +6,6 @@ using SydaVio.Services;
 using SydaVio.Extensions;
 using System;
 using SydaVio.Achievements;
-using SydaVio.Main.Encyclopedia;
 using System.Collections;
 using System.Linq;
 using SydaVio.Main.Helpers;

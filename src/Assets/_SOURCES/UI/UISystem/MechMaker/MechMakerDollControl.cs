@@ -8,17 +8,12 @@ using SydaVio.Entities;
 using SydaVio.Entities.Constructions;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions.Components;
-using SydaVio.Extensions.Components.HUD;
 using SydaVio.Extensions.Components.Inventory;
-using SydaVio.Extensions.Components.UI;
-using SydaVio.Extensions.Inspector;
 using SydaVio.Helpers;
-using SydaVio.Localization;
 using SydaVio.QuestSystem;
 using SydaVio.Services;
 using SydaVio.UI.UISystem.Base;
 using UnityEngine;
-using Icon = SydaVio.Extensions.Components.Icon;
 using UnityEngine.UI;
 
 namespace SydaVio.UI.UISystem.MechMaker{

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SydaVio.Extensions.Components;
-using SydaVio.Extensions.Components.HUD;
 using SydaVio.Services;
-using SydaVio.UI.Localization;
 using SydaVio.UI.UISystem.Base;
 using SydaVio.Core;
 using UnityEngine;

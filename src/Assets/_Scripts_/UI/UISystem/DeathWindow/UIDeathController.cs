@@ -8,7 +8,6 @@ using SydaVio.Helpers;
 using SydaVio.Profile;
 using SydaVio.Services;
 using SydaVio.UI.UISystem.Base;
-using SydaVio.Tools;
 using UnityEngine;
 using UnityEngine.UI;
 

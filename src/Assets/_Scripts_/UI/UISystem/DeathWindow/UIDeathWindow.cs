@@ -1,5 +1,4 @@
 using Assets;
-using Assets._Scripts_.Data;
 using UnityEngine;
 using SydaVio.Services;
 using SydaVio.UI.UISystem.Base;

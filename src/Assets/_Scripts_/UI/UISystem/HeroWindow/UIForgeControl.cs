@@ -8,9 +8,7 @@ namespace SydaVio.UI.UISystem.HeroWindow
 	using UnityEngine;
 	using UnityEngine.EventSystems;
 	using UnityEngine.UI;
-	using SydaVio.UI.Items;
     using SydaVio.Extensions;
-    using SydaVio.Extensions.Components.Input;
     using SydaVio.UI.UISystem.Base;
     using SydaVio.Entities.Player;
     using SydaVio.Main.Helpers;

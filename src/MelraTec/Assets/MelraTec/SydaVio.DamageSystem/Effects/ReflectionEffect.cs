@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SydaVio.Main.Services;
-using SydaVio.Core.DataStorage;
 using SydaVio.Extensions;
 using SydaVio.Components.Character;
 using SydaVio.Entities.Player;

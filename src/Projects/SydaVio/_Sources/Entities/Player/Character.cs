@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SydaVio.Helpers;
 using SydaVio.Zentevel.WorldStream.Grid;
-using SydaVio.Zentevel.Entities;
 using SydaVio.Interfaces;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Components;
@@ -35,9 +34,6 @@ using SydaVio.UI.InGame.Character;
 using SydaVio.UI.UISystem.DeathWindow;
 using SydaVio.Components.Character.Custom;
 using SydaVio.Components.ControlSystem.ActionMachine.Actions;
-using SydaVio.Services.Boot;
-using SydaVio.Components.Damage;
-using SydaVio.Services.Map;
 using SydaVio.UI.UISystem.StoryWindow;
 
 namespace SydaVio.Entities.Player

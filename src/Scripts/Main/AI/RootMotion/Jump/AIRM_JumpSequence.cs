@@ -3,7 +3,6 @@ using SydaVio.AI.Moving;
 using SydaVio.AI.Timeout;
 using SydaVio.Core;
 using SydaVio.BTrees;
-using SydaVio.Components.Damage;
 using SydaVio.Components.Weapons;
 using UnityEngine;
 using SydaVio.AI.Targeting;

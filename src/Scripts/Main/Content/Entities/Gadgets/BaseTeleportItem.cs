@@ -7,9 +7,7 @@ using SydaVio.Main.Interfaces;
 using SydaVio.Core;
 using SydaVio.Services;
 using SydaVio.UI.Inventory;
-using SydaVio.UI.ItemContainer;
 using SydaVio.UI.UISystem;
-using SydaVio.UI.UISystem.EssenceSystem;
 using SydaVio.UI.UISystem.Gadgets;
 using SydaVio.UI.UISystem.HeroWindow;
 using UnityEngine.SceneManagement;
@@ -17,9 +15,7 @@ using UnityEngine.SceneManagement;
 using Item = SydaVio.Extensions.Components.Inventory.Item;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Helpers;
-using SydaVio.Math;
 using SydaVio.Main.Services;
-using SydaVio.UI.Crafting;
 using SydaVio.QuestSystem;
 
 namespace SydaVio.Entities.Gadgets

@@ -2,13 +2,9 @@ using SydaVio.AI.Moving;
 using SydaVio.BTrees;
 using SydaVio.Components.ControlSystem.ActionMachine.Actions;
 using SydaVio.Components.ControlSystem.ActionMachine;
-using SydaVio.Components.Weapon;
 using SydaVio.Components;
 using SydaVio.Entities.Enemies;
 using SydaVio.Main.Interfaces;
-using SydaVio.WorldComponents.Data.Providers;
-using SydaVio.WorldComponents.ScenesComponents;
-using SydaVio.WorldComponents.Commands;
 using UnityEngine.UI;
 using UnityEngine;
 

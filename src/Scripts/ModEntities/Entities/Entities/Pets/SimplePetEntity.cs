@@ -3,16 +3,12 @@ using SydaVio.AI.Wandering;
 using SydaVio.BTrees;
 using SydaVio.Components.ControlSystem.ActionMachine;
 using SydaVio.Components.ControlSystem.ActionMachine.Actions;
-using SydaVio.Components.Weapon;
 using SydaVio.Core;
 using SydaVio.Interfaces;
-using SydaVio.Zentevel.ExporterCustomModules.Entities.Properties;
 using SydaVio.Entities.Enemies;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Services;
-using SydaVio.WorldComponents.Data.Providers;
 using UnityEngine;
-using SydaVio.Effects;
 namespace SydaVio.Entities.Pets
 {
     public class SimplePetEntity : EnemyEntity, SydaVio.Interfaces.IInteractable, SydaVio.Interfaces.ITakeable

@@ -1,14 +1,10 @@
 using UnityEngine;
 
 using Random = UnityEngine.Random;
-using SydaVio.ConstructionSets;
-using SydaVio.WorldComponents.ScenesComponents.Computers;
 using SydaVio.UI.Inventory;
 using SydaVio.Components;
 using SydaVio.Extensions;
 using SydaVio.Core;
-using SydaVio.WorldComponents.Commands;
-using SydaVio.Effects;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Components.FX;
 

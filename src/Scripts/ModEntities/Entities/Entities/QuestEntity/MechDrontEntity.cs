@@ -4,14 +4,11 @@ using SydaVio.BTrees;
 using SydaVio.Components;
 using SydaVio.Components.ControlSystem.ActionMachine;
 using SydaVio.Components.ControlSystem.ActionMachine.Actions;
-using SydaVio.Components.Weapon;
 using SydaVio.Core;
 using SydaVio.Interfaces;
-using SydaVio.Zentevel.ExporterCustomModules.Entities.Properties;
 using SydaVio.Entities.Enemies;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Services;
-using SydaVio.WorldComponents.Data.Providers;
 using UnityEngine;
 
 namespace SydaVio.Entities.QuestEntity

@@ -2,14 +2,12 @@ using SydaVio.AI.Wandering;
 using SydaVio.BTrees;
 using SydaVio.Components.ControlSystem.ActionMachine;
 using SydaVio.Components.ControlSystem.ActionMachine.Actions;
-using SydaVio.Components.Weapon;
 using SydaVio.Entities.Enemies;
 using SydaVio.Interfaces;
 using SydaVio.Extensions;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Main.AI.Custom.RustyMech;
 using SydaVio.Services;
-using SydaVio.WorldComponents.Data.Providers;
 using UnityEngine;
 
 namespace SydaVio.Entities.QuestEntity

@@ -1,20 +1,14 @@
-using SydaVio.AI.Idle;
 using SydaVio.AI.Moving;
 using SydaVio.AI.Wandering;
 using SydaVio.BTrees;
 using SydaVio.Components;
 using SydaVio.Components.ControlSystem.ActionMachine;
 using SydaVio.Components.ControlSystem.ActionMachine.Actions;
-using SydaVio.Components.Weapon;
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
 using SydaVio.Extensions;
-using SydaVio.Main.Entities.Components.BO.Effects;
 using SydaVio.Services;
 using SydaVio.Zentevel.WorldStream.Grid;
-using SydaVio.WorldComponents.Data.Providers;
-using SydaVio.WorldComponents.Particles;
-using SydaVio.WorldComponents.ScenesComponents;
 using UnityEngine;
 
 namespace SydaVio.Entities.Triggers

@@ -2,12 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using SydaVio.Core;
 using SydaVio.Entities.Player;
-using SydaVio.Entities.Base;
 using SydaVio.Components.Character;
 using SydaVio.Components.ControlSystem;
 using SydaVio.Services;
-using DORVELIO.ECSF;
-using Empyrean.GUI;
 
 namespace SydaVio.UI.InGame.Character
 {

@@ -3,10 +3,8 @@ using SydaVio.UI.UISystem.Base;
 using SydaVio.UI.UISystem.HeroWindow;
 using SydaVio.Core;
 using SydaVio.Components.ControlSystem;
-using SydaVio.Components.Misc;
 using SydaVio.Components.Character;
 using SydaVio.Services;
-using DORVELIO.ECSF;
 
 namespace SydaVio.UI.UISystem.CampWindow
 {

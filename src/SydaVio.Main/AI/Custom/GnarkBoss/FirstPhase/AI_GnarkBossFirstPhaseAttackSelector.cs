@@ -2,7 +2,6 @@ using UnityEngine;
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
 using SydaVio.BTrees;
-using SydaVio.Data;
 using SydaVio.Main.AI.Custom.GnarkBoss.General;
 using SydaVio.Main.AI.Custom.GnarkBoss.ThirdPhase;
 using SydaVio.AI.Targeting;

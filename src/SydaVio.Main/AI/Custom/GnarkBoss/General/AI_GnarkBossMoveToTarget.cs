@@ -1,7 +1,6 @@
 using UnityEngine;
 using SydaVio.BTrees;
 using SydaVio.Extensions;
-using SydaVio.Data;
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
 using SydaVio.Main.AI.Moving;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using SydaVio.BTrees;
 using SydaVio.Extensions;
-using SydaVio.Data;
 using SydaVio.Core;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;

@@ -1,13 +1,10 @@
 using UnityEngine;
 using SydaVio.BTrees;
 using SydaVio.Extensions;
-using SydaVio.Data;
 using SydaVio.Core;
 using SydaVio.AI.Timeout;
 using SydaVio.AI.Targeting;
-using SydaVio.AI.Rotation;
 using SydaVio.AI.Moving;
-using SydaVio.Main.AI.Transparent;
 using SydaVio.Entities.Enemies;
 
 namespace SydaVio.Main.AI.Custom.GnarkBoss.General

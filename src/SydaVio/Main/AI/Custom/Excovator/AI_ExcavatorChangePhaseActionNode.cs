@@ -1,5 +1,4 @@
 using SydaVio.BTrees;
-using SydaVio.Components.AI;
 using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.Entities;

@@ -10,7 +10,6 @@ using SydaVio.UI.UISystem;
 using SydaVio.UI.UISystem.StoryWindow;
 using UnityEngine;
 using UnityEngine.UI;
-using Goliath;
 using SydaVio.Helpers;
 using SydaVio.Core;
 using SydaVio.Services;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SydaVio.StoryWindows;
 using SydaVio.Main.Services;
 
 namespace SydaVio.Entities.Camera.CameraAnimations

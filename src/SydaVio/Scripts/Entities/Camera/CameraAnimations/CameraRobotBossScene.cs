@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections;
 using SydaVio.Entities.Player;
 using SydaVio.Core;
-using Goliath;
 using SydaVio.Helpers;
 
 namespace SydaVio.Entities.Camera.CameraAnimations

@@ -1,4 +1,3 @@
-using Goliath;
 using SydaVio.Helpers;
 using InControl;
 using SydaVio.Services;

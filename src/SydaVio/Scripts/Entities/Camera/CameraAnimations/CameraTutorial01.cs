@@ -7,7 +7,6 @@ using SydaVio.Main.Services;
 using SydaVio.QuestSystem;
 using SydaVio.Services;
 using UnityEngine;
-using Goliath;
 using SydaVio.Helpers;
 using SydaVio.Core;
 

@@ -1,9 +1,7 @@
 using SydaVio.Core;
 using SydaVio.Extensions;
 using SydaVio.UI.UISystem.Base;
-using SydaVio.UI.UISystem.Camping;
 using SydaVio.UI.UISystem.HeroWindow;
-using SydaVio.UI.UISystem.Inventory;
 using SydaVio.Libs.Input;
 using UnityEngine;
 using UnityEngine.UI;

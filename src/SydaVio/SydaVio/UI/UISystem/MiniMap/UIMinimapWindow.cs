@@ -1,5 +1,4 @@
 using SydaVio.UI.UISystem.Base;
-using SydaVio.UI.UISystem.Inventory;
 using UnityEngine;
 using UnityEngine.UI;
 using SydaVio.Extensions;

@@ -1,7 +1,6 @@
 using SydaVio.Core;
 using SydaVio.GoliathScriptMachine.Conditions.GlobalBank;
 using SydaVio.GoliathScriptMachine.Conditions.Places;
-using SydaVio.QuestSystem.Conditions;
 using SydaVio.QuestSystem.Quests;
 using SydaVio.Services;
 using System.Linq;

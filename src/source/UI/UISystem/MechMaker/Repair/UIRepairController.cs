@@ -1,5 +1,4 @@
 using SydaVio.Components.Character;
-using SydaVio.Components.Mechs.Joints;
 using SydaVio.Core;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Xml;
-using SydaVio.Components.Weather;
 using SydaVio.Core;
 using SydaVio.Entities.Camera;
 using SydaVio.Entities.Player;

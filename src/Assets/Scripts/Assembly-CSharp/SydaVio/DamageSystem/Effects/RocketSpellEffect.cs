@@ -1,7 +1,6 @@
 using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.DamageSystem.Components;
-using SydaVio.Entities.NPC;
 using SydaVio.Extensions;
 using UnityEngine;
 

@@ -1,11 +1,8 @@
 using SydaVio.Components.Character;
-using SydaVio.Components.Interaction;
 using SydaVio.Components.Weapons;
 using SydaVio.Core;
-using SydaVio.Enum;
 using SydaVio.Extensions;
 using SydaVio.Helpers;
-using SydaVio.Main.Models.GameEvents;
 using System.Collections;
 using UnityEngine;
 namespace SydaVio.Components.ControlSystem.ActionMachine.Actions

@@ -1,8 +1,6 @@
-using Game.UI;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
 using SydaVio.BTrees;
-using SydaVio.BTrees.Nodes;
 using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.Entities;

@@ -1,4 +1,3 @@
-using SydaVio.Animators;
 using SydaVio.BTrees;
 using SydaVio.Components.Weapons;
 using SydaVio.Extensions;

@@ -1,13 +1,10 @@
 using SydaVio.BTrees;
-using SydaVio.BTrees.Nodes;
 using SydaVio.Components.Weapons;
 using SydaVio.Core;
-using SydaVio.Db;
 using SydaVio.Entities;
 using SydaVio.Extensions;
 using SydaVio.Helpers;
 using SydaVio.Main.Services;
-using SydaVio.Utils;
 using System;
 using UnityEngine;
 

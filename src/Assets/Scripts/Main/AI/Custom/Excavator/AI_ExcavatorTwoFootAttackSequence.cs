@@ -1,8 +1,6 @@
-using SydaVio.AI.Kamikadze;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
 using SydaVio.BTrees;
-using SydaVio.BTrees.Nodes;
 using SydaVio.Components.Weapons;
 using SydaVio.Entities;
 using SydaVio.Helpers;

@@ -2,7 +2,6 @@ using SydaVio.AI.Timeout;
 using SydaVio.BTrees;
 using SydaVio.Components.Weapons;
 using SydaVio.Main.AI.Custom.Iglocin;
-using SydaVio.UI.BattleLogic;
 using System.Xml;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using SydaVio.Extensions;
 using SydaVio.Main.Helpers;
 using SydaVio.Main.Interfaces;
 using SydaVio.Main.Services;
-using SydaVio.UI.BattleLogic;
 using SydaVio.UI.InGame;
 using UnityEngine;
 

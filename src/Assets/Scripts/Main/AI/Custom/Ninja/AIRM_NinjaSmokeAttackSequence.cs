@@ -1,5 +1,4 @@
 using SydaVio.BTrees;
-using SydaVio.Components.Damage;
 using SydaVio.Components.Weapons;
 using SydaVio.DamageSystem.Components;
 using System.Xml;

@@ -8,8 +8,7 @@ using SydaVio.Services;
 using SydaVio.QuestSystem;
 using SydaVio.Extensions;
 using SydaVio.Helpers;
-using Entities.AI.BehaviourTree.Actions;
-using Entities.AI.BehaviourTree.Conditions;
+using SydaVio.Entities.Enemies;
 
 namespace SydaVio.GoliathScriptMachine.Actions.AI
 {

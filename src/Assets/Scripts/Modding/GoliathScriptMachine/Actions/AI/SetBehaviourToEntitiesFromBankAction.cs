@@ -1,11 +1,9 @@
 using UnityEngine;
-using Mod;
 
 using SydaVio.Core;
 using SydaVio.QuestSystem;
 using SydaVio.Entities.Enemies;
 using SydaVio.Services;
-using Entities.AI.BehaviourTree;
 
 namespace SydaVio.GoliathScriptMachine.Actions.EntityBased
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
-using SydaVio.Mobs;
 
 namespace SydaVio.GoliathScriptMachine.Actions.EntityBased
 {

@@ -1,11 +1,8 @@
 using System;
 using System.Xml;
 using UnityEngine;
-using SydaVio.AI.Aggression;
-using SydaVio.AI.Movement;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
-using SydaVio.Components.Damage;
 using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.BTrees;

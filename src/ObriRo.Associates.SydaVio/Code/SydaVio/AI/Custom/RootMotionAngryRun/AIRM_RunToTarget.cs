@@ -3,7 +3,6 @@ using SydaVio.BTrees;
 using SydaVio.Extensions;
 using SydaVio.Entities.Camera;
 using SydaVio.Main.Interfaces;
-using SydaVio.Components.RootMotion;
 using SydaVio.Components.Weapons;
 using SydaVio.Helpers;
 using SydaVio.DamageSystem.Components;

@@ -9,7 +9,6 @@ using SydaVio.QuestSystem.Quests;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Assets.Scripts.DevelopServices;
 
 namespace SydaVio.Main.UI.UISystem.HeroWindow
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using SydaVio.BTrees;
 using SydaVio.Entities.Player;
 using SydaVio.Helpers;
-using SydaVio.AI.Scanning;
 using SydaVio.Components.ControlSystem;
 
 namespace SydaVio.Main.AI.Custom.Mech

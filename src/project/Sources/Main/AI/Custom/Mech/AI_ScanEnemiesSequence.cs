@@ -1,5 +1,4 @@
 using UnityEngine;
-using SydaVio.AI.Scanning;
 using SydaVio.BTrees;
 using SydaVio.Entities.Player;
 using SydaVio.Components.ControlSystem;

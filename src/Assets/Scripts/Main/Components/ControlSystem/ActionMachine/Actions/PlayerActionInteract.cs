@@ -5,7 +5,6 @@ using SydaVio.Extensions;
 using SydaVio.Helpers;
 using SydaVio.Libs.Input;
 using SydaVio.Components.Character;
-using SydaVio.Components.Damage;
 using SydaVio.Components.Nature;
 using SydaVio.Components.Weapons;
 using SydaVio.Components.ControlSystem.ActionMachine;

@@ -1,8 +1,6 @@
 using UnityEngine;
-using SydaVio.AI.Reload;
 using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
-using SydaVio.AI.TurnTo;
 using SydaVio.BTrees;
 using SydaVio.Main.AI.Custom.GnarkBoss.General;
 using SydaVio.Main.AI.Custom.GnarkBoss.FirstPhase;

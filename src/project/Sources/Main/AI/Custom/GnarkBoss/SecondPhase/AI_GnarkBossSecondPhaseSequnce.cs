@@ -4,15 +4,12 @@ using SydaVio.Extensions;
 using SydaVio.Main.AI.Custom.GnarkBoss;
 using SydaVio.Main.AI.Custom.GnarkBoss.SecondPhase;
 using SydaVio.Entities.Enemies;
-using SydaVio.AI.Reload;
 using SydaVio.AI.Targeting;
-using SydaVio.AI.TurnTo;
 using SydaVio.AI.Timeout;
 using SydaVio.Main.AI.Custom.GnarkBoss.General;
 using SydaVio.Components.Character;
 using SydaVio.Components.Weapons;
 using SydaVio.Helpers;
-using SydaVio.Scenes;
 
 namespace SydaVio.Main.AI.Custom.GnarkBoss
 {

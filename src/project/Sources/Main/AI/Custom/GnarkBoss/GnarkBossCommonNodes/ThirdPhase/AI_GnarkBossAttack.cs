@@ -1,7 +1,6 @@
 using UnityEngine;
 using SydaVio.BTrees;
 using SydaVio.Entities.Player;
-using SydaVio.Entities.AreaAffectors;
 using SydaVio.Extensions;
 using SydaVio.Entities.Enemies;
 using SydaVio.Components.ControlSystem;
