@@ -1,5 +1,6 @@
 // The start: plays Unity's part and no more. It builds each scene the game loads from the placeholder list in
-// scenes/<name>.txt, runs the frame loop, and takes the player's input from standard input, one command a line.
+// scenes/<name>.txt (and the parts of the art from scenes/prefabs.txt), runs the frame loop, and takes the player's
+// input from standard input, one command a line.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +14,7 @@ namespace SydaVio.Host
 {
     public static class Program
     {
-        const string Help = "commands: frames N | key CODE down|up | press CODE | mouse X Y | button N down|up | click PATH | gui LABEL | ui | quit";
+        const string Help = "commands: frames N | key CODE down|up | press CODE | mouse X Y | button N down|up | click PATH | gui LABEL | ui | tree | quit";
 
         public static int Main(string[] args)
         {
@@ -33,6 +34,7 @@ namespace SydaVio.Host
         public static void Start(string firstScene)
         {
             Engine.sceneRequested += Build;
+            Engine.prefabMade += BuildPrefab;
             Build("persistent");
             UnityEngine.SceneManagement.SceneManager.LoadScene(firstScene);
             Engine.Step();
@@ -52,6 +54,7 @@ namespace SydaVio.Host
                 case "click": Click(line.Substring(6).Trim()); Run(1); break;
                 case "gui": GUILayout.Pressed.Add(line.Substring(4).Trim()); Run(1); break;
                 case "ui": Console.Write(Texts()); break;
+                case "tree": Console.Write(Tree()); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine(Help); break;
             }
@@ -64,12 +67,21 @@ namespace SydaVio.Host
 
         static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
 
-        // A click on a named object reaches its pointer handlers, as the event system sends it in Unity.
+        // A click on a named object, as the player makes it: the pointer moves to the object's middle, the left button
+        // goes down for a frame, and the event system sends the click to the object's pointer handlers.
         public static void Click(string path)
         {
             GameObject go = GameObject.Find(path);
             if (go == null) throw new ArgumentException("no active object " + path);
+            if (go.transform is RectTransform rt)
+            {
+                Rect r = rt.rect;
+                Input.mousePosition = rt.TransformPoint(new Vector3(r.x + r.width / 2f, r.y + r.height / 2f, 0f));
+            }
+            Input.SetMouseButton(0, true);
             foreach (IPointerClickHandler h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(new PointerEventData(EventSystem.current));
+            Run(1);
+            Input.SetMouseButton(0, false);
         }
 
         // The renderer's part, as text: every active Text with its path.
@@ -83,31 +95,90 @@ namespace SydaVio.Host
             return sb.ToString();
         }
 
+        // Every active object with its components.
+        public static string Tree()
+        {
+            var sb = new StringBuilder();
+            foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+            {
+                sb.AppendLine(PathOf(t) + " : " + string.Join(", ", t.GetComponents<Component>().Select(c => c.GetType().Name)));
+            }
+            return sb.ToString();
+        }
+
         static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
-        // A scene file holds a line an object: "path/to/object : Type, Type, tag=Tag, inactive". Parents are made as needed.
+        // A scene file holds a line an object: "path/to/object : Type, Type, tag=Tag, Type.member=value, inactive".
+        // Parents are made as needed; a member value is what Unity's inspector would hold (a field or property).
+        // "name#2" is a second sibling called "name"; "slot{1-3}" stands for the lines with slot1, slot2 and slot3.
         static void Build(string scene)
         {
             string file = Path.Combine(AppContext.BaseDirectory, "scenes", scene + ".txt");
             if (!File.Exists(file)) { Console.WriteLine("host: no placeholder list for scene " + scene); return; }
-            var made = new Dictionary<string, GameObject>();
+            Build(File.ReadAllLines(file), new Dictionary<string, GameObject>(), scene == "persistent");
+        }
+
+        // The parts of a prefab placeholder: the lines of scenes/prefabs.txt under the prefab's name.
+        static void BuildPrefab(string path, GameObject prefab)
+        {
+            prefabLines = prefabLines ?? File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "scenes", "prefabs.txt"));
+            var lines = prefabLines.Where(l => l.Split(':')[0].Trim() == prefab.name || l.StartsWith(prefab.name + "/")).ToArray();
+            if (lines.Length > 0) Build(lines, new Dictionary<string, GameObject> { [prefab.name] = prefab }, false);
+        }
+
+        static string[] prefabLines;
+
+        static void Build(IEnumerable<string> lines, Dictionary<string, GameObject> made, bool keep)
+        {
             var later = new List<(GameObject, string[])>();
-            foreach (string raw in File.ReadAllLines(file))
+            foreach (string raw in lines.SelectMany(Expand))
             {
                 string l = raw.Trim();
                 if (l.Length == 0 || l.StartsWith("#")) continue;
                 string[] parts = l.Split(':', 2);
-                GameObject go = Make(parts[0].Trim(), made, scene == "persistent");
+                GameObject go = Make(parts[0].Trim(), made, keep);
                 string[] items = parts.Length > 1 ? parts[1].Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToArray() : new string[0];
                 foreach (string item in items.Where(i => i.StartsWith("tag="))) go.tag = item.Substring(4);
                 foreach (string item in items.Where(i => i == "inactive")) go.SetActive(false);
-                later.Add((go, items.Where(i => !i.Contains('=') && i != "inactive").ToArray()));
+                later.Add((go, items.Where(i => !i.StartsWith("tag=") && i != "inactive").ToArray()));
             }
-            // Components in file order, after every object exists: a start component may look the others up.
-            foreach (var (go, types) in later)
+            // Components and values in file order, after every object exists: a start component may look the others up.
+            foreach (var (go, items) in later)
             {
-                foreach (string type in types) go.AddComponent(Type(type));
+                foreach (string item in items)
+                {
+                    if (item.Contains('=')) Set(go, item, made); else go.AddComponent(Type(item));
+                }
             }
+        }
+
+        static IEnumerable<string> Expand(string line)
+        {
+            var m = System.Text.RegularExpressions.Regex.Match(line, @"\{(\d+)-(\d+)\}");
+            if (!m.Success) return new[] { line };
+            int from = int.Parse(m.Groups[1].Value), to = int.Parse(m.Groups[2].Value);
+            return Enumerable.Range(from, to - from + 1).SelectMany(i => Expand(line.Substring(0, m.Index) + i + line.Substring(m.Index + m.Length)));
+        }
+
+        // A member value: a number, text, enum, "x y" vector, the path of an object of this scene, or the type of a blank asset.
+        static void Set(GameObject go, string item, Dictionary<string, GameObject> made)
+        {
+            string[] kv = item.Split('=', 2);
+            int dot = kv[0].LastIndexOf('.');
+            Component c = go.GetComponent(Type(kv[0].Substring(0, dot)));
+            string member = kv[0].Substring(dot + 1);
+            var field = c.GetType().GetField(member);
+            var prop = c.GetType().GetProperty(member);
+            Type t = field != null ? field.FieldType : prop.PropertyType;
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            float[] v = kv[1].Split(' ').Select(x => float.TryParse(x, System.Globalization.NumberStyles.Float, inv, out float f) ? f : 0f).ToArray();
+            object value = t == typeof(GameObject) ? made[kv[1]]
+                : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Activator.CreateInstance(Type(kv[1]))
+                : t.IsEnum ? Enum.Parse(t, kv[1])
+                : t == typeof(Vector2) ? new Vector2(v[0], v[1])
+                : t == typeof(Vector3) ? new Vector3(v[0], v[1], v[2])
+                : Convert.ChangeType(kv[1], t, inv);
+            if (field != null) field.SetValue(c, value); else prop.SetValue(c, value);
         }
 
         static GameObject Make(string path, Dictionary<string, GameObject> made, bool keep)
@@ -115,7 +186,8 @@ namespace SydaVio.Host
             GameObject go;
             if (made.TryGetValue(path, out go)) return go;
             int slash = path.LastIndexOf('/');
-            go = new GameObject(path.Substring(slash + 1));
+            string name = path.Substring(slash + 1);
+            go = new GameObject(name.Split('#')[0]);
             if (slash > 0) go.transform.SetParent(Make(path.Substring(0, slash), made, keep).transform, false);
             else if (keep) UnityEngine.Object.DontDestroyOnLoad(go);
             made[path] = go;
@@ -124,12 +196,15 @@ namespace SydaVio.Host
 
         static readonly System.Reflection.Assembly[] Assemblies = { typeof(GameObject).Assembly, typeof(ConfigDatabase).Assembly, typeof(AkSoundEngine).Assembly };
 
+        static readonly Dictionary<string, Type> Types = new Dictionary<string, Type>();
+
         static Type Type(string name)
         {
+            if (Types.TryGetValue(name, out Type found)) return found;
             foreach (var a in Assemblies)
             {
                 Type t = a.GetType(name) ?? a.GetTypes().FirstOrDefault(x => x.Name == name && typeof(Component).IsAssignableFrom(x));
-                if (t != null) return t;
+                if (t != null) return Types[name] = t;
             }
             throw new ArgumentException("unknown component type " + name);
         }

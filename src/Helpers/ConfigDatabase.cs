@@ -52,7 +52,8 @@ public class ConfigDatabase
         IniDataAcessor data;
         if (!m_Tables.TryGetValue(table, out data))
         {
-            Debug.LogWarning("Config table not found: " + table);
+            if (!string.IsNullOrEmpty(table))
+                Debug.LogWarning("Config table not found: " + table);
             m_Tables[table] = data = new IniDataAcessor(null);
         }
         return data;
@@ -63,14 +64,14 @@ public class ConfigDatabase
         return GetTable(table).HaveSection(section);
     }
 
+    // A missing section reads as an empty one (IsEmpty): the game asks for sections that its data need not have
+    // (the item "" of an empty inventory slot, a mech detail of a sub-type not chosen yet).
     public IniSectionAccessor GetSection(string table, string section)
     {
         IniSectionAccessor accessor;
         var key = table + "/" + section;
         if (m_Sections.TryGetValue(key, out accessor))
             return accessor;
-        if (!HaveSection(table, section))
-            return null;
         return m_Sections[key] = new IniSectionAccessor(GetTable(table), section);
     }
 }

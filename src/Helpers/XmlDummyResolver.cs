@@ -15,7 +15,7 @@ namespace SydaVio.Helpers
 
 		public override object GetEntity(Uri absoluteUri, string role, Type ofObjectToReturn)
 		{
-			return new MemoryStream();
+			return File.Exists(absoluteUri.LocalPath) ? File.OpenRead(absoluteUri.LocalPath) : (Stream)new MemoryStream();
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace SydaVio.Tests
             new ConfigDatabase().LoadDatabase(dir);
 
             Assert.True(ConfigDatabase.instance.HaveSection("enemies", "base"));
-            Assert.Null(ConfigDatabase.instance.GetSection("enemies", "absent"));
+            Assert.True(ConfigDatabase.instance.GetSection("enemies", "absent").IsEmpty());
             var config = new EntityConfig("enemies", "strong", new System.Collections.Hashtable(),
                 ConfigDatabase.instance.GetSection("enemies", "base"), ConfigDatabase.instance.GetSection("enemies", "strong"));
 
@@ -30,6 +30,7 @@ namespace SydaVio.Tests
             Assert.Equal("wolf", config.GetString("name"));
             Assert.Equal(new[] { "beast", "night" }, config.GetStringArray("tags"));
             Assert.Equal(7, config.GetInt("missing", 7));
+            Directory.Delete(dir, true);
         }
 
         [Fact]

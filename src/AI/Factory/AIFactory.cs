@@ -122,7 +122,7 @@ namespace SydaVio.AI.Factory
                     }
                     else
                     {
-                        bTNode = Activator.CreateInstance(type, entity) as BTNode;
+                        bTNode = Activator.CreateInstance(type, (object)entity) as BTNode;
                     }
                     
                     bTNode.SetXML(node);

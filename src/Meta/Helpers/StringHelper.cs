@@ -84,7 +84,7 @@ namespace SydaVio.Helpers
 
         public static string TemplateAdvanced(this string template, System.Func<string, string> getKeyFunc, System.Func<string, bool> isShowingFunc)
         {
-            string pattern = @"\{\{([a-zA-Z0-9\_\#]+)\}\}";
+            string pattern = @"\{\{([a-zA-Z0-9_\#]+)\}\}";
 
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 

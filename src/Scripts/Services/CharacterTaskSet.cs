@@ -6,7 +6,7 @@ namespace SydaVio.Services
 	[XmlType(TypeName = "set")]
 	public class CharacterTaskSet
 	{
-		[XmlAttribute(typeof(string))]
+		[XmlAttribute]
 		public string name;
 		[XmlArray("subsets")]
 		[XmlArrayItem(typeof(CharacterTaskSubSet))]

@@ -7,13 +7,13 @@ namespace SydaVio.Services
 	[XmlType(TypeName = "subset")]
 	public class CharacterTaskSubSet
 	{
-		[XmlAttribute(typeof(string))]
+		[XmlAttribute]
 		public string name;
-		[XmlAttribute(typeof(bool))]
+		[XmlAttribute]
 		public bool isLocked = true;
-		[XmlAttribute(typeof(bool))]
+		[XmlAttribute]
 		public bool isFullyOpened = false;
-		[XmlAttribute(typeof(int))]
+		[XmlAttribute]
 		public int index = 0;
 		[XmlArray("parts")]
 		[XmlArrayItem(typeof(CharacterTaskPart))]

@@ -15,10 +15,10 @@ namespace SydaVio.Services
 		[XmlArrayItemAttribute(typeof(CharacterTaskCounter)), XmlArrayAttribute("counters")]
 		public CharacterTaskCounter[] tasks;
 
-		[XmlAttributeAttribute(typeof(string))]
+		[XmlAttributeAttribute]
 		public string name;
 
-		[XmlAttributeAttribute(typeof(bool))]
+		[XmlAttributeAttribute]
 		public bool isLocked = true;
 
 		public CharacterTaskPart()
@@ -44,22 +44,22 @@ namespace SydaVio.Services
 	[XmlTypeAttribute(TypeName="counter"), Serializable()]
 	public class CharacterTaskCounter
 	{
-		[XmlAttributeAttribute(typeof(string))]
+		[XmlAttributeAttribute]
 		public string name;
 
-		[XmlAttributeAttribute(AttributeName="event", Type=typeof(string))]
+		[XmlAttributeAttribute(AttributeName="event")]
 		public string ev;
 
-		[XmlAttributeAttribute(typeof(int))]
+		[XmlAttributeAttribute]
 		public int count;
 
-		[XmlAttributeAttribute(typeof(int))]
+		[XmlAttributeAttribute]
 		public int startCount = 0;
 
-		[XmlAttributeAttribute(typeof(bool))]
+		[XmlAttributeAttribute]
 		public bool isCompleted = false;
 
-		[XmlAttributeAttribute(typeof(bool))]
+		[XmlAttributeAttribute]
 		public bool countFromZero = false;
 
 		public CharacterTaskCounter()

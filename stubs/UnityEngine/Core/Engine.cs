@@ -24,6 +24,9 @@ namespace UnityEngine
 
         public static event Action frameEnded;
         public static event Action<string> sceneRequested;
+        // A blank prefab placeholder was made for an asset (Resources, AssetBundle): the host may give it the parts
+        // (children, built-in components) the game's code looks for in that art.
+        public static event Action<string, GameObject> prefabMade;
         public static bool quitRequested { get; private set; }
         public static int errorCount { get; internal set; }
         public static int exceptionCount { get; internal set; }
@@ -76,6 +79,8 @@ namespace UnityEngine
         }
 
         internal static void RequestScene(string name) { pendingScene = name; }
+
+        internal static void PrefabMade(string path, GameObject prefab) { prefabMade?.Invoke(path, prefab); }
 
         private static void LoadPendingScene()
         {

@@ -1,10 +1,16 @@
 // Stand-in for Unity's Collider (UnityEngine): a shape that the Physics queries test rays and spheres against.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Collider : Component
     {
+        // Every collider made, for the Physics queries (destroyed ones are dropped as they are met).
+        internal static readonly List<Collider> all = new List<Collider>();
+
+        public Collider() { all.Add(this); }
+
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 

@@ -14,7 +14,8 @@ namespace UnityEngine
 
         internal static IEnumerable<Collider> Live(int mask, bool triggers = true)
         {
-            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            Collider.all.RemoveAll(c => c.destroyed);
+            foreach (Collider c in Collider.all.ToArray())
             {
                 if (c.enabled && c.gameObject.activeInHierarchy && (mask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger))
                     yield return c;

@@ -43,7 +43,12 @@ namespace UnityEngine
         internal static Object Placeholder(string path, Type t)
         {
             string name = Path.GetFileNameWithoutExtension(path.Replace('\\', '/'));
-            if (t == typeof(GameObject)) return new GameObject(name) { isAsset = true };
+            if (t == typeof(GameObject))
+            {
+                var prefab = new GameObject(name) { isAsset = true };
+                Engine.PrefabMade(path, prefab);
+                return prefab;
+            }
             if (t == typeof(Material)) return new Material((Shader)null) { name = name };
             ConstructorInfo ctor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             if (ctor == null || t.IsAbstract || !typeof(Object).IsAssignableFrom(t)) return null;

@@ -23,8 +23,10 @@ namespace Assets.Scripts.IngameMenu
             m_LevelLoadedCallback = callback;
         }
 
+        // A newer load replaces a pending one: its callback waits for the newer scene.
         public void LoadScene(string name)
         {
+            StopAllCoroutines();
             SceneManager.LoadScene(name);
             StartCoroutine(WaitLevelLoaded());
         }

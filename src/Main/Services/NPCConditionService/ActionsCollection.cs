@@ -8,7 +8,7 @@ namespace SydaVio.Main.Services.NPCConditionService
     [Serializable]
     public class ActionsCollection
     {
-        [XmlAttribute(typeof(string))]
+        [XmlAttribute]
         public string name;
 
         [XmlArray("actions")]

@@ -8,7 +8,7 @@ namespace SydaVio.Main.Services.NPCConditionService
     [Serializable]
     public class ConditionsCollection
     {
-        [XmlAttribute(typeof(string))]
+        [XmlAttribute]
         public string name;
 
         [XmlArray("conditions")]

@@ -9,17 +9,17 @@ namespace SydaVio.Main.Achievements
     [XmlType("counter")]
     public class SteamAchievementCounter
     {
-        [XmlAttribute(typeof(String))]
+        [XmlAttribute]
         public string name;
-        [XmlAttribute("event", typeof(String))]
+        [XmlAttribute("event")]
         public string ev;
-        [XmlAttribute(typeof(int))]
+        [XmlAttribute]
         public int count;
-        [XmlAttribute(typeof(int))]
+        [XmlAttribute]
         public int startCount = 0;
-        [XmlAttribute(typeof(bool))]
+        [XmlAttribute]
         public bool isCompleted = false;
-        [XmlAttribute(typeof(bool))]
+        [XmlAttribute]
         public bool countFromZero = false;
 
 

@@ -732,7 +732,7 @@ namespace SydaVio.Extensions.Components.Inventory
 
                 description = SydaVio.Helpers.T._(description);
 
-                string pattern = @"\{\{([a-zA-Z0-9\_\#]+)\}\}";
+                string pattern = @"\{\{([a-zA-Z0-9_\#]+)\}\}";
                 System.Text.RegularExpressions.Regex rx = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
                 System.Text.RegularExpressions.MatchCollection matches = rx.Matches(description);

@@ -10,7 +10,7 @@ namespace SydaVio.Main.Services.Encounters.Conditionals
 {
     public class DoneQuestConditionNode : ConditionalNode
     {
-        [XmlAttribute(typeof(bool))]
+        [XmlAttribute]
         public bool result;
 
         [XmlArray("items")]

@@ -10,10 +10,10 @@ namespace SydaVio.Main.Services.Encounters.Conditionals
 {
     public class DoneSubQuestConditionNode : ConditionalNode
     {
-        [XmlAttribute(typeof(string))]
+        [XmlAttribute]
         public string mainQuestName;
 
-        [XmlAttribute(typeof(bool))]
+        [XmlAttribute]
         public bool result;
 
         [XmlArray("items")]

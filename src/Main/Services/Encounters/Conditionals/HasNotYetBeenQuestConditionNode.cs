@@ -9,10 +9,10 @@ namespace SydaVio.Main.Services.Encounters.Conditionals
 {
     public class HasNotYetBeenQuestConditionNode : ConditionalNode
     {
-        [XmlAttribute(typeof(string))]
+        [XmlAttribute]
         public string questName;
 
-        [XmlAttribute(typeof(bool))]
+        [XmlAttribute]
         public bool result;
 
         public HasNotYetBeenQuestConditionNode()

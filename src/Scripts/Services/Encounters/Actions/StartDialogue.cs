@@ -13,7 +13,7 @@ namespace SydaVio.Services.Encounters.Actions {
         [XmlElement]
         public XmlNode node;
 
-        [XmlAttribute(typeof(string))]
+        [XmlAttribute]
         public string dialogue;
 
         public StartDialogue() { }

@@ -13,7 +13,7 @@ namespace SydaVio.Main.Encounters.Conditionals
         [XmlArray("items")]
         [XmlArrayItem(typeof(string))] public string[] items;
 
-        [XmlAttribute(typeof(bool))] public bool result;
+        [XmlAttribute] public bool result;
 
         public HaveItemConditionalNode()
         {

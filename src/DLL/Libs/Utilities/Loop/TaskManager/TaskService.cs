@@ -39,8 +39,9 @@ namespace SydaVio.Libs.TaskManager
             return m_Tasks.Count > 0 ? m_Tasks.Peek() : null;
         }
 
-        // Ticks the current task until it is done or the frame's time budget is spent; a finished task
-        // leaves the queue and the next one starts on the next Update. Returns the current task's progress.
+        // Ticks the current task until it is done, the frame's time budget is spent, or a tick makes no progress
+        // (the task waits for something outside it: a fade, a callback); a finished task leaves the queue and the
+        // next one starts on the next Update. Returns the current task's progress.
         public int Update()
         {
             if (m_Tasks.Count == 0)
@@ -50,13 +51,14 @@ namespace SydaVio.Libs.TaskManager
 
             IGreenTask task = m_Tasks.Peek();
             Stopwatch watch = Stopwatch.StartNew();
-            int progress;
+            int progress = -1, last;
             do
             {
+                last = progress;
                 progress = System.Math.Clamp(task.Tick(), 0, 100);
                 m_CurrentTicks++;
             }
-            while (progress < 100 && watch.ElapsedMilliseconds < m_TimeBudget);
+            while (progress < 100 && progress > last && watch.ElapsedMilliseconds < m_TimeBudget);
 
             m_CurrentTime += watch.Elapsed.TotalMilliseconds;
             if (progress == 100)
