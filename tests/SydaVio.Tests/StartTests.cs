@@ -1,0 +1,21 @@
+using SydaVio.Core;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void NewGameFromTheMainMenuLoadsTheWorldWithThePlayer()
+        {
+            int exceptions = Engine.exceptionCount;
+            World.EnsureLoaded();
+
+            Assert.True(GameController.isLoaded);
+            Assert.NotNull(GameController.instance.playerEntity);
+            Assert.True(GameController.instance.playerEntity.GetCurrentCharacter().gameObject.activeInHierarchy);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+    }
+}
