@@ -19,6 +19,7 @@ namespace SydaVio.Tests
             string dir = Path.Combine(Path.GetTempPath(), "sydavio-config-" + System.Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "enemies.ini"), "[base]\nspeed = 2.5\nname = wolf\ntags_0 = beast\ntags_1 = night\n[strong]\nspeed = 4\n");
+            ConfigDatabase world = ConfigDatabase.instance;
             new ConfigDatabase().LoadDatabase(dir);
 
             Assert.True(ConfigDatabase.instance.HaveSection("enemies", "base"));
@@ -31,12 +32,12 @@ namespace SydaVio.Tests
             Assert.Equal(new[] { "beast", "night" }, config.GetStringArray("tags"));
             Assert.Equal(7, config.GetInt("missing", 7));
             Directory.Delete(dir, true);
+            ConfigDatabase.instance = world;
         }
 
         [Fact]
         public void PoolHandsOutCopiesAndTakesThemBack()
         {
-            Engine.Reset();
             var pooler = new GameObject("pooler").AddComponent<Pooler>();
             pooler.CreateLazyPool("bundle", "crate", 1, null);
             pooler.onFirstFetch += (bundle, name, capacity, material) => new GameObject(name);
@@ -50,6 +51,7 @@ namespace SydaVio.Tests
 
             pooler.Release(first);
             Assert.Same(first, pooler.Fetch("crate"));
+            Object.Destroy(pooler.gameObject);
         }
 
         [Fact]
