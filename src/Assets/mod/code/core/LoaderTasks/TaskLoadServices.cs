@@ -28,7 +28,7 @@ namespace SydaVio.Core.LoaderTasks
         {
             Type[] serviceTypes = new Type[]
             {
-                typeof(AchievementService),
+                typeof(AchievementService),typeof(DamageEffectService),
                 typeof(LevelNotificationService),
                 typeof(BodySensorService),
                 typeof(WindService),

@@ -1,0 +1,113 @@
+using SydaVio.Components.ControlSystem;
+using SydaVio.Core;
+using SydaVio.DamageSystem.Components;
+using SydaVio.Entities.Camera;
+using SydaVio.Extensions;
+using SydaVio.Host;
+using SydaVio.Main.Services;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // The hero driven by keys (Profile/controls.ini) through PlayerController, InputService and the action machine.
+    public class PlayerControlTests
+    {
+        static PlayerController Hero()
+        {
+            World.EnsureLoaded();
+            World.RunUntil(() => !GameController.isPaused, 600); // the camera's load animation pauses the game first
+            return GameController.instance.playerEntity.GetCurrentCharacter().GetComponent<PlayerController>();
+        }
+
+        static bool InventoryOpen() { return GameObject.Find("inventory-window") != null; }
+
+        static GameEntity ChestBefore(PlayerController pc)
+        {
+            var chest = (GameEntity)EntityFactory.CreateInWorld("Chest", pc.transform.position + pc.transform.forward * 2f, null, true);
+            Program.Run(10);
+            return chest;
+        }
+
+        [Fact]
+        public void HeldMoveKeyWalksTheHeroForwardAndReleaseStopsHim()
+        {
+            var pc = Hero();
+            Vector3 start = pc.transform.position;
+
+            Program.Execute("key W down");
+            Program.Run(30);
+            Vector3 walked = pc.transform.position - start;
+            Assert.True(pc.IsMoving());
+            Program.Execute("key W up");
+            Program.Run(5);
+            Vector3 stopped = pc.transform.position;
+            Program.Run(20);
+
+            Vector3 forward = Vector3.forward.RotateAroundY(CameraEntity.current.angle);
+            Assert.True(Vector3.Dot(new Vector3(walked.x, 0f, walked.z), forward) > 1f, "walked " + walked);
+            Assert.True(Vector3.Distance(stopped, pc.transform.position) < 0.01f);
+            Assert.False(pc.actionMachine.IsActionExists("move"));
+        }
+
+        [Fact]
+        public void SpellKeyCastsTheAdrenalineOfItsSlot()
+        {
+            var pc = Hero();
+            var slot = GameController.Service<SpellSystemService>().GetSpellSlot(3);
+            Assert.Equal("HeroAdrenaline", slot.spell);
+            World.RunUntil(() => slot.mode == SpellSlot.SpellMode.Ready, 2000);
+
+            Program.Execute("press F");
+
+            Assert.True(pc.GetComponent<DamageEffectProcessor>().IsEffectActive("adrenaline"));
+            Assert.Equal(SpellSlot.SpellMode.Recharge, slot.mode);
+        }
+
+        [Fact]
+        public void InteractKeyOpensTheChestInReach()
+        {
+            var pc = Hero();
+            var chest = ChestBefore(pc);
+            try
+            {
+                Assert.Contains(chest, pc.interactiveThingsAround);
+                Program.Execute("press E");
+                World.RunUntil(InventoryOpen, 120);
+
+                Assert.Contains("Chest", Program.Texts());
+                Assert.Equal("herowindow", GameController.instance.inputService.currentLayer);
+            }
+            finally
+            {
+                if (InventoryOpen()) Program.Execute("press I");
+                EntityFactory.Destroy(chest, true);
+            }
+        }
+
+        [Fact]
+        public void KeyPressedWhileAWindowHoldsTheInputDoesNotReachTheHero()
+        {
+            var pc = Hero();
+            var chest = ChestBefore(pc);
+            try
+            {
+                Program.Execute("press I");
+                Assert.True(InventoryOpen());
+                Assert.DoesNotContain("Chest", Program.Texts());
+
+                Program.Execute("press E");
+                Program.Run(30);
+
+                Assert.False(pc.actionMachine.IsActionExists("interact"));
+                Assert.DoesNotContain("Chest", Program.Texts());
+                Program.Execute("press I");
+                Assert.False(InventoryOpen());
+            }
+            finally
+            {
+                EntityFactory.Destroy(chest, true);
+            }
+        }
+    }
+}
