@@ -31,6 +31,7 @@ namespace SydaVio.Tests
                 Program.Click(Play);
             }
             RunUntil(() => GameController.isLoaded, 2000);
+            RunUntil(() => !GameController.isPaused, 1000);
         }
 
         public static bool RunUntil(Func<bool> done, int maxFrames)
