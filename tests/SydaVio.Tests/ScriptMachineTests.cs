@@ -1,0 +1,77 @@
+using SydaVio.Components.Character;
+using SydaVio.Core;
+using SydaVio.Extensions.Components.Inventory;
+using SydaVio.Host;
+using SydaVio.Services;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // The GDS scripts as the game runs them: a shrine's control script (data/config/gds/scripts/shrine/shrine.gds)
+    // gives a medkit on INTERACT unless the player has one (Not="true") and marks itself on DEATH; the global script
+    // of globalscripts.ini notes the first spider fang.
+    public class ScriptMachineTests
+    {
+        static int exceptions;
+
+        static InventoryService Inventory { get { return GameController.Service<InventoryService>(); } }
+
+        static GameEntity PlaceShrine()
+        {
+            World.EnsureLoaded();
+            exceptions = Engine.exceptionCount;
+            World.RunUntil(() => !GameController.isPaused, 300);
+            var player = GameController.instance.playerEntity.GetCurrentCharacter();
+            var shrine = (GameEntity)EntityFactory.CreateInWorld("Shrine", player.transform.position + player.transform.forward * 2f);
+            Program.Run(10);
+            return shrine;
+        }
+
+        static void PressInteract()
+        {
+            Program.Execute("press E");
+            Program.Run(60);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        [Fact]
+        public void ShrineScriptGivesAMedkitOnInteractAndMarksTheBankOnDeath()
+        {
+            var shrine = PlaceShrine();
+            Inventory.RemoveItems("medkit", Inventory.GetItemCount("medkit"));
+
+            PressInteract();
+            Assert.Equal(1, Inventory.GetItemCount("medkit"));
+
+            shrine.GetComponent<HealthComponent>().Decrease(100f, GameController.instance.playerEntity);
+            Assert.Equal("true", GameController.Service<GlobalStorageService>().GetKey(shrine.GUID + "_shrine_destroyed"));
+            Object.Destroy(shrine.gameObject);
+        }
+
+        [Fact]
+        public void NotTrueInvertsTheConditionSoAPlayerWithAMedkitGetsNone()
+        {
+            var shrine = PlaceShrine();
+            Inventory.RemoveItems("medkit", Inventory.GetItemCount("medkit"));
+            Inventory.AddItem("medkit", 2);
+
+            PressInteract();
+            var context = GameController.Service<GlobalStorageService>().GetScriptMachineContext(shrine.GUID + shrine.config.GetString("controlScript"));
+            Assert.Equal("1", context["interact_number"]);
+            Assert.Equal(2, Inventory.GetItemCount("medkit"));
+            Object.Destroy(shrine.gameObject);
+        }
+
+        [Fact]
+        public void GlobalScriptRunsOnTheItemAddedEvent()
+        {
+            World.EnsureLoaded();
+            var bank = GameController.Service<GlobalStorageService>();
+            bank.SetKey("spider_fang_found", null);
+
+            Inventory.AddItem("spider_fang", 1);
+            Assert.Equal("true", bank.GetKey("spider_fang_found"));
+        }
+    }
+}
