@@ -1,21 +1,24 @@
 using System;
 using System.IO;
+using Assets.Scripts.IngameMenu;
 using SydaVio.Core;
 using SydaVio.Host;
 using UnityEngine;
 
 namespace SydaVio.Tests
 {
-    // The game started as a player starts it: the host builds the main menu, "Play" on a first start begins a new
-    // game, and frames run until the world is loaded. Saves go to a fresh folder.
+    // The game started as a player starts it: the host builds the main menu, a new game is begun there (on a first start
+    // "Play" begins it; later "New game" and "Yes"), and frames run until the world is loaded and the load animation's
+    // pause is over. Each test gets its own new game; saves go to a fresh folder.
     public static class World
     {
         public const string Play = "Canvas/ui-main-menu/container/button-container-1/Play";
+        const string NewGame = "Canvas/ui-main-menu/container/button-container-2/NewGame";
+        const string Yes = "Canvas/ui-message/container/content-buttons/button-container-1/Yes";
         static bool started;
 
         public static void EnsureLoaded()
         {
-            if (started && GameController.isLoaded && GameController.instance != null) return;
             if (!started)
             {
                 string root = AppContext.BaseDirectory;
@@ -30,7 +33,20 @@ namespace SydaVio.Tests
                 Program.Run(5);
                 Program.Click(Play);
             }
-            RunUntil(() => GameController.isLoaded, 2000);
+            else
+            {
+                if (GameController.instance != null)
+                {
+                    // Back to the main menu as the pause menu's exit does it.
+                    GameController.instance.FullUnload();
+                    Preloader.instance.SetLevelLoadedCallback(() => { });
+                    Preloader.instance.LoadScene("mainmenu");
+                    Program.Run(5);
+                }
+                Program.Click(NewGame);
+                Program.Click(Yes);
+            }
+            RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000);
             RunUntil(() => !GameController.isPaused, 1000);
         }
 
