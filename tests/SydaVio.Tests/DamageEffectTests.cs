@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Linq;
+using SydaVio.Components.Character;
+using SydaVio.Core;
+using SydaVio.DamageSystem.Components;
+using SydaVio.Entities.Gadgets;
+using SydaVio.Main.Interfaces;
+using SydaVio.UI.Inventory;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    public class DamageEffectTests
+    {
+        // The elixir's "drink" popup action (items.ini: effect = elixir_regeneration) hangs the damageeffects effect
+        // on the hero: SetHpPerSecond, +5 hp every second for its 10 s timeout, then the effect is gone.
+        [Fact]
+        public void RegenerationElixirHealsTheHeroEverySecondUntilItsTimeout()
+        {
+            World.EnsureLoaded();
+            World.RunUntil(() => !GameController.isPaused, 300);
+            GameEntity hero = GameController.instance.playerEntity.GetCurrentCharacter();
+            HealthComponent health = hero.GetComponent<HealthComponent>();
+            DamageEffectProcessor effects = hero.GetComponent<DamageEffectProcessor>();
+            health.Decrease(health.Amount - 20f);
+            var actions = new List<UIPopupAction>();
+            ((IInventoryAction)new ElixirGadget(hero, "elixir_regeneration")).ProcessPopupActions(null, actions, false);
+
+            actions[0].Execute();
+            Assert.Contains("positive", effects.GetTags());
+            World.RunUntil(() => false, 150);
+            Assert.Equal(35f, health.Amount, 3);
+
+            // A second elixir while the first works adds no second effect and doesn't lengthen it (no summaryTimeout).
+            actions[0].Execute();
+            Assert.Single(effects.GetActiveEffects(), e => e.GetName() == "elixir_regeneration");
+            World.RunUntil(() => false, 450);
+            Assert.DoesNotContain(effects.GetActiveEffects(), e => e.GetName() == "elixir_regeneration");
+            Assert.Equal(70f, health.Amount, 3);
+            World.RunUntil(() => false, 120);
+            Assert.Equal(70f, health.Amount, 3);
+            health.Increase(health.MaxAmount);
+        }
+    }
+}
