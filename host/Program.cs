@@ -160,7 +160,7 @@ namespace SydaVio.Host
             return Enumerable.Range(from, to - from + 1).SelectMany(i => Expand(line.Substring(0, m.Index) + i + line.Substring(m.Index + m.Length)));
         }
 
-        // A member value: a number, text, enum, "x y" vector, the path of an object of this scene, or the type of a blank asset.
+        // A member value (or a set-up method's words): a number, text, enum, "x y" vector, the path of an object of this scene, or the type of a blank asset.
         static void Set(GameObject go, string item, Dictionary<string, GameObject> made)
         {
             string[] kv = item.Split('=', 2);
@@ -169,8 +169,16 @@ namespace SydaVio.Host
             string member = kv[0].Substring(dot + 1);
             var field = c.GetType().GetField(member);
             var prop = c.GetType().GetProperty(member);
-            Type t = field != null ? field.FieldType : prop.PropertyType;
             var inv = System.Globalization.CultureInfo.InvariantCulture;
+            if (field == null && prop == null)
+            {
+                // A set-up method of the component (Animator.AddState=Attack punch): called with the words of the value.
+                string[] words = kv[1].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                var method = c.GetType().GetMethods().First(m => m.Name == member && m.GetParameters().Length >= words.Length);
+                method.Invoke(c, method.GetParameters().Select((p, i) => i < words.Length ? Convert.ChangeType(words[i], p.ParameterType, inv) : p.DefaultValue).ToArray());
+                return;
+            }
+            Type t = field != null ? field.FieldType : prop.PropertyType;
             float[] v = kv[1].Split(' ').Select(x => float.TryParse(x, System.Globalization.NumberStyles.Float, inv, out float f) ? f : 0f).ToArray();
             object value = t == typeof(GameObject) ? made[kv[1]]
                 : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Activator.CreateInstance(Type(kv[1]))

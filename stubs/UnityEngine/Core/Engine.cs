@@ -47,6 +47,7 @@ namespace UnityEngine
             Time.deltaTime = frameDelta;
             CallAll(Msg.Update);
             Resume(1);
+            Animator.StepAll();
             CallAll(Msg.LateUpdate);
             CallAll(Msg.OnGUI);
             Resume(2);

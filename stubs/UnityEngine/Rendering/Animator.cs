@@ -1,6 +1,8 @@
 // Stand-in for Unity's Animator (UnityEngine): parameters in dictionaries and a current state per layer whose
 // normalised time runs with Time over a 1-second clip. There is no controller asset: the states a controller would
-// hold (for HasState and state tags) are declared with AddState; Play/CrossFade record any state name.
+// hold (for HasState and state tags), its trigger and exit transitions and its clips' events are declared with
+// AddState, AddTrigger, AddExit and AddEvent; Play/CrossFade record any state name. Engine.Step runs StepAll after
+// Update, as Unity evaluates its animators: triggers taken, clip events sent, ended clips left.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -30,7 +32,13 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        class State { public string name, tag; public float time; }
+        class State { public string name, tag; public float time, sent = float.NegativeInfinity; }
+        class Clip { public string state, function, parameter; public float time; }
+
+        static readonly List<Animator> all = new List<Animator>();
+        readonly Dictionary<string, string> triggers = new Dictionary<string, string>();
+        readonly Dictionary<string, string> exits = new Dictionary<string, string>();
+        readonly List<Clip> events = new List<Clip>();
 
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         readonly List<AnimatorControllerParameter> declared = new List<AnimatorControllerParameter>();
@@ -51,6 +59,44 @@ namespace UnityEngine
             while (layerStates.Count <= layer) layerStates.Add(new HashSet<int>());
             layerStates[layer].Add(StringToHash(name));
             if (tag != null) tags[StringToHash(name)] = tag;
+        }
+
+        // Stand-in set-up: from any state the trigger leads to the state.
+        public void AddTrigger(string trigger, string state) { triggers[trigger] = state; }
+        // Stand-in set-up: at the end of its clip the state leads to the next one.
+        public void AddExit(string state, string next) { exits[state] = next; }
+        // Stand-in set-up: an event of the state's clip at that normalised time calls the function on the object.
+        public void AddEvent(string state, float time, string function, string parameter = null)
+        {
+            events.Add(new Clip { state = state, time = time, function = function, parameter = parameter });
+        }
+
+        public Animator() { all.Add(this); }
+
+        internal static void StepAll()
+        {
+            all.RemoveAll(a => a == null);
+            foreach (Animator a in all.ToArray()) if (a.isActiveAndEnabled) a.Step();
+        }
+
+        void Step()
+        {
+            Advance();
+            foreach (KeyValuePair<string, string> t in triggers)
+            {
+                if (Get<bool>(t.Key)) { values[t.Key] = false; Play(t.Value); }
+            }
+            foreach (int layer in new List<int>(current.Keys))
+            {
+                State s = current[layer];
+                foreach (Clip c in events.FindAll(c => c.state == s.name && c.time > s.sent && c.time <= s.time))
+                {
+                    gameObject.SendMessage(c.function, c.parameter, SendMessageOptions.DontRequireReceiver);
+                }
+                s.sent = s.time;
+                string next;
+                if (s.time >= 1f && current[layer] == s && exits.TryGetValue(s.name, out next)) Play(next, layer);
+            }
         }
 
         public bool HasState(int layerIndex, int stateID) { return layerIndex >= 0 && layerIndex < layerStates.Count && layerStates[layerIndex].Contains(stateID); }
