@@ -3,9 +3,11 @@ using SydaVio.AI.Targeting;
 using SydaVio.AI.Timeout;
 using SydaVio.BTrees;
 using SydaVio.Components.Character;
+using SydaVio.Components.ControlSystem;
 using SydaVio.Components.ControlSystem.ActionMachine.Actions;
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
+using SydaVio.Entities.Player;
 using UnityEngine;
 using Xunit;
 
@@ -66,6 +68,35 @@ namespace SydaVio.Tests
             Assert.Equal(2, gated);
             Assert.True(free >= 4, "bites without reload: " + free);
             EntityFactory.Destroy(spider);
+        }
+
+        // The hero gets out of his mech and leaves it on guard (PlayerController's tree: AI_MechAttackSequence); a spider
+        // comes at the nearer of the two, the mech, and the mech takes it as its enemy and strikes it.
+        [Fact]
+        public void MechLeftOnGuardFightsTheSpiderThatAttacksIt()
+        {
+            World.EnsureLoaded();
+            var players = GameController.instance.playerEntity.GetComponent<PlayerManager>();
+            players.CreateInSlot("WoodMech_1", 1, true);
+            Engine.Step();
+            players.ChangeSlot(0, true);
+            CharacterEntity hero = players.GetSlot(), mech = players.GetSlot(1);
+            mech.transform.position = hero.transform.position + new Vector3(-6, 0, 0);
+            var spider = (EnemyEntity)EntityFactory.CreateInWorld("Spider", hero.transform.position + new Vector3(-10, 0, 0), null, true);
+            HealthComponent spiderHp = spider.healthComponent, mechHp = mech.GetComponent<HealthComponent>(), heroHp = hero.GetComponent<HealthComponent>();
+            float spiderStart = spiderHp.Amount, mechStart = mechHp.Amount, heroStart = heroHp.Amount;
+            int exceptions = Engine.exceptionCount;
+
+            bool struck = World.RunUntil(() => spiderHp.Amount < spiderStart, 900);
+
+            Assert.True(struck);
+            Assert.True(mech.GetComponent<PlayerController>().isAiMode);
+            Assert.True(mechHp.Amount < mechStart);
+            Assert.Equal(heroStart, heroHp.Amount);
+            Assert.Same(spider, mech.GetPriorityEnemy());
+            Assert.Equal(exceptions, Engine.exceptionCount);
+            EntityFactory.Destroy(spider);
+            players.Remove(mech);
         }
     }
 }
