@@ -34,11 +34,11 @@ namespace SydaVio.Tests
             return coins;
         }
 
-        static EnemyEntity SpawnSpider()
+        static EnemyEntity SpawnSpider(float distance = 1.5f)
         {
             World.EnsureLoaded();
             World.RunUntil(() => !GameController.isPaused, 300);
-            var spider = EntityFactory.CreateInWorld("Spider", Hero.transform.position + Hero.transform.forward * 1.5f) as EnemyEntity;
+            var spider = EntityFactory.CreateInWorld("Spider", Hero.transform.position + Hero.transform.forward * distance) as EnemyEntity;
             World.RunUntil(() => spider.isEnabled, 10);
             return spider;
         }
@@ -57,18 +57,22 @@ namespace SydaVio.Tests
         [Fact]
         public void SpiderFromPrefabsLoadsItsConfigComponentsAndDiesUnderTheHerosBlows()
         {
+            // component_0 of enemies.ini: regeneration, a tenth of its health a second while the spider has no target
+            // (one out of the hero's sight).
+            EnemyEntity far = SpawnSpider(40f);
+            HealthComponent farHealth = far.GetComponent<HealthComponent>();
+            Assert.NotNull(far.GetComponent<RegenerationComponent>());
+            farHealth.Decrease(farHealth.MaxAmount / 2);
+            float hurt = farHealth.Amount;
+            World.RunUntil(() => false, 70);
+            Assert.InRange(farHealth.Amount - hurt, 0.1f * far.config.GetFloat("hp"), 0.1f * farHealth.MaxAmount);
+            EntityFactory.Destroy(far);
+
             EnemyEntity spider = SpawnSpider();
             Assert.Equal("Spider", spider.eType);
             Assert.Contains(spider, RaycastHelper.GetEntitiesInRadius(spider.transform.position, 1f));
             HealthComponent health = spider.GetComponent<HealthComponent>();
             Assert.True(health.MaxAmount >= 30f && health.IsMaxAmount());
-
-            // component_0 of enemies.ini: regeneration, a tenth of its health a second while the spider has no target.
-            Assert.NotNull(spider.GetComponent<RegenerationComponent>());
-            health.Decrease(health.MaxAmount / 2);
-            float hurt = health.Amount;
-            World.RunUntil(() => false, 70);
-            Assert.InRange(health.Amount - hurt, 0.1f * spider.config.GetFloat("hp"), 0.1f * health.MaxAmount);
 
             var before = new HashSet<Droppable>(Object.FindObjectsOfType<Droppable>().Where(d => d.count > 0));
             int blows = Strike();
