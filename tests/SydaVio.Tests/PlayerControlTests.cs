@@ -1,7 +1,10 @@
+using SydaVio.Components.Character;
 using SydaVio.Components.ControlSystem;
 using SydaVio.Core;
 using SydaVio.DamageSystem.Components;
 using SydaVio.Entities.Camera;
+using SydaVio.Entities.Enemies;
+using SydaVio.Entities.Player;
 using SydaVio.Extensions;
 using SydaVio.Host;
 using SydaVio.Main.Services;
@@ -107,6 +110,44 @@ namespace SydaVio.Tests
             finally
             {
                 EntityFactory.Destroy(chest, true);
+            }
+        }
+
+        // In his wood mech (the hero on foot can't strike) the player presses the attack button: the attack action runs
+        // and the punch lands on the spider in front of the mech.
+        [Fact]
+        public void AttackButtonInTheMechStrikesTheSpiderInReach()
+        {
+            Hero();
+            var players = GameController.instance.playerEntity.GetComponent<PlayerManager>();
+            players.CreateInSlot("WoodMech_1", 1, true);
+            World.RunUntil(() => !GameController.isPaused, 600);
+            CharacterEntity mech = players.GetSlot();
+            var pc = mech.GetComponent<PlayerController>();
+            var spider = (EnemyEntity)EntityFactory.CreateInWorld("Spider", mech.transform.position + mech.transform.forward * 2f, null, true);
+            try
+            {
+                Assert.True(World.RunUntil(() => spider.isEnabled, 120));
+                HealthComponent hp = spider.healthComponent;
+                float start = hp.Amount;
+                int exceptions = Engine.exceptionCount;
+                bool attacked = false;
+
+                Program.Execute("button 0 down");
+                Engine.Step();
+                Program.Execute("button 0 up");
+                bool struck = World.RunUntil(() => (attacked |= pc.actionMachine.IsActionExists("attack")) && hp.Amount < start, 120);
+
+                Assert.Equal("WoodMech_1", mech.name);
+                Assert.True(attacked);
+                Assert.True(struck, "spider health " + hp.Amount + " of " + start);
+                Assert.Equal(exceptions, Engine.exceptionCount);
+            }
+            finally
+            {
+                EntityFactory.Destroy(spider);
+                players.ChangeSlot(0);
+                players.Remove(mech);
             }
         }
     }
