@@ -5,6 +5,7 @@ using SydaVio.BTrees;
 using SydaVio.Components.Character;
 using SydaVio.Components.ControlSystem;
 using SydaVio.Components.ControlSystem.ActionMachine.Actions;
+using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
 using SydaVio.Entities.Player;
@@ -97,6 +98,29 @@ namespace SydaVio.Tests
             Assert.Equal(exceptions, Engine.exceptionCount);
             EntityFactory.Destroy(spider);
             players.Remove(mech);
+        }
+
+        // The Gnark boss from the data (behaviour root AI_GnarkBossAttack) fights the hero with its firstPhaseWeapon; a hit
+        // that brings its health under firstPhaseHealthBound turns it to the second phase: its blows come with secondPhaseWeapon.
+        [Fact]
+        public void GnarkBossTakesItsSecondPhaseWeaponBelowTheHealthBound()
+        {
+            var boss = (GnarkBossEntity)SpawnNearHero("GnarkBoss", 4, out HealthComponent hp);
+            var weapons = boss.GetComponent<WeaponManager>();
+            float start = hp.Amount;
+            int exceptions = Engine.exceptionCount;
+
+            Assert.True(World.RunUntil(() => hp.Amount < start, 900));
+            Assert.Equal(boss.config.GetString("firstPhaseWeapon"), weapons.GetCurrent().Name);
+            hp.SetNewAmount(start);
+            boss.healthComponent.Decrease(boss.healthComponent.MaxAmount * (1 - boss.config.GetFloat("firstPhaseHealthBound")) + 1, hp.GetComponent<GameEntity>());
+            Assert.True(World.RunUntil(() => hp.Amount < start, 900));
+
+            Assert.Equal(boss.config.GetString("secondPhaseWeapon"), weapons.GetCurrent().Name);
+            Assert.False(boss.isDeath);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+            EntityFactory.Destroy(boss);
+            hp.SetNewAmount(start);
         }
     }
 }
