@@ -18,7 +18,7 @@ namespace SydaVio.Tests
     {
         static EnemyEntity SpawnNearHero(string type, float distance, out HealthComponent heroHealth)
         {
-            World.EnsureLoaded();
+            World.NewGame();
             var hero = GameController.instance.playerEntity.GetCurrentCharacter();
             heroHealth = hero.GetComponent<HealthComponent>();
             var enemy = (EnemyEntity)EntityFactory.CreateInWorld(type, hero.transform.position + new Vector3(distance, 0, 0), null, true);
@@ -76,7 +76,7 @@ namespace SydaVio.Tests
         [Fact]
         public void MechLeftOnGuardFightsTheSpiderThatAttacksIt()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             var players = GameController.instance.playerEntity.GetComponent<PlayerManager>();
             players.CreateInSlot("WoodMech_1", 1, true);
             Engine.Step();

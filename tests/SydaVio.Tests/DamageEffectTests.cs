@@ -18,7 +18,7 @@ namespace SydaVio.Tests
         [Fact]
         public void RegenerationElixirHealsTheHeroEverySecondUntilItsTimeout()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             World.RunUntil(() => !GameController.isPaused, 300);
             GameEntity hero = GameController.instance.playerEntity.GetCurrentCharacter();
             HealthComponent health = hero.GetComponent<HealthComponent>();

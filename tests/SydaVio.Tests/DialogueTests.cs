@@ -25,7 +25,7 @@ namespace SydaVio.Tests
         [Fact]
         public void TalkingToTheTraderAndAskingForHelpGivesAMedkit()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             Assert.True(World.RunUntil(() => !GameController.isPaused, 600));
             int exceptions = Engine.exceptionCount;
             InventoryService inventory = GameController.Service<InventoryService>();

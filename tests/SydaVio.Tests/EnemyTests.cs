@@ -36,7 +36,6 @@ namespace SydaVio.Tests
 
         static EnemyEntity SpawnSpider(float distance = 1.5f)
         {
-            World.EnsureLoaded();
             World.RunUntil(() => !GameController.isPaused, 300);
             var spider = EntityFactory.CreateInWorld("Spider", Hero.transform.position + Hero.transform.forward * distance) as EnemyEntity;
             World.RunUntil(() => spider.isEnabled, 10);
@@ -57,6 +56,7 @@ namespace SydaVio.Tests
         [Fact]
         public void SpiderFromPrefabsLoadsItsConfigComponentsAndDiesUnderTheHerosBlows()
         {
+            World.NewGame();
             // component_0 of enemies.ini: regeneration, a tenth of its health a second while the spider has no target
             // (one out of the hero's sight).
             EnemyEntity far = SpawnSpider(40f);
@@ -99,7 +99,7 @@ namespace SydaVio.Tests
         public void KilledSpidersLootFallsToTheGroundAndTheInteractKeyTakesItIntoTheInventory()
         {
             // The first quest (two spider fangs; it pays money and a medkit) is finished first, so that only the loot counts.
-            World.EnsureLoaded();
+            World.NewGame();
             var quests = GameController.Service<QuestSystem.QuestSystem>();
             World.RunUntil(() => quests.GetQuests().Count > 0, 600);
             if (!quests.GetQuests().All(q => q.IsRewarded())) GameController.Service<InventoryService>().AddItem("spider_fang", 2);

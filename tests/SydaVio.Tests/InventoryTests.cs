@@ -35,7 +35,7 @@ namespace SydaVio.Tests
         [Fact]
         public void CraftingAMedkitTakesItsResourcesAndNeedsAllOfThem()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             var craft = GameController.Service<CraftService>();
             CraftRecipe medkit = craft.FindRecipe("medkit");
             Inventory.RemoveItems("spider_fang", Inventory.GetItemCount("spider_fang"));
@@ -56,7 +56,7 @@ namespace SydaVio.Tests
         [Fact]
         public void BuyingAndSellingWithTheTraderMovesItemsAndMoney()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             var money = GameController.Service<MoneyService>();
             InventoryGrid trader = GameController.Service<GridServiceManager>().GetGrid("test_trader", "data/config/trade/trader.xml", 100);
             HeroWindow.SetActive(true);
@@ -82,7 +82,7 @@ namespace SydaVio.Tests
         [Fact]
         public void AMedkitOnTheGadgetKeyHealsAndAnElixirFromTheInventoryMenuTakesEffect()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             CharacterEntity hero = GameController.instance.playerEntity.GetCurrentCharacter();
             var health = hero.GetComponent<HealthComponent>();
             health.SetNewAmount(40);
@@ -107,7 +107,7 @@ namespace SydaVio.Tests
         [Fact]
         public void TheInventoryKeyOpensTheHeroWindowAndEscapeClosesIt()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             Assert.False(HeroWindow.gameObject.activeSelf);
 
             Program.Execute("press I");

@@ -18,7 +18,7 @@ namespace SydaVio.Tests
     {
         static PlayerController Hero()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             World.RunUntil(() => !GameController.isPaused, 600); // the camera's load animation pauses the game first
             return GameController.instance.playerEntity.GetCurrentCharacter().GetComponent<PlayerController>();
         }

@@ -15,7 +15,7 @@ namespace SydaVio.Tests
         [Fact]
         public void FirstStepsStartsAndCompletesWhenTwoSpiderFangsAreCollectedAndGivesItsReward()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             int exceptions = Engine.exceptionCount;
             QuestPack pack = GameController.Service<QuestStoryManager>().GetStory("intercom").questPacks[0];
             Assert.Equal("first_steps", pack.directoryName);

@@ -13,7 +13,7 @@ namespace SydaVio.Tests
         [Fact]
         public void ASavedWorldContinuedWithPlayComesBackWithWhatWasSaved()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             int exceptions = Engine.exceptionCount;
             GameController.instance.playerEntity.Teleport(GameController.instance.playerEntity.transform.position + new Vector3(4f, 0f, 3f));
             Program.Run(5);

@@ -19,7 +19,7 @@ namespace SydaVio.Tests
 
         static GameEntity PlaceShrine()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             exceptions = Engine.exceptionCount;
             World.RunUntil(() => !GameController.isPaused, 300);
             var player = GameController.instance.playerEntity.GetCurrentCharacter();
@@ -66,7 +66,7 @@ namespace SydaVio.Tests
         [Fact]
         public void GlobalScriptRunsOnTheItemAddedEvent()
         {
-            World.EnsureLoaded();
+            World.NewGame();
             var bank = GameController.Service<GlobalStorageService>();
             bank.SetKey("spider_fang_found", null);
 

@@ -10,7 +10,7 @@ namespace SydaVio.Tests
         public void NewGameFromTheMainMenuLoadsTheWorldWithThePlayer()
         {
             int exceptions = Engine.exceptionCount;
-            World.EnsureLoaded();
+            World.NewGame();
 
             Assert.True(GameController.isLoaded);
             Assert.NotNull(GameController.instance.playerEntity);

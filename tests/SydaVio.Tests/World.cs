@@ -13,11 +13,11 @@ namespace SydaVio.Tests
     public static class World
     {
         public const string Play = "Canvas/ui-main-menu/container/button-container-1/Play";
-        const string NewGame = "Canvas/ui-main-menu/container/button-container-2/NewGame";
+        const string NewGameButton = "Canvas/ui-main-menu/container/button-container-2/NewGame";
         const string Yes = "Canvas/ui-message/container/content-buttons/button-container-1/Yes";
         static bool started;
 
-        public static void EnsureLoaded()
+        public static void NewGame()
         {
             if (!started)
             {
@@ -43,7 +43,7 @@ namespace SydaVio.Tests
                     Preloader.instance.LoadScene("mainmenu");
                     Program.Run(5);
                 }
-                Program.Click(NewGame);
+                Program.Click(NewGameButton);
                 Program.Click(Yes);
             }
             RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000);
