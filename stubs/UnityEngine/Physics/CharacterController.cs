@@ -49,18 +49,24 @@ namespace UnityEngine
             Capsule(out a, out b, out r);
             Vector3 side = new Vector3(motion.x, 0, motion.z);
             float len = side.magnitude;
-            if (len > 1e-6f)
+            // Slides along what it meets, probing again from where it stopped, so that it does not slide into the next wall.
+            Vector3 lift = Vector3.up * Math.Min(stepOffset, a.y - b.y);
+            for (int i = 0; i < 4 && len > 1e-6f; i++)
             {
-                Vector3 lift = Vector3.up * Math.Min(stepOffset, a.y - b.y);
-                if (Probe(Physics.CapsuleSpheres(a, b + lift, r), side, r, len + skinWidth, out h) && Vector3.Angle(h.normal, Vector3.up) > slopeLimit)
+                Vector3 at = pos - start;
+                if (Probe(Physics.CapsuleSpheres(a + at, b + lift + at, r), side, r, len + skinWidth, out h) && Vector3.Angle(h.normal, Vector3.up) > slopeLimit)
                 {
                     float go = Math.Max(0, h.distance - skinWidth);
                     Vector3 n = new Vector3(h.normal.x, 0, h.normal.z).normalized, rest = side * (1 - go / len);
-                    side = side * (go / len) + rest - n * Vector3.Dot(rest, n);
+                    pos += side * (go / len);
+                    side = rest - n * Vector3.Dot(rest, n);
+                    len = side.magnitude;
                     f |= CollisionFlags.Sides;
                     Report(h.collider);
+                    continue;
                 }
                 pos += side;
+                break;
             }
             pos.y += motion.y;
             Vector3 top = a + (pos - start);

@@ -404,7 +404,7 @@ namespace SydaVio.Components.Character
                     StopExternalForces();
                 }
             }
-            if (velocity.sqrMagnitude > 1e-8f)
+            if (velocity.sqrMagnitude > 1e-8f || (characterController != null && !characterController.isGrounded))
             {
                 Move(velocity * dt, dt);
             }
@@ -428,11 +428,8 @@ namespace SydaVio.Components.Character
         {
             if (characterController != null && collisionEnabled && characterController.enabled)
             {
-                if (useSimpleMove)
-                {
-                    fallSpeed = characterController.isGrounded ? 0f : fallSpeed + Physics.gravity.y * dt;
-                    motion.y += fallSpeed * dt;
-                }
+                fallSpeed = characterController.isGrounded ? 0f : fallSpeed + Physics.gravity.y * dt;
+                motion.y += fallSpeed * dt;
                 characterController.Move(motion);
             }
             else
