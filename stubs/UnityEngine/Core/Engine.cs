@@ -117,9 +117,9 @@ namespace UnityEngine
 
         private static void CallAll(Msg m)
         {
-            foreach (MonoBehaviour b in behaviours.ToArray())
+            foreach (MonoBehaviour b in behaviours.FindAll(b => b.started && b.on))
             {
-                if (b.started && b.on && !b.destroyed) Send(b, m);
+                if (b.on && !b.destroyed) Send(b, m);
             }
         }
 
