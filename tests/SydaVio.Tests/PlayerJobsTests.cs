@@ -1,0 +1,149 @@
+using System;
+using System.Linq;
+using InControl;
+using SydaVio.Components.Character;
+using SydaVio.Components.ControlSystem;
+using SydaVio.Core;
+using SydaVio.Entities.Camera;
+using SydaVio.Entities.Constructions;
+using SydaVio.Entities.Player;
+using SydaVio.Extensions;
+using SydaVio.Host;
+using SydaVio.Main.Services;
+using SydaVio.Services.Craft;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // Issue 14: the player's jobs from a new game with the shipped data, by keys, clicks, pad buttons and frames.
+    public class PlayerJobsTests
+    {
+        static PlayerManager Players { get { return GameController.instance.playerEntity.GetComponent<PlayerManager>(); } }
+
+        static PlayerController Current { get { return Players.GetSlot().GetComponent<PlayerController>(); } }
+
+        static PlayerController Hero()
+        {
+            World.NewGame();
+            World.RunUntil(() => !GameController.isPaused, 600);
+            return Current;
+        }
+
+        static bool Idle() { return Current.actionMachine.IsEmpty() || Current.IsIdle(); }
+
+        static bool Spell(int action, string name)
+        {
+            SpellSlot slot = GameController.Service<SpellSystemService>().GetSpellSlot(action);
+            Assert.Equal(name, slot.spell);
+            return World.RunUntil(() => slot.mode == SpellSlot.SpellMode.Ready, 2000);
+        }
+
+        // Walks with the move keys (in the camera's frame) until the hero is within reach of the point.
+        static bool WalkTo(Vector3 point, float reach)
+        {
+            string[] held = new string[0];
+            bool there = World.RunUntil(() =>
+            {
+                Vector3 d = point - Current.transform.position;
+                d.y = 0f;
+                if (d.magnitude < reach) return true;
+                Vector3 k = d.RotateAroundY(-CameraEntity.current.angle).normalized;
+                string[] keys = new[] { k.z > 0.38f ? "W" : null, k.z < -0.38f ? "S" : null, k.x > 0.38f ? "D" : null, k.x < -0.38f ? "A" : null }.Where(x => x != null).ToArray();
+                foreach (string key in held.Except(keys)) Program.Execute("key " + key + " up");
+                foreach (string key in keys.Except(held)) Program.Execute("key " + key + " down");
+                held = keys;
+                return false;
+            }, 1200);
+            foreach (string key in held) Program.Execute("key " + key + " up");
+            Program.Run(10);
+            return there;
+        }
+
+        static CampEntity StartCamp() { return UnityEngine.Object.FindObjectsOfType<CampEntity>().OrderBy(c => Vector3.Distance(c.transform.position, Current.transform.position)).First(); }
+
+        // Q aims the revolver (a click shoots), Mouse1 shoots at once: each shot draws its line and the hero is free after it.
+        [Fact]
+        public void RevolverShootsWithQAndAClickAndWithTheFireButton()
+        {
+            var pc = Hero();
+            Assert.True(Spell(3, "HeroRevolverShoot"));
+            int exceptions = Engine.exceptionCount;
+
+            Program.Execute("press Q");
+            Assert.Contains("spell_line", Program.Tree());
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+            Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists("HeroRevolverShoot"), 30));
+            Assert.True(World.RunUntil(() => Program.Tree().Contains("Hero/shooting_line") || Program.Tree().Contains("shooting_line : Transform, LineRenderer"), 120));
+            Assert.True(World.RunUntil(Idle, 300));
+
+            Assert.True(Spell(3, "HeroRevolverShoot"));
+            Program.Execute("button 1 down");
+            Program.Execute("button 1 up");
+            Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists("HeroRevolverShoot"), 30));
+            Assert.True(World.RunUntil(Idle, 300));
+            Assert.Equal(SpellSlot.SpellMode.Recharge, GameController.Service<SpellSystemService>().GetSpellSlot(3).mode);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // E by the start room's camp: the hero walks up, plays the interaction and the camp window opens.
+        [Fact]
+        public void InteractKeyByTheCampOpensItsWindow()
+        {
+            var pc = Hero();
+            Assert.True(WalkTo(StartCamp().transform.position, 3.5f));
+
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists("interact"), 30));
+            Assert.True(World.RunUntil(() => GameObject.Find("camp-window") != null, 300));
+            Assert.True(World.RunUntil(() => !pc.actionMachine.IsActionExists("interact"), 300));
+            Assert.Contains("camp-window", Program.Tree());
+        }
+
+        // R, the camp spell, away from the base: a camp fire is built in front of the hero.
+        [Fact]
+        public void CampSpellBuildsACampFire()
+        {
+            var pc = Hero();
+            Assert.True(Spell(2, "HeroCampSpell"));
+            int exceptions = Engine.exceptionCount;
+
+            Program.Execute("press R");
+            Program.Run(5);
+
+            CampFireEntity fire = UnityEngine.Object.FindObjectOfType<CampFireEntity>();
+            Assert.NotNull(fire);
+            Assert.True(Vector3.Distance(fire.transform.position, pc.transform.position) < 4f);
+            Assert.Contains("CampFireEntity", Program.Tree());
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The wood mech is crafted at the camp from the wood a new hero carries; the wheel (LeftControl, the pointer
+        // to the right) switches to it and G leaves it: the hero steps out beside it and stays out.
+        [Fact]
+        public void MechCraftedAtTheCampIsChosenOnTheWheelAndLeftWithG()
+        {
+            var pc = Hero();
+            var craft = GameController.Service<CraftService>();
+            Assert.Equal("camp", craft.GetBuildingForRecipe("WoodMech_1"));
+            Assert.True(craft.Craft(craft.FindRecipe("WoodMech_1")));
+            Assert.Equal("WoodMech_1", Players.GetSlot(1).name);
+
+            Program.Execute("key LeftControl down");
+            Program.Execute("mouse " + (Screen.width * 0.9f) + " " + (Screen.height / 2f));
+            Program.Execute("key LeftControl up");
+            Assert.True(World.RunUntil(() => !GameController.isPaused && Players.GetSlot() != null, 600));
+
+            CharacterEntity mech = Players.GetSlot();
+            Assert.Equal("WoodMech_1", mech.name);
+            Assert.NotNull(mech.GetComponent<MechMakerComponent>());
+            Assert.Contains("WoodMech_1 : Transform", Program.Tree());
+
+            Program.Execute("press G");
+            Program.Run(30);
+            Assert.Equal(0, Players.GetCurrentSlotId());
+            Assert.True(Vector3.Distance(pc.transform.position, mech.transform.position) > 1f);
+        }
+    }
+}
