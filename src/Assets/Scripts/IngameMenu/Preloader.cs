@@ -5,7 +5,8 @@ using UnityEngine.SceneManagement;
 
 namespace Assets.Scripts.IngameMenu
 {
-    // The loading screen that lives across scenes: loads a scene, then runs the callback set for it.
+    // The loading screen that lives across scenes: shown while it loads a scene, then runs the callback set for it. A
+    // world (the game scene) hides it when its loading tasks are done (GameController); another scene at once.
     public class Preloader : MonoBehaviour
     {
         public static Preloader instance;
@@ -16,6 +17,7 @@ namespace Assets.Scripts.IngameMenu
         {
             instance = this;
             DontDestroyOnLoad(transform.root.gameObject);
+            gameObject.SetActive(false);
         }
 
         public void SetLevelLoadedCallback(Action callback)
@@ -27,12 +29,13 @@ namespace Assets.Scripts.IngameMenu
         public void LoadScene(string name)
         {
             StopAllCoroutines();
+            gameObject.SetActive(true);
             SceneManager.LoadScene(name);
-            StartCoroutine(WaitLevelLoaded());
+            StartCoroutine(WaitLevelLoaded(name != "game"));
         }
 
         // A scene loaded by LoadScene is in place on the next frame.
-        private IEnumerator WaitLevelLoaded()
+        private IEnumerator WaitLevelLoaded(bool hide)
         {
             yield return null;
             Action callback = m_LevelLoadedCallback;
@@ -40,6 +43,10 @@ namespace Assets.Scripts.IngameMenu
             if (callback != null)
             {
                 callback();
+            }
+            if (hide)
+            {
+                gameObject.SetActive(false);
             }
         }
     }
