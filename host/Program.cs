@@ -84,15 +84,20 @@ namespace SydaVio.Host
             Input.SetMouseButton(0, false);
         }
 
-        // The renderer's part, as text: every active Text with its path.
+        // The renderer's part, as text: every active Text with its path, unless a CanvasGroup over it is see-through.
         public static string Texts()
         {
             var sb = new StringBuilder();
             foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
             {
-                if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)) sb.AppendLine(PathOf(t.transform) + ": " + t.text);
+                if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text) && Shown(t.transform)) sb.AppendLine(PathOf(t.transform) + ": " + t.text);
             }
             return sb.ToString();
+        }
+
+        static bool Shown(Transform t)
+        {
+            return t == null || (!(t.GetComponent<CanvasGroup>() is CanvasGroup g && g.alpha <= 0f) && Shown(t.parent));
         }
 
         // Every active object with its components.
@@ -160,7 +165,8 @@ namespace SydaVio.Host
             return Enumerable.Range(from, to - from + 1).SelectMany(i => Expand(line.Substring(0, m.Index) + i + line.Substring(m.Index + m.Length)));
         }
 
-        // A member value (or a set-up method's words): a number, text, enum, "x y" vector, the path of an object of this scene, or the type of a blank asset.
+        // A member value (or a set-up method's words): a number, text, enum, "x y" vector, the path of an object of this scene
+        // (or of a component of it), or the type of a blank asset.
         static void Set(GameObject go, string item, Dictionary<string, GameObject> made)
         {
             string[] kv = item.Split('=', 2);
@@ -181,6 +187,7 @@ namespace SydaVio.Host
             Type t = field != null ? field.FieldType : prop.PropertyType;
             float[] v = kv[1].Split(' ').Select(x => float.TryParse(x, System.Globalization.NumberStyles.Float, inv, out float f) ? f : 0f).ToArray();
             object value = t == typeof(GameObject) ? made[kv[1]]
+                : typeof(Component).IsAssignableFrom(t) && made.ContainsKey(kv[1]) ? made[kv[1]].GetComponent(t)
                 : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Activator.CreateInstance(Type(kv[1]))
                 : t.IsEnum ? Enum.Parse(t, kv[1])
                 : t == typeof(Vector2) ? new Vector2(v[0], v[1])
