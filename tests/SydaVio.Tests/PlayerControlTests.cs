@@ -57,7 +57,7 @@ namespace SydaVio.Tests
         public void SpellKeyCastsTheAdrenalineOfItsSlot()
         {
             var pc = Hero();
-            var slot = GameController.Service<SpellSystemService>().GetSpellSlot(3);
+            var slot = GameController.Service<SpellSystemService>().GetSpellSlot(1);
             Assert.Equal("HeroAdrenaline", slot.spell);
             World.RunUntil(() => slot.mode == SpellSlot.SpellMode.Ready, 2000);
 

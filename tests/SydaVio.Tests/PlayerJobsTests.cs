@@ -60,6 +60,22 @@ namespace SydaVio.Tests
             return there;
         }
 
+        // The wood mech crafted at the camp from the wood a new hero carries, and chosen on the wheel (LeftControl, the
+        // pointer to the right of the centre, where the wheel holds slot 1).
+        static CharacterEntity Mech()
+        {
+            var craft = GameController.Service<CraftService>();
+            Assert.Equal("camp", craft.GetBuildingForRecipe("WoodMech_1"));
+            Assert.True(craft.Craft(craft.FindRecipe("WoodMech_1")));
+            Assert.Equal("WoodMech_1", Players.GetSlot(1).name);
+
+            Program.Execute("key LeftControl down");
+            Program.Execute("mouse " + (Screen.width * 0.9f) + " " + (Screen.height / 2f));
+            Program.Execute("key LeftControl up");
+            Assert.True(World.RunUntil(() => !GameController.isPaused && Players.GetCurrentSlotId() == 1, 600));
+            return Players.GetSlot();
+        }
+
         static CampEntity StartCamp() { return UnityEngine.Object.FindObjectsOfType<CampEntity>().OrderBy(c => Vector3.Distance(c.transform.position, Current.transform.position)).First(); }
 
         // Q aims the revolver (a click shoots), Mouse1 shoots at once: each shot draws its line and the hero is free after it.
@@ -125,17 +141,7 @@ namespace SydaVio.Tests
         public void MechCraftedAtTheCampIsChosenOnTheWheelAndLeftWithG()
         {
             var pc = Hero();
-            var craft = GameController.Service<CraftService>();
-            Assert.Equal("camp", craft.GetBuildingForRecipe("WoodMech_1"));
-            Assert.True(craft.Craft(craft.FindRecipe("WoodMech_1")));
-            Assert.Equal("WoodMech_1", Players.GetSlot(1).name);
-
-            Program.Execute("key LeftControl down");
-            Program.Execute("mouse " + (Screen.width * 0.9f) + " " + (Screen.height / 2f));
-            Program.Execute("key LeftControl up");
-            Assert.True(World.RunUntil(() => !GameController.isPaused && Players.GetSlot() != null, 600));
-
-            CharacterEntity mech = Players.GetSlot();
+            CharacterEntity mech = Mech();
             Assert.Equal("WoodMech_1", mech.name);
             Assert.NotNull(mech.GetComponent<MechMakerComponent>());
             Assert.Contains("WoodMech_1 : Transform", Program.Tree());
@@ -144,6 +150,48 @@ namespace SydaVio.Tests
             Program.Run(30);
             Assert.Equal(0, Players.GetCurrentSlotId());
             Assert.True(Vector3.Distance(pc.transform.position, mech.transform.position) > 1f);
+        }
+
+        // Shift and the attack button in the mech: the strong attack plays its "strongpunch" state and ends.
+        [Fact]
+        public void StrongAttackInTheMechPlaysAndEnds()
+        {
+            Hero();
+            var pc = Mech().GetComponent<PlayerController>();
+            bool strong = false;
+
+            Program.Execute("key LeftShift down");
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+            Program.Execute("key LeftShift up");
+            Assert.True(World.RunUntil(() => (strong |= pc.actionMachine.IsActionExists("strongattack")) && Idle(), 300));
+            Assert.True(strong);
+        }
+
+        // Each spell of the wood mech from its key: F ram and R lightning aim first (a click casts), Q casts its
+        // effects, Space holds the block; each runs, ends, and leaves its slot recharging.
+        [Fact]
+        public void EachWoodMechSpellCastsFromItsKeyAndEnds()
+        {
+            Hero();
+            var pc = Mech().GetComponent<PlayerController>();
+            int exceptions = Engine.exceptionCount;
+            foreach (var (key, action, spell, aim) in new[] { ("F", 1, "RamSpell", true), ("R", 2, "LightingSpell", true), ("Q", 3, "CastEffectsSpell", false), ("Space", 4, "BlockSpecial", false) })
+            {
+                Assert.True(Spell(action, spell));
+                Program.Execute("key " + key + " down");
+                if (aim)
+                {
+                    Program.Execute("button 0 down");
+                    Program.Execute("button 0 up");
+                }
+                Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists(spell), 30), spell);
+                Program.Run(200);
+                Program.Execute("key " + key + " up");
+                Assert.True(World.RunUntil(Idle, 600), spell + ": " + string.Join(",", pc.GetActionsString()));
+                Assert.Equal(SpellSlot.SpellMode.Recharge, GameController.Service<SpellSystemService>().GetSpellSlot(action).mode);
+            }
+            Assert.Equal(exceptions, Engine.exceptionCount);
         }
     }
 }
