@@ -10,7 +10,11 @@ using SydaVio.Entities.Player;
 using SydaVio.Extensions;
 using SydaVio.Host;
 using SydaVio.Main.Services;
+using SydaVio.Services;
+using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Services.Craft;
+using SydaVio.UI.UISystem.Gadgets;
+using SydaVio.UI.UISystem.HeroWindow;
 using UnityEngine;
 using Xunit;
 
@@ -191,6 +195,31 @@ namespace SydaVio.Tests
                 Assert.True(World.RunUntil(Idle, 600), spell + ": " + string.Join(",", pc.GetActionsString()));
                 Assert.Equal(SpellSlot.SpellMode.Recharge, GameController.Service<SpellSystemService>().GetSpellSlot(action).mode);
             }
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The grenade a new hero carries: its gadget key aims (the radius marks show), a click throws it; the throw
+        // plays, the grenade flies from the hand and one fewer is left.
+        [Fact]
+        public void GrenadeGadgetKeyAimsAndAClickThrowsIt()
+        {
+            var pc = Hero();
+            CharacterEntity hero = Players.GetSlot();
+            var inventory = GameController.Service<InventoryService>();
+            int slot = Array.IndexOf(GameController.Service<UIWindowServices>().GetWindow<UIGadgetWindow>().GetControl<UIGadgetController>().Save(), "grenade");
+            int count = inventory.GetItemCount("grenade");
+            int exceptions = Engine.exceptionCount;
+
+            Program.Execute("press Alpha" + (slot + 1));
+            Assert.True(hero.GetComponent<GrenadeModeVisualizer>().isStart);
+            Assert.Contains("distanceTarget", Program.Tree());
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+
+            Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists("attack"), 30));
+            Assert.True(World.RunUntil(() => Program.Tree().Contains("grenade_bullet : Transform"), 120));
+            Assert.True(World.RunUntil(Idle, 300));
+            Assert.Equal(count - 1, inventory.GetItemCount("grenade"));
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
     }

@@ -1,28 +1,34 @@
 using SydaVio.Components.ControlSystem;
-using SydaVio.Entities.Player;
+using SydaVio.Core;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Libs.Input;
+using SydaVio.Services;
+using SydaVio.UI.UISystem.Gadgets;
+using SydaVio.UI.UISystem.HeroWindow;
 using UnityEngine;
 
 namespace SydaVio.Components.Character
 {
-    // The aiming part: a grenade from a gadget slot is aimed with the two radius marks and thrown where the cursor mark is.
+    // The aiming part: the grenade in a slot of the gadget bar (its items are the inventory's) is aimed with the two
+    // radius marks and thrown where the cursor mark is; the throw takes one from the inventory.
     public partial class GrenadeModeVisualizer
     {
+        private string itemName;
+
         public void StartGrenadeVisualizer(int index)
         {
-            CharacterEntity character = Entity as CharacterEntity;
-            Item item = character != null && character._gadgets != null ? character._gadgets.GetItem(index) : null;
-            if (isStart || item == null || item.Count <= 0)
+            string name = GameController.Service<UIWindowServices>().GetWindow<UIGadgetWindow>().GetControl<UIGadgetController>().Save()[index];
+            if (isStart || string.IsNullOrEmpty(name) || GameController.Service<InventoryService>().GetItemCount(name) <= 0)
             {
                 return;
             }
-            weapon = shootWeaponManager.LoadWeaponByName(item.Name);
+            weapon = shootWeaponManager.LoadWeaponByName(name);
             if (weapon == null)
             {
                 return;
             }
             this.index = index;
+            itemName = name;
             radius_damage = weapon.config.GetFloat("radius_damage", 1f);
             PrepareStart();
             InputService.adaptiveControll.PushFrame(layer);
@@ -33,11 +39,7 @@ namespace SydaVio.Components.Character
         {
             Vector3 target = targetRadius != null ? targetRadius.transform.position : Entity.cachedTransform.position + Entity.cachedTransform.forward * weapon.GetAttackDistance(0);
             GetComponent<PlayerController>().GrenadeAttack(target, weapon);
-            CharacterEntity character = Entity as CharacterEntity;
-            if (character != null)
-            {
-                character._gadgets.RemoveFromSlot(index, 1);
-            }
+            GameController.Service<InventoryService>().RemoveItems(itemName, 1);
         }
     }
 }
