@@ -14,7 +14,7 @@ namespace SydaVio.Host
 {
     public static class Program
     {
-        const string Help = "commands: frames N | key CODE down|up | press CODE | mouse X Y | button N down|up | click PATH | gui LABEL | ui | tree | quit";
+        const string Help = "commands: frames N | key CODE down|up | press CODE | mouse X Y | button N down|up | pad CONTROL down|up | click PATH | gui LABEL | ui | tree | quit";
 
         public static int Main(string[] args)
         {
@@ -51,6 +51,7 @@ namespace SydaVio.Host
                 case "press": Input.SetKey(Key(w[1]), true); Run(1); Input.SetKey(Key(w[1]), false); Run(1); break;
                 case "mouse": Input.mousePosition = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f); Run(1); break;
                 case "button": Input.SetMouseButton(int.Parse(w[1]), w.Length < 3 || w[2] == "down"); Run(1); break;
+                case "pad": InControl.InputManager.SetControl((InControl.InputControlType)Enum.Parse(typeof(InControl.InputControlType), w[1], true), w.Length < 3 || w[2] == "down"); Run(1); break;
                 case "click": Click(line.Substring(6).Trim()); Run(1); break;
                 case "gui": GUILayout.Pressed.Add(line.Substring(4).Trim()); Run(1); break;
                 case "ui": Console.Write(Texts()); break;
@@ -181,6 +182,7 @@ namespace SydaVio.Host
             Type t = field != null ? field.FieldType : prop.PropertyType;
             float[] v = kv[1].Split(' ').Select(x => float.TryParse(x, System.Globalization.NumberStyles.Float, inv, out float f) ? f : 0f).ToArray();
             object value = t == typeof(GameObject) ? made[kv[1]]
+                : kv[1] == "UnityEngine.Material" ? new Material((Shader)null)
                 : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Activator.CreateInstance(Type(kv[1]))
                 : t.IsEnum ? Enum.Parse(t, kv[1])
                 : t == typeof(Vector2) ? new Vector2(v[0], v[1])

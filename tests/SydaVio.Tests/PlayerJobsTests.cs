@@ -3,7 +3,9 @@ using System.Linq;
 using InControl;
 using SydaVio.Components.Character;
 using SydaVio.Components.ControlSystem;
+using SydaVio.Components.Nature;
 using SydaVio.Core;
+using SydaVio.DamageSystem.Components;
 using SydaVio.Entities.Camera;
 using SydaVio.Entities.Constructions;
 using SydaVio.Entities.Player;
@@ -221,6 +223,41 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(Idle, 300));
             Assert.Equal(count - 1, inventory.GetItemCount("grenade"));
             Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The hero dies: he falls dead, part of his pack stays in a corpse where he fell, the death window opens and
+        // waits; a keyboard key doesn't leave it, a pad button does: the window closes and the hero gets up, free to act.
+        [Fact]
+        public void DeadHeroComesBackWithAPadButton()
+        {
+            var pc = Hero();
+            CharacterEntity hero = Players.GetSlot();
+            try
+            {
+                HealthComponent health = hero.GetComponent<HealthComponent>();
+                health.Decrease(health.MaxAmount * 2f, null);
+                Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Death"));
+                Assert.True(World.RunUntil(() => GameObject.Find("ui-death-menu") != null, 1500));
+                GameEntity corpse = UnityEngine.Object.FindObjectsOfType<GameEntity>().First(e => e.name == "CorpseEntity");
+                Assert.Contains(corpse.GetComponent<CorpseComponent>().corpseGrid.GetItems(), i => i != null && i.Name == "coin" && i.Count > 0);
+
+                Program.Run(120);
+                Program.Execute("press Space");
+                Program.Run(30);
+                Assert.NotNull(GameObject.Find("ui-death-menu"));
+                Assert.False(hero.isEnabled);
+
+                Program.Execute("pad Action1 down");
+                Program.Execute("pad Action1 up");
+                Assert.True(hero.isEnabled);
+                Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists("wakeup"), 30));
+                Assert.True(World.RunUntil(() => GameObject.Find("ui-death-menu") == null && Idle(), 600));
+                Assert.False(pc.actionMachine.IsActionExists("death"));
+            }
+            finally
+            {
+                InputManager.ActiveDevice = InputDevice.Null;
+            }
         }
     }
 }

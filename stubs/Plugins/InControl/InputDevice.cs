@@ -1,6 +1,8 @@
-// Stand-in for InControl's InputDevice (InControl): a game controller. No gamepad is attached here, so the active
-// device is InputDevice.Null, whose controls never read pressed.
+// Stand-in for InControl's InputDevice (InControl): a game controller. Until a pad's control is used the active device
+// is InputDevice.Null, whose controls never read pressed. The one pad (InputManager.Pad) is driven by the host or a test:
+// a control set down reads pressed, and WasPressed until the frame ends; AnyButton stands for all of its buttons.
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace InControl
 {
@@ -12,6 +14,15 @@ namespace InControl
 
         public InputControl AnyButton { get; } = new InputControl();
 
+        public InputDevice()
+        {
+            Engine.frameEnded += () =>
+            {
+                AnyButton.WasPressed = false;
+                foreach (InputControl c in controls.Values) c.WasPressed = false;
+            };
+        }
+
         public InputControl GetControl(InputControlType type)
         {
             InputControl control;
@@ -20,6 +31,17 @@ namespace InControl
                 controls[type] = control = new InputControl();
             }
             return control;
+        }
+
+        internal void Set(InputControlType type, bool isPressed)
+        {
+            InputControl control = GetControl(type);
+            control.WasPressed |= isPressed && !control.IsPressed;
+            control.IsPressed = isPressed;
+            control.Value = isPressed ? 1f : 0f;
+            AnyButton.WasPressed |= control.WasPressed;
+            AnyButton.IsPressed = false;
+            foreach (InputControl c in controls.Values) AnyButton.IsPressed |= c.IsPressed;
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for InControl's InputManager (InControl): the active controller (none attached: InputDevice.Null) and the keyboard.
+// Stand-in for InControl's InputManager (InControl): the active controller and the keyboard. No controller is active
+// (InputDevice.Null) until the one pad is used: SetControl, not InControl's API, is how the host or a test drives it.
 using System;
 using UnityEngine;
 
@@ -9,6 +10,15 @@ namespace InControl
         private static InputDevice active = InputDevice.Null;
 
         public static event Action<InputDevice> OnActiveDeviceChanged;
+
+        public static readonly InputDevice Pad = new InputDevice();
+
+        // A control of the pad goes down or up; a pressed control makes the pad the active device, as InControl does.
+        public static void SetControl(InputControlType type, bool isPressed)
+        {
+            Pad.Set(type, isPressed);
+            if (isPressed && active != Pad) ActiveDevice = Pad;
+        }
 
         public static InputDevice ActiveDevice
         {
