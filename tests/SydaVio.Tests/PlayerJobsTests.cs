@@ -68,12 +68,12 @@ namespace SydaVio.Tests
 
         // The wood mech crafted at the camp from the wood a new hero carries, and chosen on the wheel (LeftControl, the
         // pointer to the right of the centre, where the wheel holds slot 1).
-        static CharacterEntity Mech()
+        static CharacterEntity Mech(string name = "WoodMech_1")
         {
             var craft = GameController.Service<CraftService>();
-            Assert.Equal("camp", craft.GetBuildingForRecipe("WoodMech_1"));
-            Assert.True(craft.Craft(craft.FindRecipe("WoodMech_1")));
-            Assert.Equal("WoodMech_1", Players.GetSlot(1).name);
+            Assert.Equal("camp", craft.GetBuildingForRecipe(name));
+            Assert.True(craft.Craft(craft.FindRecipe(name)));
+            Assert.Equal(name, Players.GetSlot(1).name);
 
             Program.Execute("key LeftControl down");
             Program.Execute("mouse " + (Screen.width * 0.9f) + " " + (Screen.height / 2f));
@@ -174,16 +174,22 @@ namespace SydaVio.Tests
             Assert.True(strong);
         }
 
-        // Each spell of the wood mech from its key: F ram and R lightning aim first (a click casts), Q casts its
-        // effects, Space holds the block; each runs, ends, and leaves its slot recharging.
-        [Fact]
-        public void EachWoodMechSpellCastsFromItsKeyAndEnds()
+        // Each mech spell from its key (F, R, Q, Space: actions 1-4): the wood mech's ram and lightning and the iron
+        // mech's rage aim first (a click casts), the others start at once, the block holds while Space is held; each
+        // runs, ends, and leaves its slot recharging.
+        [Theory]
+        [InlineData("WoodMech_1", "F RamSpell aim", "R LightingSpell aim", "Q CastEffectsSpell", "Space BlockSpecial")]
+        [InlineData("IronMech_1", "F RageSpell aim", "R JumpSpecial")]
+        public void EachMechSpellCastsFromItsKeyAndEnds(string mechName, params string[] spells)
         {
             Hero();
-            var pc = Mech().GetComponent<PlayerController>();
+            var pc = Mech(mechName).GetComponent<PlayerController>();
             int exceptions = Engine.exceptionCount;
-            foreach (var (key, action, spell, aim) in new[] { ("F", 1, "RamSpell", true), ("R", 2, "LightingSpell", true), ("Q", 3, "CastEffectsSpell", false), ("Space", 4, "BlockSpecial", false) })
+            foreach (string[] w in spells.Select(x => x.Split(' ')))
             {
+                string key = w[0], spell = w[1];
+                int action = Array.IndexOf(new[] { "F", "R", "Q", "Space" }, key) + 1;
+                bool aim = w.Length > 2;
                 Assert.True(Spell(action, spell));
                 Program.Execute("key " + key + " down");
                 if (aim)
