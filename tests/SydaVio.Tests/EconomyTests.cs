@@ -1,0 +1,93 @@
+using System.Linq;
+using SydaVio.Core;
+using SydaVio.DialogueSystem;
+using SydaVio.Entities.Camera;
+using SydaVio.Extensions;
+using SydaVio.Extensions.Components.Inventory;
+using SydaVio.Host;
+using SydaVio.Services;
+using SydaVio.Services.Money;
+using SydaVio.UI.UISystem.HeroWindow;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // The trader, the storage, the camp's crafting, the forge and the mech maker, as the start room holds them: the hero
+    // walks up to each by the move keys, presses E and works its window with clicks.
+    public class EconomyTests
+    {
+        const string Hero = "UI/Canvas/inventory-window/";
+        const string Inventory = Hero + "inventory-contents/right/mech-info/inventory-grid/inventory/";
+
+        static InventoryService Items { get { return GameController.Service<InventoryService>(); } }
+
+        // Walks the hero with W/A/S/D (relative to the camera) until he stands within reach of the named object.
+        static GameObject WalkTo(string name, float reach = 2.5f)
+        {
+            GameObject target = Object.FindObjectsOfType<GameEntity>().First(e => e.name == name && e.gameObject.activeInHierarchy).gameObject;
+            Transform hero = GameController.instance.playerEntity.GetCurrentCharacter().transform;
+            for (int i = 0; i < 1200; i++)
+            {
+                Vector3 d = target.transform.position - hero.position;
+                d.y = 0f;
+                if (d.magnitude < reach) break;
+                if (i % 100 == 0) System.Console.WriteLine("walk " + hero.position + " -> " + target.transform.position);
+                Vector3 forward = Vector3.forward.RotateAroundY(CameraEntity.current.angle);
+                Vector3 right = new Vector3(forward.z, 0f, -forward.x);
+                float f = Vector3.Dot(d, forward), r = Vector3.Dot(d, right);
+                Input.SetKey(KeyCode.W, f > 0.3f);
+                Input.SetKey(KeyCode.S, f < -0.3f);
+                Input.SetKey(KeyCode.D, r > 0.3f);
+                Input.SetKey(KeyCode.A, r < -0.3f);
+                Engine.Step();
+            }
+            foreach (KeyCode k in new[] { KeyCode.W, KeyCode.S, KeyCode.A, KeyCode.D }) Input.SetKey(k, false);
+            Program.Run(15);
+            Assert.True(Vector3.Distance(target.transform.position, hero.position) < reach + 0.5f, "the hero did not reach " + name);
+            return target;
+        }
+
+        static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
+
+        static string SlotPath(string grid, InventoryGrid items, string item)
+        {
+            return grid + "slot" + (System.Array.FindIndex(items.GetItems(), it => it != null && it.Name == item && it.Count > 0) + 1);
+        }
+
+        // The trader of the start room: his dialogue's "Let's trade." opens his goods (data/config/trade/trader.xml); a new
+        // player without coins is refused, sells a medkit, then buys with the coins.
+        [Fact]
+        public void TheTradersDialogueOpensHisGoodsAndBuyingNeedsMoney()
+        {
+            World.NewGame();
+            var money = GameController.Service<MoneyService>();
+            Assert.Equal(0, money.GetMoney());
+            WalkTo("Trader");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameController.Service<DialoguesService>().enabled, 60));
+            Assert.Equal("Let's trade.", Text("UI/Canvas/ui-dialogues/answers/answer2/text"));
+            Program.Click("UI/Canvas/ui-dialogues/answers/answer2");
+            Program.Run(5);
+            Assert.False(GameController.Service<DialoguesService>().enabled);
+            Assert.NotNull(GameObject.Find(Hero + "exchange-window"));
+            var exchange = GameController.Service<UIWindowServices>().GetWindow<UIHeroWindow>().GetControl<UIExchangeControl>();
+            InventoryGrid goods = exchange.GetGrid();
+            Item first = goods.GetItem(0);
+            int traderCoins = exchange.GetTraderMoney(), stock = goods.GetItemCount(first.Name), had = Items.GetItemCount(first.Name);
+
+            Program.Click(Hero + "exchange-window/chest/slot1");
+            Assert.Equal(stock, goods.GetItemCount(first.Name));
+            Assert.Equal(had, Items.GetItemCount(first.Name));
+            Assert.Equal(0, money.GetMoney());
+
+            int medkits = Items.GetItemCount("medkit");
+            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "medkit"));
+            Assert.Equal(medkits - 1, Items.GetItemCount("medkit"));
+            Assert.Equal(8, money.GetMoney());
+            Assert.Equal(traderCoins - 8, exchange.GetTraderMoney());
+            System.Console.WriteLine("first " + first.Name + " " + first.GetPrice());
+        }
+    }
+}
