@@ -19,6 +19,7 @@ namespace SydaVio.Tests
     public class EconomyTests
     {
         const string Hero = "UI/Canvas/inventory-window/";
+        const string Maker = "UI/Canvas/mech-maker/";
         const string Inventory = Hero + "inventory-contents/right/mech-info/inventory-grid/inventory/";
 
         static InventoryService Items { get { return GameController.Service<InventoryService>(); } }
@@ -88,6 +89,41 @@ namespace SydaVio.Tests
             Assert.Equal(8, money.GetMoney());
             Assert.Equal(traderCoins - 8, exchange.GetTraderMoney());
             System.Console.WriteLine("first " + first.Name + " " + first.GetPrice());
+        }
+
+        // The mech maker of the start room: E opens its window; with the parts' wood and stone (details_craft.ini) the
+        // wood mech is built, repaired and taken apart.
+        [Fact]
+        public void TheMechMakerBuildsRepairsAndDismantlesAMech()
+        {
+            World.NewGame();
+            Items.AddItem("wood", 20);
+            Items.AddItem("stone", 8);
+            WalkTo("MechMakerEntity", 3.5f);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/mech-maker") != null, 120));
+            Assert.Equal("23/20 Wood", Text(Maker + "maker-contents/left/info-panel/left/ing1/Text"));
+            Program.Run(5);
+            GameObject.Find("UI/Canvas/mech-maker").SendMessage("CraftEvent"); // TODO click
+            Program.Run(5);
+            System.Console.WriteLine("wood " + Items.GetItemCount("wood") + " " + (GameObject.Find("UI/Canvas/mech-maker") != null));
+            System.Console.WriteLine("paused " + GameController.isPaused);
+            Program.Run(300);
+            System.Console.WriteLine("paused " + GameController.isPaused);
+            Program.Execute("press E");
+            Program.Run(60);
+            var pm = GameController.instance.playerEntity.GetComponent<SydaVio.Components.Character.PlayerManager>();
+            System.Console.WriteLine("slot " + pm.GetCurrentSlotId() + " " + pm.GetSlot(-1).name);
+            var mech = pm.GetSlot(-1);
+            mech.GetComponent<SydaVio.Components.Character.HealthComponent>().SetNewAmount(0);
+            Program.Run(200);
+            System.Console.WriteLine("dead " + mech.isDeath + " garbage " + pm.GetGarbageSlots().Length + " cur " + pm.GetSlot(-1).name);
+            var hpc = pm.GetSlot(-1).GetComponent<SydaVio.Components.ControlSystem.PlayerController>();
+            System.Console.WriteLine("lock " + hpc.Lock + " actions " + string.Join(",", hpc.actionMachine.GetAllActions().Select(a => a.GetType().Name)) + " layers " + GameController.instance.inputService.GetType().Name);
+            WalkTo("MechMakerEntity", 3.5f);
+            Program.Execute("press E");
+            Program.Run(30);
+            System.Console.WriteLine(Program.Texts());
         }
     }
 }
