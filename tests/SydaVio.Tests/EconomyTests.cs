@@ -1,4 +1,5 @@
 using System.Linq;
+using SydaVio.Components.Character;
 using SydaVio.Core;
 using SydaVio.DialogueSystem;
 using SydaVio.Entities.Camera;
@@ -20,6 +21,13 @@ namespace SydaVio.Tests
     {
         const string Hero = "UI/Canvas/inventory-window/";
         const string Maker = "UI/Canvas/mech-maker/";
+        const string Camp = "UI/Canvas/camp-window/";
+
+        // The camp window's row of a recipe, by the name it shows.
+        static GameObject Recipe(string name)
+        {
+            return Object.FindObjectsOfType<Text>().First(t => t.isActiveAndEnabled && t.text.StartsWith(name + " [") && t.transform.parent.parent.name == "Panel").transform.parent.gameObject;
+        }
         const string Inventory = Hero + "inventory-contents/right/mech-info/inventory-grid/inventory/";
 
         static InventoryService Items { get { return GameController.Service<InventoryService>(); } }
@@ -27,8 +35,9 @@ namespace SydaVio.Tests
         // Walks the hero with W/A/S/D (relative to the camera) until he stands within reach of the named object.
         static GameObject WalkTo(string name, float reach = 2.5f)
         {
-            GameObject target = Object.FindObjectsOfType<GameEntity>().First(e => e.name == name && e.gameObject.activeInHierarchy).gameObject;
             Transform hero = GameController.instance.playerEntity.GetCurrentCharacter().transform;
+            GameObject target = Object.FindObjectsOfType<GameEntity>().Where(e => e.name == name && e.gameObject.activeInHierarchy)
+                .OrderBy(e => Vector3.Distance(e.transform.position, hero.position)).First().gameObject;
             for (int i = 0; i < 1200; i++)
             {
                 Vector3 d = target.transform.position - hero.position;
@@ -48,6 +57,39 @@ namespace SydaVio.Tests
             Program.Run(15);
             Assert.True(Vector3.Distance(target.transform.position, hero.position) < reach + 0.5f, "the hero did not reach " + name);
             return target;
+        }
+
+        // A click on an object without a unique path (a pooled list row): the pointer moves to its middle, the button goes down.
+        static void ClickOn(GameObject go)
+        {
+            var rt = (RectTransform)go.transform;
+            Vector3 p = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
+            Program.Execute("mouse " + p.x + " " + p.y);
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+        }
+
+        // The window's context button with this label (UIContextButtonPanel), clicked.
+        static void ClickButton(string window, string label)
+        {
+            Transform buttons = GameObject.Find(window + "content-buttons").transform;
+            for (int i = 0; i < buttons.childCount; i++)
+            {
+                Transform b = buttons.GetChild(i);
+                if (b.gameObject.activeSelf && b.GetComponentInChildren<Text>().text == label) { Program.Click(window + "content-buttons/" + b.name); return; }
+            }
+            Assert.Fail("no button " + label + " in " + window);
+        }
+
+        static bool HasButton(string window, string label)
+        {
+            Transform buttons = GameObject.Find(window + "content-buttons").transform;
+            for (int i = 0; i < buttons.childCount; i++)
+            {
+                Transform b = buttons.GetChild(i);
+                if (b.gameObject.activeSelf && b.GetComponentInChildren<Text>().text == label) return true;
+            }
+            return false;
         }
 
         static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
@@ -124,6 +166,34 @@ namespace SydaVio.Tests
             Program.Execute("press E");
             Program.Run(30);
             System.Console.WriteLine(Program.Texts());
+        }
+
+        // The start room's camp: E opens its crafting list; a new player crafts a grenade and the wooden mech from the wood
+        // he carries, and the medkit (wood and a spider fang) is refused him.
+        [Fact]
+        public void AtTheCampANewPlayerCraftsTwoThingsAndIsRefusedAMedkit()
+        {
+            World.NewGame();
+            WalkTo("Camp", 3.5f);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/camp-window") != null, 300));
+            var players = GameController.instance.playerEntity.GetComponent<PlayerManager>();
+            int wood = Items.GetItemCount("wood"), grenades = Items.GetItemCount("grenade"), medkits = Items.GetItemCount("medkit");
+
+            ClickOn(Recipe("Grenade"));
+            ClickButton(Camp, "Craft");
+            Assert.Equal(grenades + 1, Items.GetItemCount("grenade"));
+            Assert.Equal(wood - 2, Items.GetItemCount("wood"));
+
+            ClickOn(Recipe("Wooden mech"));
+            ClickButton(Camp, "Craft");
+            Assert.Equal(0, Items.GetItemCount("wood"));
+            Assert.Equal("WoodMech_1", players.GetSlot(1).name);
+
+            ClickOn(Recipe("Medkit"));
+            Assert.False(HasButton(Camp, "Craft"));
+            Program.Execute("press Alpha4");
+            Assert.Equal(medkits, Items.GetItemCount("medkit"));
         }
     }
 }
