@@ -160,7 +160,8 @@ namespace SydaVio.Host
             return Enumerable.Range(from, to - from + 1).SelectMany(i => Expand(line.Substring(0, m.Index) + i + line.Substring(m.Index + m.Length)));
         }
 
-        // A member value (or a set-up method's words): a number, text, enum, "x y" vector, the path of an object of this scene, or the type of a blank asset.
+        // A member value (or a set-up method's words): a number, text, enum, "x y" vector, the path of an object of this scene, a
+        // material's shader name, or the type of a blank asset.
         static void Set(GameObject go, string item, Dictionary<string, GameObject> made)
         {
             string[] kv = item.Split('=', 2);
@@ -181,6 +182,7 @@ namespace SydaVio.Host
             Type t = field != null ? field.FieldType : prop.PropertyType;
             float[] v = kv[1].Split(' ').Select(x => float.TryParse(x, System.Globalization.NumberStyles.Float, inv, out float f) ? f : 0f).ToArray();
             object value = t == typeof(GameObject) ? made[kv[1]]
+                : t == typeof(Material) ? new Material(Shader.Find(kv[1]))
                 : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Activator.CreateInstance(Type(kv[1]))
                 : t.IsEnum ? Enum.Parse(t, kv[1])
                 : t == typeof(Vector2) ? new Vector2(v[0], v[1])

@@ -19,8 +19,10 @@ namespace SydaVio.Components
             Vector3 position = hero.position + hero.forward * Entity.config.GetFloat("campDistance", 2f);
             position.y = GameController.instance.worldFacade.GetHeight(position.x, position.z);
             int number = GetCount(0) + 1;
-            built[0] = number;
-            EntityFactory.CreateInWorld(Entity.config.GetString("campEntity", "CampFireEntity"), position, new Hashtable { { "number", number } });
+            if (EntityFactory.CreateInWorld(Entity.config.GetString("campEntity", "CampFireEntity"), position, new Hashtable { { "number", number } }) != null)
+            {
+                built[0] = number;
+            }
         }
 
         // Whether camp `number` of kind `type` is older than the newest ones kept; unnumbered camps (0) stay.

@@ -502,7 +502,7 @@ namespace SydaVio.Libs.Input
 			pos = rotate_building_left.GetMoveValue(true) - rotate_building_right.GetMoveValue(false);
 			if(!InputService.HaveGamepad())
 			{
-				pos = Mathf.Clamp01(pos);
+				pos = Mathf.Clamp(pos, -1, 1);
 			}
 
 			return pos;

@@ -1,0 +1,149 @@
+using System.Collections.Generic;
+using System.Linq;
+using SydaVio.Core;
+using SydaVio.Entities.Camera;
+using SydaVio.Entities.Constructions;
+using SydaVio.Extensions;
+using SydaVio.Extensions.Components.Inventory;
+using SydaVio.Host;
+using SydaVio.Main.Helpers;
+using SydaVio.Main.Services;
+using SydaVio.Services;
+using SydaVio.Services.Base;
+using SydaVio.UI.Inventory;
+using SydaVio.UI.UISystem.BaseWindow;
+using SydaVio.UI.UISystem.HeroWindow;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // The base south of the landing place (rooms/start.xml, rooms/base_template.xml, base.xml), the building brush,
+    // the global map at the repaired main building, dungeons and portals, played with keys, mouse and frames.
+    public class BaseAndTravelTests
+    {
+        static InventoryService Inventory { get { return GameController.Service<InventoryService>(); } }
+
+        static Transform Hero { get { return GameController.instance.playerEntity.GetCurrentCharacter().transform; } }
+
+        static Vector3 BasePlace
+        {
+            get
+            {
+                Vector2 b = GameController.instance.worldFacade.basePlaceHolder;
+                return new Vector3(b.x, GameController.instance.worldFacade.GetHeight(b.x, b.y), b.y);
+            }
+        }
+
+        // Walks the hero with the move keys (relative to the camera) until he is within `near` of the target.
+        static void WalkTo(Vector3 target, float near)
+        {
+            string held = null;
+            for (int i = 0; i < 3000; i++)
+            {
+                Vector3 d = target - Hero.position;
+                d.y = 0f;
+                if (d.magnitude <= near) break;
+                Vector3 forward = Vector3.forward.RotateAroundY(CameraEntity.current.angle);
+                Vector3 right = new Vector3(forward.z, 0f, -forward.x);
+                float f = Vector3.Dot(d, forward), r = Vector3.Dot(d, right);
+                string key = Mathf.Abs(f) >= Mathf.Abs(r) ? (f > 0 ? "W" : "S") : (r > 0 ? "D" : "A");
+                if (key != held)
+                {
+                    if (held != null) Program.Execute("key " + held + " up");
+                    Program.Execute("key " + key + " down");
+                    held = key;
+                }
+                Program.Run(1);
+            }
+            if (held != null) Program.Execute("key " + held + " up");
+            Program.Run(5);
+            Vector3 left = target - Hero.position;
+            left.y = 0f;
+            Assert.True(left.magnitude <= near + 0.5f, "the hero stopped " + left.magnitude + " from " + target);
+        }
+
+        static void MouseOver(Vector3 world)
+        {
+            Vector3 s = Camera.main.WorldToScreenPoint(world);
+            Program.Execute("mouse " + s.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + s.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        // At the base the camp skill (R) opens the base window; its build key (4) builds the main building.
+        static MainBuildingEntity BuildMainBuilding()
+        {
+            WalkTo(BasePlace + Vector3.right * 4f, 1f);
+            var slot = GameController.Service<SpellSystemService>().GetSpellSlot(2);
+            Assert.Equal("HeroCampSpell", slot.spell);
+            World.RunUntil(() => slot.mode == SpellSlot.SpellMode.Ready, 2000);
+            Program.Execute("press R");
+            var baseWindow = GameController.Service<UIWindowServices>().GetWindow<UIBaseWindow>();
+            Assert.True(baseWindow.gameObject.activeSelf);
+            Program.Execute("press Alpha4");
+            bool back = World.RunUntil(() => GameController.instance.inputService.CheckLayer(UIBaseWindow.inputlayer), 1000);
+            Assert.True(back);
+            Program.Execute("press Escape");
+            Assert.False(baseWindow.gameObject.activeSelf);
+            return GameController.Service<PlayerBaseService>().GetEntitys<MainBuildingEntity>().Single();
+        }
+
+        [Fact]
+        public void TheBrushRotatesRefusesABadPlaceCancelsAndPlacesACampfireBesideTheMainBuilding()
+        {
+            World.NewGame();
+            int wood = Inventory.GetItemCount("wood");
+            MainBuildingEntity main = BuildMainBuilding();
+            Assert.Equal(wood - 2, Inventory.GetItemCount("wood"));
+            Assert.True(Vector3.Distance(main.transform.position, BasePlace) < 0.1f);
+
+            DraftEntity draft = StartBrush();
+            MouseOver(main.transform.position);
+            Program.Run(20);
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+            Assert.True(draft.IsLocked());
+            Assert.Empty(Object.FindObjectsOfType<CampFireEntity>());
+            Assert.True(draft.gameObject.activeSelf);
+
+            float turned = draft.transform.eulerAngles.y;
+            Program.Execute("key Z down");
+            Program.Run(30);
+            Program.Execute("key Z up");
+            Assert.NotEqual(turned, draft.transform.eulerAngles.y);
+
+            Program.Execute("button 1 down");
+            Program.Execute("button 1 up");
+            Assert.False(draft.gameObject.activeSelf);
+            Assert.Equal(1, Inventory.GetItemCount("campfire_kit"));
+
+            draft = StartBrush();
+            Vector3 free = BasePlace + new Vector3(-5f, 0f, 3f);
+            MouseOver(free);
+            Program.Execute("key X down");
+            Program.Run(30);
+            Program.Execute("key X up");
+            turned = draft.transform.eulerAngles.y;
+            Assert.False(draft.IsLocked());
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+            CampFireEntity fire = Object.FindObjectsOfType<CampFireEntity>().Single();
+            Assert.True(Vector3.Distance(new Vector3(free.x, 0f, free.z), new Vector3(fire.transform.position.x, 0f, fire.transform.position.z)) < 0.5f);
+            Assert.Equal(turned, fire.transform.eulerAngles.y, 1);
+            Assert.Contains(fire, GameController.Service<PlayerBaseService>().GetAllEntities());
+            Assert.Equal(0, Inventory.GetItemCount("campfire_kit"));
+        }
+
+        // The kit's "Build" in the inventory's item menu starts the brush with the campfire's draft.
+        static DraftEntity StartBrush()
+        {
+            Program.Execute("press I");
+            int i = System.Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == "campfire_kit" && it.Count > 0);
+            UISlot slot = GameObject.Find("UI/Canvas/inventory-window/inventory-contents/right/mech-info/inventory-grid/inventory").transform.GetChild(i).GetComponent<UISlot>();
+            var actions = new List<UIPopupAction>();
+            PopupHelper.PushGadgetAction(slot, actions);
+            actions.Single(a => a.text == "Build").Execute();
+            Program.Run(2);
+            return Object.FindObjectsOfType<DraftEntity>().Single(d => d.gameObject.activeSelf);
+        }
+    }
+}
