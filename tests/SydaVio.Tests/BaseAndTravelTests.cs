@@ -69,10 +69,9 @@ namespace SydaVio.Tests
             Program.Execute("mouse " + s.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + s.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
-        // At the base the camp skill (R) opens the base window; its build key (4) builds the main building.
-        static MainBuildingEntity BuildMainBuilding()
+        // At the base the camp skill (R) opens the base window; its build key (4) builds (or upgrades) what it selects.
+        static void BuildAtTheBase()
         {
-            WalkTo(BasePlace + Vector3.right * 4f, 1f);
             var slot = GameController.Service<SpellSystemService>().GetSpellSlot(2);
             Assert.Equal("HeroCampSpell", slot.spell);
             World.RunUntil(() => slot.mode == SpellSlot.SpellMode.Ready, 2000);
@@ -80,10 +79,15 @@ namespace SydaVio.Tests
             var baseWindow = GameController.Service<UIWindowServices>().GetWindow<UIBaseWindow>();
             Assert.True(baseWindow.gameObject.activeSelf);
             Program.Execute("press Alpha4");
-            bool back = World.RunUntil(() => GameController.instance.inputService.CheckLayer(UIBaseWindow.inputlayer), 1000);
-            Assert.True(back);
+            Assert.True(World.RunUntil(() => GameController.instance.inputService.CheckLayer(UIBaseWindow.inputlayer), 1000));
             Program.Execute("press Escape");
             Assert.False(baseWindow.gameObject.activeSelf);
+        }
+
+        static MainBuildingEntity BuildMainBuilding()
+        {
+            WalkTo(BasePlace + Vector3.right * 4f, 1f);
+            BuildAtTheBase();
             return GameController.Service<PlayerBaseService>().GetEntitys<MainBuildingEntity>().Single();
         }
 
@@ -131,6 +135,55 @@ namespace SydaVio.Tests
             Assert.Equal(turned, fire.transform.eulerAngles.y, 1);
             Assert.Contains(fire, GameController.Service<PlayerBaseService>().GetAllEntities());
             Assert.Equal(0, Inventory.GetItemCount("campfire_kit"));
+        }
+
+        // "Homemade" (tag 122_homemade_4) asks for the main building and pays crystals; its upgrade opens worlds 1-3
+        // (worldunlock.xml); E repairs it, E again opens the global map. World 3 is refused (the store build is unpaid),
+        // world 1 is paid with a crystal and loaded.
+        [Fact]
+        public void TheRepairedMainBuildingOpensTheGlobalMapThatTravelsToWorldOneAndRefusesWorldThree()
+        {
+            World.NewGame();
+            var quests = GameController.Service<global::SydaVio.QuestSystem.QuestSystem>();
+            Assert.True(World.RunUntil(() => quests.GetQuestByTag("122_homemade_4") != null, 3000));
+            MainBuildingEntity main = BuildMainBuilding();
+            var quest = quests.GetQuestByTag("122_homemade_4");
+            Assert.True(World.RunUntil(() => quest.GetStatus() == global::SydaVio.QuestSystem.Quests.eQuestStatus.COMPLETED && Inventory.GetItemCount("crystal") == 3, 600));
+            var profile = GameController.instance.currentProfile;
+            Assert.False(profile.IsWorldUnlocked(1));
+
+            BuildAtTheBase();
+            Assert.Equal(2, Inventory.GetItemCount("crystal"));
+            Assert.True(profile.IsWorldUnlocked(1) && profile.IsWorldUnlocked(3));
+
+            var map = GameController.Service<UIWindowServices>().GetWindow<global::SydaVio.UI.UISystem.GlobalMap.UIGlobalMap>();
+            Program.Execute("press E");
+            Assert.Equal(1, main.GetLevel());
+            Assert.False(map.gameObject.activeSelf);
+            Program.Run(30);
+            int exceptions = Engine.exceptionCount;
+            Program.Execute("press E");
+            Assert.True(map.gameObject.activeSelf);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+
+            const string worlds = "UI/Canvas/ui-global-map/content/worlds/";
+            const string ok = "UI/Canvas/ui-global-map-popup/down/OK";
+            var popup = GameController.Service<UIWindowServices>().GetWindowByName("ui-global-map-popup");
+            Program.Click(worlds + "world3");
+            Assert.True(popup.gameObject.activeSelf);
+            Program.Click(ok);
+            Program.Run(60);
+            Assert.False(popup.gameObject.activeSelf);
+            Assert.Contains("full-version", Assets.Scripts.DalvetraHelper.DalvetraPurchaseHelper.Instance.requests);
+            Assert.Equal("0", GameController.instance.worldLoadInfo.uuid);
+            Assert.Equal(2, Inventory.GetItemCount("crystal"));
+
+            Program.Click(worlds + "world1");
+            Program.Click(ok);
+            Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == "1", 3000));
+            Assert.True(World.RunUntil(() => !GameController.isPaused, 1000));
+            Assert.Equal(1, Inventory.GetItemCount("crystal"));
+            Assert.Equal("data/config/worlds/forest.xml", GameController.instance.worldLoadInfo.xml);
         }
 
         // The kit's "Build" in the inventory's item menu starts the brush with the campfire's draft.
