@@ -186,6 +186,49 @@ namespace SydaVio.Tests
             Assert.Equal("data/config/worlds/forest.xml", GameController.instance.worldLoadInfo.xml);
         }
 
+        static bool Loaded(string uuid)
+        {
+            return World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == uuid, 3000)
+                && World.RunUntil(() => !GameController.isPaused, 1000);
+        }
+
+        // The cave's entrance in the start room leads into the dungeon world (worlds/dungeons/cave.xml, uuid = the
+        // entrance's GUID); its exit leads back to the valley.
+        [Fact]
+        public void TheCaveEntranceLeadsIntoTheDungeonAndItsExitBack()
+        {
+            World.NewGame();
+            DungeonEnter enter = Object.FindObjectsOfType<DungeonEnter>().Single();
+            WalkTo(enter.transform.position, 1.5f);
+            Program.Execute("press E");
+            Assert.True(Loaded("dungeon_cave"));
+            Assert.Equal("data/config/worlds/dungeons/cave.xml", GameController.instance.worldLoadInfo.xml);
+
+            DungeonExit exit = Object.FindObjectsOfType<DungeonExit>().Single();
+            WalkTo(exit.transform.position, 1.5f);
+            Program.Execute("press E");
+            Assert.True(Loaded("0"));
+            Assert.Single(Object.FindObjectsOfType<DungeonEnter>());
+        }
+
+        // The portal of the start room leads to the world registered as "tutorial", where the tutorial shows its texts.
+        [Fact]
+        public void ThePortalLeadsIntoTheTutorial()
+        {
+            World.NewGame();
+            var portal = Object.FindObjectsOfType<LatestPortalEntity>().Single();
+            WalkTo(portal.transform.position, 1.5f);
+            Program.Execute("press E");
+            Assert.True(Loaded("tutorial"));
+            Assert.True(GameController.Service<TutorialService>().IsAvalible());
+            var info = GameController.Service<UIWindowServices>().GetWindow<global::SydaVio.UI.UISystem.Base.UITutorialTextInfo>();
+            Assert.True(World.RunUntil(() => info.gameObject.activeSelf, 1000));
+            Assert.Equal("Welcome to the training ground. Walk with W, A, S and D; spiders lurk near the landing place.", info.text.text);
+            Program.Click("UI/Canvas/tutorial-panel/next-button");
+            Assert.True(World.RunUntil(() => !info.gameObject.activeSelf, 300));
+            System.Console.WriteLine("DBG paused=" + GameController.isPaused);
+        }
+
         // The kit's "Build" in the inventory's item menu starts the brush with the campfire's draft.
         static DraftEntity StartBrush()
         {
