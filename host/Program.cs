@@ -167,7 +167,7 @@ namespace SydaVio.Host
         }
 
         // A member value (or a set-up method's words): a number, text, enum, "x y" vector, the path of an object of this scene
-        // (or of a component of it), or the type of a blank asset.
+        // (or of a component of it), a material's shader name, or the type of a blank asset.
         static void Set(GameObject go, string item, Dictionary<string, GameObject> made)
         {
             string[] kv = item.Split('=', 2);
@@ -189,7 +189,7 @@ namespace SydaVio.Host
             float[] v = kv[1].Split(' ').Select(x => float.TryParse(x, System.Globalization.NumberStyles.Float, inv, out float f) ? f : 0f).ToArray();
             object value = t == typeof(GameObject) ? made[kv[1]]
                 : typeof(Component).IsAssignableFrom(t) && made.ContainsKey(kv[1]) ? made[kv[1]].GetComponent(t)
-                : kv[1] == "UnityEngine.Material" ? new Material((Shader)null)
+                : t == typeof(Material) ? new Material(Shader.Find(kv[1]))
                 : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Activator.CreateInstance(Type(kv[1]))
                 : t.IsEnum ? Enum.Parse(t, kv[1])
                 : t == typeof(Vector2) ? new Vector2(v[0], v[1])
