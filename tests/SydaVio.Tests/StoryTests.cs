@@ -10,6 +10,7 @@ using SydaVio.Host;
 using SydaVio.Main.QuestSystem;
 using SydaVio.Main.Services;
 using SydaVio.QuestSystem;
+using SydaVio.QuestSystem.Quests;
 using SydaVio.Services;
 using UnityEngine;
 using Xunit;
@@ -23,16 +24,20 @@ namespace SydaVio.Tests
 
         static ReputationService Reputation { get { return GameController.Service<ReputationService>(); } }
 
-        // The shrine of the start room, with the hero walked up to it (facing it).
-        static GameEntity ShrineBeforeTheHero()
+        // The hero walked up to a thing of the start room (facing it).
+        static GameEntity BeforeTheHero(GameEntity thing)
         {
-            var shrine = Object.FindObjectsOfType<EnviromentEntity>().First(e => e.GUID == "valley_shrine");
-            Vector3 to = shrine.transform.position - Hero.transform.position;
+            Vector3 to = thing.transform.position - Hero.transform.position;
             to.y = 0f;
-            Hero.transform.position = shrine.transform.position - to.normalized * 1.8f;
+            Hero.transform.position = thing.transform.position - to.normalized * 1.8f;
             Hero.transform.rotation = Quaternion.LookRotation(to);
             Program.Run(10);
-            return shrine;
+            return thing;
+        }
+
+        static GameEntity ShrineBeforeTheHero()
+        {
+            return BeforeTheHero(Object.FindObjectsOfType<EnviromentEntity>().First(e => e.GUID == "valley_shrine"));
         }
 
         // Blows of the hero's weapon as its attack animation's "punch" event strikes them.
@@ -78,15 +83,27 @@ namespace SydaVio.Tests
         }
 
         [Fact]
-        public void AfterFirstStepsTheStoryGivesClearTheNestAndTheRadiosSideQuestRunsBesideIt()
+        public void AfterFirstStepsTheStoryGivesClearTheNestAndTheVillagersSideQuestRunsBesideIt()
         {
             World.NewGame();
             var stories = GameController.Service<QuestStoryManager>();
             var runner = GameController.Service<QuestStoryRunner>();
+            var quests = GameController.Service<SydaVio.QuestSystem.QuestSystem>();
             QuestPack first = stories.GetStory("intercom").questPacks[0], second = stories.GetStory("intercom").questPacks[1];
-            QuestPack side = stories.GetStory("intercom_casual").questPacks[0];
-            Assert.True(World.RunUntil(() => runner.IsRunning(first) && runner.IsRunning(side), 2000));
+            Assert.True(World.RunUntil(() => runner.IsRunning(first), 2000));
             Assert.False(runner.IsRunning(second));
+
+            // The villager gives the side quest; talked to again, no second one.
+            BeforeTheHero(Object.FindObjectsOfType<EnemyEntity>().First(e => e.name.StartsWith("Villager")));
+            int count = quests.GetQuests().Count;
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => quests.GetQuests().Count == count + 1, 300));
+            IQuestInterface side = quests.GetQuests().Last();
+            Assert.Contains("shrine", side.GetHeader().ToLower());
+            Program.Run(30);
+            Program.Execute("press E");
+            Program.Run(30);
+            Assert.Equal(count + 1, quests.GetQuests().Count);
 
             GameController.Service<InventoryService>().AddItem("spider_fang", 2);
             Assert.True(World.RunUntil(() => first.isCompleted && runner.IsRunning(second), 1000));
@@ -102,12 +119,11 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => second.isCompleted, 600));
             Assert.Equal(foxes + 50, Reputation.GetReputation(ReputationService.eFraction.FOX));
 
-            // The side quest: a prayer at the shrine.
-            Assert.False(side.isCompleted);
+            // The side quest, beside it: a prayer at the shrine.
+            Assert.Equal(eQuestStatus.RUNNING, side.GetStatus());
             ShrineBeforeTheHero();
             Program.Execute("press E");
-            Assert.True(World.RunUntil(() => side.isCompleted, 600));
-            Assert.False(runner.IsRunning(side));
+            Assert.True(World.RunUntil(() => side.IsRewarded(), 600));
         }
 
         [Fact]
