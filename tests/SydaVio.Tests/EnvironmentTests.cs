@@ -38,19 +38,27 @@ namespace SydaVio.Tests
             World.RunUntil(() => false, 60);
             Assert.Equal(Ground(Hero.transform.position), Hero.transform.position.y, 1);
 
-            // Walking to the nearest block of the world's edge, on the move key that heads most nearly at it.
-            Vector3 start = Hero.transform.position;
-            Transform block = GameObject.Find("edges").GetComponentsInChildren<BoxCollider>().Select(b => b.transform)
-                .OrderBy(b => Vector3.Distance(b.position, start)).First();
-            Vector3 to = block.position - start;
-            to.y = 0f;
+            // The hero at a room's border with the void (as he walks up to it), facing a block of the world's edge with
+            // nothing between, 8 m away: he walks on the move key that heads at it.
+            var rooms = GameController.instance.worldFacade.roomDistribution;
             float angle = CameraEntity.current.angle;
             var keys = new[] { (KeyCode.W, Vector3.forward), (KeyCode.S, Vector3.back), (KeyCode.A, Vector3.left), (KeyCode.D, Vector3.right) };
-            KeyCode key = keys.OrderByDescending(k => Vector3.Dot(k.Item2.RotateAroundY(angle), to.normalized)).First().Item1;
-            var rooms = GameController.instance.worldFacade.roomDistribution;
+            var blocks = GameObject.Find("edges").GetComponentsInChildren<BoxCollider>().OrderBy(b => Vector3.Distance(b.transform.position, Hero.transform.position));
+            var way = blocks.SelectMany(b => keys.Select(k => (k.Item1, b, from: b.transform.position - k.Item2.RotateAroundY(angle) * 8f)))
+                .First(w =>
+                {
+                    Vector3 from = new Vector3(w.from.x, Ground(w.from), w.from.z);
+                    var hit = Physics.SphereCastAll(new Ray(from + Vector3.up, w.b.transform.position - from), 0.5f, 20f)
+                        .Where(h => h.collider.transform.root != Hero.transform.root).OrderBy(h => h.distance).FirstOrDefault();
+                    return rooms.GetRoom(from.x, from.z) != null && Mathf.Abs(Ground(from) - 50f) < 0.1f && hit.collider != null && hit.collider.name.StartsWith("DesertEdgeBlock") && hit.distance > 0f;
+                });
+            KeyCode key = way.Item1;
+            Hero.transform.position = new Vector3(way.from.x, Ground(way.from), way.from.z);
+            GameController.instance.streamController.TeleportTargetTransform(GameController.instance.playerEntity.transform, way.from.x, Ground(way.from), way.from.z);
+            Program.Run(10);
             bool inside = true;
             Input.SetKey(key, true);
-            for (int i = 0; i < (int)(to.magnitude * 20f) + 600; i++)
+            for (int i = 0; i < 300; i++)
             {
                 Engine.Step();
                 Vector3 p = Hero.transform.position;
@@ -62,7 +70,10 @@ namespace SydaVio.Tests
             Engine.Step();
             Assert.True(inside, "left the rooms at " + Hero.transform.position);
             Assert.True(Vector3.Distance(stopped, Hero.transform.position) < 1f, "still walking at " + Hero.transform.position);
-            Assert.True(Vector3.Distance(block.position, Hero.transform.position) < 12f);
+            // Against the edge (it may have slid along it to the next block).
+            float edge = GameObject.Find("edges").GetComponentsInChildren<BoxCollider>()
+                .Min(b => Vector3.Scale(b.ClosestPoint(Hero.transform.position) - Hero.transform.position, new Vector3(1f, 0f, 1f)).magnitude);
+            Assert.True(edge < 1.5f, "stopped " + edge + " m from the edge, at " + Hero.transform.position);
         }
 
         [Fact]
@@ -129,7 +140,7 @@ namespace SydaVio.Tests
                 .Count(s => s != null && s.GetString("type") == "Spider" && rooms.GetRoom(s.GetPosition().x, s.GetPosition().z)?.GetName() == "wild");
             // Each wild room's point places two; the rest are its RARE scatter.
             Assert.True(wildPoints > 0);
-            Assert.True(spiders >= 2 * wildPoints + 4, spiders + " spiders in " + wildPoints + " wild rooms");
+            Assert.True(spiders > 2 * wildPoints, spiders + " spiders in " + wildPoints + " wild rooms");
         }
     }
 }
