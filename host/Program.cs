@@ -14,7 +14,7 @@ namespace SydaVio.Host
 {
     public static class Program
     {
-        const string Help = "commands: frames N | key CODE down|up | press CODE | mouse X Y | button N down|up | pad CONTROL down|up | click PATH | gui LABEL | ui | tree | quit";
+        const string Help = "commands: frames N | key CODE down|up | press CODE | mouse X Y | button N down|up | pad CONTROL down|up|VALUE | click PATH | gui LABEL | ui | tree | quit";
 
         public static int Main(string[] args)
         {
@@ -51,7 +51,7 @@ namespace SydaVio.Host
                 case "press": Input.SetKey(Key(w[1]), true); Run(1); Input.SetKey(Key(w[1]), false); Run(1); break;
                 case "mouse": Input.mousePosition = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f); Run(1); break;
                 case "button": Input.SetMouseButton(int.Parse(w[1]), w.Length < 3 || w[2] == "down"); Run(1); break;
-                case "pad": InControl.InputManager.SetControl((InControl.InputControlType)Enum.Parse(typeof(InControl.InputControlType), w[1], true), w.Length < 3 || w[2] == "down"); Run(1); break;
+                case "pad": Pad(w[1], w.Length < 3 ? "down" : w[2]); Run(1); break;
                 case "click": Click(line.Substring(6).Trim()); Run(1); break;
                 case "gui": GUILayout.Pressed.Add(line.Substring(4).Trim()); Run(1); break;
                 case "ui": Console.Write(Texts()); break;
@@ -64,6 +64,13 @@ namespace SydaVio.Host
         public static void Run(int frames)
         {
             for (int i = 0; i < frames && !Engine.quitRequested; i++) Engine.Step();
+        }
+
+        // A control of the one gamepad: "down" (1), "up" (0) or a stick's value (-1..1).
+        static void Pad(string control, string value)
+        {
+            float v = value == "down" ? 1f : value == "up" ? 0f : float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+            InControl.InputManager.SetControl((InControl.InputControlType)Enum.Parse(typeof(InControl.InputControlType), control, true), v);
         }
 
         static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }

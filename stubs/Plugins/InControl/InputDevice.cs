@@ -33,12 +33,14 @@ namespace InControl
             return control;
         }
 
-        internal void Set(InputControlType type, bool isPressed)
+        // A button: 1 down, 0 up; a stick axis: -1..1.
+        internal void Set(InputControlType type, float value)
         {
             InputControl control = GetControl(type);
+            bool isPressed = value != 0f;
             control.WasPressed |= isPressed && !control.IsPressed;
             control.IsPressed = isPressed;
-            control.Value = isPressed ? 1f : 0f;
+            control.Value = value;
             AnyButton.WasPressed |= control.WasPressed;
             AnyButton.IsPressed = false;
             foreach (InputControl c in controls.Values) AnyButton.IsPressed |= c.IsPressed;

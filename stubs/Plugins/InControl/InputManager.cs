@@ -13,11 +13,12 @@ namespace InControl
 
         public static readonly InputDevice Pad = new InputDevice();
 
-        // A control of the pad goes down or up; a pressed control makes the pad the active device, as InControl does.
-        public static void SetControl(InputControlType type, bool isPressed)
+        // A control of the pad goes down (1, or a stick's -1..1) or up (0); a used control makes the pad the active
+        // device, as InControl does.
+        public static void SetControl(InputControlType type, float value)
         {
-            Pad.Set(type, isPressed);
-            if (isPressed && active != Pad) ActiveDevice = Pad;
+            Pad.Set(type, value);
+            if (value != 0f && active != Pad) ActiveDevice = Pad;
         }
 
         public static InputDevice ActiveDevice
