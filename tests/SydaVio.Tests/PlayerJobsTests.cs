@@ -8,6 +8,8 @@ using SydaVio.Core;
 using SydaVio.DamageSystem.Components;
 using SydaVio.Entities.Camera;
 using SydaVio.Entities.Constructions;
+using SydaVio.Entities.Enemies;
+using SydaVio.Components.Weapons;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions;
 using SydaVio.Host;
@@ -264,6 +266,26 @@ namespace SydaVio.Tests
             {
                 InputManager.ActiveDevice = InputDevice.Null;
             }
+        }
+
+        // The mech the hero drives is destroyed by a spider's bites: the hero is back on foot and free to act, the mech
+        // lies dead with its death effect where it fell.
+        [Fact]
+        public void DestroyedMechLeavesTheHeroOnFootWithItsDeathEffect()
+        {
+            Hero();
+            CharacterEntity mech = Mech();
+            int errors = Engine.errorCount, exceptions = Engine.exceptionCount;
+
+            EnemyEntity spider = UnityEngine.Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "Spider");
+            var bite = spider.GetComponent<WeaponManager>().GetCurrent();
+            Assert.True(World.RunUntil(() => { spider.GetComponent<DamageProcessor>().SendDamage(mech, bite.GetDamageBlock(0, false)); return mech.isDeath; }, 3000));
+
+            Assert.Equal(0, Players.GetCurrentSlotId());
+            Assert.Contains("FX_MechDeath : Transform", Program.Tree());
+            Assert.True(World.RunUntil(Idle, 300));
+            Assert.Equal(errors, Engine.errorCount);
+            Assert.Equal(exceptions, Engine.exceptionCount);
         }
     }
 }
