@@ -4,18 +4,18 @@ using InControl;
 using SydaVio.Components.Character;
 using SydaVio.Components.ControlSystem;
 using SydaVio.Components.Nature;
+using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.DamageSystem.Components;
 using SydaVio.Entities.Camera;
 using SydaVio.Entities.Constructions;
 using SydaVio.Entities.Enemies;
-using SydaVio.Components.Weapons;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions;
+using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
 using SydaVio.Main.Services;
 using SydaVio.Services;
-using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Services.Craft;
 using SydaVio.UI.UISystem.Gadgets;
 using SydaVio.UI.UISystem.HeroWindow;
@@ -68,8 +68,8 @@ namespace SydaVio.Tests
             return there;
         }
 
-        // The wood mech crafted at the camp from the wood a new hero carries, and chosen on the wheel (LeftControl, the
-        // pointer to the right of the centre, where the wheel holds slot 1).
+        // A mech crafted at the camp from the wood a new hero carries, and chosen on the wheel (LeftControl, the pointer
+        // to the right of the centre, where the wheel holds slot 1).
         static CharacterEntity Mech(string name = "WoodMech_1")
         {
             var craft = GameController.Service<CraftService>();
@@ -99,7 +99,7 @@ namespace SydaVio.Tests
             Program.Execute("button 0 down");
             Program.Execute("button 0 up");
             Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists("HeroRevolverShoot"), 30));
-            Assert.True(World.RunUntil(() => Program.Tree().Contains("Hero/shooting_line") || Program.Tree().Contains("shooting_line : Transform, LineRenderer"), 120));
+            Assert.True(World.RunUntil(() => Program.Tree().Contains("shooting_line : Transform, LineRenderer"), 120));
             Assert.True(World.RunUntil(Idle, 300));
 
             Assert.True(Spell(3, "HeroRevolverShoot"));
