@@ -48,7 +48,7 @@ namespace SydaVio.Tests
 
             Talk();
             Assert.Equal("Goodbye.", Say("answers/answer1/text"));
-            Assert.Null(GameObject.Find(Window + "answers/answer2"));
+            Assert.Equal("Let's trade.", Say("answers/answer2/text"));
             Program.Click(Window + "answers/answer1");
             Program.Run(2);
             Assert.False(GameController.Service<DialoguesService>().enabled);

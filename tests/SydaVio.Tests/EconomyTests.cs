@@ -100,7 +100,7 @@ namespace SydaVio.Tests
         }
 
         // The trader of the start room: his dialogue's "Let's trade." opens his goods (data/config/trade/trader.xml); a new
-        // player without coins is refused, sells a medkit, then buys with the coins.
+        // player without coins is refused the cheapest of them, sells his revolver and buys it with the coins.
         [Fact]
         public void TheTradersDialogueOpensHisGoodsAndBuyingNeedsMoney()
         {
@@ -117,20 +117,29 @@ namespace SydaVio.Tests
             Assert.NotNull(GameObject.Find(Hero + "exchange-window"));
             var exchange = GameController.Service<UIWindowServices>().GetWindow<UIHeroWindow>().GetControl<UIExchangeControl>();
             InventoryGrid goods = exchange.GetGrid();
-            Item first = goods.GetItem(0);
-            int traderCoins = exchange.GetTraderMoney(), stock = goods.GetItemCount(first.Name), had = Items.GetItemCount(first.Name);
+            int cheapest = System.Array.FindIndex(goods.GetItems(), it => it != null && it.Count > 0
+                && it.GetPrice() == goods.GetItems().Where(g => g != null && g.Count > 0).Min(g => g.GetPrice()));
+            Item item = goods.GetItem(cheapest);
+            int stock = item.Count, had = Items.GetItemCount(item.Name);
+            string slot = Hero + "exchange-window/chest/slot" + (cheapest + 1);
 
-            Program.Click(Hero + "exchange-window/chest/slot1");
-            Assert.Equal(stock, goods.GetItemCount(first.Name));
-            Assert.Equal(had, Items.GetItemCount(first.Name));
+            Program.Click(slot);
+            Assert.Equal(stock, goods.GetItemCount(item.Name));
+            Assert.Equal(had, Items.GetItemCount(item.Name));
             Assert.Equal(0, money.GetMoney());
 
-            int medkits = Items.GetItemCount("medkit");
-            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "medkit"));
-            Assert.Equal(medkits - 1, Items.GetItemCount("medkit"));
-            Assert.Equal(8, money.GetMoney());
-            Assert.Equal(traderCoins - 8, exchange.GetTraderMoney());
-            System.Console.WriteLine("first " + first.Name + " " + first.GetPrice());
+            int traderCoins = exchange.GetTraderMoney();
+            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "revolver"));
+            Assert.Equal(0, Items.GetItemCount("revolver"));
+            Assert.Equal(30, money.GetMoney());
+            Assert.Equal(traderCoins - 30, exchange.GetTraderMoney());
+            Assert.Equal(1, goods.GetItemCount("revolver"));
+
+            Program.Click(slot);
+            Assert.Equal(had + 1, Items.GetItemCount(item.Name));
+            Assert.Equal(stock - 1, goods.GetItemCount(item.Name));
+            Assert.Equal(30 - item.GetPrice(), money.GetMoney());
+            Assert.Equal(traderCoins - 30 + item.GetPrice(), exchange.GetTraderMoney());
         }
 
         // The mech maker of the start room: E opens its window; with the parts' wood and stone (details_craft.ini) the
