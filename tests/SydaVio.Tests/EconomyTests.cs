@@ -204,5 +204,36 @@ namespace SydaVio.Tests
             Program.Execute("press Alpha4");
             Assert.Equal(medkits, Items.GetItemCount("medkit"));
         }
+
+        // The start room's storage: an elixir is moved in by clicks (inventory slot, then storage slot), the world is saved
+        // and continued from the main menu, and the elixir is taken back by a click on its slot.
+        [Fact]
+        public void AnItemPutInTheStorageIsTakenBackAfterASave()
+        {
+            World.NewGame();
+            WalkTo("Storage");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find(Hero + "chest-window") != null, 120));
+            int elixirs = Items.GetItemCount("elixir_regeneration");
+            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "elixir_regeneration"));
+            Program.Click(Hero + "chest-window/chest/slot1");
+            Assert.Equal(elixirs - 1, Items.GetItemCount("elixir_regeneration"));
+            Program.Execute("press Escape");
+
+            Program.Execute("press Escape");
+            Program.Click("UI/Canvas/ui-pause-menu/Container/Buttons/Button3");
+            Program.Click("UI/Canvas/ui-message/container/content-buttons/button-container-1/Yes");
+            Program.Run(5);
+            Program.Click(World.Play);
+            Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000));
+            Assert.True(World.RunUntil(() => !GameController.isPaused, 600));
+            Assert.Equal(elixirs - 1, Items.GetItemCount("elixir_regeneration"));
+
+            WalkTo("Storage");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find(Hero + "chest-window") != null, 120));
+            Program.Click(Hero + "chest-window/chest/slot1");
+            Assert.Equal(elixirs, Items.GetItemCount("elixir_regeneration"));
+        }
     }
 }
