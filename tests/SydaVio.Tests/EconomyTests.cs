@@ -235,5 +235,35 @@ namespace SydaVio.Tests
             Program.Click(Hero + "chest-window/chest/slot1");
             Assert.Equal(elixirs, Items.GetItemCount("elixir_regeneration"));
         }
+
+        // The smith of the start room: "I have no crystals." gives a hundred, "Forge my weapon." opens the forge
+        // (ShowForgeMenu); the knife moved in by clicks is forged up to a hero_knife_Uncommon for the crystals.
+        [Fact]
+        public void TheSmithForgesTheKnifeUpForCrystals()
+        {
+            World.NewGame();
+            const string Answers = "UI/Canvas/ui-dialogues/answers/";
+            WalkTo("Smith");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameController.Service<DialoguesService>().enabled, 60));
+            Assert.Equal("I have no crystals.", Text(Answers + "answer2/text"));
+            Program.Click(Answers + "answer2");
+            Assert.Equal(100, Items.GetItemCount("crystal"));
+            Assert.Equal("Forge my weapon.", Text(Answers + "answer1/text"));
+            Program.Click(Answers + "answer1");
+            Program.Run(5);
+            Assert.NotNull(GameObject.Find(Hero + "forge-window"));
+
+            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "hero_knife"));
+            Program.Click(Hero + "forge-window/forge/slot");
+            Assert.Equal(0, Items.GetItemCount("hero_knife"));
+            for (int i = 0; i < 40 && Items.GetItemCount("crystal") == 100; i++) ClickButton(Hero + "forge-window/", "Upgrade");
+            Assert.Equal(0, Items.GetItemCount("crystal"));
+            Assert.False(HasButton(Hero + "forge-window/", "Upgrade"));
+
+            Program.Execute("press Escape");
+            Assert.Equal(1, Items.GetItemCount("hero_knife_Uncommon"));
+            Assert.Equal(0, Items.GetItemCount("hero_knife"));
+        }
     }
 }
