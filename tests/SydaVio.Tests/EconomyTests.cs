@@ -100,7 +100,7 @@ namespace SydaVio.Tests
         }
 
         // The trader of the start room: his dialogue's "Let's trade." opens his goods (data/config/trade/trader.xml); a new
-        // player without coins is refused, sells a medkit, then buys with the coins.
+        // player without coins is refused the cheapest of them, sells his revolver and buys it with the coins.
         [Fact]
         public void TheTradersDialogueOpensHisGoodsAndBuyingNeedsMoney()
         {
@@ -117,20 +117,29 @@ namespace SydaVio.Tests
             Assert.NotNull(GameObject.Find(Hero + "exchange-window"));
             var exchange = GameController.Service<UIWindowServices>().GetWindow<UIHeroWindow>().GetControl<UIExchangeControl>();
             InventoryGrid goods = exchange.GetGrid();
-            Item first = goods.GetItem(0);
-            int traderCoins = exchange.GetTraderMoney(), stock = goods.GetItemCount(first.Name), had = Items.GetItemCount(first.Name);
+            int cheapest = System.Array.FindIndex(goods.GetItems(), it => it != null && it.Count > 0
+                && it.GetPrice() == goods.GetItems().Where(g => g != null && g.Count > 0).Min(g => g.GetPrice()));
+            Item item = goods.GetItem(cheapest);
+            int stock = item.Count, had = Items.GetItemCount(item.Name);
+            string slot = Hero + "exchange-window/chest/slot" + (cheapest + 1);
 
-            Program.Click(Hero + "exchange-window/chest/slot1");
-            Assert.Equal(stock, goods.GetItemCount(first.Name));
-            Assert.Equal(had, Items.GetItemCount(first.Name));
+            Program.Click(slot);
+            Assert.Equal(stock, goods.GetItemCount(item.Name));
+            Assert.Equal(had, Items.GetItemCount(item.Name));
             Assert.Equal(0, money.GetMoney());
 
-            int medkits = Items.GetItemCount("medkit");
-            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "medkit"));
-            Assert.Equal(medkits - 1, Items.GetItemCount("medkit"));
-            Assert.Equal(8, money.GetMoney());
-            Assert.Equal(traderCoins - 8, exchange.GetTraderMoney());
-            System.Console.WriteLine("first " + first.Name + " " + first.GetPrice());
+            int traderCoins = exchange.GetTraderMoney();
+            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "revolver"));
+            Assert.Equal(0, Items.GetItemCount("revolver"));
+            Assert.Equal(30, money.GetMoney());
+            Assert.Equal(traderCoins - 30, exchange.GetTraderMoney());
+            Assert.Equal(1, goods.GetItemCount("revolver"));
+
+            Program.Click(slot);
+            Assert.Equal(had + 1, Items.GetItemCount(item.Name));
+            Assert.Equal(stock - 1, goods.GetItemCount(item.Name));
+            Assert.Equal(30 - item.GetPrice(), money.GetMoney());
+            Assert.Equal(traderCoins - 30 + item.GetPrice(), exchange.GetTraderMoney());
         }
 
         // The mech maker of the start room: E opens its window; with the parts' wood and stone (details_craft.ini) the
@@ -194,6 +203,67 @@ namespace SydaVio.Tests
             Assert.False(HasButton(Camp, "Craft"));
             Program.Execute("press Alpha4");
             Assert.Equal(medkits, Items.GetItemCount("medkit"));
+        }
+
+        // The start room's storage: an elixir is moved in by clicks (inventory slot, then storage slot), the world is saved
+        // and continued from the main menu, and the elixir is taken back by a click on its slot.
+        [Fact]
+        public void AnItemPutInTheStorageIsTakenBackAfterASave()
+        {
+            World.NewGame();
+            WalkTo("Storage");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find(Hero + "chest-window") != null, 120));
+            int elixirs = Items.GetItemCount("elixir_regeneration");
+            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "elixir_regeneration"));
+            Program.Click(Hero + "chest-window/chest/slot1");
+            Assert.Equal(elixirs - 1, Items.GetItemCount("elixir_regeneration"));
+            Program.Execute("press Escape");
+
+            Program.Execute("press Escape");
+            Program.Click("UI/Canvas/ui-pause-menu/Container/Buttons/Button3");
+            Program.Click("UI/Canvas/ui-message/container/content-buttons/button-container-1/Yes");
+            Program.Run(5);
+            Program.Click(World.Play);
+            Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000));
+            Assert.True(World.RunUntil(() => !GameController.isPaused, 600));
+            Assert.Equal(elixirs - 1, Items.GetItemCount("elixir_regeneration"));
+
+            WalkTo("Storage");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find(Hero + "chest-window") != null, 120));
+            Program.Click(Hero + "chest-window/chest/slot1");
+            Assert.Equal(elixirs, Items.GetItemCount("elixir_regeneration"));
+        }
+
+        // The smith of the start room: "I have no crystals." gives a hundred, "Forge my weapon." opens the forge
+        // (ShowForgeMenu); the knife moved in by clicks is forged up to a hero_knife_Uncommon for the crystals.
+        [Fact]
+        public void TheSmithForgesTheKnifeUpForCrystals()
+        {
+            World.NewGame();
+            const string Answers = "UI/Canvas/ui-dialogues/answers/";
+            WalkTo("Smith");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameController.Service<DialoguesService>().enabled, 60));
+            Assert.Equal("I have no crystals.", Text(Answers + "answer2/text"));
+            Program.Click(Answers + "answer2");
+            Assert.Equal(100, Items.GetItemCount("crystal"));
+            Assert.Equal("Forge my weapon.", Text(Answers + "answer1/text"));
+            Program.Click(Answers + "answer1");
+            Program.Run(5);
+            Assert.NotNull(GameObject.Find(Hero + "forge-window"));
+
+            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "hero_knife"));
+            Program.Click(Hero + "forge-window/forge/slot");
+            Assert.Equal(0, Items.GetItemCount("hero_knife"));
+            for (int i = 0; i < 40 && Items.GetItemCount("crystal") == 100; i++) ClickButton(Hero + "forge-window/", "Upgrade");
+            Assert.Equal(0, Items.GetItemCount("crystal"));
+            Assert.False(HasButton(Hero + "forge-window/", "Upgrade"));
+
+            Program.Execute("press Escape");
+            Assert.Equal(1, Items.GetItemCount("hero_knife_Uncommon"));
+            Assert.Equal(0, Items.GetItemCount("hero_knife"));
         }
     }
 }
