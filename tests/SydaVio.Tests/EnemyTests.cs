@@ -102,8 +102,9 @@ namespace SydaVio.Tests
             World.NewGame();
             var quests = GameController.Service<QuestSystem.QuestSystem>();
             World.RunUntil(() => quests.GetQuests().Count > 0, 600);
-            if (!quests.GetQuests().All(q => q.IsRewarded())) GameController.Service<InventoryService>().AddItem("spider_fang", 2);
-            Assert.True(World.RunUntil(() => quests.GetQuests().All(q => q.IsRewarded()), 120));
+            var fangQuests = quests.GetQuests().Where(q => q.FindQuestWithTag("122_homemade_4") == null); // not the base's quest
+            if (!fangQuests.All(q => q.IsRewarded())) GameController.Service<InventoryService>().AddItem("spider_fang", 2);
+            Assert.True(World.RunUntil(() => fangQuests.All(q => q.IsRewarded()), 120));
             EnemyEntity spider = SpawnSpider();
             int exceptions = Engine.exceptionCount;
             var before = new HashSet<Droppable>(Object.FindObjectsOfType<Droppable>().Where(d => d.count > 0));
