@@ -3,14 +3,20 @@ using System.Linq;
 using InControl;
 using SydaVio.Components.Character;
 using SydaVio.Components.ControlSystem;
+using SydaVio.Components.Nature;
 using SydaVio.Core;
+using SydaVio.DamageSystem.Components;
 using SydaVio.Entities.Camera;
 using SydaVio.Entities.Constructions;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions;
 using SydaVio.Host;
 using SydaVio.Main.Services;
+using SydaVio.Services;
+using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Services.Craft;
+using SydaVio.UI.UISystem.Gadgets;
+using SydaVio.UI.UISystem.HeroWindow;
 using UnityEngine;
 using Xunit;
 
@@ -58,6 +64,22 @@ namespace SydaVio.Tests
             foreach (string key in held) Program.Execute("key " + key + " up");
             Program.Run(10);
             return there;
+        }
+
+        // The wood mech crafted at the camp from the wood a new hero carries, and chosen on the wheel (LeftControl, the
+        // pointer to the right of the centre, where the wheel holds slot 1).
+        static CharacterEntity Mech(string name = "WoodMech_1")
+        {
+            var craft = GameController.Service<CraftService>();
+            Assert.Equal("camp", craft.GetBuildingForRecipe(name));
+            Assert.True(craft.Craft(craft.FindRecipe(name)));
+            Assert.Equal(name, Players.GetSlot(1).name);
+
+            Program.Execute("key LeftControl down");
+            Program.Execute("mouse " + (Screen.width * 0.9f) + " " + (Screen.height / 2f));
+            Program.Execute("key LeftControl up");
+            Assert.True(World.RunUntil(() => !GameController.isPaused && Players.GetCurrentSlotId() == 1, 600));
+            return Players.GetSlot();
         }
 
         static CampEntity StartCamp() { return UnityEngine.Object.FindObjectsOfType<CampEntity>().OrderBy(c => Vector3.Distance(c.transform.position, Current.transform.position)).First(); }
@@ -125,17 +147,7 @@ namespace SydaVio.Tests
         public void MechCraftedAtTheCampIsChosenOnTheWheelAndLeftWithG()
         {
             var pc = Hero();
-            var craft = GameController.Service<CraftService>();
-            Assert.Equal("camp", craft.GetBuildingForRecipe("WoodMech_1"));
-            Assert.True(craft.Craft(craft.FindRecipe("WoodMech_1")));
-            Assert.Equal("WoodMech_1", Players.GetSlot(1).name);
-
-            Program.Execute("key LeftControl down");
-            Program.Execute("mouse " + (Screen.width * 0.9f) + " " + (Screen.height / 2f));
-            Program.Execute("key LeftControl up");
-            Assert.True(World.RunUntil(() => !GameController.isPaused && Players.GetSlot() != null, 600));
-
-            CharacterEntity mech = Players.GetSlot();
+            CharacterEntity mech = Mech();
             Assert.Equal("WoodMech_1", mech.name);
             Assert.NotNull(mech.GetComponent<MechMakerComponent>());
             Assert.Contains("WoodMech_1 : Transform", Program.Tree());
@@ -144,6 +156,114 @@ namespace SydaVio.Tests
             Program.Run(30);
             Assert.Equal(0, Players.GetCurrentSlotId());
             Assert.True(Vector3.Distance(pc.transform.position, mech.transform.position) > 1f);
+        }
+
+        // Shift and the attack button in the mech: the strong attack plays its "strongpunch" state and ends.
+        [Fact]
+        public void StrongAttackInTheMechPlaysAndEnds()
+        {
+            Hero();
+            var pc = Mech().GetComponent<PlayerController>();
+            bool strong = false;
+
+            Program.Execute("key LeftShift down");
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+            Program.Execute("key LeftShift up");
+            Assert.True(World.RunUntil(() => (strong |= pc.actionMachine.IsActionExists("strongattack")) && Idle(), 300));
+            Assert.True(strong);
+        }
+
+        // Each mech spell from its key (F, R, Q, Space: actions 1-4): the wood mech's ram and lightning and the iron
+        // mech's rage aim first (a click casts), the others start at once, the block holds while Space is held; each
+        // runs, ends, and leaves its slot recharging.
+        [Theory]
+        [InlineData("WoodMech_1", "F RamSpell aim", "R LightingSpell aim", "Q CastEffectsSpell", "Space BlockSpecial")]
+        [InlineData("IronMech_1", "F RageSpell aim", "R JumpSpecial")]
+        public void EachMechSpellCastsFromItsKeyAndEnds(string mechName, params string[] spells)
+        {
+            Hero();
+            var pc = Mech(mechName).GetComponent<PlayerController>();
+            int exceptions = Engine.exceptionCount;
+            foreach (string[] w in spells.Select(x => x.Split(' ')))
+            {
+                string key = w[0], spell = w[1];
+                int action = Array.IndexOf(new[] { "F", "R", "Q", "Space" }, key) + 1;
+                bool aim = w.Length > 2;
+                Assert.True(Spell(action, spell));
+                Program.Execute("key " + key + " down");
+                if (aim)
+                {
+                    Program.Execute("button 0 down");
+                    Program.Execute("button 0 up");
+                }
+                Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists(spell), 30), spell);
+                Program.Run(200);
+                Program.Execute("key " + key + " up");
+                Assert.True(World.RunUntil(Idle, 600), spell + ": " + string.Join(",", pc.GetActionsString()));
+                Assert.Equal(SpellSlot.SpellMode.Recharge, GameController.Service<SpellSystemService>().GetSpellSlot(action).mode);
+            }
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The grenade a new hero carries: its gadget key aims (the radius marks show), a click throws it; the throw
+        // plays, the grenade flies from the hand and one fewer is left.
+        [Fact]
+        public void GrenadeGadgetKeyAimsAndAClickThrowsIt()
+        {
+            var pc = Hero();
+            CharacterEntity hero = Players.GetSlot();
+            var inventory = GameController.Service<InventoryService>();
+            int slot = Array.IndexOf(GameController.Service<UIWindowServices>().GetWindow<UIGadgetWindow>().GetControl<UIGadgetController>().Save(), "grenade");
+            int count = inventory.GetItemCount("grenade");
+            int exceptions = Engine.exceptionCount;
+
+            Program.Execute("press Alpha" + (slot + 1));
+            Assert.True(hero.GetComponent<GrenadeModeVisualizer>().isStart);
+            Assert.Contains("distanceTarget", Program.Tree());
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+
+            Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists("attack"), 30));
+            Assert.True(World.RunUntil(() => Program.Tree().Contains("grenade_bullet : Transform"), 120));
+            Assert.True(World.RunUntil(Idle, 300));
+            Assert.Equal(count - 1, inventory.GetItemCount("grenade"));
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The hero dies: he falls dead, part of his pack stays in a corpse where he fell, the death window opens and
+        // waits; a keyboard key doesn't leave it, a pad button does: the window closes and the hero gets up, free to act.
+        [Fact]
+        public void DeadHeroComesBackWithAPadButton()
+        {
+            var pc = Hero();
+            CharacterEntity hero = Players.GetSlot();
+            try
+            {
+                HealthComponent health = hero.GetComponent<HealthComponent>();
+                health.Decrease(health.MaxAmount * 2f, null);
+                Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Death"));
+                Assert.True(World.RunUntil(() => GameObject.Find("ui-death-menu") != null, 1500));
+                GameEntity corpse = UnityEngine.Object.FindObjectsOfType<GameEntity>().First(e => e.name == "CorpseEntity");
+                Assert.Contains(corpse.GetComponent<CorpseComponent>().corpseGrid.GetItems(), i => i != null && i.Name == "coin" && i.Count > 0);
+
+                Program.Run(120);
+                Program.Execute("press Space");
+                Program.Run(30);
+                Assert.NotNull(GameObject.Find("ui-death-menu"));
+                Assert.False(hero.isEnabled);
+
+                Program.Execute("pad Action1 down");
+                Program.Execute("pad Action1 up");
+                Assert.True(hero.isEnabled);
+                Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists("wakeup"), 30));
+                Assert.True(World.RunUntil(() => GameObject.Find("ui-death-menu") == null && Idle(), 600));
+                Assert.False(pc.actionMachine.IsActionExists("death"));
+            }
+            finally
+            {
+                InputManager.ActiveDevice = InputDevice.Null;
+            }
         }
     }
 }
