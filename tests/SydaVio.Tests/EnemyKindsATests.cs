@@ -3,6 +3,8 @@ using SydaVio.Components.Character;
 using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
+using SydaVio.Entities.Player;
+using SydaVio.Host;
 using UnityEngine;
 using Xunit;
 
@@ -24,7 +26,8 @@ namespace SydaVio.Tests
             Hero.transform.position = new Vector3(at.x, Hero.transform.position.y, at.y);
             EnemyEntity enemy = null;
             Assert.True(World.RunUntil(() => (enemy = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.eType == type && e.isEnabled)) != null, 300));
-            Hero.transform.position = enemy.transform.position + new Vector3(distance, 0, 0);
+            Hero.transform.position = enemy.transform.position + enemy.transform.forward * distance;
+            HeroHealth.SetNewAmount(HeroHealth.MaxAmount);
             return enemy;
         }
 
@@ -51,6 +54,21 @@ namespace SydaVio.Tests
             Assert.Equal(HealthComponent.HEALTH_STATE.STATE_DEATH, health.GetState());
         }
 
+        // The state names the enemy's animator runs through while the frames go.
+        static System.Collections.Generic.List<string> States(GameEntity enemy, System.Func<bool> done, int frames)
+        {
+            var states = new System.Collections.Generic.List<string>();
+            Animator animator = enemy.GetComponent<Animator>();
+            string[] known = { "Attack", "Kick", "Stomp", "Excavator_Punch_2_Prepare", "Excavator_Special_Prepare", "Stamp", "Toxic", "Smoke",
+                "PrepareRun", "Interesting", "SpellJump", "Cast", "ProtectSpell", "Throw", "Run" };
+            World.RunUntil(() =>
+            {
+                foreach (string k in known) if (animator.GetCurrentAnimatorStateInfo(0).IsName(k) && !states.Contains(k)) states.Add(k);
+                return done();
+            }, frames);
+            return states;
+        }
+
         [Fact]
         public void GnarkBossRamsFromAfarFightsInPhasesAndResetsWhenTheHeroLeaves()
         {
@@ -71,6 +89,166 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => boss.healthComponent.IsMaxAmount() && boss.ramCount == boss.config.GetInt("ramCount"), 1500));
 
             StrikeDown(boss);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+    
+
+        // Out of its reach the Excavator turns and shoots (its distance attack); in front of it, its punch and kicks; under
+        // half its health it bombards the ground around it (change of phase).
+        [Fact]
+        public void ExcavatorShootsFromAfarStrikesUpCloseAndBombardsWhenHurt()
+        {
+            var excavator = Meet("ExcavatorEntity", "machines", 12f);
+            int exceptions = Engine.exceptionCount;
+            Assert.True(HeroHurt(900));
+            Assert.Contains("Excavator_Punch_2_Prepare", States(excavator, () => false, 60));
+            Hero.transform.position = excavator.transform.position + excavator.transform.forward * 3f;
+            Assert.True(HeroHurt(900));
+            excavator.healthComponent.Decrease(excavator.healthComponent.MaxAmount * 0.6f, Hero);
+            Assert.Contains("Excavator_Special_Prepare", States(excavator, () => false, 900));
+            StrikeDown(excavator);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The Iglocin turns on the spot to strike with its paws; it can't be targeted itself, only its legs (GiantBossPart),
+        // whose hits go to its health.
+        [Fact]
+        public void IglocinStrikesWithItsPawsAndDiesByItsLegs()
+        {
+            var iglocin = Meet("IglocinEntity", "nest", 6.5f);
+            int exceptions = Engine.exceptionCount;
+            Assert.True(HeroHurt(900));
+            Assert.False(iglocin.IsTargetable(Hero));
+            StrikeDown(iglocin);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // In his mech the hero swings at the ninja: his attack's intent sends it into smoke, and it comes out behind him.
+        [Theory]
+        [InlineData("NinjaEntity")]
+        [InlineData("RedMaskEntity")]
+        public void NinjaVanishesInSmokeWhenTheHeroStrikesAndComesOutElsewhere(string type)
+        {
+            var ninja = Meet(type, "retkin_camp", 6f);
+            var players = GameController.instance.playerEntity.GetComponent<PlayerManager>();
+            players.CreateInSlot("WoodMech_1", 1, true);
+            World.RunUntil(() => !GameController.isPaused, 600);
+            CharacterEntity mech = players.GetSlot();
+            int exceptions = Engine.exceptionCount;
+            mech.transform.position = ninja.transform.position + ninja.transform.forward * 1.5f;
+            Assert.True(World.RunUntil(() => ninja.GetPriorityEnemy() != null, 900));
+            mech.transform.rotation = Quaternion.LookRotation(ninja.transform.position - mech.transform.position);
+            Vector3 before = ninja.transform.position;
+            Program.Execute("button 0 down");
+            Engine.Step();
+            Program.Execute("button 0 up");
+            var states = States(ninja, () => (ninja.transform.position - before).magnitude > 2f, 600);
+            Assert.Contains("Smoke", states);
+            Assert.True((ninja.transform.position - before).magnitude > 2f);
+            players.ChangeSlot(0);
+            players.Remove(mech);
+            StrikeDown(ninja);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The Horner readies itself (PrepareRun) and rams: the collision hurts (EnemyRamComponent).
+        [Fact]
+        public void HornerRamsTheHero()
+        {
+            var horner = Meet("HornerEntity", "meadow", 10f);
+            int exceptions = Engine.exceptionCount;
+            var states = States(horner, () => HeroHealth.Amount < HeroHealth.MaxAmount, 900);
+            Assert.Contains("PrepareRun", states);
+            Assert.True(HeroHealth.Amount < HeroHealth.MaxAmount);
+            StrikeDown(horner);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The rabbit comes up to look at the hero (AI_RabbitInterested) once he has stood still long enough not to scare it
+        // (the hero's terribleStopTime), and does him no harm.
+        [Fact]
+        public void RabbitComesToLookAtTheHero()
+        {
+            var rabbit = Meet("RabbitEntity", "meadow", 8f);
+            int exceptions = Engine.exceptionCount;
+            HeroHealth.SetNewAmount(HeroHealth.MaxAmount);
+            var states = States(rabbit, () => rabbit.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Interesting"), 2400);
+            Assert.Contains("Interesting", states);
+            Assert.True(rabbit.GetSimpleDistance(Hero.gameObject) < 4f);
+            Assert.Equal(HeroHealth.MaxAmount, HeroHealth.Amount);
+            StrikeDown(rabbit);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The rusty mech jumps at the hero from afar (AI_IronJump) and fights on with its fists.
+        [Fact]
+        public void RustyMechJumpsAtTheHero()
+        {
+            var mech = Meet("RustyMechEntity", "machines", 9f);
+            int exceptions = Engine.exceptionCount;
+            Vector3 start = mech.transform.position;
+            var states = States(mech, () => HeroHealth.Amount < HeroHealth.MaxAmount, 900);
+            Assert.Contains("SpellJump", states);
+            Assert.True((mech.transform.position - start).magnitude > 4f);
+            StrikeDown(mech);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // Hurt by a fifth of her health, the spider female brings out young spiders that go for the hero.
+        [Fact]
+        public void SpiderFemaleBringsOutSpidersWhenHurt()
+        {
+            var female = Meet("SpiderFemaleEntity", "nest", 4f);
+            int exceptions = Engine.exceptionCount;
+            Assert.True(HeroHurt(900));
+            female.healthComponent.Decrease(female.healthComponent.MaxAmount * 0.3f, Hero);
+            EnemyEntity young = null;
+            bool spawned = World.RunUntil(() => (young = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.eType == "SpiderShooterEntity" && e.isEnabled)) != null, 600);
+            Assert.True(spawned);
+            Assert.Same(Hero, young.GetPriorityEnemy());
+            StrikeDown(female);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The Stomper casts its bombs at the hero; hurt, it casts its protecting spell (a health buffer).
+        [Fact]
+        public void StomperBombsTheHeroAndShieldsItselfWhenHurt()
+        {
+            var stomper = Meet("StomperEntity", "machines", 8f);
+            int exceptions = Engine.exceptionCount;
+            var states = States(stomper, () => HeroHealth.Amount < HeroHealth.MaxAmount, 900);
+            Assert.Contains("Cast", states);
+            Assert.True(HeroHealth.Amount < HeroHealth.MaxAmount);
+            stomper.healthComponent.Decrease(stomper.healthComponent.MaxAmount * 0.3f, Hero);
+            Assert.Contains("ProtectSpell", States(stomper, () => stomper.healthComponent.BafHealth, 900));
+            Assert.True(stomper.healthComponent.BafHealth);
+            StrikeDown(stomper);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The mace-man throws his molotov from afar (AIRM_MolotovAttack) and closes in with the mace.
+        [Fact]
+        public void RetkinMaceThrowsAMolotovFromAfar()
+        {
+            var retkin = Meet("RetkinMaceEntity", "retkin_camp", 8f);
+            int exceptions = Engine.exceptionCount;
+            var states = States(retkin, () => HeroHealth.Amount < HeroHealth.MaxAmount, 900);
+            Assert.Contains("Throw", states);
+            Assert.True(HeroHealth.Amount < HeroHealth.MaxAmount);
+            StrikeDown(retkin);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The angry runner starts its run at the hero (AIRM_RunToTarget) and strikes him at its end (AIRM_RunToVector).
+        [Fact]
+        public void AngryRunnerRunsAtTheHeroAndStrikes()
+        {
+            var runner = Meet("RootMotionAngryRunEntity", "retkin_camp", 1.8f);
+            int exceptions = Engine.exceptionCount;
+            var states = States(runner, () => HeroHealth.Amount < HeroHealth.MaxAmount, 900);
+            Assert.Contains("Run", states);
+            Assert.True(HeroHealth.Amount < HeroHealth.MaxAmount);
+            StrikeDown(runner);
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
     }
