@@ -1,4 +1,5 @@
-// Stand-in for InControl's InputManager (InControl): the active controller (none attached: InputDevice.Null) and the keyboard.
+// Stand-in for InControl's InputManager (InControl): the active controller and the keyboard. No controller is active
+// (InputDevice.Null) until the one pad is used: SetControl, not InControl's API, is how the host or a test drives it.
 using System;
 using UnityEngine;
 
@@ -9,6 +10,16 @@ namespace InControl
         private static InputDevice active = InputDevice.Null;
 
         public static event Action<InputDevice> OnActiveDeviceChanged;
+
+        public static readonly InputDevice Pad = new InputDevice();
+
+        // A control of the pad goes down (1, or a stick's -1..1) or up (0); a used control makes the pad the active
+        // device, as InControl does.
+        public static void SetControl(InputControlType type, float value)
+        {
+            Pad.Set(type, value);
+            if (value != 0f && active != Pad) ActiveDevice = Pad;
+        }
 
         public static InputDevice ActiveDevice
         {

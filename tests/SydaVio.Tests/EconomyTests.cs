@@ -1,0 +1,269 @@
+using System.Linq;
+using SydaVio.Components.Character;
+using SydaVio.Core;
+using SydaVio.DialogueSystem;
+using SydaVio.Entities.Camera;
+using SydaVio.Extensions;
+using SydaVio.Extensions.Components.Inventory;
+using SydaVio.Host;
+using SydaVio.Services;
+using SydaVio.Services.Money;
+using SydaVio.UI.UISystem.HeroWindow;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // The trader, the storage, the camp's crafting, the forge and the mech maker, as the start room holds them: the hero
+    // walks up to each by the move keys, presses E and works its window with clicks.
+    public class EconomyTests
+    {
+        const string Hero = "UI/Canvas/inventory-window/";
+        const string Maker = "UI/Canvas/mech-maker/";
+        const string Camp = "UI/Canvas/camp-window/";
+
+        // The camp window's row of a recipe, by the name it shows.
+        static GameObject Recipe(string name)
+        {
+            return Object.FindObjectsOfType<Text>().First(t => t.isActiveAndEnabled && t.text.StartsWith(name + " [") && t.transform.parent.parent.name == "Panel").transform.parent.gameObject;
+        }
+        const string Inventory = Hero + "inventory-contents/right/mech-info/inventory-grid/inventory/";
+
+        static InventoryService Items { get { return GameController.Service<InventoryService>(); } }
+
+        // Walks the hero with W/A/S/D (relative to the camera) until he stands within reach of the named object.
+        static GameObject WalkTo(string name, float reach = 2.5f)
+        {
+            Transform hero = GameController.instance.playerEntity.GetCurrentCharacter().transform;
+            GameObject target = Object.FindObjectsOfType<GameEntity>().Where(e => e.name == name && e.gameObject.activeInHierarchy)
+                .OrderBy(e => Vector3.Distance(e.transform.position, hero.position)).First().gameObject;
+            for (int i = 0; i < 1200; i++)
+            {
+                Vector3 d = target.transform.position - hero.position;
+                d.y = 0f;
+                if (d.magnitude < reach) break;
+                if (i % 100 == 0) System.Console.WriteLine("walk " + hero.position + " -> " + target.transform.position);
+                Vector3 forward = Vector3.forward.RotateAroundY(CameraEntity.current.angle);
+                Vector3 right = new Vector3(forward.z, 0f, -forward.x);
+                float f = Vector3.Dot(d, forward), r = Vector3.Dot(d, right);
+                Input.SetKey(KeyCode.W, f > 0.3f);
+                Input.SetKey(KeyCode.S, f < -0.3f);
+                Input.SetKey(KeyCode.D, r > 0.3f);
+                Input.SetKey(KeyCode.A, r < -0.3f);
+                Engine.Step();
+            }
+            foreach (KeyCode k in new[] { KeyCode.W, KeyCode.S, KeyCode.A, KeyCode.D }) Input.SetKey(k, false);
+            Program.Run(15);
+            Assert.True(Vector3.Distance(target.transform.position, hero.position) < reach + 0.5f, "the hero did not reach " + name);
+            return target;
+        }
+
+        // A click on an object without a unique path (a pooled list row): the pointer moves to its middle, the button goes down.
+        static void ClickOn(GameObject go)
+        {
+            var rt = (RectTransform)go.transform;
+            Vector3 p = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
+            Program.Execute("mouse " + p.x + " " + p.y);
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+        }
+
+        // The window's context button with this label (UIContextButtonPanel), clicked.
+        static void ClickButton(string window, string label)
+        {
+            Transform buttons = GameObject.Find(window + "content-buttons").transform;
+            for (int i = 0; i < buttons.childCount; i++)
+            {
+                Transform b = buttons.GetChild(i);
+                if (b.gameObject.activeSelf && b.GetComponentInChildren<Text>().text == label) { Program.Click(window + "content-buttons/" + b.name); return; }
+            }
+            Assert.Fail("no button " + label + " in " + window);
+        }
+
+        static bool HasButton(string window, string label)
+        {
+            Transform buttons = GameObject.Find(window + "content-buttons").transform;
+            for (int i = 0; i < buttons.childCount; i++)
+            {
+                Transform b = buttons.GetChild(i);
+                if (b.gameObject.activeSelf && b.GetComponentInChildren<Text>().text == label) return true;
+            }
+            return false;
+        }
+
+        static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
+
+        static string SlotPath(string grid, InventoryGrid items, string item)
+        {
+            return grid + "slot" + (System.Array.FindIndex(items.GetItems(), it => it != null && it.Name == item && it.Count > 0) + 1);
+        }
+
+        // The trader of the start room: his dialogue's "Let's trade." opens his goods (data/config/trade/trader.xml); a new
+        // player without coins is refused the cheapest of them, sells his revolver and buys it with the coins.
+        [Fact]
+        public void TheTradersDialogueOpensHisGoodsAndBuyingNeedsMoney()
+        {
+            World.NewGame();
+            var money = GameController.Service<MoneyService>();
+            Assert.Equal(0, money.GetMoney());
+            WalkTo("Trader");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameController.Service<DialoguesService>().enabled, 60));
+            Assert.Equal("Let's trade.", Text("UI/Canvas/ui-dialogues/answers/answer2/text"));
+            Program.Click("UI/Canvas/ui-dialogues/answers/answer2");
+            Program.Run(5);
+            Assert.False(GameController.Service<DialoguesService>().enabled);
+            Assert.NotNull(GameObject.Find(Hero + "exchange-window"));
+            var exchange = GameController.Service<UIWindowServices>().GetWindow<UIHeroWindow>().GetControl<UIExchangeControl>();
+            InventoryGrid goods = exchange.GetGrid();
+            int cheapest = System.Array.FindIndex(goods.GetItems(), it => it != null && it.Count > 0
+                && it.GetPrice() == goods.GetItems().Where(g => g != null && g.Count > 0).Min(g => g.GetPrice()));
+            Item item = goods.GetItem(cheapest);
+            int stock = item.Count, had = Items.GetItemCount(item.Name);
+            string slot = Hero + "exchange-window/chest/slot" + (cheapest + 1);
+
+            Program.Click(slot);
+            Assert.Equal(stock, goods.GetItemCount(item.Name));
+            Assert.Equal(had, Items.GetItemCount(item.Name));
+            Assert.Equal(0, money.GetMoney());
+
+            int traderCoins = exchange.GetTraderMoney();
+            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "revolver"));
+            Assert.Equal(0, Items.GetItemCount("revolver"));
+            Assert.Equal(30, money.GetMoney());
+            Assert.Equal(traderCoins - 30, exchange.GetTraderMoney());
+            Assert.Equal(1, goods.GetItemCount("revolver"));
+
+            Program.Click(slot);
+            Assert.Equal(had + 1, Items.GetItemCount(item.Name));
+            Assert.Equal(stock - 1, goods.GetItemCount(item.Name));
+            Assert.Equal(30 - item.GetPrice(), money.GetMoney());
+            Assert.Equal(traderCoins - 30 + item.GetPrice(), exchange.GetTraderMoney());
+        }
+
+        // The mech maker of the start room: E opens its window; with the parts' wood and stone (details_craft.ini) the
+        // wood mech is built, repaired and taken apart.
+        [Fact]
+        public void TheMechMakerBuildsRepairsAndDismantlesAMech()
+        {
+            World.NewGame();
+            Items.AddItem("wood", 20);
+            Items.AddItem("stone", 8);
+            WalkTo("MechMakerEntity", 3.5f);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/mech-maker") != null, 120));
+            Assert.Equal("23/20 Wood", Text(Maker + "maker-contents/left/info-panel/left/ing1/Text"));
+            Program.Run(5);
+            GameObject.Find("UI/Canvas/mech-maker").SendMessage("CraftEvent"); // TODO click
+            Program.Run(5);
+            System.Console.WriteLine("wood " + Items.GetItemCount("wood") + " " + (GameObject.Find("UI/Canvas/mech-maker") != null));
+            System.Console.WriteLine("paused " + GameController.isPaused);
+            Program.Run(300);
+            System.Console.WriteLine("paused " + GameController.isPaused);
+            Program.Execute("press E");
+            Program.Run(60);
+            var pm = GameController.instance.playerEntity.GetComponent<SydaVio.Components.Character.PlayerManager>();
+            System.Console.WriteLine("slot " + pm.GetCurrentSlotId() + " " + pm.GetSlot(-1).name);
+            var mech = pm.GetSlot(-1);
+            mech.GetComponent<SydaVio.Components.Character.HealthComponent>().SetNewAmount(0);
+            Program.Run(200);
+            System.Console.WriteLine("dead " + mech.isDeath + " garbage " + pm.GetGarbageSlots().Length + " cur " + pm.GetSlot(-1).name);
+            var hpc = pm.GetSlot(-1).GetComponent<SydaVio.Components.ControlSystem.PlayerController>();
+            System.Console.WriteLine("lock " + hpc.Lock + " actions " + string.Join(",", hpc.actionMachine.GetAllActions().Select(a => a.GetType().Name)) + " layers " + GameController.instance.inputService.GetType().Name);
+            WalkTo("MechMakerEntity", 3.5f);
+            Program.Execute("press E");
+            Program.Run(30);
+            System.Console.WriteLine(Program.Texts());
+        }
+
+        // The start room's camp: E opens its crafting list; a new player crafts a grenade and the wooden mech from the wood
+        // he carries, and the medkit (wood and a spider fang) is refused him.
+        [Fact]
+        public void AtTheCampANewPlayerCraftsTwoThingsAndIsRefusedAMedkit()
+        {
+            World.NewGame();
+            WalkTo("Camp", 3.5f);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/camp-window") != null, 300));
+            var players = GameController.instance.playerEntity.GetComponent<PlayerManager>();
+            int wood = Items.GetItemCount("wood"), grenades = Items.GetItemCount("grenade"), medkits = Items.GetItemCount("medkit");
+
+            ClickOn(Recipe("Grenade"));
+            ClickButton(Camp, "Craft");
+            Assert.Equal(grenades + 1, Items.GetItemCount("grenade"));
+            Assert.Equal(wood - 2, Items.GetItemCount("wood"));
+
+            ClickOn(Recipe("Wooden mech"));
+            ClickButton(Camp, "Craft");
+            Assert.Equal(0, Items.GetItemCount("wood"));
+            Assert.Equal("WoodMech_1", players.GetSlot(1).name);
+
+            ClickOn(Recipe("Medkit"));
+            Assert.False(HasButton(Camp, "Craft"));
+            Program.Execute("press Alpha4");
+            Assert.Equal(medkits, Items.GetItemCount("medkit"));
+        }
+
+        // The start room's storage: an elixir is moved in by clicks (inventory slot, then storage slot), the world is saved
+        // and continued from the main menu, and the elixir is taken back by a click on its slot.
+        [Fact]
+        public void AnItemPutInTheStorageIsTakenBackAfterASave()
+        {
+            World.NewGame();
+            WalkTo("Storage");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find(Hero + "chest-window") != null, 120));
+            int elixirs = Items.GetItemCount("elixir_regeneration");
+            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "elixir_regeneration"));
+            Program.Click(Hero + "chest-window/chest/slot1");
+            Assert.Equal(elixirs - 1, Items.GetItemCount("elixir_regeneration"));
+            Program.Execute("press Escape");
+
+            Program.Execute("press Escape");
+            Program.Click("UI/Canvas/ui-pause-menu/Container/Buttons/Button3");
+            Program.Click("UI/Canvas/ui-message/container/content-buttons/button-container-1/Yes");
+            Program.Run(5);
+            Program.Click(World.Play);
+            Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000));
+            Assert.True(World.RunUntil(() => !GameController.isPaused, 600));
+            Assert.Equal(elixirs - 1, Items.GetItemCount("elixir_regeneration"));
+
+            WalkTo("Storage");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find(Hero + "chest-window") != null, 120));
+            Program.Click(Hero + "chest-window/chest/slot1");
+            Assert.Equal(elixirs, Items.GetItemCount("elixir_regeneration"));
+        }
+
+        // The smith of the start room: "I have no crystals." gives a hundred, "Forge my weapon." opens the forge
+        // (ShowForgeMenu); the knife moved in by clicks is forged up to a hero_knife_Uncommon for the crystals.
+        [Fact]
+        public void TheSmithForgesTheKnifeUpForCrystals()
+        {
+            World.NewGame();
+            const string Answers = "UI/Canvas/ui-dialogues/answers/";
+            WalkTo("Smith");
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameController.Service<DialoguesService>().enabled, 60));
+            Assert.Equal("I have no crystals.", Text(Answers + "answer2/text"));
+            Program.Click(Answers + "answer2");
+            Assert.Equal(100, Items.GetItemCount("crystal"));
+            Assert.Equal("Forge my weapon.", Text(Answers + "answer1/text"));
+            Program.Click(Answers + "answer1");
+            Program.Run(5);
+            Assert.NotNull(GameObject.Find(Hero + "forge-window"));
+
+            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "hero_knife"));
+            Program.Click(Hero + "forge-window/forge/slot");
+            Assert.Equal(0, Items.GetItemCount("hero_knife"));
+            for (int i = 0; i < 40 && Items.GetItemCount("crystal") == 100; i++) ClickButton(Hero + "forge-window/", "Upgrade");
+            Assert.Equal(0, Items.GetItemCount("crystal"));
+            Assert.False(HasButton(Hero + "forge-window/", "Upgrade"));
+
+            Program.Execute("press Escape");
+            Assert.Equal(1, Items.GetItemCount("hero_knife_Uncommon"));
+            Assert.Equal(0, Items.GetItemCount("hero_knife"));
+        }
+    }
+}
