@@ -42,6 +42,7 @@ namespace UnityEngine
                 fixedTime += Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 CallAll(Msg.FixedUpdate);
+                Physics.StepTriggers();
                 Resume(0);
             }
             Time.deltaTime = frameDelta;

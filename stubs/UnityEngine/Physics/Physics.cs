@@ -116,6 +116,29 @@ namespace UnityEngine
             return OverlapSphere(position, radius, layerMask).Length > 0;
         }
 
+        static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        // Trigger contacts, after each physics step: a trigger collider on an object with a Rigidbody (as Unity needs)
+        // and a collider that came to overlap it each get OnTriggerEnter(the other collider), once per contact.
+        internal static void StepTriggers()
+        {
+            var now = new HashSet<(Collider, Collider)>();
+            foreach (Collider t in Live(AllLayers))
+            {
+                if (!t.isTrigger || t.GetComponent<Rigidbody>() == null) continue;
+                Bounds b = t.bounds;
+                foreach (Collider o in OverlapSphere(b.center, Math.Min(b.extents.x, Math.Min(b.extents.y, b.extents.z))))
+                {
+                    if (o.transform.IsChildOf(t.transform) || GetIgnoreCollision(t, o)) continue;
+                    now.Add((t, o));
+                    if (touching.Contains((t, o))) continue;
+                    t.gameObject.SendMessage("OnTriggerEnter", o, SendMessageOptions.DontRequireReceiver);
+                    if (!t.destroyed && !o.destroyed) o.gameObject.SendMessage("OnTriggerEnter", t, SendMessageOptions.DontRequireReceiver);
+                }
+            }
+            touching = now;
+        }
+
         public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
         {
             return ignored.Contains((collider1, collider2));
