@@ -108,7 +108,7 @@ namespace SydaVio.Host
 
         static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
-        // A scene file holds a line an object: "path/to/object : Type, Type, tag=Tag, Type.member=value, inactive".
+        // A scene file holds a line an object: "path/to/object : Type, Type, tag=Tag, layer=Layer, Type.member=value, inactive".
         // Parents are made as needed; a member value is what Unity's inspector would hold (a field or property).
         // "name#2" is a second sibling called "name"; "slot{1-3}" stands for the lines with slot1, slot2 and slot3.
         static void Build(string scene)
@@ -139,8 +139,9 @@ namespace SydaVio.Host
                 GameObject go = Make(parts[0].Trim(), made, keep);
                 string[] items = parts.Length > 1 ? parts[1].Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToArray() : new string[0];
                 foreach (string item in items.Where(i => i.StartsWith("tag="))) go.tag = item.Substring(4);
+                foreach (string item in items.Where(i => i.StartsWith("layer="))) go.layer = LayerMask.NameToLayer(item.Substring(6));
                 foreach (string item in items.Where(i => i == "inactive")) go.SetActive(false);
-                later.Add((go, items.Where(i => !i.StartsWith("tag=") && i != "inactive").ToArray()));
+                later.Add((go, items.Where(i => !i.StartsWith("tag=") && !i.StartsWith("layer=") && i != "inactive").ToArray()));
             }
             // Components and values in file order, after every object exists: a start component may look the others up.
             foreach (var (go, items) in later)
