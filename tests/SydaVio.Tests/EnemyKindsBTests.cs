@@ -25,6 +25,7 @@ namespace SydaVio.Tests
             World.RunUntil(() => (found = Object.FindObjectsOfType<T>().FirstOrDefault(e => e.name == type && e.isEnabled)) != null, 300);
             Assert.NotNull(found);
             Place(found.transform.position + new Vector3(distance, 0, 0));
+            HeroHp.SetNewAmount(HeroHp.MaxAmount);
             return found;
         }
 
@@ -78,6 +79,37 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => HeroHp.Amount < start, 300));
             Assert.True(Vector3.Angle(tower.forward, Hero.transform.position - turret.transform.position) < 20);
             StrikeUntilDead(turret);
+        }
+
+        // Robot scorpion: walks up to the hero (AI_MoveToTargetWithWaypoints) and stings: at its clip's "punch" the sting's
+        // hit zone (pool FX_ScorpionSting, a SpellCollider at the Tail bone's offset) strikes him.
+        [Fact]
+        public void RobotScorpionWalksUpAndItsStingZoneStrikes()
+        {
+            var scorpion = Meet<EnemyEntity>("outpost", "RobotScorpionEntity", 12);
+            float start = HeroHp.Amount, distance = scorpion.GetSimpleDistance(Hero.gameObject);
+            Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
+            Assert.True(scorpion.GetSimpleDistance(Hero.gameObject) < distance - 5);
+            Assert.Contains(Object.FindObjectsOfType<SpellCollider>(), c => c.name == "FX_ScorpionSting");
+            StrikeUntilDead(scorpion);
+        }
+
+        // Dave: seeing the hero he plays his Transform clip; at its "transform" event his mech (mechName) is made where he
+        // stands, angry at the hero, and Dave leaves; the mech fights.
+        [Fact]
+        public void DaveCallsHisMechWhichFightsTheHero()
+        {
+            var dave = Meet<EnemyEntity>("outpost", "DaveEntity", 6);
+            Vector3 at = dave.transform.position;
+            EnemyEntity mech = null;
+            Assert.True(World.RunUntil(() => (mech = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == "DaveMechEntity" && e.isEnabled)) != null, 600));
+            Assert.True(Vector2.Distance(new Vector2(mech.transform.position.x, mech.transform.position.z), new Vector2(at.x, at.z)) < 2, at + " " + mech.transform.position);
+            Assert.Same(Hero, mech.GetPriorityEnemy());
+            HeroHp.SetNewAmount(HeroHp.MaxAmount);
+            float start = HeroHp.Amount;
+            Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
+            Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900), HeroHp.Amount + " " + start + " " + mech.transform.position + " " + Hero.transform.position + " " + mech.isDeath + " " + mech.GetActionMachine().GetCurrentAction());
+            StrikeUntilDead(mech);
         }
     }
 }
