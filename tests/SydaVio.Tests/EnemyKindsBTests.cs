@@ -3,6 +3,9 @@ using SydaVio.Components.Character;
 using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
+using SydaVio.Entities.Player;
+using SydaVio.DamageSystem.Components;
+using SydaVio.Host;
 using UnityEngine;
 using Xunit;
 
@@ -16,9 +19,14 @@ namespace SydaVio.Tests
         static HealthComponent HeroHp { get { return Hero.GetComponent<HealthComponent>(); } }
 
         // A new game; the hero goes to the room, then stands at that distance from the first entity of the type there.
-        static T Meet<T>(string room, string type, float distance) where T : GameEntity
+        static T Meet<T>(string room, string type, float distance, bool inMech = false) where T : GameEntity
         {
             World.NewGame();
+            if (inMech)
+            {
+                GameController.instance.playerEntity.GetComponent<PlayerManager>().CreateInSlot("WoodMech_1", 1, true);
+                World.RunUntil(() => !GameController.isPaused, 600);
+            }
             Vector2 at = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().First(p => p.m_Room.GetName() == room).GetPosition();
             Place(new Vector3(at.x, 0, at.y));
             T found = null;
@@ -110,6 +118,68 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
             Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900), HeroHp.Amount + " " + start + " " + mech.transform.position + " " + Hero.transform.position + " " + mech.isDeath + " " + mech.GetActionMachine().GetCurrentAction());
             StrikeUntilDead(mech);
+        }
+
+        // Danger zone guard: he looks for no enemies; the hero near the watchtower (room place defend_place_0) is followed
+        // (AI_AttentionZoneSequence), within the agro distance he becomes the target (AI_DangerZone) and is fought.
+        [Fact]
+        public void DangerZoneGuardFollowsNearHisPlaceAndFightsWithinIt()
+        {
+            var guard = Meet<EnemyEntity>("watch", "DangerZoneGuardEntity", 12);
+            Vector3 home = guard.transform.position;
+            World.RunUntil(() => false, 120);
+            Assert.Null(guard.GetPriorityEnemy());
+            Assert.True((guard.transform.position - home).magnitude > 1);
+
+            Place(home + new Vector3(3, 0, 0));
+            float start = HeroHp.Amount;
+            Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
+            Assert.Same(Hero, guard.GetPriorityEnemy());
+            StrikeUntilDead(guard);
+        }
+
+        // GalvoNor shooter: from afar he walks up to his rifle's distance, no nearer, and shoots (AI_DistanceAttackSequence).
+        [Fact]
+        public void GalvoNorShooterKeepsHisDistanceAndShoots()
+        {
+            var shooter = Meet<EnemyEntity>("watch", "GalvoNorShooterEntity", 18);
+            float start = HeroHp.Amount;
+            Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
+            float distance = shooter.GetSimpleDistance(Hero.gameObject);
+            Assert.InRange(distance, 8, 15);
+            StrikeUntilDead(shooter);
+        }
+
+        // The player in his wood mech strikes (attack button): the blow's intent (wood_hand intent_tag) reaches the fighter,
+        // who raises his shield (AI_BlockSequence: block_shield, wood_shieldFx) or springs back (AI_BouncingSequence).
+        static EnemyEntity StruckFighter(string type, out DamageEffectProcessor effects)
+        {
+            var fighter = Meet<EnemyEntity>("watch", type, 2);
+            effects = fighter.GetComponent<DamageEffectProcessor>();
+            Assert.True(World.RunUntil(() => fighter.GetPriorityEnemy() == Hero, 120));
+            Hero.transform.rotation = Quaternion.LookRotation(fighter.transform.position - Hero.transform.position);
+            Program.Execute("button 0 down");
+            Engine.Step();
+            Program.Execute("button 0 up");
+            return fighter;
+        }
+
+        [Fact]
+        public void BlockFighterRaisesHisShieldAgainstTheMechsBlow()
+        {
+            var fighter = StruckFighter("BlockFighterEntity", out DamageEffectProcessor effects);
+            Assert.True(World.RunUntil(() => effects.IsEffectActive("block_shield"), 60));
+            Assert.Contains(fighter.GetComponentsInChildren<Transform>(), t => t.name == "wood_shieldFx");
+            StrikeUntilDead(fighter);
+        }
+
+        [Fact]
+        public void BouncingFighterSpringsBackFromTheMechsBlow()
+        {
+            var fighter = StruckFighter("BouncingFighterEntity", out DamageEffectProcessor effects);
+            Assert.True(World.RunUntil(() => effects.IsEffectActive("strong_attack_invulnerability") && fighter.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsTag("bouncing"), 60));
+            Assert.True(World.RunUntil(() => !effects.IsEffectActive("strong_attack_invulnerability"), 120));
+            StrikeUntilDead(fighter);
         }
     }
 }
