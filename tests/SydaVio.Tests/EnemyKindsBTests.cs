@@ -151,12 +151,16 @@ namespace SydaVio.Tests
         }
 
         // The player in his wood mech strikes (attack button): the blow's intent (wood_hand intent_tag) reaches the fighter,
-        // who raises his shield (AI_BlockSequence: block_shield, wood_shieldFx) or springs back (AI_BouncingSequence).
+        // who, between his own blows, raises his shield (AI_BlockSequence: block_shield, wood_shieldFx) or springs back
+        // (AI_BouncingSequence: his Bouncing clip, strong_attack_invulnerability while it plays).
         static EnemyEntity StruckFighter(string type, out DamageEffectProcessor effects)
         {
-            var fighter = Meet<EnemyEntity>("watch", type, 2);
+            var fighter = Meet<EnemyEntity>("watch", type, 2, true);
             effects = fighter.GetComponent<DamageEffectProcessor>();
-            Assert.True(World.RunUntil(() => fighter.GetPriorityEnemy() == Hero, 120));
+            var animator = fighter.GetComponent<Animator>();
+            // After one of his own blows, in the pause his attack sequence keeps (minAttackTimeout).
+            Assert.True(World.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsTag("punch"), 600));
+            Assert.True(World.RunUntil(() => !animator.GetCurrentAnimatorStateInfo(0).IsTag("punch"), 120));
             Hero.transform.rotation = Quaternion.LookRotation(fighter.transform.position - Hero.transform.position);
             Program.Execute("button 0 down");
             Engine.Step();
