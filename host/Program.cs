@@ -14,7 +14,7 @@ namespace SydaVio.Host
 {
     public static class Program
     {
-        const string Help = "commands: frames N | key CODE down|up | press CODE | mouse X Y | button N down|up | click PATH | gui LABEL | ui | tree | quit";
+        const string Help = "commands: frames N | key CODE down|up | press CODE | mouse X Y | button N down|up | pad CONTROL down|up|VALUE | click PATH | gui LABEL | ui | tree | quit";
 
         public static int Main(string[] args)
         {
@@ -51,6 +51,7 @@ namespace SydaVio.Host
                 case "press": Input.SetKey(Key(w[1]), true); Run(1); Input.SetKey(Key(w[1]), false); Run(1); break;
                 case "mouse": Input.mousePosition = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f); Run(1); break;
                 case "button": Input.SetMouseButton(int.Parse(w[1]), w.Length < 3 || w[2] == "down"); Run(1); break;
+                case "pad": Pad(w[1], w.Length < 3 ? "down" : w[2]); Run(1); break;
                 case "click": Click(line.Substring(6).Trim()); Run(1); break;
                 case "gui": GUILayout.Pressed.Add(line.Substring(4).Trim()); Run(1); break;
                 case "ui": Console.Write(Texts()); break;
@@ -63,6 +64,13 @@ namespace SydaVio.Host
         public static void Run(int frames)
         {
             for (int i = 0; i < frames && !Engine.quitRequested; i++) Engine.Step();
+        }
+
+        // A control of the one gamepad: "down" (1), "up" (0) or a stick's value (-1..1).
+        static void Pad(string control, string value)
+        {
+            float v = value == "down" ? 1f : value == "up" ? 0f : float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+            InControl.InputManager.SetControl((InControl.InputControlType)Enum.Parse(typeof(InControl.InputControlType), control, true), v);
         }
 
         static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
@@ -84,15 +92,20 @@ namespace SydaVio.Host
             Input.SetMouseButton(0, false);
         }
 
-        // The renderer's part, as text: every active Text with its path.
+        // The renderer's part, as text: every active Text with its path, unless a CanvasGroup over it is see-through.
         public static string Texts()
         {
             var sb = new StringBuilder();
             foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
             {
-                if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)) sb.AppendLine(PathOf(t.transform) + ": " + t.text);
+                if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text) && Shown(t.transform)) sb.AppendLine(PathOf(t.transform) + ": " + t.text);
             }
             return sb.ToString();
+        }
+
+        static bool Shown(Transform t)
+        {
+            return t == null || (!(t.GetComponent<CanvasGroup>() is CanvasGroup g && g.alpha <= 0f) && Shown(t.parent));
         }
 
         // Every active object with its components.
@@ -161,7 +174,8 @@ namespace SydaVio.Host
             return Enumerable.Range(from, to - from + 1).SelectMany(i => Expand(line.Substring(0, m.Index) + i + line.Substring(m.Index + m.Length)));
         }
 
-        // A member value (or a set-up method's words): a number, text, enum, "x y" vector, the path of an object of this scene, or the type of a blank asset.
+        // A member value (or a set-up method's words): a number, text, enum, "x y" vector, the path of an object of this scene
+        // (or of a component of it), a material's shader name, or the type of a blank asset.
         static void Set(GameObject go, string item, Dictionary<string, GameObject> made)
         {
             string[] kv = item.Split('=', 2);
@@ -182,6 +196,8 @@ namespace SydaVio.Host
             Type t = field != null ? field.FieldType : prop.PropertyType;
             float[] v = kv[1].Split(' ').Select(x => float.TryParse(x, System.Globalization.NumberStyles.Float, inv, out float f) ? f : 0f).ToArray();
             object value = t == typeof(GameObject) ? made[kv[1]]
+                : typeof(Component).IsAssignableFrom(t) && made.ContainsKey(kv[1]) ? made[kv[1]].GetComponent(t)
+                : t == typeof(Material) ? new Material(Shader.Find(kv[1]))
                 : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Activator.CreateInstance(Type(kv[1]))
                 : t.IsEnum ? Enum.Parse(t, kv[1])
                 : t == typeof(Vector2) ? new Vector2(v[0], v[1])
