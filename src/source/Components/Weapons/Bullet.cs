@@ -212,6 +212,14 @@ namespace SydaVio.Components.Weapons
             isEnabled = true;
         }
 
+        // A bullet sent back by a shield (ReflectionEffect): with a newWeapon it flies to the point oldForward (a rocket),
+        // else along the direction oldForward back to ogPosition.
+        public void Shoot(GameEntity sourceEntity, Vector3 oldForward, Weapon oldWeapon, Weapon newWeapon = null, float bulletSpeed = 0f, float timeout = 0f, Vector3 ogPosition = new Vector3(), bool useInterp = false)
+        {
+            if (newWeapon != null) Shoot(sourceEntity, oldForward, newWeapon, oldWeapon, bulletSpeed, timeout, true);
+            else Shoot(sourceEntity, oldWeapon, oldForward, bulletSpeed, timeout, ogPosition, true);
+        }
+
         public virtual void Reset()
         {
         }
