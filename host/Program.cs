@@ -14,11 +14,12 @@ namespace SydaVio.Host
 {
     public static class Program
     {
-        const string Help = "commands: frames N | key CODE down|up | press CODE | mouse X Y | button N down|up | click PATH | gui LABEL | ui | tree | quit";
+        const string Help = "commands: frames N | key CODE down|up | press CODE | mouse X Y | button N down|up | click PATH | gui LABEL | type TEXT | ui | tree | quit";
 
         public static int Main(string[] args)
         {
-            Start(args.Length > 0 ? args[0] : "mainmenu");
+            if (args.Length > 0 && args[0] == "--editor") Editor(args.Length > 1 ? args[1] : null);
+            Start(args.Length > 0 && args[0] != "--editor" ? args[0] : "mainmenu");
             Console.WriteLine(Help);
             string line;
             while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
@@ -40,6 +41,14 @@ namespace SydaVio.Host
             Engine.Step();
         }
 
+        // The game as the Unity editor plays it: Application.isEditor (the console, the config self-test), and the
+        // room file the editor's room tool opens from the main menu (GameFacadeSingleton.PreloadPOI), if any.
+        public static void Editor(string room)
+        {
+            Application.isEditor = true;
+            GameFacadeSingleton.PreloadPOI = room;
+        }
+
         public static void Execute(string line)
         {
             string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -53,6 +62,7 @@ namespace SydaVio.Host
                 case "button": Input.SetMouseButton(int.Parse(w[1]), w.Length < 3 || w[2] == "down"); Run(1); break;
                 case "click": Click(line.Substring(6).Trim()); Run(1); break;
                 case "gui": GUILayout.Pressed.Add(line.Substring(4).Trim()); Run(1); break;
+                case "type": GUILayout.Typed = line.Substring(4).Trim(); Run(1); break;
                 case "ui": Console.Write(Texts()); break;
                 case "tree": Console.Write(Tree()); break;
                 case "quit": Application.Quit(); break;
@@ -84,7 +94,7 @@ namespace SydaVio.Host
             Input.SetMouseButton(0, false);
         }
 
-        // The renderer's part, as text: every active Text with its path.
+        // The renderer's part, as text: every active Text with its path, and the controls of the last GUI pass.
         public static string Texts()
         {
             var sb = new StringBuilder();
@@ -92,6 +102,7 @@ namespace SydaVio.Host
             {
                 if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)) sb.AppendLine(PathOf(t.transform) + ": " + t.text);
             }
+            foreach (string s in GUILayout.Drawn) sb.AppendLine("gui: " + s);
             return sb.ToString();
         }
 

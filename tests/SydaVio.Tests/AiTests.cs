@@ -28,7 +28,7 @@ namespace SydaVio.Tests
         [Fact]
         public void SpiderFromDataSeesTheHeroWalksUpAndBitesHim()
         {
-            var spider = SpawnNearHero("Spider", 6, out HealthComponent hp);
+            var spider = SpawnNearHero("SpiderEntity", 6, out HealthComponent hp);
             float start = hp.Amount, distance = spider.GetSimpleDistance(hp.gameObject);
             int exceptions = Engine.exceptionCount;
 
@@ -46,7 +46,7 @@ namespace SydaVio.Tests
         [Fact]
         public void ReloadNodeGatesARepeatedAttack()
         {
-            var spider = SpawnNearHero("Spider", 3, out HealthComponent hp);
+            var spider = SpawnNearHero("SpiderEntity", 3, out HealthComponent hp);
             float start = hp.Amount;
             Assert.True(World.RunUntil(() => hp.Amount < start, 900));
             int Bites(BTNode attack)
@@ -83,7 +83,7 @@ namespace SydaVio.Tests
             players.ChangeSlot(0, true);
             CharacterEntity hero = players.GetSlot(), mech = players.GetSlot(1);
             mech.transform.position = hero.transform.position + new Vector3(-6, 0, 0);
-            var spider = (EnemyEntity)EntityFactory.CreateInWorld("Spider", hero.transform.position + new Vector3(-10, 0, 0), null, true);
+            var spider = (EnemyEntity)EntityFactory.CreateInWorld("SpiderEntity", hero.transform.position + new Vector3(-10, 0, 0), null, true);
             HealthComponent spiderHp = spider.healthComponent, mechHp = mech.GetComponent<HealthComponent>(), heroHp = hero.GetComponent<HealthComponent>();
             float spiderStart = spiderHp.Amount, mechStart = mechHp.Amount, heroStart = heroHp.Amount;
             int exceptions = Engine.exceptionCount;
@@ -105,7 +105,7 @@ namespace SydaVio.Tests
         [Fact]
         public void GnarkBossTakesItsSecondPhaseWeaponBelowTheHealthBound()
         {
-            var boss = (GnarkBossEntity)SpawnNearHero("GnarkBoss", 4, out HealthComponent hp);
+            var boss = (GnarkBossEntity)SpawnNearHero("GnarkBossEntity", 4, out HealthComponent hp);
             var weapons = boss.GetComponent<WeaponManager>();
             float start = hp.Amount;
             int exceptions = Engine.exceptionCount;

@@ -37,7 +37,7 @@ namespace SydaVio.Tests
         static EnemyEntity SpawnSpider(float distance = 1.5f)
         {
             World.RunUntil(() => !GameController.isPaused, 300);
-            var spider = EntityFactory.CreateInWorld("Spider", Hero.transform.position + Hero.transform.forward * distance) as EnemyEntity;
+            var spider = EntityFactory.CreateInWorld("SpiderEntity", Hero.transform.position + Hero.transform.forward * distance) as EnemyEntity;
             World.RunUntil(() => spider.isEnabled, 10);
             return spider;
         }
@@ -69,7 +69,7 @@ namespace SydaVio.Tests
             EntityFactory.Destroy(far);
 
             EnemyEntity spider = SpawnSpider();
-            Assert.Equal("Spider", spider.eType);
+            Assert.Equal("SpiderEntity", spider.eType);
             Assert.Contains(spider, RaycastHelper.GetEntitiesInRadius(spider.transform.position, 1f));
             HealthComponent health = spider.GetComponent<HealthComponent>();
             Assert.True(health.MaxAmount >= 30f && health.IsMaxAmount());

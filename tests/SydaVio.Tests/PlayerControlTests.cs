@@ -124,7 +124,7 @@ namespace SydaVio.Tests
             World.RunUntil(() => !GameController.isPaused, 600);
             CharacterEntity mech = players.GetSlot();
             var pc = mech.GetComponent<PlayerController>();
-            var spider = (EnemyEntity)EntityFactory.CreateInWorld("Spider", mech.transform.position + mech.transform.forward * 2f, null, true);
+            var spider = (EnemyEntity)EntityFactory.CreateInWorld("SpiderEntity", mech.transform.position + mech.transform.forward * 2f, null, true);
             try
             {
                 Assert.True(World.RunUntil(() => spider.isEnabled, 120));

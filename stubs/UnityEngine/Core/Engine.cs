@@ -49,6 +49,7 @@ namespace UnityEngine
             Resume(1);
             Animator.StepAll();
             CallAll(Msg.LateUpdate);
+            GUILayout.BeginPass();
             CallAll(Msg.OnGUI);
             Resume(2);
             for (int guard = 0; guard < 100 && doomed.Exists(d => d.Value <= Time.time); guard++)

@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Linq;
+using SydaVio.Core;
+using SydaVio.Extensions.Components.Inventory;
+using SydaVio.Host;
+using SydaVio.Main.Helpers;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // The game as the Unity editor plays it (the host's --editor start): the config self-test, the debug console and
+    // its debug keys; the main menu's network-game and room-test handlers; the reflection shield.
+    public class EditorTests : IDisposable
+    {
+        static InventoryService Inventory { get { return GameController.Service<InventoryService>(); } }
+
+        // A new game from the main menu in the editor mode, with the room file of the editor's room tool if one is given.
+        static void EditorGame(string room = null)
+        {
+            Program.Editor(room);
+            World.NewGame();
+        }
+
+        public void Dispose()
+        {
+            if (MegaConsole.IsVisible()) Program.Execute("press BackQuote");
+            Application.isEditor = false;
+            GameFacadeSingleton.PreloadPOI = null;
+        }
+
+        [Fact]
+        public void EditorModeRunsTheConfigSelfTestWhichRewritesItsReport()
+        {
+            string report = PathUtils.GetPath("data/config_errors.log");
+            File.WriteAllText(report, "stale");
+            EditorGame();
+
+            Assert.True(!File.Exists(report) || File.ReadAllText(report).StartsWith("Configuration files contains errors:"));
+            Assert.True(MegaConsole.enabled);
+            Assert.False(ConfigDatabase.instance.GetSection("globalSettings", "global").GetBool("consoleEnabled", true));
+        }
+
+        [Fact]
+        public void ConsoleAddsAndSpawnsTypedNamesAndShowsThePlayerState()
+        {
+            EditorGame();
+            Program.Execute("press BackQuote");
+            Assert.True(MegaConsole.IsVisible());
+
+            int crystals = Inventory.GetItemCount("power_crystal");
+            Program.Execute("gui Inventory Control");
+            Program.Execute("type power_crystal");
+            Program.Execute("gui Add");
+            Assert.Equal(crystals + 1, Inventory.GetItemCount("power_crystal"));
+
+            Program.Execute("gui Create object");
+            Program.Execute("type Spider");
+            Program.Execute("gui enemies");
+            Assert.Contains("gui: [SpiderEntity]", Program.Texts());
+            Program.Execute("gui SpiderEntity");
+            Vector3 point = GameController.instance.playerEntity.transform.position + new Vector3(3f, 0f, 3f);
+            Vector3 screen = Camera.main.WorldToScreenPoint(point);
+            Program.Execute("mouse " + screen.x + " " + screen.y);
+            int spiders = UnityEngine.Object.FindObjectsOfType<GameEntity>().Count(e => e.name == "SpiderEntity");
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+            Assert.Equal(spiders + 1, UnityEngine.Object.FindObjectsOfType<GameEntity>().Count(e => e.name == "SpiderEntity"));
+
+            Program.Execute("gui Player state");
+            Assert.Contains("Character: Hero", Program.Texts());
+        }
+    }
+}
