@@ -190,6 +190,18 @@ namespace SydaVio.Host
                 return;
             }
             Type t = field != null ? field.FieldType : prop.PropertyType;
+            if (typeof(UnityEngine.Events.UnityEvent).IsAssignableFrom(t))
+            {
+                // A persistent listener as the inspector holds it (Button.onClick=path Component.Method), found at the call.
+                string[] target = kv[1].Split(' ', '.');
+                GameObject o = made[target[0]];
+                ((UnityEngine.Events.UnityEvent)(field != null ? field.GetValue(c) : prop.GetValue(c))).AddListener(() =>
+                {
+                    Component tc = o.GetComponent(Type(target[1]));
+                    tc.GetType().GetMethod(target[2]).Invoke(tc, null);
+                });
+                return;
+            }
             float[] v = kv[1].Split(' ').Select(x => float.TryParse(x, System.Globalization.NumberStyles.Float, inv, out float f) ? f : 0f).ToArray();
             object value = t == typeof(GameObject) ? made[kv[1]]
                 : typeof(UnityEngine.Object).IsAssignableFrom(t) ? Activator.CreateInstance(Type(kv[1]))

@@ -236,7 +236,7 @@ namespace SydaVio.Menu{
                 });
                 AudioHelper.SetSwitch("Music", "loading");
                 Assets.Scripts.IngameMenu.Preloader.instance.LoadScene("game");
-            };
+            }; timeout = 0.1f;
         }
 
 	    public void OnLoadNetworkGameButtonClick()
@@ -254,7 +254,7 @@ namespace SydaVio.Menu{
 	            });
                 AudioHelper.SetSwitch("Music", "loading");
                 Assets.Scripts.IngameMenu.Preloader.instance.LoadScene("game");
-	        };
+	        }; timeout = 0.1f;
 	    }
 
 	    public void Update()

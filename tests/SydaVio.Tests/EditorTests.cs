@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Assets.Scripts.IngameMenu;
 using SydaVio.Core;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
@@ -70,6 +71,31 @@ namespace SydaVio.Tests
 
             Program.Execute("gui Player state");
             Assert.Contains("Character: Hero", Program.Texts());
+        }
+    
+        // Back to the main menu as the pause menu's exit does it; then the given start, until the world is loaded.
+        static string LoadFromMainMenu(string click)
+        {
+            GameController.instance.FullUnload();
+            Preloader.instance.SetLevelLoadedCallback(() => { });
+            Preloader.instance.LoadScene("mainmenu");
+            Program.Run(5);
+            if (click != null) Program.Click(click);
+            Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000));
+            return GameController.instance.worldLoadInfo.xml;
+        }
+
+        [Fact]
+        public void NetworkGameButtonsAndTheEditorsRoomTestLoadTheirWorlds()
+        {
+            World.NewGame();
+            Assert.Equal("data/config/worlds/test.xml", LoadFromMainMenu("Canvas/ui-network/NetworkGame"));
+            Assert.NotNull(GameController.instance.playerEntity);
+            Assert.Equal("data/config/worlds/test.xml", LoadFromMainMenu("Canvas/ui-network/LoadNetworkGame"));
+
+            Program.Editor("data/config/rooms/start.xml");
+            Assert.Equal("data/config/worlds/tmp.xml", LoadFromMainMenu(null));
+            Assert.Contains("<room>data/config/rooms/start.xml</room>", File.ReadAllText(PathUtils.GetPath("data/config/worlds/tmp.xml")));
         }
     }
 }
