@@ -6,6 +6,7 @@ using SydaVio.Core;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
 using SydaVio.Main.Helpers;
+using SydaVio.Services;
 using UnityEngine;
 using Xunit;
 
@@ -73,6 +74,27 @@ namespace SydaVio.Tests
             Assert.Contains("Character: Hero", Program.Texts());
         }
     
+        // K opens the Stone, Iron and Crystal mechs' base task sets (charactertasks.xml), whose counters the console's
+        // achievements page then lists; F8 gives five power crystals (items.ini).
+        [Fact]
+        public void DebugKeysOpenTheMechTaskSetsAndGivePowerCrystals()
+        {
+            EditorGame();
+            var tasks = GameController.Service<CharacterTaskService>();
+            int exceptions = Engine.exceptionCount;
+            Program.Execute("press K");
+            Assert.Equal(exceptions, Engine.exceptionCount);
+            Assert.All(new[] { "Stone", "Iron", "Crystal" }, set => Assert.False(tasks.GetSubSetByName(set, "Base").isLocked));
+
+            int crystals = Inventory.GetItemCount("power_crystal");
+            Program.Execute("press F8");
+            Assert.Equal(crystals + 5, Inventory.GetItemCount("power_crystal"));
+
+            Program.Execute("press BackQuote");
+            Program.Execute("gui Achievements");
+            Assert.Contains("gui: [KILL_SPIDER:", Program.Texts());
+        }
+
         // Back to the main menu as the pause menu's exit does it; then the given start, until the world is loaded.
         static string LoadFromMainMenu(string click)
         {
