@@ -1,0 +1,245 @@
+using System.Collections.Generic;
+using System.Linq;
+using SydaVio.Core;
+using SydaVio.Entities.Camera;
+using SydaVio.Entities.Constructions;
+using SydaVio.Extensions;
+using SydaVio.Extensions.Components.Inventory;
+using SydaVio.Host;
+using SydaVio.Main.Helpers;
+using SydaVio.Main.Services;
+using SydaVio.Services;
+using SydaVio.Services.Base;
+using SydaVio.UI.Inventory;
+using SydaVio.UI.UISystem.BaseWindow;
+using SydaVio.UI.UISystem.HeroWindow;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // The base south of the landing place (rooms/start.xml, rooms/base_template.xml, base.xml), the building brush,
+    // the global map at the repaired main building, dungeons and portals, played with keys, mouse and frames.
+    public class BaseAndTravelTests
+    {
+        static InventoryService Inventory { get { return GameController.Service<InventoryService>(); } }
+
+        static Transform Hero { get { return GameController.instance.playerEntity.GetCurrentCharacter().transform; } }
+
+        static Vector3 BasePlace
+        {
+            get
+            {
+                Vector2 b = GameController.instance.worldFacade.basePlaceHolder;
+                return new Vector3(b.x, GameController.instance.worldFacade.GetHeight(b.x, b.y), b.y);
+            }
+        }
+
+        // Walks the hero with the move keys (relative to the camera) until he is within `near` of the target.
+        static void WalkTo(Vector3 target, float near)
+        {
+            string held = null;
+            for (int i = 0; i < 3000; i++)
+            {
+                Vector3 d = target - Hero.position;
+                d.y = 0f;
+                if (d.magnitude <= near) break;
+                Vector3 forward = Vector3.forward.RotateAroundY(CameraEntity.current.angle);
+                Vector3 right = new Vector3(forward.z, 0f, -forward.x);
+                float f = Vector3.Dot(d, forward), r = Vector3.Dot(d, right);
+                string key = Mathf.Abs(f) >= Mathf.Abs(r) ? (f > 0 ? "W" : "S") : (r > 0 ? "D" : "A");
+                if (key != held)
+                {
+                    if (held != null) Program.Execute("key " + held + " up");
+                    Program.Execute("key " + key + " down");
+                    held = key;
+                }
+                Program.Run(1);
+            }
+            if (held != null) Program.Execute("key " + held + " up");
+            Program.Run(5);
+            Vector3 left = target - Hero.position;
+            left.y = 0f;
+            Assert.True(left.magnitude <= near + 0.5f, "the hero stopped " + left.magnitude + " from " + target);
+        }
+
+        static void MouseOver(Vector3 world)
+        {
+            Vector3 s = Camera.main.WorldToScreenPoint(world);
+            Program.Execute("mouse " + s.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + s.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        // At the base the camp skill (R) opens the base window; its build key (4) builds (or upgrades) what it selects.
+        static void BuildAtTheBase()
+        {
+            var slot = GameController.Service<SpellSystemService>().GetSpellSlot(2);
+            Assert.Equal("HeroCampSpell", slot.spell);
+            World.RunUntil(() => slot.mode == SpellSlot.SpellMode.Ready, 2000);
+            Program.Execute("press R");
+            var baseWindow = GameController.Service<UIWindowServices>().GetWindow<UIBaseWindow>();
+            Assert.True(baseWindow.gameObject.activeSelf);
+            Program.Execute("press Alpha4");
+            Assert.True(World.RunUntil(() => GameController.instance.inputService.CheckLayer(UIBaseWindow.inputlayer), 1000));
+            Program.Execute("press Escape");
+            Assert.False(baseWindow.gameObject.activeSelf);
+        }
+
+        static MainBuildingEntity BuildMainBuilding()
+        {
+            WalkTo(BasePlace + Vector3.right * 4f, 1f);
+            BuildAtTheBase();
+            return GameController.Service<PlayerBaseService>().GetEntitys<MainBuildingEntity>().Single();
+        }
+
+        [Fact]
+        public void TheBrushRotatesRefusesABadPlaceCancelsAndPlacesACampfireBesideTheMainBuilding()
+        {
+            World.NewGame();
+            int wood = Inventory.GetItemCount("wood");
+            MainBuildingEntity main = BuildMainBuilding();
+            Assert.Equal(wood - 2, Inventory.GetItemCount("wood"));
+            Assert.True(Vector3.Distance(main.transform.position, BasePlace) < 0.1f);
+
+            DraftEntity draft = StartBrush();
+            MouseOver(main.transform.position);
+            Program.Run(20);
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+            Assert.True(draft.IsLocked());
+            Assert.Empty(Object.FindObjectsOfType<CampFireEntity>());
+            Assert.True(draft.gameObject.activeSelf);
+
+            float turned = draft.transform.eulerAngles.y;
+            Program.Execute("key Z down");
+            Program.Run(30);
+            Program.Execute("key Z up");
+            Assert.NotEqual(turned, draft.transform.eulerAngles.y);
+
+            Program.Execute("button 1 down");
+            Program.Execute("button 1 up");
+            Assert.False(draft.gameObject.activeSelf);
+            Assert.Equal(1, Inventory.GetItemCount("campfire_kit"));
+
+            draft = StartBrush();
+            Vector3 free = BasePlace + new Vector3(-5f, 0f, 3f);
+            MouseOver(free);
+            Program.Execute("key X down");
+            Program.Run(30);
+            Program.Execute("key X up");
+            turned = draft.transform.eulerAngles.y;
+            Assert.False(draft.IsLocked());
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+            CampFireEntity fire = Object.FindObjectsOfType<CampFireEntity>().Single();
+            Assert.True(Vector3.Distance(new Vector3(free.x, 0f, free.z), new Vector3(fire.transform.position.x, 0f, fire.transform.position.z)) < 0.5f);
+            Assert.Equal(turned, fire.transform.eulerAngles.y, 1);
+            Assert.Contains(fire, GameController.Service<PlayerBaseService>().GetAllEntities());
+            Assert.Equal(0, Inventory.GetItemCount("campfire_kit"));
+        }
+
+        // "Homemade" (tag 122_homemade_4) asks for the main building and pays crystals; its upgrade opens worlds 1-3
+        // (worldunlock.xml); E repairs it, E again opens the global map. World 3 is refused (the store build is unpaid),
+        // world 1 is paid with a crystal and loaded.
+        [Fact]
+        public void TheRepairedMainBuildingOpensTheGlobalMapThatTravelsToWorldOneAndRefusesWorldThree()
+        {
+            World.NewGame();
+            var quests = GameController.Service<global::SydaVio.QuestSystem.QuestSystem>();
+            Assert.True(World.RunUntil(() => quests.GetQuestByTag("122_homemade_4") != null, 3000));
+            MainBuildingEntity main = BuildMainBuilding();
+            var quest = quests.GetQuestByTag("122_homemade_4");
+            Assert.True(World.RunUntil(() => quest.GetStatus() == global::SydaVio.QuestSystem.Quests.eQuestStatus.COMPLETED && Inventory.GetItemCount("crystal") == 3, 600));
+            var profile = GameController.instance.currentProfile;
+            Assert.False(profile.IsWorldUnlocked(1));
+
+            BuildAtTheBase();
+            Assert.Equal(2, Inventory.GetItemCount("crystal"));
+            Assert.True(profile.IsWorldUnlocked(1) && profile.IsWorldUnlocked(3));
+
+            var map = GameController.Service<UIWindowServices>().GetWindow<global::SydaVio.UI.UISystem.GlobalMap.UIGlobalMap>();
+            Program.Execute("press E");
+            Assert.Equal(1, main.GetLevel());
+            Assert.False(map.gameObject.activeSelf);
+            Program.Run(30);
+            int exceptions = Engine.exceptionCount;
+            Program.Execute("press E");
+            Assert.True(map.gameObject.activeSelf);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+
+            const string worlds = "UI/Canvas/ui-global-map/content/worlds/";
+            const string ok = "UI/Canvas/ui-global-map-popup/down/OK";
+            var popup = GameController.Service<UIWindowServices>().GetWindowByName("ui-global-map-popup");
+            Program.Click(worlds + "world3");
+            Assert.True(popup.gameObject.activeSelf);
+            Program.Click(ok);
+            Program.Run(60);
+            Assert.False(popup.gameObject.activeSelf);
+            Assert.Contains("full-version", Assets.Scripts.DalvetraHelper.DalvetraPurchaseHelper.Instance.requests);
+            Assert.Equal("0", GameController.instance.worldLoadInfo.uuid);
+            Assert.Equal(2, Inventory.GetItemCount("crystal"));
+
+            Program.Click(worlds + "world1");
+            Program.Click(ok);
+            Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == "1", 3000));
+            Assert.True(World.RunUntil(() => !GameController.isPaused, 1000));
+            Assert.Equal(1, Inventory.GetItemCount("crystal"));
+            Assert.Equal("data/config/worlds/forest.xml", GameController.instance.worldLoadInfo.xml);
+        }
+
+        static bool Loaded(string uuid)
+        {
+            return World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == uuid, 3000)
+                && World.RunUntil(() => !GameController.isPaused, 1000);
+        }
+
+        // The cave's entrance in the start room leads into the dungeon world (worlds/dungeons/cave.xml, uuid = the
+        // entrance's GUID); its exit leads back to the valley.
+        [Fact]
+        public void TheCaveEntranceLeadsIntoTheDungeonAndItsExitBack()
+        {
+            World.NewGame();
+            DungeonEnter enter = Object.FindObjectsOfType<DungeonEnter>().Single();
+            WalkTo(enter.transform.position, 1.5f);
+            Program.Execute("press E");
+            Assert.True(Loaded("dungeon_cave"));
+            Assert.Equal("data/config/worlds/dungeons/cave.xml", GameController.instance.worldLoadInfo.xml);
+
+            DungeonExit exit = Object.FindObjectsOfType<DungeonExit>().Single();
+            WalkTo(exit.transform.position, 1.5f);
+            Program.Execute("press E");
+            Assert.True(Loaded("0"));
+            Assert.Single(Object.FindObjectsOfType<DungeonEnter>());
+        }
+
+        // The portal of the start room leads to the world registered as "tutorial", where the tutorial shows its texts.
+        [Fact]
+        public void ThePortalLeadsIntoTheTutorial()
+        {
+            World.NewGame();
+            var portal = Object.FindObjectsOfType<LatestPortalEntity>().Single();
+            WalkTo(portal.transform.position, 1.5f);
+            Program.Execute("press E");
+            Assert.True(Loaded("tutorial"));
+            Assert.True(GameController.Service<TutorialService>().IsAvalible());
+            var info = GameController.Service<UIWindowServices>().GetWindow<global::SydaVio.UI.UISystem.Base.UITutorialTextInfo>();
+            Assert.True(World.RunUntil(() => info.gameObject.activeSelf, 1000));
+            Assert.Equal("Welcome to the training ground. Walk with W, A, S and D; spiders lurk near the landing place.", info.text.text);
+            Program.Click("UI/Canvas/tutorial-panel/next-button");
+            Assert.True(World.RunUntil(() => !info.gameObject.activeSelf, 300));
+            System.Console.WriteLine("DBG paused=" + GameController.isPaused);
+        }
+
+        // The kit's "Build" in the inventory's item menu starts the brush with the campfire's draft.
+        static DraftEntity StartBrush()
+        {
+            Program.Execute("press I");
+            int i = System.Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == "campfire_kit" && it.Count > 0);
+            UISlot slot = GameObject.Find("UI/Canvas/inventory-window/inventory-contents/right/mech-info/inventory-grid/inventory").transform.GetChild(i).GetComponent<UISlot>();
+            var actions = new List<UIPopupAction>();
+            PopupHelper.PushGadgetAction(slot, actions);
+            actions.Single(a => a.text == "Build").Execute();
+            Program.Run(2);
+            return Object.FindObjectsOfType<DraftEntity>().Single(d => d.gameObject.activeSelf);
+        }
+    }
+}
