@@ -72,7 +72,7 @@ namespace SydaVio.Tests
         [Fact]
         public void GnarkBossRamsFromAfarFightsInPhasesAndResetsWhenTheHeroLeaves()
         {
-            var boss = (GnarkBossEntity)Meet("GnarkBoss", "gnark_lair", 18f);
+            var boss = (GnarkBossEntity)Meet("GnarkBossEntity", "gnark_lair", 18f);
             int exceptions = Engine.exceptionCount;
             Vector3 start = boss.transform.position;
             Assert.True(HeroHurt(900));
