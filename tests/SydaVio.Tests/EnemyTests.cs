@@ -37,7 +37,7 @@ namespace SydaVio.Tests
         static EnemyEntity SpawnSpider(float distance = 1.5f)
         {
             World.RunUntil(() => !GameController.isPaused, 300);
-            var spider = EntityFactory.CreateInWorld("Spider", Hero.transform.position + Hero.transform.forward * distance) as EnemyEntity;
+            var spider = EntityFactory.CreateInWorld("SpiderEntity", Hero.transform.position + Hero.transform.forward * distance) as EnemyEntity;
             World.RunUntil(() => spider.isEnabled, 10);
             return spider;
         }
@@ -69,7 +69,7 @@ namespace SydaVio.Tests
             EntityFactory.Destroy(far);
 
             EnemyEntity spider = SpawnSpider();
-            Assert.Equal("Spider", spider.eType);
+            Assert.Equal("SpiderEntity", spider.eType);
             Assert.Contains(spider, RaycastHelper.GetEntitiesInRadius(spider.transform.position, 1f));
             HealthComponent health = spider.GetComponent<HealthComponent>();
             Assert.True(health.MaxAmount >= 30f && health.IsMaxAmount());
@@ -102,8 +102,9 @@ namespace SydaVio.Tests
             World.NewGame();
             var quests = GameController.Service<QuestSystem.QuestSystem>();
             World.RunUntil(() => quests.GetQuests().Count > 0, 600);
-            if (!quests.GetQuests()[0].IsRewarded()) GameController.Service<InventoryService>().AddItem("spider_fang", 2);
-            Assert.True(World.RunUntil(() => quests.GetQuests()[0].IsRewarded(), 120));
+            var firstSteps = quests.GetQuests()[0]; // the story's first quest (the next ones run on)
+            if (!firstSteps.IsRewarded()) GameController.Service<InventoryService>().AddItem("spider_fang", 2);
+            Assert.True(World.RunUntil(() => firstSteps.IsRewarded(), 120));
             EnemyEntity spider = SpawnSpider();
             int exceptions = Engine.exceptionCount;
             var before = new HashSet<Droppable>(Object.FindObjectsOfType<Droppable>().Where(d => d.count > 0));

@@ -52,7 +52,7 @@ namespace SydaVio.Tests
 
         static EnemyEntity SpiderBeforeTheHero()
         {
-            var spider = EntityFactory.CreateInWorld("Spider", Hero.transform.position + Hero.transform.forward * 1.5f) as EnemyEntity;
+            var spider = EntityFactory.CreateInWorld("SpiderEntity", Hero.transform.position + Hero.transform.forward * 1.5f) as EnemyEntity;
             World.RunUntil(() => spider.isEnabled, 10);
             return spider;
         }
