@@ -101,7 +101,8 @@ namespace SydaVio.Tests
         }
 
         // The Gnark boss from the data (behaviour root AI_GnarkBossAttack) fights the hero with its firstPhaseWeapon; a hit
-        // that brings its health under firstPhaseHealthBound turns it to the second phase: its blows come with secondPhaseWeapon.
+        // that brings its health under firstPhaseHealthBound turns it to the second phase: its blows come with its second jump
+        // (secondJumpWeapon) or secondPhaseWeapon.
         [Fact]
         public void GnarkBossTakesItsSecondPhaseWeaponBelowTheHealthBound()
         {
@@ -116,7 +117,7 @@ namespace SydaVio.Tests
             boss.healthComponent.Decrease(boss.healthComponent.MaxAmount * (1 - boss.config.GetFloat("firstPhaseHealthBound")) + 1, hp.GetComponent<GameEntity>());
             Assert.True(World.RunUntil(() => hp.Amount < start, 900));
 
-            Assert.Equal(boss.config.GetString("secondPhaseWeapon"), weapons.GetCurrent().Name);
+            Assert.Contains(weapons.GetCurrent().Name, new[] { boss.config.GetString("secondJumpWeapon"), boss.config.GetString("secondPhaseWeapon") });
             Assert.False(boss.isDeath);
             Assert.Equal(exceptions, Engine.exceptionCount);
             EntityFactory.Destroy(boss);

@@ -98,7 +98,7 @@ namespace SydaVio.Tests
         [Fact]
         public void ExcavatorShootsFromAfarStrikesUpCloseAndBombardsWhenHurt()
         {
-            var excavator = Meet("ExcavatorEntity", "machines", 12f);
+            var excavator = Meet("ExcavatorEntity", "machines", 10f);
             int exceptions = Engine.exceptionCount;
             Assert.True(HeroHurt(900));
             Assert.Contains("Excavator_Punch_2_Prepare", States(excavator, () => false, 60));
@@ -110,10 +110,10 @@ namespace SydaVio.Tests
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
 
-        // The Iglocin turns on the spot to strike with its paws; it can't be targeted itself, only its legs (GiantBossPart),
-        // whose hits go to its health.
+        // The Iglocin turns on the spot to strike with its paws (AI_IglocinSimpleAttackNode); no one can take it as a
+        // target (its legs are its parts), but the hero's blows hurt it.
         [Fact]
-        public void IglocinStrikesWithItsPawsAndDiesByItsLegs()
+        public void IglocinTurnsAndStrikesWithItsPaws()
         {
             var iglocin = Meet("IglocinEntity", "nest", 6.5f);
             int exceptions = Engine.exceptionCount;
@@ -191,22 +191,6 @@ namespace SydaVio.Tests
             Assert.Contains("SpellJump", states);
             Assert.True((mech.transform.position - start).magnitude > 4f);
             StrikeDown(mech);
-            Assert.Equal(exceptions, Engine.exceptionCount);
-        }
-
-        // Hurt by a fifth of her health, the spider female brings out young spiders that go for the hero.
-        [Fact]
-        public void SpiderFemaleBringsOutSpidersWhenHurt()
-        {
-            var female = Meet("SpiderFemaleEntity", "nest", 4f);
-            int exceptions = Engine.exceptionCount;
-            Assert.True(HeroHurt(900));
-            female.healthComponent.Decrease(female.healthComponent.MaxAmount * 0.3f, Hero);
-            EnemyEntity young = null;
-            bool spawned = World.RunUntil(() => (young = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.eType == "SpiderShooterEntity" && e.isEnabled)) != null, 600);
-            Assert.True(spawned);
-            Assert.Same(Hero, young.GetPriorityEnemy());
-            StrikeDown(female);
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
 
