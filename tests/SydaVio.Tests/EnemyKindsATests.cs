@@ -25,7 +25,8 @@ namespace SydaVio.Tests
             Vector2 at = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().First(p => p.m_Room.GetName() == room).GetPosition();
             Hero.transform.position = new Vector3(at.x, Hero.transform.position.y, at.y);
             EnemyEntity enemy = null;
-            Assert.True(World.RunUntil(() => (enemy = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.eType == type && e.isEnabled)) != null, 300));
+            World.RunUntil(() => (enemy = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.eType == type && e.isEnabled)) != null, 300);
+            enemy = enemy ?? Object.FindObjectsOfType<EnemyEntity>().First(e => e.eType == type && e.isEnabled);
             Hero.transform.position = enemy.transform.position + enemy.transform.forward * distance;
             HeroHealth.SetNewAmount(HeroHealth.MaxAmount);
             return enemy;
