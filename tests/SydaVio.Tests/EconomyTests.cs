@@ -3,6 +3,7 @@ using SydaVio.Components.Character;
 using SydaVio.Core;
 using SydaVio.DialogueSystem;
 using SydaVio.Entities.Camera;
+using SydaVio.Entities.Player;
 using SydaVio.Extensions;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
@@ -43,7 +44,6 @@ namespace SydaVio.Tests
                 Vector3 d = target.transform.position - hero.position;
                 d.y = 0f;
                 if (d.magnitude < reach) break;
-                if (i % 100 == 0) System.Console.WriteLine("walk " + hero.position + " -> " + target.transform.position);
                 Vector3 forward = Vector3.forward.RotateAroundY(CameraEntity.current.angle);
                 Vector3 right = new Vector3(forward.z, 0f, -forward.x);
                 float f = Vector3.Dot(d, forward), r = Vector3.Dot(d, right);
@@ -142,39 +142,56 @@ namespace SydaVio.Tests
             Assert.Equal(traderCoins - 30 + item.GetPrice(), exchange.GetTraderMoney());
         }
 
-        // The mech maker of the start room: E opens its window; with the parts' wood and stone (details_craft.ini) the
-        // wood mech is built, repaired and taken apart.
+        // The mech maker of the start room: E opens its window, and the wood and stone of the wooden mech's parts
+        // (details_craft.ini; the trader sells both) build it with a click; E takes it from the maker. Left with G and
+        // broken, it is repaired in the repair tab for half its parts and taken apart in the dismantle tab for as much.
         [Fact]
         public void TheMechMakerBuildsRepairsAndDismantlesAMech()
         {
             World.NewGame();
+            var players = GameController.instance.playerEntity.GetComponent<PlayerManager>();
             Items.AddItem("wood", 20);
             Items.AddItem("stone", 8);
             WalkTo("MechMakerEntity", 3.5f);
             Program.Execute("press E");
             Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/mech-maker") != null, 120));
-            Assert.Equal("23/20 Wood", Text(Maker + "maker-contents/left/info-panel/left/ing1/Text"));
             Program.Run(5);
-            GameObject.Find("UI/Canvas/mech-maker").SendMessage("CraftEvent"); // TODO click
+            Assert.Equal("25/20 Wood", Text(Maker + "maker-contents/left/info-panel/left/ing1/Text"));
+            ClickButton(Maker, "Mech workshop");
             Program.Run(5);
-            System.Console.WriteLine("wood " + Items.GetItemCount("wood") + " " + (GameObject.Find("UI/Canvas/mech-maker") != null));
-            System.Console.WriteLine("paused " + GameController.isPaused);
-            Program.Run(300);
-            System.Console.WriteLine("paused " + GameController.isPaused);
-            Program.Execute("press E");
-            Program.Run(60);
-            var pm = GameController.instance.playerEntity.GetComponent<SydaVio.Components.Character.PlayerManager>();
-            System.Console.WriteLine("slot " + pm.GetCurrentSlotId() + " " + pm.GetSlot(-1).name);
-            var mech = pm.GetSlot(-1);
-            mech.GetComponent<SydaVio.Components.Character.HealthComponent>().SetNewAmount(0);
-            Program.Run(200);
-            System.Console.WriteLine("dead " + mech.isDeath + " garbage " + pm.GetGarbageSlots().Length + " cur " + pm.GetSlot(-1).name);
-            var hpc = pm.GetSlot(-1).GetComponent<SydaVio.Components.ControlSystem.PlayerController>();
-            System.Console.WriteLine("lock " + hpc.Lock + " actions " + string.Join(",", hpc.actionMachine.GetAllActions().Select(a => a.GetType().Name)) + " layers " + GameController.instance.inputService.GetType().Name);
-            WalkTo("MechMakerEntity", 3.5f);
+            Assert.Null(GameObject.Find("UI/Canvas/mech-maker"));
+            Assert.Equal(5, Items.GetItemCount("wood"));
+            Assert.Equal(0, Items.GetItemCount("stone"));
+
+            Assert.True(World.RunUntil(() => GameController.instance.inputService.currentLayer == "Default Layer", 600)); // the first build's cutscene
             Program.Execute("press E");
             Program.Run(30);
-            System.Console.WriteLine(Program.Texts());
+            CharacterEntity mech = players.GetSlot(-1);
+            Assert.Equal("WoodMech_1", mech.name);
+            Assert.Equal("Wood", mech.GetMechType());
+            ClickButton("UI/Canvas/ui-mech-window/", "Close");
+
+            Program.Execute("press G");
+            Assert.True(World.RunUntil(() => players.GetCurrentSlotId() == 0, 300));
+            mech.GetComponent<HealthComponent>().SetNewAmount(0);
+            Assert.True(World.RunUntil(() => mech.isDeath, 300));
+            Items.AddItem("wood", 20);
+            Items.AddItem("stone", 8);
+            WalkTo("MechMakerEntity", 3.5f);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find(Maker + "repair-contents") != null, 120));
+            Program.Click(Maker + "repair-contents/left/mech-selector/control");
+            ClickButton(Maker, "Repair");
+            Assert.False(mech.isDeath);
+            Assert.Equal(15, Items.GetItemCount("wood"));
+            Assert.Equal(4, Items.GetItemCount("stone"));
+
+            Program.Click(Maker + "header/tab-container/destruct");
+            Program.Click(Maker + "destruct-contents/left/mech-selector/control");
+            ClickButton(Maker, "Take apart");
+            Assert.Empty(players.GetActiveMechSlots());
+            Assert.Equal(25, Items.GetItemCount("wood"));
+            Assert.Equal(8, Items.GetItemCount("stone"));
         }
 
         // The start room's camp: E opens its crafting list; a new player crafts a grenade and the wooden mech from the wood
