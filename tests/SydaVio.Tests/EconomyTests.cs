@@ -23,13 +23,13 @@ namespace SydaVio.Tests
         const string Hero = "UI/Canvas/inventory-window/";
         const string Maker = "UI/Canvas/mech-maker/";
         const string Camp = "UI/Canvas/camp-window/";
+        const string Inventory = Hero + "inventory-contents/right/mech-info/inventory-grid/inventory/";
 
         // The camp window's row of a recipe, by the name it shows.
         static GameObject Recipe(string name)
         {
             return Object.FindObjectsOfType<Text>().First(t => t.isActiveAndEnabled && t.text.StartsWith(name + " [") && t.transform.parent.parent.name == "Panel").transform.parent.gameObject;
         }
-        const string Inventory = Hero + "inventory-contents/right/mech-info/inventory-grid/inventory/";
 
         static InventoryService Items { get { return GameController.Service<InventoryService>(); } }
 
