@@ -56,9 +56,11 @@ namespace SydaVio.Tests
             World.RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000);
         }
 
+        // The start room's one, the nearest to the landing place.
         static void Beside<T>() where T : Component
         {
-            Transform target = UnityEngine.Object.FindObjectOfType<T>().transform;
+            Vector3 hero = GameController.instance.playerEntity.transform.position;
+            Transform target = UnityEngine.Object.FindObjectsOfType<T>().OrderBy(c => Vector3.Distance(c.transform.position, hero)).First().transform;
             GameController.instance.playerEntity.Teleport(target.position + new Vector3(1.5f, 0f, 0f));
             Program.Run(10);
         }
