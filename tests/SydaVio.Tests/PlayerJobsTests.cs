@@ -277,7 +277,7 @@ namespace SydaVio.Tests
             CharacterEntity mech = Mech();
             int errors = Engine.errorCount, exceptions = Engine.exceptionCount;
 
-            EnemyEntity spider = UnityEngine.Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "Spider");
+            EnemyEntity spider = UnityEngine.Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "SpiderEntity");
             var bite = spider.GetComponent<WeaponManager>().GetCurrent();
             Assert.True(World.RunUntil(() => { spider.GetComponent<DamageProcessor>().SendDamage(mech, bite.GetDamageBlock(0, false)); return mech.isDeath; }, 3000));
 

@@ -42,6 +42,7 @@ namespace UnityEngine
                 fixedTime += Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 CallAll(Msg.FixedUpdate);
+                Physics.StepTriggers();
                 Resume(0);
             }
             Time.deltaTime = frameDelta;
@@ -49,6 +50,7 @@ namespace UnityEngine
             Resume(1);
             Animator.StepAll();
             CallAll(Msg.LateUpdate);
+            GUILayout.BeginPass();
             CallAll(Msg.OnGUI);
             Resume(2);
             for (int guard = 0; guard < 100 && doomed.Exists(d => d.Value <= Time.time); guard++)
