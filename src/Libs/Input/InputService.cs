@@ -18,10 +18,6 @@ namespace SydaVio.Libs.Input
 
         private int droppedFrame = -1;
 
-        // The layer on top when this frame's first layer change came: this frame's press is for it alone.
-        private int changedFrame = -1;
-        private string topBefore;
-
         public InputService()
         {
             instance = this;
@@ -50,27 +46,17 @@ namespace SydaVio.Libs.Input
 
         public void PushFrame(string name)
         {
-            LayerChanging();
             adaptiveControll.PushFrame(name);
         }
 
         public void RemoveFrame(string name)
         {
-            LayerChanging();
             adaptiveControll.RemoveFrame(name);
         }
 
         public void PopFrame()
         {
-            LayerChanging();
             adaptiveControll.PopFrame();
-        }
-
-        private void LayerChanging()
-        {
-            if (changedFrame == Time.frameCount) return;
-            changedFrame = Time.frameCount;
-            topBefore = currentLayer;
         }
 
         public bool ContainsFrame(string name)
@@ -94,12 +80,9 @@ namespace SydaVio.Libs.Input
             return HaveGamepad();
         }
 
-        // A press reaches the layer on top, unless the layers changed this frame and another was on top before:
-        // the Escape that opens the pause menu does not close it in the same frame.
         private bool Reaches(string layer)
         {
-            return !IsEventDropped() && CheckLayer(layer)
-                && (changedFrame != Time.frameCount || layer == "ignore" || (string.IsNullOrEmpty(layer) ? "Default Layer" : layer) == topBefore);
+            return !IsEventDropped() && CheckLayer(layer);
         }
 
         public bool GetKeyDown(KeyCode key, string layer = null)
