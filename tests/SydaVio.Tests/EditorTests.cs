@@ -1,8 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Scripts.IngameMenu;
+using SydaVio.Components.Character;
+using SydaVio.Components.Weapons;
 using SydaVio.Core;
+using SydaVio.Entities.Enemies;
+using SydaVio.Entities.Gadgets;
+using SydaVio.Main.Interfaces;
+using SydaVio.UI.Inventory;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
 using SydaVio.Main.Helpers;
@@ -118,6 +125,35 @@ namespace SydaVio.Tests
             Program.Editor("data/config/rooms/start.xml");
             Assert.Equal("data/config/worlds/tmp.xml", LoadFromMainMenu(null));
             Assert.Contains("<room>data/config/rooms/start.xml</room>", File.ReadAllText(PathUtils.GetPath("data/config/worlds/tmp.xml")));
+        }
+    
+        // The elixir of reflection (items.ini) raises its shield (damage effect reflection, ReflectionEffect) round the
+        // hero by the outpost's turret; the turret's bullet that reaches it flies back as the hero's, and the hero is not hurt.
+        [Fact]
+        public void ReflectionShieldSendsTheTurretsBulletBack()
+        {
+            World.NewGame();
+            GameEntity hero = GameController.instance.playerEntity.GetCurrentCharacter();
+            Vector2 room = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().First(p => p.m_Room.GetName() == "outpost").GetPosition();
+            hero.transform.position = new Vector3(room.x, GameController.instance.worldFacade.GetHeight(room.x, room.y), room.y);
+            EnemyEntity turret = null;
+            Assert.True(World.RunUntil(() => (turret = UnityEngine.Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == "TurretEntity" && e.isEnabled)) != null, 300));
+            Vector3 place = turret.transform.position + new Vector3(6f, 0f, 0f);
+            hero.transform.position = new Vector3(place.x, GameController.instance.worldFacade.GetHeight(place), place.z);
+            var actions = new List<UIPopupAction>();
+            ((IInventoryAction)new ElixirGadget(hero, "elixir_reflection")).ProcessPopupActions(null, actions, false);
+            actions[0].Execute();
+
+            HealthComponent health = hero.GetComponent<HealthComponent>();
+            float start = health.Amount;
+            // The turret's gun fires at the hero as its attack clip's event makes it fire.
+            turret.GetComponent<WeaponManager>().GetCurrent().OnAnimationAttack(0, default(Vector3), hero);
+            EnemyBullet bullet = UnityEngine.Object.FindObjectsOfType<EnemyBullet>().First(b => b.isStarted && b.sourceEntity == turret);
+            Assert.True(World.RunUntil(() => bullet.sourceEntity == hero, 120));
+            float distance = Vector3.Distance(bullet.transform.position, turret.transform.position);
+            World.RunUntil(() => false, 5);
+            Assert.True(!bullet.isStarted || Vector3.Distance(bullet.transform.position, turret.transform.position) < distance);
+            Assert.Equal(start, health.Amount);
         }
     }
 }
