@@ -211,7 +211,8 @@ namespace SydaVio.Tests
             Assert.Single(Object.FindObjectsOfType<DungeonEnter>());
         }
 
-        // The portal of the start room leads to the world registered as "tutorial", where the tutorial shows its texts.
+        // The portal of the start room leads to the world registered as "tutorial": the tutorial shows its first text,
+        // translated, and its Continue sets out for the demo world.
         [Fact]
         public void ThePortalLeadsIntoTheTutorial()
         {
@@ -224,9 +225,19 @@ namespace SydaVio.Tests
             var info = GameController.Service<UIWindowServices>().GetWindow<global::SydaVio.UI.UISystem.Base.UITutorialTextInfo>();
             Assert.True(World.RunUntil(() => info.gameObject.activeSelf, 1000));
             Assert.Equal("Welcome to the training ground. Walk with W, A, S and D; spiders lurk near the landing place.", info.text.text);
-            Program.Click("UI/Canvas/tutorial-panel/next-button");
-            Assert.True(World.RunUntil(() => !info.gameObject.activeSelf, 300));
-            System.Console.WriteLine("DBG paused=" + GameController.isPaused);
+
+            // Its Continue gives the iron and stone mechs and their weapons, and sets out for the demo world
+            // (worlds/demo.xml, whose "$wild" room comes from rooms/sequences.xml).
+            int exceptions = Engine.exceptionCount;
+            Program.Click("UI/Canvas/tutorial-panel/Continue");
+            Assert.True(Loaded("Talsacentavr-303"));
+            Assert.Equal("data/config/worlds/demo.xml", GameController.instance.worldLoadInfo.xml);
+            var slots = GameController.instance.playerEntity.GetComponent<global::SydaVio.Components.Character.PlayerManager>().GetActiveSlots(false);
+            Assert.Contains(slots, c => c.name == "IronMech_1");
+            Assert.Contains(slots, c => c.name == "StoneMech_1");
+            Assert.Equal(1, Inventory.GetItemCount("StoneMech_1_Molot"));
+            Assert.Equal(2, GameController.instance.worldFacade.roomDistribution.GetRoomPoints().Length);
+            Assert.Equal(exceptions, Engine.exceptionCount);
         }
 
         // The kit's "Build" in the inventory's item menu starts the brush with the campfire's draft.
