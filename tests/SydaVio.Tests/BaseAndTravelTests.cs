@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using SydaVio.Core;
 using SydaVio.Entities.Camera;
@@ -6,13 +5,10 @@ using SydaVio.Entities.Constructions;
 using SydaVio.Extensions;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
-using SydaVio.Main.Helpers;
 using SydaVio.Main.Services;
 using SydaVio.Services;
 using SydaVio.Services.Base;
-using SydaVio.UI.Inventory;
 using SydaVio.UI.UISystem.BaseWindow;
-using SydaVio.UI.UISystem.HeroWindow;
 using UnityEngine;
 using Xunit;
 
@@ -240,15 +236,18 @@ namespace SydaVio.Tests
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
 
-        // The kit's "Build" in the inventory's item menu starts the brush with the campfire's draft.
+        // The kit's "Build" in the inventory's item menu (a right click on its slot) starts the brush with the draft.
         static DraftEntity StartBrush()
         {
             Program.Execute("press I");
+            const string hero = "UI/Canvas/inventory-window/";
             int i = System.Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == "campfire_kit" && it.Count > 0);
-            UISlot slot = GameObject.Find("UI/Canvas/inventory-window/inventory-contents/right/mech-info/inventory-grid/inventory").transform.GetChild(i).GetComponent<UISlot>();
-            var actions = new List<UIPopupAction>();
-            PopupHelper.PushGadgetAction(slot, actions);
-            actions.Single(a => a.text == "Build").Execute();
+            var rt = (RectTransform)GameObject.Find(hero + "inventory-contents/right/mech-info/inventory-grid/inventory").transform.GetChild(i);
+            Input.mousePosition = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
+            Program.Execute("button 1 down");
+            Program.Execute("button 1 up");
+            Assert.Contains(hero + "menu-window/contents/item1: Build", Program.Texts());
+            Program.Click(hero + "menu-window/contents/item1");
             Program.Run(2);
             return Object.FindObjectsOfType<DraftEntity>().Single(d => d.gameObject.activeSelf);
         }
