@@ -182,6 +182,38 @@ namespace SydaVio.Tests
             Assert.Equal("data/config/worlds/forest.xml", GameController.instance.worldLoadInfo.xml);
         }
 
+        // A grenade put in the campfire built at the base explodes in it (the explosion's effect: FX/environment/boombs).
+        [Fact]
+        public void AGrenadePutInTheCampfireExplodes()
+        {
+            World.NewGame();
+            WalkTo(BasePlace + Vector3.right * 4f, 1f);
+            DraftEntity draft = StartBrush();
+            MouseOver(BasePlace + new Vector3(2f, 0f, 2f));
+            Program.Run(20);
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+            CampFireEntity fire = Object.FindObjectsOfType<CampFireEntity>().Single();
+            Program.Run(30);
+            int errors = Engine.errorCount, exceptions = Engine.exceptionCount, grenades = Inventory.GetItemCount("grenade");
+
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/inventory-window/chest-window") != null, 120));
+            const string hero = "UI/Canvas/inventory-window/";
+            int i = System.Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == "grenade" && it.Count > 0);
+            var rt = (RectTransform)GameObject.Find(hero + "inventory-contents/right/mech-info/inventory-grid/inventory").transform.GetChild(i);
+            Input.mousePosition = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
+            Program.Execute("button 1 down");
+            Program.Execute("button 1 up");
+            string entry = Program.Texts().Split('\n').Single(l => l.StartsWith(hero + "menu-window/contents/item") && l.EndsWith(": Put in the fire"));
+            Program.Click(entry.Substring(0, entry.IndexOf(':')));
+            Assert.Equal(0, Inventory.GetItemCount("grenade"));
+
+            Assert.True(World.RunUntil(() => Object.FindObjectsOfType<Transform>().Any(t => t.name == "FX_MineExplotion"), 600));
+            Assert.Equal(exceptions, Engine.exceptionCount);
+            Assert.Equal(errors, Engine.errorCount);
+        }
+
         static bool Loaded(string uuid)
         {
             return World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == uuid, 3000)
