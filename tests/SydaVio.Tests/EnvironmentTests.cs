@@ -126,7 +126,7 @@ namespace SydaVio.Tests
             var stream = GameController.instance.streamController;
             int wildPoints = rooms.GetRoomPoints().Count(p => p.m_Room.GetName() == "wild");
             int spiders = stream.GetAllGuids().Select(stream.GetStorageByGUID)
-                .Count(s => s != null && s.GetString("type") == "Spider" && rooms.GetRoom(s.GetPosition().x, s.GetPosition().z)?.GetName() == "wild");
+                .Count(s => s != null && s.GetString("type") == "SpiderEntity" && rooms.GetRoom(s.GetPosition().x, s.GetPosition().z)?.GetName() == "wild");
             // Each wild room's point places two; the rest are its RARE scatter.
             Assert.True(wildPoints > 0);
             Assert.True(spiders >= 2 * wildPoints + 4, spiders + " spiders in " + wildPoints + " wild rooms");
