@@ -4,6 +4,7 @@ using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
 using SydaVio.Entities.Player;
+using SydaVio.Entities.Pets;
 using SydaVio.DamageSystem.Components;
 using SydaVio.Host;
 using UnityEngine;
@@ -184,6 +185,22 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => effects.IsEffectActive("strong_attack_invulnerability") && fighter.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsTag("bouncing"), 60));
             Assert.True(World.RunUntil(() => !effects.IsEffectActive("strong_attack_invulnerability"), 120));
             StrikeUntilDead(fighter);
+        }
+
+        // The camp's pet: it follows the hero (AI_FollowingHero beyond following_distance) and bites the spider near him.
+        [Fact]
+        public void CampPetFollowsTheHeroAndBitesTheSpiderNearHim()
+        {
+            var pet = Meet<SimplePetEntity>("camp", "SimplePetEntity", 12);
+            float distance = pet.GetSimpleDistance(Hero.gameObject);
+            Assert.True(World.RunUntil(() => pet.GetSimpleDistance(Hero.gameObject) < distance - 4, 600));
+
+            var spider = Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "Spider" && e.isEnabled && !e.isDeath);
+            Place(spider.transform.position + new Vector3(2, 0, 0));
+            HealthComponent spiderHp = spider.healthComponent;
+            float start = spiderHp.Amount;
+            Assert.True(World.RunUntil(() => { HeroHp.SetNewAmount(HeroHp.MaxAmount); return spiderHp.Amount < start; }, 3000));
+            Assert.Same(spider, pet.GetPriorityEnemy());
         }
     }
 }
