@@ -195,7 +195,7 @@ namespace SydaVio.Tests
             float distance = pet.GetSimpleDistance(Hero.gameObject);
             Assert.True(World.RunUntil(() => pet.GetSimpleDistance(Hero.gameObject) < distance - 4, 600));
 
-            var spider = Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "Spider" && e.isEnabled && !e.isDeath);
+            var spider = Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "SpiderEntity" && e.isEnabled && !e.isDeath);
             Place(spider.transform.position + new Vector3(2, 0, 0));
             HealthComponent spiderHp = spider.healthComponent;
             float start = spiderHp.Amount;
