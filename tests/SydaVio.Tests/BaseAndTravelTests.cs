@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using SydaVio.Core;
 using SydaVio.Entities.Camera;
@@ -6,13 +5,10 @@ using SydaVio.Entities.Constructions;
 using SydaVio.Extensions;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
-using SydaVio.Main.Helpers;
 using SydaVio.Main.Services;
 using SydaVio.Services;
 using SydaVio.Services.Base;
-using SydaVio.UI.Inventory;
 using SydaVio.UI.UISystem.BaseWindow;
-using SydaVio.UI.UISystem.HeroWindow;
 using UnityEngine;
 using Xunit;
 
@@ -186,6 +182,38 @@ namespace SydaVio.Tests
             Assert.Equal("data/config/worlds/forest.xml", GameController.instance.worldLoadInfo.xml);
         }
 
+        // A grenade put in the campfire built at the base explodes in it (the explosion's effect: FX/environment/boombs).
+        [Fact]
+        public void AGrenadePutInTheCampfireExplodes()
+        {
+            World.NewGame();
+            WalkTo(BasePlace + Vector3.right * 4f, 1f);
+            DraftEntity draft = StartBrush();
+            MouseOver(BasePlace + new Vector3(2f, 0f, 2f));
+            Program.Run(20);
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+            CampFireEntity fire = Object.FindObjectsOfType<CampFireEntity>().Single();
+            Program.Run(30);
+            int errors = Engine.errorCount, exceptions = Engine.exceptionCount, grenades = Inventory.GetItemCount("grenade");
+
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/inventory-window/chest-window") != null, 120));
+            const string hero = "UI/Canvas/inventory-window/";
+            int i = System.Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == "grenade" && it.Count > 0);
+            var rt = (RectTransform)GameObject.Find(hero + "inventory-contents/right/mech-info/inventory-grid/inventory").transform.GetChild(i);
+            Input.mousePosition = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
+            Program.Execute("button 1 down");
+            Program.Execute("button 1 up");
+            string entry = Program.Texts().Split('\n').Single(l => l.StartsWith(hero + "menu-window/contents/item") && l.EndsWith(": Put in the fire"));
+            Program.Click(entry.Substring(0, entry.IndexOf(':')));
+            Assert.Equal(0, Inventory.GetItemCount("grenade"));
+
+            Assert.True(World.RunUntil(() => Object.FindObjectsOfType<Transform>().Any(t => t.name == "FX_MineExplotion"), 600));
+            Assert.Equal(exceptions, Engine.exceptionCount);
+            Assert.Equal(errors, Engine.errorCount);
+        }
+
         static bool Loaded(string uuid)
         {
             return World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == uuid, 3000)
@@ -211,7 +239,8 @@ namespace SydaVio.Tests
             Assert.Single(Object.FindObjectsOfType<DungeonEnter>());
         }
 
-        // The portal of the start room leads to the world registered as "tutorial", where the tutorial shows its texts.
+        // The portal of the start room leads to the world registered as "tutorial": the tutorial shows its first text,
+        // translated, and its Continue sets out for the demo world.
         [Fact]
         public void ThePortalLeadsIntoTheTutorial()
         {
@@ -224,20 +253,33 @@ namespace SydaVio.Tests
             var info = GameController.Service<UIWindowServices>().GetWindow<global::SydaVio.UI.UISystem.Base.UITutorialTextInfo>();
             Assert.True(World.RunUntil(() => info.gameObject.activeSelf, 1000));
             Assert.Equal("Welcome to the training ground. Walk with W, A, S and D; spiders lurk near the landing place.", info.text.text);
-            Program.Click("UI/Canvas/tutorial-panel/next-button");
-            Assert.True(World.RunUntil(() => !info.gameObject.activeSelf, 300));
-            System.Console.WriteLine("DBG paused=" + GameController.isPaused);
+
+            // Its Continue gives the iron and stone mechs and their weapons, and sets out for the demo world
+            // (worlds/demo.xml, whose "$wild" room comes from rooms/sequences.xml).
+            int exceptions = Engine.exceptionCount;
+            Program.Click("UI/Canvas/tutorial-panel/Continue");
+            Assert.True(Loaded("Talsacentavr-303"));
+            Assert.Equal("data/config/worlds/demo.xml", GameController.instance.worldLoadInfo.xml);
+            var slots = GameController.instance.playerEntity.GetComponent<global::SydaVio.Components.Character.PlayerManager>().GetActiveSlots(false);
+            Assert.Contains(slots, c => c.name == "IronMech_1");
+            Assert.Contains(slots, c => c.name == "StoneMech_1");
+            Assert.Equal(1, Inventory.GetItemCount("StoneMech_1_Molot"));
+            Assert.Equal(2, GameController.instance.worldFacade.roomDistribution.GetRoomPoints().Length);
+            Assert.Equal(exceptions, Engine.exceptionCount);
         }
 
-        // The kit's "Build" in the inventory's item menu starts the brush with the campfire's draft.
+        // The kit's "Build" in the inventory's item menu (a right click on its slot) starts the brush with the draft.
         static DraftEntity StartBrush()
         {
             Program.Execute("press I");
+            const string hero = "UI/Canvas/inventory-window/";
             int i = System.Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == "campfire_kit" && it.Count > 0);
-            UISlot slot = GameObject.Find("UI/Canvas/inventory-window/inventory-contents/right/mech-info/inventory-grid/inventory").transform.GetChild(i).GetComponent<UISlot>();
-            var actions = new List<UIPopupAction>();
-            PopupHelper.PushGadgetAction(slot, actions);
-            actions.Single(a => a.text == "Build").Execute();
+            var rt = (RectTransform)GameObject.Find(hero + "inventory-contents/right/mech-info/inventory-grid/inventory").transform.GetChild(i);
+            Input.mousePosition = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
+            Program.Execute("button 1 down");
+            Program.Execute("button 1 up");
+            Assert.Contains(hero + "menu-window/contents/item1: Build", Program.Texts());
+            Program.Click(hero + "menu-window/contents/item1");
             Program.Run(2);
             return Object.FindObjectsOfType<DraftEntity>().Single(d => d.gameObject.activeSelf);
         }
