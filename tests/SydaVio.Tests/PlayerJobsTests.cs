@@ -80,6 +80,7 @@ namespace SydaVio.Tests
             Program.Execute("key LeftControl down");
             Program.Execute("mouse " + (Screen.width * 0.9f) + " " + (Screen.height / 2f));
             Program.Execute("key LeftControl up");
+            Program.Execute("mouse 0 0");
             Assert.True(World.RunUntil(() => !GameController.isPaused && Players.GetCurrentSlotId() == 1, 600));
             return Players.GetSlot();
         }
