@@ -152,7 +152,7 @@ namespace SydaVio.Components.Weapons
 
         ~Weapon()
         {
-            ConfigDatabase.instance?.OnDatabaseReloaded -= new ConfigDatabase.DatabaseReload(OnDatabaseReloaded);
+            if (ConfigDatabase.instance != null) ConfigDatabase.instance.OnDatabaseReloaded -= new ConfigDatabase.DatabaseReload(OnDatabaseReloaded);
             GlobalEvents.DetachFromEvent(EVENT_MECH_WEAPON_CHANGED, OnWeaponDataChanged);
         }
 
