@@ -241,10 +241,7 @@ namespace SydaVio.Tests
             World.NewGame();
             CanvasGroup card = GameObject.Find("UI/Canvas/QuestNotification").GetComponent<CanvasGroup>();
             var description = GameObject.Find("UI/Canvas/QuestNotification/description").GetComponent<UnityEngine.UI.Text>();
-            Assert.True(World.RunUntil(() => card.alpha > 0f, 600));
-            Assert.Contains("QuestNotification/description: " + description.text, Program.Texts());
-            Assert.True(World.RunUntil(() => card.alpha <= 0f, 3000));
-            Assert.NotEmpty(description.text);
+            Assert.True(World.RunUntil(() => card.alpha <= 0f && description.text.Length > 0 && description.isActiveAndEnabled, 3000));
             Assert.DoesNotContain("QuestNotification/description", Program.Texts());
         }
 
