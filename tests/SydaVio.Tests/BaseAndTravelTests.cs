@@ -141,6 +141,7 @@ namespace SydaVio.Tests
         {
             World.NewGame();
             var quests = GameController.Service<global::SydaVio.QuestSystem.QuestSystem>();
+            WalkTo(BasePlace + Vector3.right * 4f, 1f);
             Assert.True(World.RunUntil(() => quests.GetQuestByTag("122_homemade_4") != null, 3000));
             MainBuildingEntity main = BuildMainBuilding();
             var quest = quests.GetQuestByTag("122_homemade_4");
