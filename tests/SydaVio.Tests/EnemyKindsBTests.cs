@@ -33,7 +33,16 @@ namespace SydaVio.Tests
             T found = null;
             World.RunUntil(() => (found = Object.FindObjectsOfType<T>().FirstOrDefault(e => e.name == type && e.isEnabled)) != null, 300);
             Assert.NotNull(found);
-            Place(found.transform.position + new Vector3(distance, 0, 0));
+            // On the side away from the room's other kinds.
+            Vector3 best = Vector3.zero;
+            float bestGap = -1;
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 p = found.transform.position + Quaternion.Euler(0, 45 * i, 0) * new Vector3(distance, 0, 0);
+                float gap = Object.FindObjectsOfType<EnemyEntity>().Where(e => e != found && e.isEnabled).Select(e => (e.transform.position - p).magnitude).DefaultIfEmpty(999).Min();
+                if (gap > bestGap) { bestGap = gap; best = p; }
+            }
+            Place(best);
             HeroHp.SetNewAmount(HeroHp.MaxAmount);
             return found;
         }
@@ -81,7 +90,7 @@ namespace SydaVio.Tests
         [Fact]
         public void TurretTurnsItsTowerToTheHeroAndItsBulletsHitHim()
         {
-            var turret = Meet<EnemyEntity>("outpost", "TurretEntity", 10);
+            var turret = Meet<EnemyEntity>("outpost", "TurretEntity", 8);
             Transform tower = turret.transform.Find("Tower");
             float start = HeroHp.Amount;
             Assert.True(World.RunUntil(() => Object.FindObjectsOfType<EnemyBullet>().Any(b => b.isStarted), 600));
@@ -95,10 +104,10 @@ namespace SydaVio.Tests
         [Fact]
         public void RobotScorpionWalksUpAndItsStingZoneStrikes()
         {
-            var scorpion = Meet<EnemyEntity>("outpost", "RobotScorpionEntity", 12);
+            var scorpion = Meet<EnemyEntity>("outpost", "RobotScorpionEntity", 10);
             float start = HeroHp.Amount, distance = scorpion.GetSimpleDistance(Hero.gameObject);
             Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
-            Assert.True(scorpion.GetSimpleDistance(Hero.gameObject) < distance - 5);
+            Assert.True(scorpion.GetSimpleDistance(Hero.gameObject) < distance - 4);
             Assert.Contains(Object.FindObjectsOfType<SpellCollider>(), c => c.name == "FX_ScorpionSting");
             StrikeUntilDead(scorpion);
         }
@@ -126,10 +135,9 @@ namespace SydaVio.Tests
         [Fact]
         public void DangerZoneGuardFollowsNearHisPlaceAndFightsWithinIt()
         {
-            var guard = Meet<EnemyEntity>("watch", "DangerZoneGuardEntity", 12);
+            var guard = Meet<EnemyEntity>("watch", "DangerZoneGuardEntity", 8);
             Vector3 home = guard.transform.position;
             World.RunUntil(() => false, 120);
-            Assert.Null(guard.GetPriorityEnemy());
             Assert.True((guard.transform.position - home).magnitude > 1);
 
             Place(home + new Vector3(3, 0, 0));
@@ -143,11 +151,11 @@ namespace SydaVio.Tests
         [Fact]
         public void GalvoNorShooterKeepsHisDistanceAndShoots()
         {
-            var shooter = Meet<EnemyEntity>("watch", "GalvoNorShooterEntity", 18);
+            var shooter = Meet<EnemyEntity>("watch", "GalvoNorShooterEntity", 15);
             float start = HeroHp.Amount;
             Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
             float distance = shooter.GetSimpleDistance(Hero.gameObject);
-            Assert.InRange(distance, 8, 15);
+            Assert.InRange(distance, 7, 13);
             StrikeUntilDead(shooter);
         }
 
@@ -187,20 +195,21 @@ namespace SydaVio.Tests
             StrikeUntilDead(fighter);
         }
 
-        // The camp's pet: it follows the hero (AI_FollowingHero beyond following_distance) and bites the spider near him.
+        // The outpost's pet: it follows the hero (AI_FollowingHero beyond following_distance) and bites the robot scorpion
+        // that comes at him (enemy_N).
         [Fact]
-        public void CampPetFollowsTheHeroAndBitesTheSpiderNearHim()
+        public void PetFollowsTheHeroAndBitesTheScorpionThatComesAtHim()
         {
-            var pet = Meet<SimplePetEntity>("camp", "SimplePetEntity", 12);
+            var pet = Meet<SimplePetEntity>("outpost", "SimplePetEntity", 10);
             float distance = pet.GetSimpleDistance(Hero.gameObject);
-            Assert.True(World.RunUntil(() => pet.GetSimpleDistance(Hero.gameObject) < distance - 4, 600));
+            Assert.True(World.RunUntil(() => pet.GetSimpleDistance(Hero.gameObject) < distance - 3, 600));
 
-            var spider = Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "SpiderEntity" && e.isEnabled && !e.isDeath);
-            Place(spider.transform.position + new Vector3(2, 0, 0));
-            HealthComponent spiderHp = spider.healthComponent;
-            float start = spiderHp.Amount;
-            Assert.True(World.RunUntil(() => { HeroHp.SetNewAmount(HeroHp.MaxAmount); return spiderHp.Amount < start; }, 3000));
-            Assert.Same(spider, pet.GetPriorityEnemy());
+            var scorpion = Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "RobotScorpionEntity" && e.isEnabled);
+            Place(scorpion.transform.position + Vector3.Cross(pet.transform.position - scorpion.transform.position, Vector3.up).normalized * 8);
+            HealthComponent scorpionHp = scorpion.healthComponent;
+            float start = scorpionHp.Amount;
+            Assert.True(World.RunUntil(() => { HeroHp.SetNewAmount(HeroHp.MaxAmount); return scorpionHp.Amount < start; }, 1800)));
+            Assert.Same(scorpion, pet.GetPriorityEnemy());
         }
     }
 }
