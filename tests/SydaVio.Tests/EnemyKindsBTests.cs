@@ -208,7 +208,7 @@ namespace SydaVio.Tests
             Place(scorpion.transform.position + Vector3.Cross(pet.transform.position - scorpion.transform.position, Vector3.up).normalized * 8);
             HealthComponent scorpionHp = scorpion.healthComponent;
             float start = scorpionHp.Amount;
-            Assert.True(World.RunUntil(() => { HeroHp.SetNewAmount(HeroHp.MaxAmount); return scorpionHp.Amount < start; }, 1800)));
+            Assert.True(World.RunUntil(() => { HeroHp.SetNewAmount(HeroHp.MaxAmount); return scorpionHp.Amount < start; }, 1800));
             Assert.Same(scorpion, pet.GetPriorityEnemy());
         }
     }
