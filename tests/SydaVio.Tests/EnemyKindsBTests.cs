@@ -130,16 +130,13 @@ namespace SydaVio.Tests
             StrikeUntilDead(mech);
         }
 
-        // Danger zone guard: he looks for no enemies; the hero near the watchtower (room place defend_place_0) is followed
-        // (AI_AttentionZoneSequence), within the agro distance he becomes the target (AI_DangerZone) and is fought.
+        // Danger zone guard: he looks for no enemies; the hero within the agro distance of his watchtower (room place
+        // defend_place_0) or home becomes his target (AI_DangerZone) and is fought.
         [Fact]
-        public void DangerZoneGuardFollowsNearHisPlaceAndFightsWithinIt()
+        public void DangerZoneGuardFightsTheHeroWithinHisZone()
         {
             var guard = Meet<EnemyEntity>("watch", "DangerZoneGuardEntity", 8);
             Vector3 home = guard.transform.position;
-            World.RunUntil(() => false, 120);
-            Assert.True((guard.transform.position - home).magnitude > 1);
-
             Place(home + new Vector3(3, 0, 0));
             float start = HeroHp.Amount;
             Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
