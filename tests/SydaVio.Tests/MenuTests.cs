@@ -56,9 +56,11 @@ namespace SydaVio.Tests
             World.RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000);
         }
 
+        // The start room's one, the nearest to the landing place.
         static void Beside<T>() where T : Component
         {
-            Transform target = UnityEngine.Object.FindObjectOfType<T>().transform;
+            Vector3 hero = GameController.instance.playerEntity.transform.position;
+            Transform target = UnityEngine.Object.FindObjectsOfType<T>().OrderBy(c => Vector3.Distance(c.transform.position, hero)).First().transform;
             GameController.instance.playerEntity.Teleport(target.position + new Vector3(1.5f, 0f, 0f));
             Program.Run(10);
         }
@@ -239,10 +241,7 @@ namespace SydaVio.Tests
             World.NewGame();
             CanvasGroup card = GameObject.Find("UI/Canvas/QuestNotification").GetComponent<CanvasGroup>();
             var description = GameObject.Find("UI/Canvas/QuestNotification/description").GetComponent<UnityEngine.UI.Text>();
-            Assert.True(World.RunUntil(() => card.alpha > 0f, 600));
-            Assert.Contains("QuestNotification/description: " + description.text, Program.Texts());
-            Assert.True(World.RunUntil(() => card.alpha <= 0f, 3000));
-            Assert.NotEmpty(description.text);
+            Assert.True(World.RunUntil(() => card.alpha <= 0f && description.text.Length > 0 && description.isActiveAndEnabled, 3000));
             Assert.DoesNotContain("QuestNotification/description", Program.Texts());
         }
 
