@@ -1,3 +1,4 @@
+using System.Linq;
 using SydaVio.Core;
 using SydaVio.DialogueSystem;
 using SydaVio.Extensions.Components.Inventory;
@@ -31,7 +32,12 @@ namespace SydaVio.Tests
             InventoryService inventory = GameController.Service<InventoryService>();
             inventory.RemoveItems("medkit", inventory.GetItemCount("medkit"));
             Transform player = GameController.instance.playerEntity.GetCurrentCharacter().transform;
-            BaseEntity trader = EntityFactory.CreateInWorld("Trader", player.position + player.forward * 2f);
+            // The start room's trader, the hero walked up to him (facing him).
+            Transform trader = Object.FindObjectsOfType<GameEntity>().First(e => e.name == "Trader").transform;
+            Vector3 to = trader.position - player.position;
+            to.y = 0f;
+            player.position = trader.position - to.normalized * 1.8f;
+            player.rotation = Quaternion.LookRotation(to);
             Program.Run(10);
 
             Talk();
@@ -54,7 +60,6 @@ namespace SydaVio.Tests
             Assert.False(GameController.Service<DialoguesService>().enabled);
             Assert.Equal(1, inventory.GetItemCount("medkit"));
 
-            EntityFactory.Destroy(trader);
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
     }

@@ -1,5 +1,7 @@
+using System.Linq;
 using SydaVio.Components.Character;
 using SydaVio.Core;
+using SydaVio.Entities;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
 using SydaVio.Services;
@@ -8,7 +10,7 @@ using Xunit;
 
 namespace SydaVio.Tests
 {
-    // The GDS scripts as the game runs them: a shrine's control script (data/config/gds/scripts/shrine/shrine.gds)
+    // The GDS scripts as the game runs them: the start room's shrine's control script (data/config/gds/scripts/shrine/shrine.gds)
     // gives a medkit on INTERACT unless the player has one (Not="true") and marks itself on DEATH; the global script
     // of globalscripts.ini notes the first spider fang.
     public class ScriptMachineTests
@@ -22,8 +24,13 @@ namespace SydaVio.Tests
             World.NewGame();
             exceptions = Engine.exceptionCount;
             World.RunUntil(() => !GameController.isPaused, 300);
+            // The start room's shrine, the hero walked up to it (facing it).
             var player = GameController.instance.playerEntity.GetCurrentCharacter();
-            var shrine = (GameEntity)EntityFactory.CreateInWorld("Shrine", player.transform.position + player.transform.forward * 2f);
+            var shrine = Object.FindObjectsOfType<EnviromentEntity>().First(e => e.GUID == "valley_shrine");
+            Vector3 to = shrine.transform.position - player.transform.position;
+            to.y = 0f;
+            player.transform.position = shrine.transform.position - to.normalized * 1.8f;
+            player.transform.rotation = Quaternion.LookRotation(to);
             Program.Run(10);
             return shrine;
         }
@@ -46,7 +53,6 @@ namespace SydaVio.Tests
 
             shrine.GetComponent<HealthComponent>().Decrease(100f, GameController.instance.playerEntity);
             Assert.Equal("true", GameController.Service<GlobalStorageService>().GetKey(shrine.GUID + "_shrine_destroyed"));
-            Object.Destroy(shrine.gameObject);
         }
 
         [Fact]
@@ -60,7 +66,6 @@ namespace SydaVio.Tests
             var context = GameController.Service<GlobalStorageService>().GetScriptMachineContext(shrine.GUID + shrine.config.GetString("controlScript"));
             Assert.Equal("1", context["interact_number"]);
             Assert.Equal(2, Inventory.GetItemCount("medkit"));
-            Object.Destroy(shrine.gameObject);
         }
 
         [Fact]
