@@ -25,6 +25,26 @@ namespace SydaVio.Tests
 
         static bool InventoryOpen() { return GameObject.Find("inventory-window") != null; }
 
+        // The hero moved to a spot of his room with nothing else to interact with in reach (the crowded start room holds
+        // a trader, a shrine, a storage..., which E would pick before a chest behind them).
+        static void ToAClearSpot(PlayerController pc)
+        {
+            var rooms = GameController.instance.worldFacade.roomDistribution;
+            Vector3 start = pc.transform.position;
+            for (int r = 0; r <= 60; r += 3)
+                for (int a = 0; a < 360; a += 30)
+                {
+                    Vector3 p = start + (Vector3.forward * r).RotateAroundY(a);
+                    p.y = GameController.instance.worldFacade.GetHeight(p);
+                    if (rooms.GetRoom(p.x, p.z) == null || System.Linq.Enumerable.Any(SydaVio.Helpers.RaycastHelper.GetEntitiesInRadius(p, 8f),
+                            x => x != pc.Entity && (SydaVio.Helpers.InteractionHelper.IsInteractable(x) || SydaVio.Helpers.InteractionHelper.IsTakeable(x)))) continue;
+                    pc.transform.position = p;
+                    GameController.instance.streamController.TeleportTargetTransform(GameController.instance.playerEntity.transform, p.x, p.y, p.z);
+                    Program.Run(10);
+                    return;
+                }
+        }
+
         static GameEntity ChestBefore(PlayerController pc)
         {
             var chest = (GameEntity)EntityFactory.CreateInWorld("Chest", pc.transform.position + pc.transform.forward * 2f, null, true);
@@ -71,6 +91,7 @@ namespace SydaVio.Tests
         public void InteractKeyOpensTheChestInReach()
         {
             var pc = Hero();
+            ToAClearSpot(pc);
             var chest = ChestBefore(pc);
             try
             {
