@@ -171,6 +171,10 @@ namespace SydaVio.Tests
         public void RabbitComesToLookAtTheHero()
         {
             var rabbit = Meet("RabbitEntity", "meadow", 8f);
+            // The meadow is a wild room, where a scattered spider may lie near: only rabbits are left about, so the
+            // hero's full health proves the rabbit's look does not hurt him.
+            foreach (var other in Object.FindObjectsOfType<EnemyEntity>().Where(e => e.eType != "RabbitEntity" && e.GetSimpleDistance(Hero.gameObject) < 40f).ToList())
+                EntityFactory.Destroy(other);
             int exceptions = Engine.exceptionCount;
             HeroHealth.SetNewAmount(HeroHealth.MaxAmount);
             var states = States(rabbit, () => rabbit.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Interesting"), 2400);
