@@ -118,6 +118,10 @@ namespace SydaVio.Tests
         public void DaveCallsHisMechWhichFightsTheHero()
         {
             var dave = Meet<EnemyEntity>("outpost", "DaveEntity", 6);
+            // The outpost is a wild room (scattered spiders) with other kinds about: only Dave is left, so what hurts
+            // the hero below is his mech.
+            foreach (var other in Object.FindObjectsOfType<EnemyEntity>().Where(e => e != dave && (e.transform.position - Hero.transform.position).magnitude < 40f).ToList())
+                EntityFactory.Destroy(other);
             Vector3 at = dave.transform.position;
             EnemyEntity mech = null;
             Assert.True(World.RunUntil(() => (mech = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == "DaveMechEntity" && e.isEnabled)) != null, 600));
