@@ -47,6 +47,8 @@ namespace SydaVio.Tests
         public void ReloadNodeGatesARepeatedAttack()
         {
             var spider = SpawnNearHero("SpiderEntity", 3, out HealthComponent hp);
+            // Only this spider may bite: the world's own enemies (rooms near the start) would add or take bites.
+            foreach (var other in Object.FindObjectsOfType<EnemyEntity>()) if (other != spider) EntityFactory.Destroy(other);
             float start = hp.Amount;
             Assert.True(World.RunUntil(() => hp.Amount < start, 900));
             int Bites(BTNode attack)
