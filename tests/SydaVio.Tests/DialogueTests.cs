@@ -33,12 +33,7 @@ namespace SydaVio.Tests
             inventory.RemoveItems("medkit", inventory.GetItemCount("medkit"));
             Transform player = GameController.instance.playerEntity.GetCurrentCharacter().transform;
             // The start room's trader, the hero walked up to him (facing him).
-            Transform trader = Object.FindObjectsOfType<GameEntity>().First(e => e.name == "Trader").transform;
-            Vector3 to = trader.position - player.position;
-            to.y = 0f;
-            player.position = trader.position - to.normalized * 1.8f;
-            player.rotation = Quaternion.LookRotation(to);
-            Program.Run(10);
+            World.WalkUpTo(player, Object.FindObjectsOfType<GameEntity>().First(e => e.name == "Trader").transform);
 
             Talk();
             Assert.Equal("Hello, stranger. The spiders are restless tonight.", Say("talks/Text"));

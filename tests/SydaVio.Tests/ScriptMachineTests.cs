@@ -27,11 +27,7 @@ namespace SydaVio.Tests
             // The start room's shrine, the hero walked up to it (facing it).
             var player = GameController.instance.playerEntity.GetCurrentCharacter();
             var shrine = Object.FindObjectsOfType<EnviromentEntity>().First(e => e.GUID == "valley_shrine");
-            Vector3 to = shrine.transform.position - player.transform.position;
-            to.y = 0f;
-            player.transform.position = shrine.transform.position - to.normalized * 1.8f;
-            player.transform.rotation = Quaternion.LookRotation(to);
-            Program.Run(10);
+            World.WalkUpTo(player.transform, shrine.transform);
             return shrine;
         }
 

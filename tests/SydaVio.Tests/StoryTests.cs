@@ -27,11 +27,7 @@ namespace SydaVio.Tests
         // The hero walked up to a thing of the start room (facing it).
         static GameEntity BeforeTheHero(GameEntity thing)
         {
-            Vector3 to = thing.transform.position - Hero.transform.position;
-            to.y = 0f;
-            Hero.transform.position = thing.transform.position - to.normalized * 1.8f;
-            Hero.transform.rotation = Quaternion.LookRotation(to);
-            Program.Run(10);
+            World.WalkUpTo(Hero.transform, thing.transform);
             return thing;
         }
 

@@ -50,6 +50,16 @@ namespace SydaVio.Tests
             RunUntil(() => !GameController.isPaused, 1000);
         }
 
+        // The hero walked up to a thing (facing it, 1.8 m before it).
+        public static void WalkUpTo(Transform hero, Transform thing)
+        {
+            Vector3 to = thing.position - hero.position;
+            to.y = 0f;
+            hero.position = thing.position - to.normalized * 1.8f;
+            hero.rotation = Quaternion.LookRotation(to);
+            Program.Run(10);
+        }
+
         public static bool RunUntil(Func<bool> done, int maxFrames)
         {
             for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
