@@ -27,7 +27,7 @@ namespace SydaVio.Tests
             }
         }
 
-        [Fact(Skip = "Fails in about half of the random worlds: the hero keeps sliding along the edge blocks (or walks past them, once out into the void through a gap); the edge blocks need a look")]
+        [Fact]
         public void HeroStandsOnTheGroundFallsBackToItAndTheWorldsEdgeStopsHim()
         {
             World.NewGame();
@@ -38,19 +38,27 @@ namespace SydaVio.Tests
             World.RunUntil(() => false, 60);
             Assert.Equal(Ground(Hero.transform.position), Hero.transform.position.y, 1);
 
-            // The hero at a room's border with the void (as he walks up to it), facing a block of the world's edge with
-            // nothing between, 8 m away: he walks on the move key that heads at it.
+            // The hero in a room, on the terrain, 8 m before a block of the world's edge with nothing between, on the move key
+            // that heads at it across the edge (within 30 degrees of straight on: the line to the nearest other block runs
+            // along the edge) into the void beyond.
             var rooms = GameController.instance.worldFacade.roomDistribution;
-            float angle = CameraEntity.current.angle;
+            float angle = CameraEntity.current.angle, size = GameController.instance.worldFacade.worldSize;
             var keys = new[] { (KeyCode.W, Vector3.forward), (KeyCode.S, Vector3.back), (KeyCode.A, Vector3.left), (KeyCode.D, Vector3.right) };
-            var blocks = GameObject.Find("edges").GetComponentsInChildren<BoxCollider>().OrderBy(b => Vector3.Distance(b.transform.position, Hero.transform.position));
-            var way = blocks.SelectMany(b => keys.Select(k => (k.Item1, b, from: b.transform.position - k.Item2.RotateAroundY(angle) * 8f)))
+            var blocks = GameObject.Find("edges").GetComponentsInChildren<Collider>();
+            var way = blocks.OrderBy(b => Vector3.Distance(b.transform.position, Hero.transform.position))
+                .SelectMany(b => keys.Select(k => (k.Item1, b, dir: k.Item2.RotateAroundY(angle))))
+                .Select(w => (w.Item1, w.b, w.dir, from: w.b.transform.position - w.dir * 8f))
                 .First(w =>
                 {
-                    Vector3 from = new Vector3(w.from.x, Ground(w.from), w.from.z);
-                    var hit = Physics.SphereCastAll(new Ray(from + Vector3.up, w.b.transform.position - from), 0.5f, 20f)
-                        .Where(h => h.collider.transform.root != Hero.transform.root).OrderBy(h => h.distance).FirstOrDefault();
-                    return rooms.GetRoom(from.x, from.z) != null && Mathf.Abs(Ground(from) - 50f) < 0.1f && hit.collider != null && hit.collider.name.StartsWith("DesertEdgeBlock") && hit.distance > 0f;
+                    Vector3 from = new Vector3(w.from.x, Ground(w.from) + 1f, w.from.z), beyond = w.b.transform.position + w.dir * 6f;
+                    if (from.x < 1f || from.z < 1f || from.x > size - 1f || from.z > size - 1f || rooms.GetRoom(from.x, from.z) == null
+                        || Mathf.Abs(Ground(from) - 50f) > 0.1f || rooms.GetRoom(beyond.x, beyond.z) != null)
+                    {
+                        return false;
+                    }
+                    Vector3 along = blocks.Where(o => o != w.b).OrderBy(o => Vector3.Distance(o.transform.position, w.b.transform.position)).First().transform.position - w.b.transform.position;
+                    var hit = Physics.SphereCastAll(new Ray(from, w.dir), 0.5f, 10f).Where(h => h.collider.transform.root != Hero.transform.root).OrderBy(h => h.distance).FirstOrDefault();
+                    return Mathf.Abs(Vector3.Dot(w.dir, new Vector3(along.x, 0f, along.z).normalized)) < 0.5f && hit.collider == w.b && hit.distance > 0f;
                 });
             KeyCode key = way.Item1;
             Hero.transform.position = new Vector3(way.from.x, Ground(way.from), way.from.z);
@@ -71,8 +79,7 @@ namespace SydaVio.Tests
             Assert.True(inside, "left the rooms at " + Hero.transform.position);
             Assert.True(Vector3.Distance(stopped, Hero.transform.position) < 1f, "still walking at " + Hero.transform.position);
             // Against the edge (it may have slid along it to the next block).
-            float edge = GameObject.Find("edges").GetComponentsInChildren<BoxCollider>()
-                .Min(b => Vector3.Scale(b.ClosestPoint(Hero.transform.position) - Hero.transform.position, new Vector3(1f, 0f, 1f)).magnitude);
+            float edge = blocks.Min(b => Vector3.Scale(b.ClosestPoint(Hero.transform.position) - Hero.transform.position, new Vector3(1f, 0f, 1f)).magnitude);
             Assert.True(edge < 1.5f, "stopped " + edge + " m from the edge, at " + Hero.transform.position);
         }
 
