@@ -49,6 +49,7 @@ namespace UnityEngine
             CallAll(Msg.Update);
             Resume(1);
             Animator.StepAll();
+            ParticleSystem.StepAll();
             CallAll(Msg.LateUpdate);
             GUILayout.BeginPass();
             CallAll(Msg.OnGUI);
