@@ -2,7 +2,9 @@
 // normalised time runs with Time over a 1-second clip. There is no controller asset: the states a controller would
 // hold (for HasState and state tags), its trigger and exit transitions and its clips' events are declared with
 // AddState, AddTrigger, AddExit and AddEvent; Play/CrossFade record any state name. Engine.Step runs StepAll after
-// Update, as Unity evaluates its animators: triggers taken, clip events sent, ended clips left.
+// Update, as Unity evaluates its animators: root motion applied, triggers taken, clip events sent, ended clips left.
+// Root motion: a state's clip declared with AddMotion moves the object along its forward (through its
+// CharacterController when it has one, as Unity does) while applyRootMotion is on.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -39,6 +41,7 @@ namespace UnityEngine
         readonly Dictionary<string, string> triggers = new Dictionary<string, string>();
         readonly Dictionary<string, string> exits = new Dictionary<string, string>();
         readonly List<Clip> events = new List<Clip>();
+        readonly Dictionary<string, KeyValuePair<float, string>> motions = new Dictionary<string, KeyValuePair<float, string>>();
 
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         readonly List<AnimatorControllerParameter> declared = new List<AnimatorControllerParameter>();
@@ -71,6 +74,13 @@ namespace UnityEngine
             events.Add(new Clip { state = state, time = time, function = function, parameter = parameter });
         }
 
+        // Stand-in set-up: the state's clip moves the object forward by speed metres a second (times the float parameter,
+        // when one is named, as a blend tree's walk by "move").
+        public void AddMotion(string state, float speed, string parameter = null)
+        {
+            motions[state] = new KeyValuePair<float, string>(speed, parameter);
+        }
+
         public Animator() { all.Add(this); }
 
         internal static void StepAll()
@@ -82,6 +92,14 @@ namespace UnityEngine
         void Step()
         {
             Advance();
+            State root;
+            KeyValuePair<float, string> m;
+            if (applyRootMotion && current.TryGetValue(0, out root) && motions.TryGetValue(root.name, out m))
+            {
+                Vector3 delta = transform.forward * (m.Key * (m.Value == null ? 1f : GetFloat(m.Value)) * speedValue * Time.deltaTime);
+                CharacterController cc = GetComponent<CharacterController>();
+                if (cc != null && cc.enabled) cc.Move(delta); else transform.position += delta;
+            }
             foreach (KeyValuePair<string, string> t in triggers)
             {
                 if (Get<bool>(t.Key)) { values[t.Key] = false; Play(t.Value); }
