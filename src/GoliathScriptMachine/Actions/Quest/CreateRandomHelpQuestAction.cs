@@ -26,7 +26,7 @@ namespace SydaVio.GoliathScriptMachine.Actions.Quest {
 		    var returnObjective = GetValueMeta("r_objective") as string;
 			var manager = GameController.Service<QuestSystem.QuestSystem>();	
 			var findEntityEvent =  new EventQuest(manager, "FIND_ENTITY", guid, 1);			
-			findEntityEvent.SetDescription("NO_HEADER", "NO_DESCRIPTION", "NO_OBJECTIVE");
+			findEntityEvent.SetDescription(questHeader, questDescription, questObjective);
 			manager.RegisterQuest(findEntityEvent);					
 		}
     }
