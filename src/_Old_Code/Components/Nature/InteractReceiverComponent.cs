@@ -249,6 +249,7 @@ namespace SydaVio.Components.Nature
             if (Entity.config != null && SelfInteract())
             {
                 NumberCountOfInteraction++;
+                if (Entity.config.GetString("conditionsFile", "") != "") GameController.Service<Main.Services.NPCConditionService.NPCConditionService>().DoAction(Entity);
                 var list = Entity.config.GetIntArray("interact_number");
                 for (int i = 0; i < list.Length; i++)
                 {
