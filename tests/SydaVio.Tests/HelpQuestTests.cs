@@ -32,8 +32,8 @@ namespace SydaVio.Tests
         static GameEntity Watchman { get { return Object.FindObjectsOfType<EnemyEntity>().First(e => e.name.StartsWith("Watchman")); } }
 
         // The newcomer (who carries the old letter) talks to the watchman: his conditions open the help dialogue; "Do you
-        // need help?" gives the quest once, and the gnark with the axe waits at the landing place; found and talked
-        // to there, he completes it.
+        // need help?" gives the quest once, and the gnark with the axe waits at the landing place; found there, he
+        // turns to the hero, and talked to, he completes it.
         [Fact]
         public void TheWatchmanGivesTheHelpQuestAndFindingTheGnarkCompletesIt()
         {
@@ -65,8 +65,13 @@ namespace SydaVio.Tests
             GameEntity gnark = Object.FindObjectsOfType<EnemyEntity>().Single(e => e.name == "GnarkAxeEntity");
             Vector3 home = GameController.instance.playerEntity.homePosition;
             Assert.True(Vector2.Distance(new Vector2(home.x, home.z), new Vector2(gnark.transform.position.x, gnark.transform.position.z)) < 1f);
+            // Come to from behind, he turns to the hero (helpme.xml); talked to, he completes the quest.
+            Hero.transform.position = gnark.transform.position - gnark.transform.forward * 4f;
             TalkTo(gnark);
             Assert.True(World.RunUntil(() => help.GetStatus() == eQuestStatus.COMPLETED, 60));
+            Vector3 toHero = Hero.transform.position - gnark.transform.position;
+            toHero.y = 0f;
+            Assert.True(World.RunUntil(() => Vector3.Dot(gnark.transform.forward, toHero.normalized) > 0.9f, 300));
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
 
