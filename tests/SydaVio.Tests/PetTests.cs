@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+using SydaVio.Components.Character;
+using SydaVio.Components.Weapons;
+using SydaVio.Core;
+using SydaVio.Entities.Enemies;
+using SydaVio.Entities.Pets;
+using SydaVio.Entities.QuestEntity;
+using SydaVio.Extensions.Components.Inventory;
+using SydaVio.Host;
+using SydaVio.Services;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // Pets and dronts as a new game holds them: the dront hollow's daemons' dront and mech dront, the dront of the start
+    // inventory's collar, the outpost's pet that joins the hero (TogglePetAction).
+    public class PetTests
+    {
+        const string Hero = "UI/Canvas/inventory-window/";
+        const string Slots = Hero + "inventory-contents/right/mech-info/inventory-grid/inventory/slot";
+
+        static GameEntity Character { get { return GameController.instance.playerEntity.GetCurrentCharacter(); } }
+        static HealthComponent HeroHp { get { return Character.GetComponent<HealthComponent>(); } }
+        static InventoryService Inventory { get { return GameController.Service<InventoryService>(); } }
+
+        static void Place(Vector3 p)
+        {
+            p.y = GameController.instance.worldFacade.GetHeight(p);
+            Character.transform.position = p;
+        }
+
+        // A new game; the hero goes to the room (as a walk brings him) and the first entity of the type there loads.
+        static T Meet<T>(string room, string type) where T : GameEntity
+        {
+            World.NewGame();
+            Vector2 at = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().First(p => p.m_Room.GetName() == room).GetPosition();
+            Place(new Vector3(at.x, 0, at.y));
+            T found = null;
+            World.RunUntil(() => (found = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(e => e.name == type && e.isEnabled)) != null, 300);
+            Assert.NotNull(found);
+            return found;
+        }
+
+        static void ClearAround(Vector3 at, GameEntity keep)
+        {
+            foreach (var e in UnityEngine.Object.FindObjectsOfType<EnemyEntity>().Where(e => e != keep && e.isEnabled && (e.transform.position - at).magnitude < 25))
+                EntityFactory.Destroy(e);
+        }
+
+        static string SlotOf(string item)
+        {
+            return Slots + (Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == item && it.Count > 0) + 1);
+        }
+
+        static void RightClick(string path)
+        {
+            var rt = (RectTransform)GameObject.Find(path).transform;
+            Input.mousePosition = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
+            Program.Execute("button 1 down");
+            Program.Execute("button 1 up");
+        }
+
+        // The daemons' dront: the hero who comes near is noticed (its Alert, AI_ScanAlertTarget), then bitten; it dies
+        // under his blows.
+        [Fact]
+        public void DaemonsDrontNoticesTheHeroBitesHimAndDies()
+        {
+            var dront = Meet<EnemyEntity>("dront_hollow", "DaemonsDrontEntity");
+            ClearAround(dront.transform.position, dront);
+            Place(dront.transform.position + new Vector3(5, 0, 0));
+            var animator = dront.GetComponent<Animator>();
+            Assert.True(World.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsName("Alert"), 120));
+            float start = HeroHp.Amount;
+            Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
+
+            Place(dront.transform.position + new Vector3(1.5f, 0, 0));
+            Character.transform.rotation = Quaternion.LookRotation(dront.transform.position - Character.transform.position);
+            for (int i = 0; i < 400 && !dront.isDeath; i++)
+            {
+                HeroHp.SetNewAmount(HeroHp.MaxAmount);
+                Character.GetComponent<WeaponManager>().GetCurrent().OnAnimationAttack(0);
+                Engine.Step();
+            }
+            Assert.True(dront.isDeath);
+        }
+    }
+}
