@@ -85,5 +85,51 @@ namespace SydaVio.Tests
             }
             Assert.True(dront.isDeath);
         }
+
+        // The collar of the start inventory offers "Wear" only with a bait (a spider's fang, the spiders' loot); worn, it
+        // is a tame dront, set up beside the hero ("Setup"). The dront follows him, bites the daemons' dront that comes
+        // at him, and E takes it back into the bag.
+        [Fact]
+        public void TheCollarWornWithAFangGivesADrontThatFollowsFightsAndIsTakenBack()
+        {
+            var enemy = Meet<EnemyEntity>("dront_hollow", "DaemonsDrontEntity");
+            ClearAround(enemy.transform.position, enemy);
+            Place(enemy.transform.position + new Vector3(18, 0, 0));
+            int exceptions = Engine.exceptionCount;
+            Program.Execute("press Tab");
+            RightClick(SlotOf("dront_collar"));
+            Assert.DoesNotContain(": Wear", Program.Texts());
+            Program.Execute("press Escape");
+            Program.Run(2);
+
+            Inventory.AddItem("spider_fang", 1, null);
+            Program.Execute("press Tab");
+            RightClick(SlotOf("dront_collar"));
+            Assert.Contains(Hero + "menu-window/contents/item1: Wear Spider fang", Program.Texts());
+            Program.Click(Hero + "menu-window/contents/item1");
+            Assert.Equal(0, Inventory.GetItemCount("dront_collar") + Inventory.GetItemCount("spider_fang"));
+            RightClick(SlotOf("dront_pet"));
+            Assert.Contains(Hero + "menu-window/contents/item1: Setup", Program.Texts());
+            Program.Click(Hero + "menu-window/contents/item1");
+            Assert.Equal(0, Inventory.GetItemCount("dront_pet"));
+            Program.Click(Hero + "content-buttons/button2");
+
+            DrontPetEntity pet = null;
+            Assert.True(World.RunUntil(() => (pet = UnityEngine.Object.FindObjectsOfType<DrontPetEntity>().FirstOrDefault(e => e.isEnabled)) != null, 60));
+            Place(Character.transform.position + new Vector3(0, 0, 12));
+            Assert.True(World.RunUntil(() => pet.GetSimpleDistance(Character.gameObject) < 8, 600));
+
+            Place(enemy.transform.position + new Vector3(6, 0, 0));
+            float start = enemy.healthComponent.Amount;
+            Assert.True(World.RunUntil(() => { HeroHp.SetNewAmount(HeroHp.MaxAmount); return enemy.healthComponent.Amount < start; }, 1800));
+            Assert.Same(enemy, pet.GetPriorityEnemy());
+
+            EntityFactory.Destroy(enemy);
+            World.WalkUpTo(Character.transform, pet.transform);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => Inventory.GetItemCount("dront_pet") == 1, 300));
+            Assert.False(pet.isEnabled && UnityEngine.Object.FindObjectsOfType<DrontPetEntity>().Contains(pet));
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
     }
 }
