@@ -131,5 +131,24 @@ namespace SydaVio.Tests
             Assert.False(pet.isEnabled && UnityEngine.Object.FindObjectsOfType<DrontPetEntity>().Contains(pet));
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
+
+        // The lost mech dront of the dront hollow wanders and beeps ("Beep!" over it, every 5 s); E between its beeps takes
+        // it into the bag as the quest item mech_dront.
+        [Fact]
+        public void MechDrontWandersBeepsAndIsTakenWithE()
+        {
+            var dront = Meet<MechDrontEntity>("dront_hollow", "MechDrontEntity");
+            ClearAround(dront.transform.position, dront);
+            Place(dront.transform.position + new Vector3(0, 0, 12));
+            var texts = GameController.Service<TextOverCharacterService>();
+            Vector3 start = dront.transform.position;
+            Assert.True(World.RunUntil(() => texts.IsHaveForEntity(dront), 400));
+            Assert.True(World.RunUntil(() => (dront.transform.position - start).magnitude > 0.5f, 1200));
+
+            Assert.True(World.RunUntil(() => !texts.IsHaveForEntity(dront), 400));
+            World.WalkUpTo(Character.transform, dront.transform);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => Inventory.GetItemCount("mech_dront") == 1, 300));
+        }
     }
 }
