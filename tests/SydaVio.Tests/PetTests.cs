@@ -150,5 +150,31 @@ namespace SydaVio.Tests
             Program.Execute("press E");
             Assert.True(World.RunUntil(() => Inventory.GetItemCount("mech_dront") == 1, 300));
         }
+
+        // The outpost's pet: the hero who comes up to it takes it along (its script's TogglePetAction); gone to the far
+        // end of the valley, he finds it brought beside him. There E takes it into the bag (simple_pet).
+        [Fact]
+        public void OutpostPetJoinsTheHeroWhoComesUpToItAndIsBroughtAfterHim()
+        {
+            var pet = Meet<SimplePetEntity>("outpost", "SimplePetEntity");
+            Assert.Equal("outpost_pet", pet.GUID);
+            int exceptions = Engine.exceptionCount;
+            World.WalkUpTo(Character.transform, pet.transform);
+            Assert.True(World.RunUntil(() => UnityEngine.Object.FindObjectsOfType<SimplePetEntity>().Any(e => e.isEnabled && e.GUID != "outpost_pet"), 300));
+
+            Vector3 outpost = Character.transform.position;
+            Vector2 far = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().Select(p => p.GetPosition()).OrderBy(p => -(p - new Vector2(outpost.x, outpost.z)).magnitude).First();
+            Place(new Vector3(far.x, 0, far.y));
+            Assert.True((Character.transform.position - outpost).magnitude > 60);
+            SimplePetEntity joined = null;
+            Assert.True(World.RunUntil(() => (joined = UnityEngine.Object.FindObjectsOfType<SimplePetEntity>().FirstOrDefault(e => e.isEnabled && e.GetSimpleDistance(Character.gameObject) < 15)) != null, 400));
+
+            ClearAround(joined.transform.position, joined);
+            World.WalkUpTo(Character.transform, joined.transform);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => Inventory.GetItemCount("simple_pet") == 1, 300));
+            Program.Run(300);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
     }
 }
