@@ -159,6 +159,7 @@ namespace SydaVio.Tests
             var pet = Meet<SimplePetEntity>("outpost", "SimplePetEntity");
             Assert.Equal("outpost_pet", pet.GUID);
             int exceptions = Engine.exceptionCount;
+            ClearAround(pet.transform.position, pet);
             World.WalkUpTo(Character.transform, pet.transform);
             Assert.True(World.RunUntil(() => UnityEngine.Object.FindObjectsOfType<SimplePetEntity>().Any(e => e.isEnabled && e.GUID != "outpost_pet"), 300));
 
