@@ -152,7 +152,8 @@ namespace SydaVio.Tests
         }
 
         // The outpost's pet: the hero who comes up to it takes it along (its script's TogglePetAction); gone to the far
-        // end of the valley, he finds it brought beside him. There E takes it into the bag (simple_pet).
+        // end of the valley, he finds it brought beside him, also in the saved world continued. There E takes it into the
+        // bag (simple_pet).
         [Fact]
         public void OutpostPetJoinsTheHeroWhoComesUpToItAndIsBroughtAfterHim()
         {
@@ -169,6 +170,16 @@ namespace SydaVio.Tests
             Assert.True((Character.transform.position - outpost).magnitude > 60);
             SimplePetEntity joined = null;
             Assert.True(World.RunUntil(() => (joined = UnityEngine.Object.FindObjectsOfType<SimplePetEntity>().FirstOrDefault(e => e.isEnabled && e.GetSimpleDistance(Character.gameObject) < 15)) != null, 400));
+
+            // Saved (pause menu, Exit to menu) and continued with Play: the service brings it back with the world.
+            Program.Execute("press Escape");
+            Program.Click("UI/Canvas/ui-pause-menu/Container/Buttons/Button3");
+            Program.Click("UI/Canvas/ui-message/container/content-buttons/button-container-1/Yes");
+            Program.Run(5);
+            Program.Click(World.Play);
+            Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000));
+            Assert.True(World.RunUntil(() => !GameController.isPaused, 600));
+            Assert.True(World.RunUntil(() => (joined = UnityEngine.Object.FindObjectsOfType<SimplePetEntity>().FirstOrDefault(e => e.isEnabled && e.GetSimpleDistance(Character.gameObject) < 15)) != null, 600));
 
             ClearAround(joined.transform.position, joined);
             World.WalkUpTo(Character.transform, joined.transform);
