@@ -151,9 +151,9 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => Inventory.GetItemCount("mech_dront") == 1, 300));
         }
 
-        // The outpost's pet: the hero who comes up to it takes it along (its script's TogglePetAction); gone to the far
-        // end of the valley, he finds it brought beside him, also in the saved world continued. There E takes it into the
-        // bag (simple_pet).
+        // The outpost's pet: the hero who comes up to it takes it along (its script's TogglePetAction); gone to the
+        // farthest room of the valley (not the start or camp room, whose people E would talk to), he finds it brought
+        // beside him, also in the saved world continued. There E takes it into the bag (simple_pet).
         [Fact]
         public void OutpostPetJoinsTheHeroWhoComesUpToItAndIsBroughtAfterHim()
         {
@@ -165,7 +165,7 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => UnityEngine.Object.FindObjectsOfType<SimplePetEntity>().Any(e => e.isEnabled && e.GUID != "outpost_pet"), 300));
 
             Vector3 outpost = Character.transform.position;
-            Vector2 far = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().Select(p => p.GetPosition()).OrderBy(p => -(p - new Vector2(outpost.x, outpost.z)).magnitude).First();
+            Vector2 far = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().Where(p => p.m_Room.GetName() != "start" && p.m_Room.GetName() != "camp").Select(p => p.GetPosition()).OrderBy(p => -(p - new Vector2(outpost.x, outpost.z)).magnitude).First();
             Place(new Vector3(far.x, 0, far.y));
             Assert.True((Character.transform.position - outpost).magnitude > 60);
             SimplePetEntity joined = null;
