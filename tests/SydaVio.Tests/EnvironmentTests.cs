@@ -32,6 +32,10 @@ namespace SydaVio.Tests
         {
             World.NewGame();
             Assert.Equal(Ground(Hero.transform.position), Hero.transform.position.y, 2);
+            // Void cells lie between every room and the map's border, where no edge block stands.
+            float map = GameController.instance.worldFacade.worldSize + 1f;
+            Assert.DoesNotContain(GameController.instance.worldFacade.roomDistribution.GetCells(), c => c.customData != null && c.halfEdges.Any(h =>
+                Mathf.Min(h.GetStartPoint().x, h.GetStartPoint().y) < 0.01f || Mathf.Max(h.GetStartPoint().x, h.GetStartPoint().y) > map - 0.01f));
 
             // Lifted (as a knockback or a jump leaves him), he falls back to the ground.
             Hero.transform.position += Vector3.up * 3f;
