@@ -1,0 +1,95 @@
+using System.Linq;
+using SydaVio.Components.Character;
+using SydaVio.Components.Weapons;
+using SydaVio.Core;
+using SydaVio.Entities.Enemies;
+using SydaVio.Entities.Enemies.Giant;
+using SydaVio.Host;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // The Giant, the VoidSentinel and the void mech as a new game's valley holds them (README): the hero comes to the
+    // room (put there, as a walk brings him), the kind sees him, fights as its code says and dies under his blows.
+    public class GiantTests
+    {
+        static GameEntity Hero { get { return GameController.instance.playerEntity.GetCurrentCharacter(); } }
+        static HealthComponent HeroHp { get { return Hero.GetComponent<HealthComponent>(); } }
+
+        // A new game; the hero goes to the room and stands at that distance from the first entity of the type there,
+        // with the room's other enemies (the wild rooms' spiders) gone.
+        static EnemyEntity Meet(string room, string type, float distance)
+        {
+            World.NewGame();
+            Vector2 at = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().First(p => p.m_Room.GetName() == room).GetPosition();
+            Place(new Vector3(at.x, 0, at.y));
+            EnemyEntity found = null;
+            World.RunUntil(() => (found = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == type && e.isEnabled)) != null, 300);
+            Assert.NotNull(found);
+            foreach (var other in Object.FindObjectsOfType<EnemyEntity>().Where(e => e.name == "SpiderEntity").ToList())
+                EntityFactory.Destroy(other);
+            Place(found.transform.position + found.transform.forward * distance);
+            HeroHp.SetNewAmount(HeroHp.MaxAmount);
+            return found;
+        }
+
+        static void Place(Vector3 p)
+        {
+            p.y = GameController.instance.worldFacade.GetHeight(p);
+            Hero.transform.position = p;
+        }
+
+        // The hero's blow as his attack animation's "punch" strikes, facing the entity from beside it.
+        static void Strike(EnemyEntity enemy)
+        {
+            Vector3 away = Hero.transform.position - enemy.transform.position;
+            away.y = 0;
+            Place(enemy.transform.position + away.normalized * 1.5f);
+            Hero.transform.rotation = Quaternion.LookRotation(enemy.transform.position - Hero.transform.position);
+            HeroHp.SetNewAmount(HeroHp.MaxAmount);
+            Hero.GetComponent<WeaponManager>().GetCurrent().OnAnimationAttack(0);
+            Engine.Step();
+        }
+
+        static void StrikeUntilDead(EnemyEntity enemy)
+        {
+            for (int i = 0; i < 600 && !enemy.isDeath; i++) Strike(enemy);
+            Assert.True(enemy.isDeath);
+        }
+
+        // Giant: three times its size once loaded, it walks up and stamps (AIRM_BossAttackSequence); only its legs (the
+        // GiantBossParts) take blows, handing them on, and they are not solid while it strikes ("punch" states). Struck
+        // three times in a row it rages (DamageCounterComponent, AI_FlamethrowerSequence) with giant_rage.
+        [Fact]
+        public void GiantStampsTakesBlowsOnlyOnItsLegsAndRagesWhenStruck()
+        {
+            var giant = (GiantBossEntity)Meet("giant_ridge", "GiantBossEntity", 12);
+            var weapons = giant.GetComponent<WeaponManager>();
+            Animator animator = giant.GetComponent<Animator>();
+            Collider[] legs = giant.GetComponentsInChildren<GiantBossPart>().Select(p => p.GetComponent<Collider>()).ToArray();
+            int exceptions = Engine.exceptionCount;
+            Assert.Equal(3f, giant.transform.localScale.x);
+            Assert.Equal(2, legs.Length);
+            float start = HeroHp.Amount;
+            Vector3 from = giant.transform.position;
+            Assert.True(World.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsTag("punch"), 1200));
+            Engine.Step();
+            Assert.All(legs, l => Assert.False(l.enabled));
+            Assert.True(World.RunUntil(() => HeroHp.Amount < start, 300));
+            Assert.True((giant.transform.position - from).magnitude > 3);
+            Assert.Equal("giant_stomp", weapons.GetCurrent().Name);
+
+            Assert.False(giant.IsAttackable(Hero));
+            HealthComponent hp = giant.GetComponent<HealthComponent>();
+            float before = hp.Amount;
+            for (int i = 0; i < 4; i++) Strike(giant);
+            Assert.True(hp.Amount < before);
+            Assert.True(World.RunUntil(() => weapons.GetCurrent().Name == "giant_rage", 600));
+            start = HeroHp.Amount;
+            Assert.True(World.RunUntil(() => HeroHp.Amount < start, 600));
+            StrikeUntilDead(giant);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+    }
+}
