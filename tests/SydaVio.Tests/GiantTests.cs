@@ -91,5 +91,29 @@ namespace SydaVio.Tests
             StrikeUntilDead(giant);
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
+
+        // VoidSentinel: seeing the hero it calls up two spiders at him (AI_SummonSequence at its Summon clip's "summon"),
+        // then walks up and claws (AIRM_BossAttackSequence). Only the hero hurts it (a spider can't), on its legs; the
+        // hero's companion would aim at the nearest leg (IBoss).
+        [Fact]
+        public void VoidSentinelCallsUpSpidersClawsAndOnlyTheHeroHurtsIt()
+        {
+            var sentinel = (SydaVio.Entities.Enemies.Giant.VoidSentinel.VoidSentinelEntity)Meet("void_gate", "VoidSentinelEntity", 8);
+            int exceptions = Engine.exceptionCount;
+            EnemyEntity[] spiders = null;
+            Assert.True(World.RunUntil(() => (spiders = Object.FindObjectsOfType<EnemyEntity>().Where(e => e.name == "SpiderEntity" && e.isEnabled && e.GetPriorityEnemy() == Hero).ToArray()).Length == 2, 600));
+            Assert.All(spiders, s => Assert.True((s.transform.position - sentinel.transform.position).magnitude < 12));
+            Assert.False(sentinel.IsAttackable(spiders[0]));
+            Assert.True(sentinel.IsAttackable(Hero));
+            Assert.IsType<GiantBossPart>(sentinel.GetParrentTarget(Hero));
+            foreach (var spider in spiders) EntityFactory.Destroy(spider);
+
+            HeroHp.SetNewAmount(HeroHp.MaxAmount);
+            float start = HeroHp.Amount;
+            Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
+            Assert.Equal("void_claw", sentinel.GetComponent<WeaponManager>().GetCurrent().Name);
+            StrikeUntilDead(sentinel);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
     }
 }
