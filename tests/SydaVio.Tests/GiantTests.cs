@@ -115,5 +115,36 @@ namespace SydaVio.Tests
             StrikeUntilDead(sentinel);
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
+
+        // The void mech fights the hero as Dave's mech does; struck down, Dave comes out where it fell (VoidMechComponent),
+        // no enemy now: talked to, his control script (storyline_giver.gds) gives his storyline's quest, to slay the
+        // VoidSentinel, which its death completes.
+        [Fact]
+        public void TheVoidMechsDeathFreesDaveWhoGivesTheSentinelsQuest()
+        {
+            var mech = Meet("void_gate", "VoidIronMechEntity", 4);
+            var sentinel = Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "VoidSentinelEntity");
+            var quests = GameController.Service<SydaVio.QuestSystem.QuestSystem>();
+            int exceptions = Engine.exceptionCount;
+            float start = HeroHp.Amount;
+            Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
+            StrikeUntilDead(mech);
+            EnemyEntity dave = null;
+            Assert.True(World.RunUntil(() => (dave = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == "DaveEntity" && e.isEnabled)) != null, 300));
+            Assert.True((dave.transform.position - mech.transform.position).magnitude < 2);
+            Assert.False(dave.IsAttackable(Hero));
+
+            World.WalkUpTo(Hero.transform, dave.transform);
+            int count = quests.GetQuests().Count;
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameController.Service<SydaVio.DialogueSystem.DialoguesService>().enabled, 60));
+            Program.Click("UI/Canvas/ui-dialogues/answers/answer1");
+            Assert.True(World.RunUntil(() => quests.GetQuests().Count == count + 1, 300));
+            var quest = quests.GetQuests().Last();
+            Assert.Equal("The void sentinel", quest.GetHeader());
+            StrikeUntilDead(sentinel);
+            Assert.True(World.RunUntil(() => quest.IsRewarded(), 600));
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
     }
 }
