@@ -101,8 +101,14 @@ namespace SydaVio.Tests
             var sentinel = (SydaVio.Entities.Enemies.Giant.VoidSentinel.VoidSentinelEntity)Meet("void_gate", "VoidSentinelEntity", 8);
             int exceptions = Engine.exceptionCount;
             EnemyEntity[] spiders = null;
-            Assert.True(World.RunUntil(() => (spiders = Object.FindObjectsOfType<EnemyEntity>().Where(e => e.name == "SpiderEntity" && e.isEnabled && e.GetPriorityEnemy() == Hero).ToArray()).Length == 2, 600));
-            Assert.All(spiders, s => Assert.True((s.transform.position - sentinel.transform.position).magnitude < 12));
+            bool summoned = false;
+            Animator animator = sentinel.GetComponent<Animator>();
+            Assert.True(World.RunUntil(() =>
+            {
+                summoned |= animator.GetCurrentAnimatorStateInfo(0).IsName("Summon");
+                return (spiders = Object.FindObjectsOfType<EnemyEntity>().Where(e => e.name == "SpiderEntity" && e.isEnabled && e.GetPriorityEnemy() == Hero).ToArray()).Length == 2;
+            }, 600));
+            Assert.True(summoned);
             Assert.False(sentinel.IsAttackable(spiders[0]));
             Assert.True(sentinel.IsAttackable(Hero));
             Assert.IsType<GiantBossPart>(sentinel.GetParrentTarget(Hero));
