@@ -60,7 +60,8 @@ namespace SydaVio.Tests
 
         // Giant: three times its size once loaded, it walks up and stamps (AIRM_BossAttackSequence); only its legs (the
         // GiantBossParts) take blows, handing them on, and they are not solid while it strikes ("punch" states). Struck
-        // three times in a row it rages (DamageCounterComponent, AI_FlamethrowerSequence) with giant_rage.
+        // three times in a row it rages (DamageCounterComponent, AI_FlamethrowerSequence) with giant_rage. It turns its head
+        // to the hero (EnemyHeadIKController).
         [Fact]
         public void GiantStampsTakesBlowsOnlyOnItsLegsAndRagesWhenStruck()
         {
@@ -79,6 +80,9 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => HeroHp.Amount < start, 300));
             Assert.True((giant.transform.position - from).magnitude > 3);
             Assert.Equal("giant_stomp", weapons.GetCurrent().Name);
+            Transform head = giant.transform.Find("AlienHead"), ik = giant.transform.Find("target");
+            Assert.True(giant.GetComponent<RootMotion.FinalIK.CCDIK>().enabled);
+            Assert.True(Vector3.Angle(ik.position - head.position, Hero.transform.position - head.position) < 30);
 
             Assert.False(giant.IsAttackable(Hero));
             HealthComponent hp = giant.GetComponent<HealthComponent>();
