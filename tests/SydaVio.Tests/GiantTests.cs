@@ -133,15 +133,15 @@ namespace SydaVio.Tests
         public void TheVoidMechsDeathFreesDaveWhoGivesTheSentinelsQuest()
         {
             var mech = Meet("void_gate", "VoidIronMechEntity", 4);
-            var sentinel = Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "VoidSentinelEntity");
             var quests = GameController.Service<SydaVio.QuestSystem.QuestSystem>();
             int exceptions = Engine.exceptionCount;
             float start = HeroHp.Amount;
             Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
             StrikeUntilDead(mech);
+            Vector3 fell = mech.transform.position;
             EnemyEntity dave = null;
-            Assert.True(World.RunUntil(() => (dave = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == "DaveEntity" && e.isEnabled)) != null, 300));
-            Assert.True((dave.transform.position - mech.transform.position).magnitude < 2);
+            Assert.True(World.RunUntil(() => (dave = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.GUID == "Q119_the_dave_3" && e.isEnabled)) != null, 300));
+            Assert.True(Vector2.Distance(new Vector2(dave.transform.position.x, dave.transform.position.z), new Vector2(fell.x, fell.z)) < 2);
             Assert.False(dave.IsAttackable(Hero));
 
             World.WalkUpTo(Hero.transform, dave.transform);
@@ -152,6 +152,9 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => quests.GetQuests().Count == count + 1, 300));
             var quest = quests.GetQuests().Last();
             Assert.Equal("The void sentinel", quest.GetHeader());
+            EnemyEntity sentinel = null;
+            Place(mech.transform.position + new Vector3(0, 0, 20));
+            Assert.True(World.RunUntil(() => (sentinel = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == "VoidSentinelEntity" && e.isEnabled)) != null, 300));
             StrikeUntilDead(sentinel);
             Assert.True(World.RunUntil(() => quest.IsRewarded(), 600));
             Assert.Equal(exceptions, Engine.exceptionCount);
