@@ -25,11 +25,12 @@ namespace SydaVio.Tests
             Vector2 at = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().First(p => p.m_Room.GetName() == room).GetPosition();
             Place(new Vector3(at.x, 0, at.y));
             EnemyEntity found = null;
-            World.RunUntil(() => (found = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == type && e.isEnabled)) != null, 300);
+            World.RunUntil(() => (found = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == type && !e.isDeath)) != null, 300);
             Assert.NotNull(found);
+            Place(found.transform.position + found.transform.forward * distance);
+            Assert.True(World.RunUntil(() => found.isEnabled, 300));
             foreach (var other in Object.FindObjectsOfType<EnemyEntity>().Where(e => e.name == "SpiderEntity").ToList())
                 EntityFactory.Destroy(other);
-            Place(found.transform.position + found.transform.forward * distance);
             HeroHp.SetNewAmount(HeroHp.MaxAmount);
             return found;
         }
