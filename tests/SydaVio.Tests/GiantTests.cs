@@ -26,7 +26,7 @@ namespace SydaVio.Tests
             Place(new Vector3(at.x, 0, at.y));
             EnemyEntity found = null;
             World.RunUntil(() => (found = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == type && !e.isDeath)) != null, 300);
-            Assert.NotNull(found);
+            Assert.True(found != null, string.Join(";", Object.FindObjectsOfType<EnemyEntity>().Select(e => e.name + (e.transform.position - Hero.transform.position).magnitude)) + " at " + at);
             Place(found.transform.position + found.transform.forward * distance);
             Assert.True(World.RunUntil(() => found.isEnabled, 300));
             foreach (var other in Object.FindObjectsOfType<EnemyEntity>().Where(e => e.name == "SpiderEntity").ToList())
