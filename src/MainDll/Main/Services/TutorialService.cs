@@ -78,7 +78,7 @@ namespace SydaVio.Main.Services
             {
                 return;
             }
-            if (goliathScriptMachine != null)
+            if (goliathScriptMachine != null && !GameController.isPaused)
             {
                 timeout += Time.deltaTime;
                 while (timeout > 1)

@@ -818,6 +818,7 @@ public class EnemyEntity : GameEntity, IAttackable, ITerrible, ITargetable, ILev
 			if (damageBlock.GetSourceEntity().CheckType("Player") && damageBlock.GetSummaryResistanceDamage() > 0)
 			{
 				GlobalEvents.Execute("PLAYER_HIT_ENEMY", this);
+				GameController.Service<RageCollector>().Increase(damageBlock.GetRage());
 			}
 		}
 
