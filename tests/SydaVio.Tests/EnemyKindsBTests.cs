@@ -47,6 +47,13 @@ namespace SydaVio.Tests
             return found;
         }
 
+        // The other enemies about the hero are taken away, so that what hurts him is the one he met.
+        static void LeaveAlone(EnemyEntity kept)
+        {
+            foreach (var other in Object.FindObjectsOfType<EnemyEntity>().Where(e => e != kept && (e.transform.position - Hero.transform.position).magnitude < 60f).ToList())
+                EntityFactory.Destroy(other);
+        }
+
         static void Place(Vector3 p)
         {
             p.y = GameController.instance.worldFacade.GetHeight(p);
@@ -101,10 +108,12 @@ namespace SydaVio.Tests
 
         // Robot scorpion: walks up to the hero (AI_MoveToTargetWithWaypoints) and stings: at its clip's "punch" the sting's
         // hit zone (pool FX_ScorpionSting, a SpellCollider at the Tail bone's offset) strikes him.
-        [Fact(Skip = "Fails now that the start room's pools also hold the reflection shield's SpellCollider: the sting zone is not found when the test looks (cause not found yet)")]
+        [Fact]
         public void RobotScorpionWalksUpAndItsStingZoneStrikes()
         {
             var scorpion = Meet<EnemyEntity>("outpost", "RobotScorpionEntity", 10);
+            // The outpost's turret (30 m off) shoots the hero too: only the scorpion is left, so what hurts him is the sting.
+            LeaveAlone(scorpion);
             float start = HeroHp.Amount, distance = scorpion.GetSimpleDistance(Hero.gameObject);
             Assert.True(World.RunUntil(() => HeroHp.Amount < start, 900));
             Assert.True(scorpion.GetSimpleDistance(Hero.gameObject) < distance - 4);
@@ -120,8 +129,7 @@ namespace SydaVio.Tests
             var dave = Meet<EnemyEntity>("outpost", "DaveEntity", 6);
             // The outpost is a wild room (scattered spiders) with other kinds about: only Dave is left, so what hurts
             // the hero below is his mech.
-            foreach (var other in Object.FindObjectsOfType<EnemyEntity>().Where(e => e != dave && (e.transform.position - Hero.transform.position).magnitude < 40f).ToList())
-                EntityFactory.Destroy(other);
+            LeaveAlone(dave);
             Vector3 at = dave.transform.position;
             EnemyEntity mech = null;
             Assert.True(World.RunUntil(() => (mech = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == "DaveMechEntity" && e.isEnabled)) != null, 600));
