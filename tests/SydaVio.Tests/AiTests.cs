@@ -90,13 +90,15 @@ namespace SydaVio.Tests
             float spiderStart = spiderHp.Amount, mechStart = mechHp.Amount, heroStart = heroHp.Amount;
             int exceptions = Engine.exceptionCount;
 
-            bool struck = World.RunUntil(() => spiderHp.Amount < spiderStart, 900);
+            // The mech takes the spider as its enemy before its blow (which may kill it at once; a dead one is no one's
+            // target any more).
+            bool targeted = false;
+            bool struck = World.RunUntil(() => (targeted |= mech.GetPriorityEnemy() == spider) && spiderHp.Amount < spiderStart, 900);
 
             Assert.True(struck);
             Assert.True(mech.GetComponent<PlayerController>().isAiMode);
             Assert.True(mechHp.Amount < mechStart);
             Assert.Equal(heroStart, heroHp.Amount);
-            Assert.Same(spider, mech.GetPriorityEnemy());
             Assert.Equal(exceptions, Engine.exceptionCount);
             EntityFactory.Destroy(spider);
             players.Remove(mech);

@@ -95,7 +95,7 @@ namespace SydaVio.Tests
             Assert.DoesNotContain(spider, RaycastHelper.GetEntitiesInRadius(Hero.transform.position, 5f));
         }
 
-        [Fact(Skip = "Fails only in the full suite since the start room got crowded: no loot's [E] label shows (cause not found yet)")]
+        [Fact]
         public void KilledSpidersLootFallsToTheGroundAndTheInteractKeyTakesItIntoTheInventory()
         {
             // The first quest (two spider fangs; it pays money and a medkit) is finished first, so that only the loot counts.
@@ -118,8 +118,11 @@ namespace SydaVio.Tests
             Assert.All(loot, d => Assert.Equal(facade.GetHeight(d.transform.position), d.transform.position.y, 3));
 
             var expected = loot.GroupBy(d => d.item).ToDictionary(g => g.Key, g => Owned(g.Key) + g.Sum(d => d.count));
-            // The hero at the loot: its label shows, and holding the interact key draws in all the loot around.
+            // The hero at the loot, the pointer on it (what is under the pointer wins over what is around him): its label
+            // shows, and holding the interact key draws in all the loot around.
             Hero.transform.position = loot[0].transform.position;
+            World.RunUntil(() => false, 10);
+            Input.mousePosition = Camera.main.WorldToScreenPoint(loot[0].transform.position);
             World.RunUntil(() => false, 10);
             Assert.Contains(loot, d => Program.Texts().Contains("UIMouseUnderLabel: [E] " + TranslationsDataBase.GetString(d.GetInteractLabel())));
             Input.SetKey(KeyCode.E, true);

@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Assets.Scripts.IngameMenu;
 using SydaVio.Core;
 using SydaVio.Host;
+using SydaVio.Main.Helpers;
+using SydaVio.WorldGenerator;
 using UnityEngine;
 
 namespace SydaVio.Tests
@@ -10,8 +13,13 @@ namespace SydaVio.Tests
     // The game started as a player starts it: the host builds the main menu, a new game is begun there (on a first start
     // "Play" begins it; later "New game" and "Yes"), and frames run until the world is loaded and the load animation's
     // pause is over. Each test gets its own new game; saves go to a fresh folder.
+    // The valley's layout is left to chance (the rooms' places and turns, the scatter): each new game's world is the
+    // same one, as a seed makes it. When the world's facade is made (its rooms come a task later), Unity's Random and
+    // RandomHelper's System.Random are seeded, and the rooms keep their listed sides (the world option
+    // lockRoomPositions; else a Guid shuffle, which no seed reaches, picks them).
     public static class World
     {
+        public const int Seed = 3;
         public const string Play = "Canvas/ui-main-menu/container/button-container-1/Play";
         const string NewGameButton = "Canvas/ui-main-menu/container/button-container-2/NewGame";
         const string Yes = "Canvas/ui-message/container/content-buttons/button-container-1/Yes";
@@ -19,6 +27,7 @@ namespace SydaVio.Tests
 
         public static void NewGame()
         {
+            WorldFacade previous = GameController.instance != null ? GameController.instance.worldFacade : null;
             if (!started)
             {
                 string root = AppContext.BaseDirectory;
@@ -46,6 +55,10 @@ namespace SydaVio.Tests
                 Program.Click(NewGameButton);
                 Program.Click(Yes);
             }
+            RunUntil(() => GameController.instance != null && GameController.instance.worldFacade != null && GameController.instance.worldFacade != previous, 2000);
+            UnityEngine.Random.InitState(Seed);
+            typeof(RandomHelper).GetField("rand", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new System.Random(Seed));
+            GameController.instance.worldFacade.worldConfig.lockRoomPositions = true;
             RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000);
             RunUntil(() => !GameController.isPaused, 1000);
         }

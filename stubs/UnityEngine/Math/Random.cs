@@ -7,6 +7,8 @@ namespace UnityEngine
     {
         private static System.Random s_Generator = new System.Random();
 
+        public static void InitState(int seed) { s_Generator = new System.Random(seed); }
+
         public static float value => (float)s_Generator.NextDouble();
 
         public static float Range(float min, float max) => min + (max - min) * (float)(s_Generator.Next(0x1000001) / (double)0x1000000);
