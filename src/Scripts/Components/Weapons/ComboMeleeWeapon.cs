@@ -9,6 +9,7 @@ namespace SydaVio.Components.Weapons {
         public ComboMeleeWeapon(Helpers.XmlSectionAccessor config, GameEntity entity) : base(config, entity) {
             attackRange = config.GetFloat("range", 0f);
         }
+        public ComboMeleeWeapon(Helpers.XmlSectionAccessor config, GameEntity entity, System.Collections.Hashtable data) : base(config, entity, data) { attackRange = config.GetFloat("range", 0f); }
 
         public bool isLastPunchMiss = false;
         protected float attackRange = 0f;
