@@ -59,15 +59,6 @@ namespace SydaVio.Tests
             return target;
         }
 
-        // A click on an object without a unique path (a pooled list row): the pointer moves to its middle, the button goes down.
-        static void ClickOn(GameObject go)
-        {
-            var rt = (RectTransform)go.transform;
-            Vector3 p = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
-            Program.Execute("mouse " + p.x + " " + p.y);
-            Program.Execute("button 0 down");
-            Program.Execute("button 0 up");
-        }
 
         // The window's context button with this label (UIContextButtonPanel), clicked.
         static void ClickButton(string window, string label)
@@ -206,17 +197,17 @@ namespace SydaVio.Tests
             var players = GameController.instance.playerEntity.GetComponent<PlayerManager>();
             int wood = Items.GetItemCount("wood"), grenades = Items.GetItemCount("grenade"), medkits = Items.GetItemCount("medkit");
 
-            ClickOn(Recipe("Grenade"));
+            World.ClickOn(Recipe("Grenade"));
             ClickButton(Camp, "Craft");
             Assert.Equal(grenades + 1, Items.GetItemCount("grenade"));
             Assert.Equal(wood - 2, Items.GetItemCount("wood"));
 
-            ClickOn(Recipe("Wooden mech"));
+            World.ClickOn(Recipe("Wooden mech"));
             ClickButton(Camp, "Craft");
             Assert.Equal(0, Items.GetItemCount("wood"));
             Assert.Equal("WoodMech_1", players.GetSlot(1).name);
 
-            ClickOn(Recipe("Medkit"));
+            World.ClickOn(Recipe("Medkit"));
             Assert.False(HasButton(Camp, "Craft"));
             Program.Execute("press Alpha4");
             Assert.Equal(medkits, Items.GetItemCount("medkit"));
@@ -237,13 +228,7 @@ namespace SydaVio.Tests
             Assert.Equal(elixirs - 1, Items.GetItemCount("elixir_regeneration"));
             Program.Execute("press Escape");
 
-            Program.Execute("press Escape");
-            Program.Click("UI/Canvas/ui-pause-menu/Container/Buttons/Button3");
-            Program.Click("UI/Canvas/ui-message/container/content-buttons/button-container-1/Yes");
-            Program.Run(5);
-            Program.Click(World.Play);
-            Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000));
-            Assert.True(World.RunUntil(() => !GameController.isPaused, 600));
+            World.SaveAndContinue();
             Assert.Equal(elixirs - 1, Items.GetItemCount("elixir_regeneration"));
 
             WalkTo("Storage");

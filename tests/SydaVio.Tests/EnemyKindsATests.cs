@@ -19,7 +19,7 @@ namespace SydaVio.Tests
         static HealthComponent HeroHealth { get { return Hero.GetComponent<HealthComponent>(); } }
 
         // A new game; the hero walks into the room and stops at the given distance from the first of the kind there.
-        static EnemyEntity Meet(string type, string room, float distance)
+        internal static EnemyEntity Meet(string type, string room, float distance)
         {
             World.NewGame();
             Vector2 at = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().First(p => p.m_Room.GetName() == room).GetPosition();

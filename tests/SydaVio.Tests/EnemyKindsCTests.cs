@@ -19,15 +19,9 @@ namespace SydaVio.Tests
         // is left alone with him (the room's other kinds and wandering spiders taken away).
         static EnemyEntity Meet(string type, string room, float distance)
         {
-            World.NewGame();
-            Vector2 at = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().First(p => p.m_Room.GetName() == room).GetPosition();
-            Hero.transform.position = new Vector3(at.x, Hero.transform.position.y, at.y);
-            EnemyEntity enemy = null;
-            World.RunUntil(() => (enemy = Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.eType == type && e.isEnabled)) != null, 300);
+            EnemyEntity enemy = EnemyKindsATests.Meet(type, room, distance);
             foreach (var other in Object.FindObjectsOfType<EnemyEntity>().Where(e => e != enemy && e.GetSimpleDistance(enemy.gameObject) < 40f).ToList())
                 EntityFactory.Destroy(other);
-            Hero.transform.position = enemy.transform.position + enemy.transform.forward * distance;
-            HeroHealth.SetNewAmount(HeroHealth.MaxAmount);
             return enemy;
         }
 

@@ -18,7 +18,6 @@ namespace SydaVio.Tests
     {
         const string Pause = "UI/Canvas/ui-pause-menu/Container/Buttons/Button";
         const string Hero = "UI/Canvas/inventory-window/";
-        const string Slots = Hero + "inventory-contents/right/mech-info/inventory-grid/inventory/slot";
 
         static InventoryService Inventory { get { return GameController.Service<InventoryService>(); } }
 
@@ -26,18 +25,6 @@ namespace SydaVio.Tests
 
         static bool Paused() { return Shown("UI/Canvas/ui-pause-menu"); }
 
-        static string SlotOf(string item)
-        {
-            return Slots + (Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == item && it.Count > 0) + 1);
-        }
-
-        static void RightClick(string path)
-        {
-            var rt = (RectTransform)GameObject.Find(path).transform;
-            Input.mousePosition = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
-            Program.Execute("button 1 down");
-            Program.Execute("button 1 up");
-        }
 
         // Pause, Exit to menu, Yes: the world is saved and the main menu loads.
         static void ToMainMenu()
@@ -130,12 +117,12 @@ namespace SydaVio.Tests
             World.NewGame();
             Program.Execute("press Tab");
             int from = Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == "wood");
-            Program.Click(SlotOf("wood"));
-            Program.Click(Slots + "20");
+            Program.Click(World.SlotOf("wood"));
+            Program.Click(World.Slots + "20");
             Assert.Equal("wood", Inventory.grids["inventory"].GetItem(19).Name);
             Assert.True(Inventory.grids["inventory"].GetItem(from) == null || Inventory.grids["inventory"].GetItem(from).Count == 0);
 
-            RightClick(Slots + "20");
+            World.RightClick(World.Slots + "20");
             Assert.Contains(Hero + "menu-window/contents/item1: Drop", Program.Texts());
             Program.Click(Hero + "menu-window/contents/item1");
             Assert.Equal(0, Inventory.GetItemCount("wood"));
@@ -251,7 +238,7 @@ namespace SydaVio.Tests
         {
             World.NewGame();
             Program.Execute("press Tab");
-            RightClick(SlotOf("old_letter"));
+            World.RightClick(World.SlotOf("old_letter"));
             Assert.Contains(Hero + "menu-window/contents/item1: Read", Program.Texts());
             Program.Click(Hero + "menu-window/contents/item1");
             Program.Run(2);

@@ -19,7 +19,6 @@ namespace SydaVio.Tests
     public class PetTests
     {
         const string Hero = "UI/Canvas/inventory-window/";
-        const string Slots = Hero + "inventory-contents/right/mech-info/inventory-grid/inventory/slot";
 
         static GameEntity Character { get { return GameController.instance.playerEntity.GetCurrentCharacter(); } }
         static HealthComponent HeroHp { get { return Character.GetComponent<HealthComponent>(); } }
@@ -49,18 +48,6 @@ namespace SydaVio.Tests
                 EntityFactory.Destroy(e);
         }
 
-        static string SlotOf(string item)
-        {
-            return Slots + (Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == item && it.Count > 0) + 1);
-        }
-
-        static void RightClick(string path)
-        {
-            var rt = (RectTransform)GameObject.Find(path).transform;
-            Input.mousePosition = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
-            Program.Execute("button 1 down");
-            Program.Execute("button 1 up");
-        }
 
         // The daemons' dront: the hero who comes near is noticed (its Alert, AI_ScanAlertTarget), then bitten; it dies
         // under his blows.
@@ -97,18 +84,18 @@ namespace SydaVio.Tests
             Place(enemy.transform.position + new Vector3(18, 0, 0));
             int exceptions = Engine.exceptionCount;
             Program.Execute("press Tab");
-            RightClick(SlotOf("dront_collar"));
+            World.RightClick(World.SlotOf("dront_collar"));
             Assert.DoesNotContain(": Wear", Program.Texts());
             Program.Execute("press Escape");
             Program.Run(2);
 
             Inventory.AddItem("spider_fang", 1, null);
             Program.Execute("press Tab");
-            RightClick(SlotOf("dront_collar"));
+            World.RightClick(World.SlotOf("dront_collar"));
             Assert.Contains(Hero + "menu-window/contents/item1: Wear Spider fang", Program.Texts());
             Program.Click(Hero + "menu-window/contents/item1");
             Assert.Equal(0, Inventory.GetItemCount("dront_collar") + Inventory.GetItemCount("spider_fang"));
-            RightClick(SlotOf("dront_pet"));
+            World.RightClick(World.SlotOf("dront_pet"));
             Assert.Contains(Hero + "menu-window/contents/item1: Setup", Program.Texts());
             Program.Click(Hero + "menu-window/contents/item1");
             Assert.Equal(0, Inventory.GetItemCount("dront_pet"));
@@ -172,13 +159,7 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => (joined = UnityEngine.Object.FindObjectsOfType<SimplePetEntity>().FirstOrDefault(e => e.isEnabled && e.GetSimpleDistance(Character.gameObject) < 15)) != null, 400));
 
             // Saved (pause menu, Exit to menu) and continued with Play: the service brings it back with the world.
-            Program.Execute("press Escape");
-            Program.Click("UI/Canvas/ui-pause-menu/Container/Buttons/Button3");
-            Program.Click("UI/Canvas/ui-message/container/content-buttons/button-container-1/Yes");
-            Program.Run(5);
-            Program.Click(World.Play);
-            Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000));
-            Assert.True(World.RunUntil(() => !GameController.isPaused, 600));
+            World.SaveAndContinue();
             Assert.True(World.RunUntil(() => (joined = UnityEngine.Object.FindObjectsOfType<SimplePetEntity>().FirstOrDefault(e => e.isEnabled && e.GetSimpleDistance(Character.gameObject) < 15)) != null, 600));
 
             ClearAround(joined.transform.position, joined);

@@ -99,15 +99,6 @@ namespace SydaVio.Tests
             }
         }
 
-        // A click on an object without a unique path (a pooled list row): the pointer moves to its middle, the button goes down.
-        static void ClickOn(GameObject go)
-        {
-            var rt = (RectTransform)go.transform;
-            Vector3 p = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
-            Program.Execute("mouse " + p.x + " " + p.y);
-            Program.Execute("button 0 down");
-            Program.Execute("button 0 up");
-        }
 
         // Through the portal: the welcome; a spider shot; the wood the hero carries sends him to the camp; at the camp he
         // crafts the wooden mech, chooses it on the wheel, punches the spider that comes by the shrine (his rage rises),
@@ -134,7 +125,7 @@ namespace SydaVio.Tests
             WalkTo(camp.position, 3f);
             Program.Execute("press E");
             Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/camp-window") != null, 300));
-            ClickOn(Object.FindObjectsOfType<Text>().First(t => t.isActiveAndEnabled && t.text.StartsWith("Wooden mech [")).transform.parent.gameObject);
+            World.ClickOn(Object.FindObjectsOfType<Text>().First(t => t.isActiveAndEnabled && t.text.StartsWith("Wooden mech [")).transform.parent.gameObject);
             Transform buttons = GameObject.Find("UI/Canvas/camp-window/content-buttons").transform;
             Program.Click("UI/Canvas/camp-window/content-buttons/" + Enumerable.Range(0, buttons.childCount).Select(buttons.GetChild)
                 .First(b => b.gameObject.activeSelf && b.GetComponentInChildren<Text>().text == "Craft").name);

@@ -5,8 +5,10 @@ using Assets.Scripts.IngameMenu;
 using SydaVio.Core;
 using SydaVio.Host;
 using SydaVio.Main.Helpers;
+using SydaVio.Extensions.Components.Inventory;
 using SydaVio.WorldGenerator;
 using UnityEngine;
+using Xunit;
 
 namespace SydaVio.Tests
 {
@@ -23,6 +25,7 @@ namespace SydaVio.Tests
         public const string Play = "Canvas/ui-main-menu/container/button-container-1/Play";
         const string NewGameButton = "Canvas/ui-main-menu/container/button-container-2/NewGame";
         const string Yes = "Canvas/ui-message/container/content-buttons/button-container-1/Yes";
+        public const string Slots = "UI/Canvas/inventory-window/inventory-contents/right/mech-info/inventory-grid/inventory/slot";
         static bool started;
 
         public static void NewGame()
@@ -71,6 +74,42 @@ namespace SydaVio.Tests
             hero.position = thing.position - to.normalized * 1.8f;
             hero.rotation = Quaternion.LookRotation(to);
             Program.Run(10);
+        }
+
+        // The inventory window's slot that holds the item (its place in the bag's grid).
+        public static string SlotOf(string item)
+        {
+            return Slots + (Array.FindIndex(GameController.Service<InventoryService>().grids["inventory"].GetItems(), it => it != null && it.Name == item && it.Count > 0) + 1);
+        }
+
+        public static void RightClick(string path)
+        {
+            var rt = (RectTransform)GameObject.Find(path).transform;
+            Input.mousePosition = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
+            Program.Execute("button 1 down");
+            Program.Execute("button 1 up");
+        }
+
+        // A click on an object without a unique path (a pooled list row): the pointer moves to its middle, the button goes down.
+        public static void ClickOn(GameObject go)
+        {
+            var rt = (RectTransform)go.transform;
+            Vector3 p = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
+            Program.Execute("mouse " + p.x + " " + p.y);
+            Program.Execute("button 0 down");
+            Program.Execute("button 0 up");
+        }
+
+        // Saved (pause menu, Exit to menu) and continued with Play, as a player does.
+        public static void SaveAndContinue()
+        {
+            Program.Execute("press Escape");
+            Program.Click("UI/Canvas/ui-pause-menu/Container/Buttons/Button3");
+            Program.Click(Yes);
+            Program.Run(5);
+            Program.Click(Play);
+            Assert.True(RunUntil(() => GameController.isLoaded && GameController.instance != null, 2000));
+            Assert.True(RunUntil(() => !GameController.isPaused, 600));
         }
 
         public static bool RunUntil(Func<bool> done, int maxFrames)
