@@ -152,15 +152,20 @@ namespace SydaVio.Tests
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
 
-        // The Horner readies itself (PrepareRun) and rams: the collision hurts (EnemyRamComponent).
+        // The Horner readies itself (PrepareRun) and rams: the collision hurts (EnemyRamComponent); its fast stop
+        // (RunStopFast) ends and it rams again.
         [Fact]
         public void HornerRamsTheHero()
         {
             var horner = Meet("HornerEntity", "meadow", 10f);
             int exceptions = Engine.exceptionCount;
-            var states = States(horner, () => HeroHealth.Amount < HeroHealth.MaxAmount, 900);
-            Assert.Contains("PrepareRun", states);
-            Assert.True(HeroHealth.Amount < HeroHealth.MaxAmount);
+            for (int ram = 0; ram < 2; ram++)
+            {
+                HeroHealth.SetNewAmount(HeroHealth.MaxAmount);
+                var states = States(horner, () => HeroHealth.Amount < HeroHealth.MaxAmount, 900);
+                Assert.Contains("PrepareRun", states);
+                Assert.True(HeroHealth.Amount < HeroHealth.MaxAmount);
+            }
             StrikeDown(horner);
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
