@@ -65,8 +65,9 @@ namespace SydaVio.Tests
             Program.Execute("mouse " + s.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + s.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
-        // At the base the camp skill (R) opens the base window; its build key (4) builds (or upgrades) what it selects.
-        static void BuildAtTheBase()
+        // At the base the camp skill (R) opens the base window; its build key (4) builds (or upgrades) what it selects
+        // (the rows of base.xml's items: Down arrow moves on from the row selected last).
+        static void BuildAtTheBase(int down = 0)
         {
             var slot = GameController.Service<SpellSystemService>().GetSpellSlot(2);
             Assert.Equal("HeroCampSpell", slot.spell);
@@ -74,6 +75,7 @@ namespace SydaVio.Tests
             Program.Execute("press R");
             var baseWindow = GameController.Service<UIWindowServices>().GetWindow<UIBaseWindow>();
             Assert.True(baseWindow.gameObject.activeSelf);
+            for (int i = 0; i < down; i++) Program.Execute("press DownArrow");
             Program.Execute("press Alpha4");
             Assert.True(World.RunUntil(() => GameController.instance.inputService.CheckLayer(UIBaseWindow.inputlayer), 1000));
             Program.Execute("press Escape");
@@ -267,6 +269,85 @@ namespace SydaVio.Tests
             Assert.Equal(1, Inventory.GetItemCount("StoneMech_1_Molot"));
             Assert.Equal(2, GameController.instance.worldFacade.roomDistribution.GetRoomPoints().Length);
             Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
+        // The base window's rows after the main building (base.xml): the building stands on its place (base_template.xml).
+        static T BuildAtTheBase<T>(int down) where T : GameEntity
+        {
+            WalkTo(BasePlace + Vector3.right * 4f, 1f);
+            int wood = Inventory.GetItemCount("wood");
+            BuildAtTheBase(down);
+            Assert.Equal(wood - 2, Inventory.GetItemCount("wood"));
+            return GameController.Service<PlayerBaseService>().GetEntitys<T>().Single();
+        }
+
+        const string CampTabs = "UI/Canvas/camp-window/header/tabs/tab-container/";
+
+        // The weapon maker: E at it opens the camp window on its weaponmaker tab, whose recipe (craft.ini owner
+        // weaponmaker, the wooden mech's sword) 4 crafts.
+        [Fact]
+        public void TheWeaponMakerCraftsItsRecipeInTheWeaponmakerTab()
+        {
+            World.NewGame();
+            WeaponMakerEntity maker = BuildAtTheBase<WeaponMakerEntity>(1);
+            int wood = Inventory.GetItemCount("wood");
+            WalkTo(maker.transform.position, 2f);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/camp-window") != null, 300));
+            Assert.NotNull(GameObject.Find(CampTabs + "weaponmaker"));
+            Assert.Null(GameObject.Find(CampTabs + "alchemy"));
+            Assert.Contains(": Wooden sword [", Program.Texts());
+            Program.Execute("press Alpha4");
+            Assert.Equal(1, Inventory.GetItemCount("WoodMech_1_Sword"));
+            Assert.Equal(wood - 2, Inventory.GetItemCount("wood"));
+        }
+
+        // The alchemical machine (a CraftBuildingEntity, not interactable) adds the alchemy tab to the camp window that the
+        // weapon maker opens: there its recipe (craft.ini owner alchemy) is crafted.
+        [Fact]
+        public void TheAlchemicalMachineAddsTheAlchemyTabWhereItsRecipeIsCrafted()
+        {
+            World.NewGame();
+            WeaponMakerEntity maker = BuildAtTheBase<WeaponMakerEntity>(1);
+            Assert.Equal("AlchemicalMachineEntity", BuildAtTheBase<CraftBuildingEntity>(1).name);
+            Inventory.AddItem("spider_fang", 2);
+            Inventory.AddItem("stone", 1);
+            int elixirs = Inventory.GetItemCount("elixir_regeneration");
+            WalkTo(maker.transform.position, 2f);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/camp-window") != null, 300));
+            Program.Click(CampTabs + "alchemy");
+            Assert.DoesNotContain(": Wooden sword [", Program.Texts());
+            Program.Execute("press Alpha4");
+            Assert.Equal(elixirs + 1, Inventory.GetItemCount("elixir_regeneration"));
+            Assert.Equal(0, Inventory.GetItemCount("spider_fang"));
+        }
+
+        // The garage: E on foot at the empty garage opens its window; a slot's row parks that slot's mech in the garage,
+        // the row of the emptied slot takes it out again.
+        [Fact]
+        public void TheGarageParksAMechAndReturnsIt()
+        {
+            World.NewGame();
+            GarageEntity garage = BuildAtTheBase<GarageEntity>(3);
+            var craft = GameController.Service<global::SydaVio.Services.Craft.CraftService>();
+            Assert.True(craft.Craft(craft.FindRecipe("WoodMech_1")));
+            var players = GameController.instance.playerEntity.GetComponent<global::SydaVio.Components.Character.PlayerManager>();
+            var mech = players.GetSlot(1);
+            WalkTo(garage.transform.position, 2f);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/garage-window") != null, 300));
+            const string slot1 = "UI/Canvas/garage-window/MenuGarage/AnyAction/Item(Clone)";
+            Assert.Contains(slot1 + "/Text: 1. WoodMech_1", Program.Texts());
+            Program.Click(slot1);
+            Assert.Same(mech, garage.mech);
+            Assert.Null(players.GetSlot(1));
+            Assert.Contains(slot1 + "/Text: 1. Empty slot", Program.Texts());
+            Program.Click(slot1);
+            Assert.Null(garage.mech);
+            Assert.Same(mech, players.GetSlot(1));
+            Program.Click("UI/Canvas/garage-window/content-buttons/CloseButton");
+            Assert.Null(GameObject.Find("UI/Canvas/garage-window"));
         }
 
         // The kit's "Build" in the inventory's item menu (a right click on its slot) starts the brush with the draft.

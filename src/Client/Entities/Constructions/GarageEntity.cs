@@ -69,6 +69,9 @@ namespace SydaVio.Entities.Constructions
                 }
                 else
                 {
+                    var window = GameController.Service<UIWindowServices>().GetWindow<UI.UISystem.Garage.GarageWindow>();
+                    window.mainGarage = this;
+                    window.SetActive(true);
                     GameController.Service<LevelNotificationService>().ShowInstant("", T._("_GARAGE_REQUIRE_GOLIATH"), 3);
                     return;
                 }
