@@ -144,10 +144,11 @@ namespace SydaVio.Tests
             FightUntilAText(true);
             Assert.True(GameController.Service<RageCollector>().GetValue() > 0f);
             Step("Each blow fills your rage; when it is full, hold the attack button to unleash it.", 1);
-            // From the moment this text comes, the spiders' deaths are counted (three spiders come for the hero).
+            // From the moment this text comes, the spiders' deaths are counted (three spiders come for the hero); the last
+            // text comes with the third (one blow may kill two).
             Assert.True(World.RunUntil(() => Info.gameObject.activeSelf, 120));
-            int killed = 0;
-            System.Action<string, object[]> count = (name, args) => killed++;
+            int killed = 0, ending = 0;
+            System.Action<string, object[]> count = (name, args) => { killed++; if (ending == 0 && Info.gameObject.activeSelf) ending = killed; };
             GlobalEvents.AttachToEvent(TutorialService.KILL_SPIDER, count);
             try
             {
@@ -158,7 +159,7 @@ namespace SydaVio.Tests
             {
                 GlobalEvents.DetachFromEvent(TutorialService.KILL_SPIDER, count);
             }
-            Assert.Equal(3, killed);
+            Assert.Equal(3, ending);
             Assert.Equal("Training complete. Press Continue to set out.", Info.text.text);
             Program.Click(Panel + "Continue");
             Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == "Talsacentavr-303", 3000));

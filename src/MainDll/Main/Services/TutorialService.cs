@@ -78,7 +78,7 @@ namespace SydaVio.Main.Services
             {
                 return;
             }
-            if (goliathScriptMachine != null && !GameController.isPaused)
+            if (goliathScriptMachine != null)
             {
                 timeout += Time.deltaTime;
                 while (timeout > 1)
