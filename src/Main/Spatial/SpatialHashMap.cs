@@ -85,10 +85,15 @@ namespace SydaVio.NewScattering
             data.SetupIndices(new int[0]);
         }
 
-        // Re-hashes an object that has moved; one not held yet is added.
+        // Re-hashes an object that has moved (GameEntity.Update). One not held yet is added only when it is an attackable
+        // body that no factory puts in (the hero's characters, the Giant's legs); the PlayerEntity, a spell's bomb and what
+        // EntityFactory made out of the world stay out.
         public void UpdatePosition(T data)
         {
-            Insert(data);
+            if (m_Entries.ContainsKey(data) || data is SydaVio.Interfaces.IAttackable)
+            {
+                Insert(data);
+            }
         }
 
         public List<T> GetAllDatas()

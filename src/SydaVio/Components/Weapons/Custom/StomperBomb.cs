@@ -57,7 +57,7 @@ namespace SydaVio.Components.Weapons.Custom
                 var entities = RaycastHelper.GetEntitiesInRadius(sourcePosition, sourceWeapon.config.GetFloat("bombRadius", 5f));
                 foreach (var entity in entities)
                 {
-                    if (sourceEntity.name != entity.name && InteractionHelper.IsAttackable(entity, sourceEntity))
+                    if (sourceEntity.name != entity.name)
                     {
                         var block = sourceWeapon.GetDamageBlock(0);
                         block.GetDamage(0).AddOption("epicenter", sourcePosition.GetString());
