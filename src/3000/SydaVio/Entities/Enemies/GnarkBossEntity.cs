@@ -19,7 +19,7 @@ namespace SydaVio.Entities.Enemies
     public class GnarkBossEntity : EnemyEntity, IInteractable, ITalkable
     {
 
-        public List<GameEntity> excludedEntities = new List<GameEntity>();
+        public List<GameEntity> excludedEntities;
 
         public int angryRunPoints;
         public int maxAngryRunPoints;
