@@ -46,7 +46,8 @@ namespace SydaVio.Tests
             File.WriteAllText(report, "stale");
             EditorGame();
 
-            Assert.True(!File.Exists(report) || File.ReadAllText(report).StartsWith("Configuration files contains errors:"));
+            Assert.True(File.Exists(report), "no report " + report);
+            Assert.StartsWith("Configuration files contains errors:", File.ReadAllText(report));
             Assert.True(MegaConsole.enabled);
             Assert.False(ConfigDatabase.instance.GetSection("globalSettings", "global").GetBool("consoleEnabled", true));
         }

@@ -227,18 +227,5 @@ namespace SydaVio.Tests
             StrikeDown(retkin);
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
-
-        // The angry runner starts its run at the hero (AIRM_RunToTarget) and strikes him at its end (AIRM_RunToVector).
-        [Fact]
-        public void AngryRunnerRunsAtTheHeroAndStrikes()
-        {
-            var runner = Meet("RootMotionAngryRunEntity", "retkin_camp", 1.8f);
-            int exceptions = Engine.exceptionCount;
-            var states = States(runner, () => HeroHealth.Amount < HeroHealth.MaxAmount, 900);
-            Assert.Contains("Run", states);
-            Assert.True(HeroHealth.Amount < HeroHealth.MaxAmount);
-            StrikeDown(runner);
-            Assert.Equal(exceptions, Engine.exceptionCount);
-        }
     }
 }

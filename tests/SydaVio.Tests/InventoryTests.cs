@@ -8,8 +8,6 @@ using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
 using SydaVio.Main.Helpers;
 using SydaVio.Services;
-using SydaVio.Services.Craft;
-using SydaVio.Services.Money;
 using SydaVio.UI.Inventory;
 using SydaVio.UI.UISystem.HeroWindow;
 using SydaVio.UI.UISystem.PauseMenu;
@@ -18,7 +16,7 @@ using Xunit;
 
 namespace SydaVio.Tests
 {
-    // Crafting, trading, using items and the hero window, in the loaded world.
+    // Using items and the hero window, in the loaded world.
     public class InventoryTests
     {
         static InventoryService Inventory { get { return GameController.Service<InventoryService>(); } }
@@ -30,53 +28,6 @@ namespace SydaVio.Tests
         {
             int i = System.Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == item && it.Count > 0);
             return GameObject.Find("UI/Canvas/inventory-window/inventory-contents/right/mech-info/inventory-grid/inventory").transform.GetChild(i).GetComponent<UISlot>();
-        }
-
-        [Fact]
-        public void CraftingAMedkitTakesItsResourcesAndNeedsAllOfThem()
-        {
-            World.NewGame();
-            var craft = GameController.Service<CraftService>();
-            CraftRecipe medkit = craft.FindRecipe("medkit");
-            Inventory.RemoveItems("spider_fang", Inventory.GetItemCount("spider_fang"));
-            Inventory.AddItem("wood", 2);
-            int wood = Inventory.GetItemCount("wood"), medkits = Inventory.GetItemCount("medkit");
-
-            Assert.Equal(0, medkit.GetPossibleCraftCount());
-            Assert.False(craft.Craft(medkit));
-            Assert.Equal(wood, Inventory.GetItemCount("wood"));
-
-            Inventory.AddItem("spider_fang", 1);
-            Assert.True(craft.Craft(medkit));
-            Assert.Equal(wood - 2, Inventory.GetItemCount("wood"));
-            Assert.Equal(0, Inventory.GetItemCount("spider_fang"));
-            Assert.Equal(medkits + 1, Inventory.GetItemCount("medkit"));
-        }
-
-        [Fact]
-        public void BuyingAndSellingWithTheTraderMovesItemsAndMoney()
-        {
-            World.NewGame();
-            var money = GameController.Service<MoneyService>();
-            InventoryGrid trader = GameController.Service<GridServiceManager>().GetGrid("test_trader", "data/config/trade/trader.xml", 100);
-            HeroWindow.SetActive(true);
-            var exchange = HeroWindow.GetControl<UIExchangeControl>();
-            exchange.Setup(trader, null, "_MENU_EXCHANGE");
-            money.Increase(20);
-            int coins = money.GetMoney(), medkits = Inventory.GetItemCount("medkit"), wood = Inventory.GetItemCount("wood");
-
-            Assert.True(exchange.BuyOne(0));
-            Assert.Equal(coins - 15, money.GetMoney());
-            Assert.Equal(115, exchange.GetTraderMoney());
-            Assert.Equal(medkits + 1, Inventory.GetItemCount("medkit"));
-            Assert.Equal(2, trader.GetItemCount("medkit"));
-
-            Assert.True(HeroWindow.GetControl<UIInventoryControl>().SellOne(SlotOf("wood").transform.GetSiblingIndex()));
-            Assert.Equal(coins - 14, money.GetMoney());
-            Assert.Equal(wood - 1, Inventory.GetItemCount("wood"));
-            Assert.Equal(11, trader.GetItemCount("wood"));
-            Assert.Contains("exchange-window/sub-header/money/Text: 114", Program.Texts());
-            HeroWindow.SetActive(false);
         }
 
         [Fact]

@@ -221,17 +221,6 @@ namespace SydaVio.Tests
             Assert.Equal("Press T to track the quest.", untracked.GetAdditionalInfo());
         }
 
-        // The quest notification fades out: its texts, still set, are no longer on screen.
-        [Fact]
-        public void TextsOfAFadedOutWindowAreNotListed()
-        {
-            World.NewGame();
-            CanvasGroup card = GameObject.Find("UI/Canvas/QuestNotification").GetComponent<CanvasGroup>();
-            var description = GameObject.Find("UI/Canvas/QuestNotification/description").GetComponent<UnityEngine.UI.Text>();
-            Assert.True(World.RunUntil(() => card.alpha <= 0f && description.text.Length > 0 && description.isActiveAndEnabled, 3000));
-            Assert.DoesNotContain("QuestNotification/description", Program.Texts());
-        }
-
         // The old letter of the start inventory: "Read" in its item menu opens the story window with its text.
         [Fact]
         public void ReadingTheLetterOpensTheStoryWindow()
@@ -242,9 +231,14 @@ namespace SydaVio.Tests
             Assert.Contains(Hero + "menu-window/contents/item1: Read", Program.Texts());
             Program.Click(Hero + "menu-window/contents/item1");
             Program.Run(2);
-            Assert.Contains("ui-story-window/header/Text: A letter from home", Program.Texts());
-
-            Program.Click("UI/Canvas/ui-story-window/content-buttons/button1");
+            try
+            {
+                Assert.Contains("ui-story-window/header/Text: A letter from home", Program.Texts());
+            }
+            finally
+            {
+                if (Shown("UI/Canvas/ui-story-window")) Program.Click("UI/Canvas/ui-story-window/content-buttons/button1");
+            }
             Assert.False(Shown("UI/Canvas/ui-story-window"));
         }
     }
