@@ -42,7 +42,7 @@ namespace SydaVio.Tests
         [Fact]
         public void EditorModeRunsTheConfigSelfTestWhichRewritesItsReport()
         {
-            string report = PathUtils.GetPath("data/config_errors.log");
+            string report = Path.Combine(World.Root, "data/config_errors.log");
             File.WriteAllText(report, "stale");
             EditorGame();
 

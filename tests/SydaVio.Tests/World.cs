@@ -28,14 +28,22 @@ namespace SydaVio.Tests
         public const string Slots = "UI/Canvas/inventory-window/inventory-contents/right/mech-info/inventory-grid/inventory/slot";
         static bool started;
 
+        // The checkout's root (the game's working directory: data/, Profile/).
+        public static readonly string Root = FindRoot();
+
+        static string FindRoot()
+        {
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "SydaVio.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
+            return root;
+        }
+
         public static void NewGame()
         {
             WorldFacade previous = GameController.instance != null ? GameController.instance.worldFacade : null;
             if (!started)
             {
-                string root = AppContext.BaseDirectory;
-                while (!File.Exists(Path.Combine(root, "SydaVio.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
-                Directory.SetCurrentDirectory(root);
+                Directory.SetCurrentDirectory(Root);
                 string saves = Path.Combine(Path.GetTempPath(), "sydavio-saves-" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(saves);
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", saves);
