@@ -30,7 +30,17 @@ namespace SydaVio.Entities.Gadgets
         }
         void IInventoryAction.ProcessPopupActions(UISlot slot, List<UIPopupAction> actionList, bool isChest = false)
         {
-
+            // A worn weapon in the bag (an equipped one wears a copy of its data) gets back its punchLimit blows.
+            if (config == null || slot.container != "inventory" || !data.ContainsKey("punch_count")) return;
+            int limit = (int)config.GetFloat("punchLimit", 0);
+            if (System.Convert.ToSingle(data["punch_count"]) >= limit) return;
+            actionList.Insert(0, new UIDelegatePopupAction("_MENU_REPAIRING", () => {
+                Hashtable itemData = slot.GetItem().data;
+                itemData["punch_count"] = limit;
+                itemData["progress"] = 1f;
+                itemData["isBroken"] = false;
+                slot.SetItem(slot.GetItem());
+            }));
         }
     }
 }

@@ -29,6 +29,7 @@ namespace SydaVio.Main.Components.ControlSystem.ActionMachine.Actions
 
 		private ActionInteractState currentState;
 		private string previousWeapon;
+		private System.Collections.Hashtable previousWeaponData;
 		private int interactCounter;
 		private bool start;
 		private int interactType = 0;
@@ -105,6 +106,7 @@ namespace SydaVio.Main.Components.ControlSystem.ActionMachine.Actions
 				GlobalEvents.AttachToEvent("PlayerGetDamage", OnPlayerAttaked);
 
 				previousWeapon = weaponManager.GetCurrent().Name;
+				previousWeaponData = weaponManager.GetCurrent().data;
 				string weaponName = sourceEntity.config.GetString("interactWeapon", "");
 				weaponManager.SetWeapon(weaponName, null);
 
@@ -141,7 +143,7 @@ namespace SydaVio.Main.Components.ControlSystem.ActionMachine.Actions
 			}
 			if (previousWeapon != null)
 			{
-				weaponManager.SetWeapon(previousWeapon, null);
+				weaponManager.SetWeapon(previousWeapon, previousWeaponData);
 			}
 
 			mover.isPathfindingEnabled = true;
