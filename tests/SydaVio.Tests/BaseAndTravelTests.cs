@@ -22,7 +22,7 @@ namespace SydaVio.Tests
 
         static Transform Hero { get { return GameController.instance.playerEntity.GetCurrentCharacter().transform; } }
 
-        static Vector3 BasePlace
+        internal static Vector3 BasePlace
         {
             get
             {
@@ -32,7 +32,7 @@ namespace SydaVio.Tests
         }
 
         // Walks the hero with the move keys (relative to the camera) until he is within `near` of the target.
-        static void WalkTo(Vector3 target, float near)
+        internal static void WalkTo(Vector3 target, float near)
         {
             string held = null;
             for (int i = 0; i < 3000; i++)
@@ -80,7 +80,7 @@ namespace SydaVio.Tests
             Assert.False(baseWindow.gameObject.activeSelf);
         }
 
-        static MainBuildingEntity BuildMainBuilding()
+        internal static MainBuildingEntity BuildMainBuilding()
         {
             WalkTo(BasePlace + Vector3.right * 4f, 1f);
             BuildAtTheBase();

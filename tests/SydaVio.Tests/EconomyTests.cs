@@ -26,7 +26,7 @@ namespace SydaVio.Tests
         const string Inventory = Hero + "inventory-contents/right/mech-info/inventory-grid/inventory/";
 
         // The camp window's row of a recipe, by the name it shows.
-        static GameObject Recipe(string name)
+        internal static GameObject Recipe(string name)
         {
             return Object.FindObjectsOfType<Text>().First(t => t.isActiveAndEnabled && t.text.StartsWith(name + " [") && t.transform.parent.parent.name == "Panel").transform.parent.gameObject;
         }
@@ -34,7 +34,7 @@ namespace SydaVio.Tests
         static InventoryService Items { get { return GameController.Service<InventoryService>(); } }
 
         // Walks the hero with W/A/S/D (relative to the camera) until he stands within reach of the named object.
-        static GameObject WalkTo(string name, float reach = 2.5f)
+        internal static GameObject WalkTo(string name, float reach = 2.5f)
         {
             Transform hero = GameController.instance.playerEntity.GetCurrentCharacter().transform;
             GameObject target = Object.FindObjectsOfType<GameEntity>().Where(e => e.name == name && e.gameObject.activeInHierarchy)
@@ -239,32 +239,41 @@ namespace SydaVio.Tests
         }
 
         // The smith of the start room: "I have no crystals." gives a hundred, "Forge my weapon." opens the forge
-        // (ShowForgeMenu); the knife moved in by clicks is forged up to a hero_knife_Uncommon for the crystals.
+        // (ShowForgeMenu); the knife moved in by clicks is forged for the crystals to one of its rarities (items.ini:
+        // _Uncommon, _Excellent, _Mythical, _Magnificent), and with the next hundred to another, a further one.
         [Fact]
         public void TheSmithForgesTheKnifeUpForCrystals()
         {
             World.NewGame();
             const string Answers = "UI/Canvas/ui-dialogues/answers/";
+            string[] forged = { "_Uncommon", "_Excellent", "_Mythical", "_Magnificent" };
+            string knife = "hero_knife";
             WalkTo("Smith");
-            Program.Execute("press E");
-            Assert.True(World.RunUntil(() => GameController.Service<DialoguesService>().enabled, 60));
-            Assert.Equal("I have no crystals.", Text(Answers + "answer2/text"));
-            Program.Click(Answers + "answer2");
-            Assert.Equal(100, Items.GetItemCount("crystal"));
-            Assert.Equal("Forge my weapon.", Text(Answers + "answer1/text"));
-            Program.Click(Answers + "answer1");
-            Program.Run(5);
-            Assert.NotNull(GameObject.Find(Hero + "forge-window"));
+            for (int round = 0; round < 2; round++)
+            {
+                Program.Execute("press E");
+                Assert.True(World.RunUntil(() => GameController.Service<DialoguesService>().enabled, 60));
+                Assert.Equal("I have no crystals.", Text(Answers + "answer2/text"));
+                Program.Click(Answers + "answer2");
+                Assert.Equal(100, Items.GetItemCount("crystal"));
+                Assert.Equal("Forge my weapon.", Text(Answers + "answer1/text"));
+                Program.Click(Answers + "answer1");
+                Program.Run(5);
+                Assert.NotNull(GameObject.Find(Hero + "forge-window"));
 
-            Program.Click(SlotPath(Inventory, Items.grids["inventory"], "hero_knife"));
-            Program.Click(Hero + "forge-window/forge/slot");
-            Assert.Equal(0, Items.GetItemCount("hero_knife"));
-            for (int i = 0; i < 40 && Items.GetItemCount("crystal") == 100; i++) ClickButton(Hero + "forge-window/", "Upgrade");
-            Assert.Equal(0, Items.GetItemCount("crystal"));
-            Assert.False(HasButton(Hero + "forge-window/", "Upgrade"));
+                Program.Click(SlotPath(Inventory, Items.grids["inventory"], knife));
+                Program.Click(Hero + "forge-window/forge/slot");
+                Assert.Equal(0, Items.GetItemCount(knife));
+                ClickButton(Hero + "forge-window/", "Upgrade");
+                Assert.Equal(0, Items.GetItemCount("crystal"));
+                Assert.False(HasButton(Hero + "forge-window/", "Upgrade"));
 
-            Program.Execute("press Escape");
-            Assert.Equal(1, Items.GetItemCount("hero_knife_Uncommon"));
+                Program.Execute("press Escape");
+                string next = forged.Select(r => "hero_knife" + r).Single(n => Items.GetItemCount(n) == 1);
+                Assert.NotEqual(knife, next);
+                knife = next;
+                Program.Run(60); // the hero's interaction ends
+            }
             Assert.Equal(0, Items.GetItemCount("hero_knife"));
         }
     }

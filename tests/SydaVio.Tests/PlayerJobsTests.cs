@@ -70,7 +70,7 @@ namespace SydaVio.Tests
 
         // A mech crafted at the camp from the wood a new hero carries, and chosen on the wheel (LeftControl, the pointer
         // to the right of the centre, where the wheel holds slot 1).
-        static CharacterEntity Mech(string name = "WoodMech_1")
+        internal static CharacterEntity Mech(string name = "WoodMech_1")
         {
             var craft = GameController.Service<CraftService>();
             Assert.Equal("camp", craft.GetBuildingForRecipe(name));

@@ -1,0 +1,152 @@
+using System.Linq;
+using SydaVio.Components.Character;
+using SydaVio.Components.Weapons;
+using SydaVio.Core;
+using SydaVio.Extensions.Components.Inventory;
+using SydaVio.Host;
+using SydaVio.Services;
+using SydaVio.Services.Craft;
+using UnityEngine;
+using Xunit;
+
+namespace SydaVio.Tests
+{
+    // Issue 25 (items2): items that the player gets by play (the start inventory, a chest, a treasure) and uses from
+    // their item menu (a right click on the inventory slot).
+    public class ItemUseTests
+    {
+        const string Hero = "UI/Canvas/inventory-window/";
+
+        static InventoryService Items { get { return GameController.Service<InventoryService>(); } }
+
+        // The entry of the item's menu (inventory open), clicked.
+        static void Use(string item, string entry)
+        {
+            World.RightClick(World.SlotOf(item));
+            string line = Program.Texts().Split('\n').Single(l => l.StartsWith(Hero + "menu-window/contents/item") && l.EndsWith(": " + entry));
+            Program.Click(line.Substring(0, line.IndexOf(':')));
+        }
+
+        // E at the nearest thing of the name that holds items (a chest, the treasure), and Take all.
+        static void TakeAll(string name)
+        {
+            EconomyTests.WalkTo(name);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find(Hero + "chest-window") != null, 120));
+            Program.Click(Hero + "chest-window/content-buttons/button1");
+        }
+
+        // The treasure map of the start room's chest, read: the cross is marked at the valley's treasure place (the wild
+        // room); the hero is put beside it and it loads there.
+        static void ReadTheTreasureMap()
+        {
+            TakeAll("Chest");
+            Assert.Equal(1, Items.GetItemCount("treasure_map"));
+            var places = GameController.Service<WorldPlaceManager>();
+            Vector2 at = places.GetWorldPlace("treasure");
+            Use("treasure_map", "Read");
+            Program.Execute("press Escape");
+            Assert.False(places.isPlaceExists("treasure"));
+            GameController.instance.playerEntity.Teleport(new Vector3(at.x + 6f, GameController.instance.worldFacade.GetHeight(at.x + 6f, at.y), at.y));
+            Assert.True(World.RunUntil(() => Object.FindObjectsOfType<GameEntity>().Any(e => e.name == "TreasureCross" && e.gameObject.activeInHierarchy), 600));
+        }
+
+        // The repair kit a new hero carries mends the wooden mech he sits in by half its health.
+        [Fact]
+        public void ARepairKitMendsTheMechTheHeroSitsIn()
+        {
+            World.NewGame();
+            HealthComponent health = PlayerJobsTests.Mech().GetComponent<HealthComponent>();
+            health.Decrease(health.MaxAmount * 0.7f);
+            float hurt = health.Amount;
+
+            Program.Execute("press Tab");
+            Use("repair_kit", "Repair Mech");
+            Assert.Equal(hurt + health.MaxAmount / 2f, health.Amount, 1);
+            Assert.Equal(0, Items.GetItemCount("repair_kit"));
+        }
+
+        // The scroll a new hero carries unlocks the repair kit's hidden recipe at the camp.
+        [Fact]
+        public void TheScrollUnlocksTheRepairKitsRecipeAtTheCamp()
+        {
+            World.NewGame();
+            Assert.False(GameController.Service<CraftService>().FindRecipe("repair_kit").IsVisible());
+            Program.Execute("press Tab");
+            Use("scroll_repair_kit", "Learn scroll_repair_kit");
+            Program.Execute("press Escape");
+            Assert.Equal(0, Items.GetItemCount("scroll_repair_kit"));
+
+            EconomyTests.WalkTo("Camp", 3.5f);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/camp-window") != null, 300));
+            Assert.NotNull(EconomyTests.Recipe("Repair kit"));
+        }
+
+        // The start room's chest holds a treasure map: read, it marks the treasure, which holds a forge's crystals.
+        [Fact]
+        public void ATreasureMapFromTheChestMarksTheTreasure()
+        {
+            World.NewGame();
+            ReadTheTreasureMap();
+            TakeAll("TreasureCross");
+            Assert.Equal(100, Items.GetItemCount("crystal"));
+        }
+
+        // The map to the forest a new hero carries opens world 1 before the base's upgrade: the global map of the
+        // repaired main building travels there, and world 3 stays closed.
+        [Fact]
+        public void TheMapToTheForestOpensWorldOne()
+        {
+            World.NewGame();
+            var profile = GameController.instance.currentProfile;
+            Assert.False(profile.IsWorldUnlocked(1));
+            Program.Execute("press Tab");
+            Use("map_forest", "Read");
+            Program.Execute("press Escape");
+            Assert.True(profile.IsWorldUnlocked(1));
+            Assert.False(profile.IsWorldUnlocked(3));
+            Assert.Equal(0, Items.GetItemCount("map_forest"));
+
+            var quests = GameController.Service<global::SydaVio.QuestSystem.QuestSystem>();
+            BaseAndTravelTests.WalkTo(BaseAndTravelTests.BasePlace + Vector3.right * 4f, 1f);
+            Assert.True(World.RunUntil(() => quests.GetQuestByTag("122_homemade_4") != null, 3000));
+            BaseAndTravelTests.BuildMainBuilding();
+            Assert.True(World.RunUntil(() => quests.GetQuestByTag("122_homemade_4").GetStatus() == global::SydaVio.QuestSystem.Quests.eQuestStatus.COMPLETED, 600));
+            Program.Execute("press E");
+            Program.Run(30);
+            Program.Execute("press E");
+            var popup = GameController.Service<UIWindowServices>().GetWindowByName("ui-global-map-popup");
+            Program.Click("UI/Canvas/ui-global-map/content/worlds/world3");
+            Assert.False(popup.gameObject.activeSelf);
+            Program.Click("UI/Canvas/ui-global-map/content/worlds/world1");
+            Program.Click("UI/Canvas/ui-global-map-popup/down/OK");
+            Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == "1", 3000));
+        }
+
+        // The knife, worn by blows on a spider of the wild room, comes back to the bag when the hero equips the knife of
+        // the treasure; "Repair" in its item menu gives it its full count of blows again.
+        [Fact]
+        public void AWornKnifeIsRepairedInTheBag()
+        {
+            World.NewGame();
+            Program.Execute("press Tab");
+            Use("hero_knife", "Equip");
+            Program.Execute("press Escape");
+            ReadTheTreasureMap();
+            GameObject spider = EconomyTests.WalkTo("SpiderEntity", 1.8f);
+            Transform hero = GameController.instance.playerEntity.GetCurrentCharacter().transform;
+            hero.rotation = Quaternion.LookRotation(spider.transform.position - hero.position);
+            for (int i = 0; i < 2; i++) Assert.True(hero.GetComponent<WeaponManager>().GetCurrent().OnAnimationAttack(0));
+
+            TakeAll("TreasureCross");
+            Use("hero_knife", "Equip");
+            Item[] bag = Items.grids["inventory"].GetItems();
+            int worn = System.Array.FindIndex(bag, it => it != null && it.Name == "hero_knife" && it.Count > 0);
+            Assert.Equal(198, System.Convert.ToInt32(bag[worn].data["punch_count"]));
+            World.RightClick(World.Slots + (worn + 1));
+            Program.Click(Program.Texts().Split('\n').Single(l => l.StartsWith(Hero + "menu-window/contents/item") && l.EndsWith(": Repair")).Split(':')[0]);
+            Assert.Equal(200, System.Convert.ToInt32(bag[worn].data["punch_count"]));
+        }
+    }
+}
