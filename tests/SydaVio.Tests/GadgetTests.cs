@@ -151,11 +151,13 @@ namespace SydaVio.Tests
             TrapEntity trap = Object.FindObjectsOfType<TrapEntity>().Single(t => t.isEnabled);
             Assert.True(trap.IsOpen());
             Hero.transform.position -= to.normalized * 2f;
+            System.Func<int> rabbits = () => Object.FindObjectsOfType<EnemyEntity>().Count(e => e.eType == "RabbitEntity");
+            int before = rabbits();
             Assert.True(World.RunUntil(() => !trap.IsOpen(), 2400));
             World.WalkUpTo(Hero.transform, trap.transform);
             Program.Execute("press E");
             Assert.True(World.RunUntil(() => Inventory.GetItemCount("rabbit") == 1, 300));
-            Assert.DoesNotContain(rabbit, Object.FindObjectsOfType<EnemyEntity>());
+            Assert.Equal(before - 1, rabbits());
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
     }
