@@ -146,6 +146,30 @@ namespace SydaVio.Tests
             Assert.DoesNotContain(chest.GetItems(), i => i != null && i.Count > 0);
         }
 
+        // The chest window's lists hold every row their code fills: opened by the pad's button, the pad's left into the
+        // inventory shows its five pad buttons; then, by the mouse, the medkit's item menu (Use, Move to chest, Drop and
+        // four gadget slots) to its last row, which a click reaches.
+        [Fact]
+        public void TheChestWindowsListsHoldEveryRow()
+        {
+            World.NewGame();
+            Beside<SydaVio.Components.Nature.ChestComponent>();
+            int exceptions = Engine.exceptionCount;
+            Program.Execute("pad Action1 down");
+            Program.Execute("pad Action1 up");
+            Assert.True(World.RunUntil(() => Shown(Hero + "chest-window"), 120));
+            Program.Execute("pad DPadLeft down");
+            Program.Execute("pad DPadLeft up");
+            Assert.Contains(Hero + "content-buttons/button5/Text: Close", Program.Texts());
+
+            World.RightClick(World.SlotOf("medkit"));
+            Assert.Contains(Hero + "menu-window/contents/item7: Equip in slot 4", Program.Texts());
+            Program.Click(Hero + "menu-window/contents/item7");
+            var gadgets = GameController.Service<UIWindowServices>().GetWindow<SydaVio.UI.UISystem.Gadgets.UIGadgetWindow>().GetControl<UIGadgetController>();
+            Assert.Equal("medkit", gadgets.Save()[3]);
+            Assert.Equal(exceptions, Engine.exceptionCount);
+        }
+
         // Options: the right arrow of the music volume raises it, Apply saves it where the next start reads it.
         [Fact]
         public void ApplySavesTheChangedOption()

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using InControl;
 using SydaVio.Components.Character;
 using SydaVio.Components.ControlSystem;
 using SydaVio.Components.Nature;
@@ -236,37 +235,35 @@ namespace SydaVio.Tests
 
         // The hero dies: he falls dead, part of his pack stays in a corpse where he fell, the death window opens and
         // waits; a keyboard key doesn't leave it, a pad button does: the window closes and the hero gets up, free to act.
+        // The mouse moved then is the device in use again.
         [Fact]
         public void DeadHeroComesBackWithAPadButton()
         {
             var pc = Hero();
             CharacterEntity hero = Players.GetSlot();
-            try
-            {
-                HealthComponent health = hero.GetComponent<HealthComponent>();
-                health.Decrease(health.MaxAmount * 2f, null);
-                Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Death"));
-                Assert.True(World.RunUntil(() => GameObject.Find("ui-death-menu") != null, 1500));
-                GameEntity corpse = UnityEngine.Object.FindObjectsOfType<GameEntity>().First(e => e.name == "CorpseEntity");
-                Assert.Contains(corpse.GetComponent<CorpseComponent>().corpseGrid.GetItems(), i => i != null && i.Name == "coin" && i.Count > 0);
+            HealthComponent health = hero.GetComponent<HealthComponent>();
+            health.Decrease(health.MaxAmount * 2f, null);
+            Assert.True(hero.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Death"));
+            Assert.True(World.RunUntil(() => GameObject.Find("ui-death-menu") != null, 1500));
+            GameEntity corpse = UnityEngine.Object.FindObjectsOfType<GameEntity>().First(e => e.name == "CorpseEntity");
+            Assert.Contains(corpse.GetComponent<CorpseComponent>().corpseGrid.GetItems(), i => i != null && i.Name == "coin" && i.Count > 0);
 
-                Program.Run(120);
-                Program.Execute("press Space");
-                Program.Run(30);
-                Assert.NotNull(GameObject.Find("ui-death-menu"));
-                Assert.False(hero.isEnabled);
+            Program.Run(120);
+            Program.Execute("press Space");
+            Program.Run(30);
+            Assert.NotNull(GameObject.Find("ui-death-menu"));
+            Assert.False(hero.isEnabled);
 
-                Program.Execute("pad Action1 down");
-                Program.Execute("pad Action1 up");
-                Assert.True(hero.isEnabled);
-                Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists("wakeup"), 30));
-                Assert.True(World.RunUntil(() => GameObject.Find("ui-death-menu") == null && Idle(), 600));
-                Assert.False(pc.actionMachine.IsActionExists("death"));
-            }
-            finally
-            {
-                InputManager.ActiveDevice = InputDevice.Null;
-            }
+            Program.Execute("pad Action1 down");
+            Program.Execute("pad Action1 up");
+            Assert.True(hero.isEnabled);
+            Assert.True(World.RunUntil(() => pc.actionMachine.IsActionExists("wakeup"), 30));
+            Assert.True(World.RunUntil(() => GameObject.Find("ui-death-menu") == null && Idle(), 600));
+            Assert.False(pc.actionMachine.IsActionExists("death"));
+            Assert.True(GameController.instance.inputService.IsGamepad());
+
+            Program.Execute("mouse 100 100");
+            Assert.False(GameController.instance.inputService.IsGamepad());
         }
 
         // The mech the hero drives is destroyed by a spider's bites: the hero is back on foot and free to act, the mech
