@@ -128,16 +128,17 @@ namespace SydaVio.Tests
             Assert.True(rainFx && mistFx);
         }
 
+        // A loading world fades the music out (TaskVolumeFadeMusic); once the world has loaded it fades back in.
         [Fact]
-        public void MusicFadesOutWhileTheWorldLoads()
+        public void MusicFadesOutWhileTheWorldLoadsAndBackInOnceLoaded()
         {
             World.NewGame();
             Assert.NotNull(MusicController.inst);
             Assert.Equal("WwiseGlobal", MusicController.inst.name);
-            Assert.Equal(0f, MusicController.inst.volume);
             var music = AkSoundEngine.calls.Where(c => c.method == "SetRTPCValue" && c.name == "MusicVolume").Select(c => (float)c.value).ToList();
             Assert.Contains(music, v => v > 0f && v < 0.9f * SydaVio.Profile.OptionsManager.MusicVolume);
-            Assert.Contains(0f, music);
+            Assert.True(World.RunUntil(() => MusicController.inst.volume == 1f, 600));
+            Assert.Equal(SydaVio.Profile.OptionsManager.MusicVolume, (float)AkSoundEngine.calls.Last(c => c.method == "SetRTPCValue" && c.name == "MusicVolume").value);
         }
 
         [Fact]

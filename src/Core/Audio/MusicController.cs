@@ -1,9 +1,11 @@
+using SydaVio.Core;
 using SydaVio.Profile;
 using UnityEngine;
 
 namespace SydaVio.Audio
 {
-    // Fades the music: its volume factor moves to a target over a time, on top of the player's music volume.
+    // Fades the music: its volume factor moves to a target over a time, on top of the player's music volume. A loading
+    // world fades it out (TaskVolumeFadeMusic); once the world has loaded it fades back in.
     public class MusicController : MonoBehaviour
     {
         public static MusicController inst;
@@ -14,6 +16,7 @@ namespace SydaVio.Audio
         private float m_Target = 1f;
         private float m_Duration;
         private float m_Time;
+        private bool m_WorldLoaded;
 
         public void Awake()
         {
@@ -34,6 +37,11 @@ namespace SydaVio.Audio
 
         public void Update()
         {
+            if (GameController.isLoaded && !m_WorldLoaded)
+            {
+                VolumeFade(1f, 4f);
+            }
+            m_WorldLoaded = GameController.isLoaded;
             if (volume != m_Target && m_Duration > 0f)
             {
                 m_Time += Time.deltaTime;
