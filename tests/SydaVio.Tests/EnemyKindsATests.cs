@@ -199,15 +199,17 @@ namespace SydaVio.Tests
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
 
-        // The Stomper casts its bombs at the hero; hurt, it casts its protecting spell (a health buffer).
+        // The Stomper casts its bombs at the hero, each with its glow and its blast (FX_PointGlowBlue,
+        // FX_PointExplosionBlue); hurt, it casts its protecting spell (a health buffer).
         [Fact]
         public void StomperBombsTheHeroAndShieldsItselfWhenHurt()
         {
             var stomper = Meet("StomperEntity", "machines", 8f);
-            int exceptions = Engine.exceptionCount;
+            int exceptions = Engine.exceptionCount, errors = Engine.errorCount;
             var states = States(stomper, () => HeroHealth.Amount < HeroHealth.MaxAmount, 900);
             Assert.Contains("Cast", states);
             Assert.True(HeroHealth.Amount < HeroHealth.MaxAmount);
+            Assert.Equal(errors, Engine.errorCount);
             stomper.healthComponent.Decrease(stomper.healthComponent.MaxAmount * 0.3f, Hero);
             Assert.Contains("ProtectSpell", States(stomper, () => stomper.healthComponent.BafHealth, 900));
             Assert.True(stomper.healthComponent.BafHealth);
