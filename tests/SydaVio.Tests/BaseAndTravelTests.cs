@@ -135,7 +135,7 @@ namespace SydaVio.Tests
 
         // "Homemade" (tag 122_homemade_4) asks for the main building and pays crystals; its upgrade opens worlds 1-3
         // (worldunlock.xml); E repairs it, E again opens the global map. World 3 is refused (the store build is unpaid),
-        // world 1 is paid with a crystal and loaded.
+        // world 1 is paid with a crystal and loaded; the portal at its landing place leads back to the valley.
         [Fact]
         public void TheRepairedMainBuildingOpensTheGlobalMapThatTravelsToWorldOneAndRefusesWorldThree()
         {
@@ -181,6 +181,14 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => !GameController.isPaused, 1000));
             Assert.Equal(1, Inventory.GetItemCount("crystal"));
             Assert.Equal("data/config/worlds/forest.xml", GameController.instance.worldLoadInfo.xml);
+
+            // Back: the portal at world 1's landing place leads to the valley, whose repaired main building still stands.
+            WalkTo(Object.FindObjectsOfType<LatestPortalEntity>().Single().transform.position, 1.5f);
+            Program.Execute("press E");
+            Assert.True(Loaded("0"));
+            Assert.Equal("data/config/worlds/valley.xml", GameController.instance.worldLoadInfo.xml);
+            Assert.Equal(1, GameController.Service<PlayerBaseService>().GetEntitys<MainBuildingEntity>().Single().GetLevel());
+            Assert.Equal(exceptions, Engine.exceptionCount);
         }
 
         // A grenade put in the campfire built at the base explodes in it (the explosion's effect: FX/environment/boombs).

@@ -138,6 +138,8 @@ namespace SydaVio.Services
                 m_Services[i].Destroy();
             }
             m_Services.Clear();
+            m_UpdateServices.Clear();
+            m_LateUpdateServices.Clear();
         }
     }
 }
