@@ -157,7 +157,7 @@ namespace SydaVio.Tests
             Program.Execute("press G");
             Program.Run(30);
             Assert.Equal(0, Players.GetCurrentSlotId());
-            Assert.True(Vector3.Distance(pc.transform.position, mech.transform.position) > 1f);
+            Assert.True(Vector3.Distance(pc.transform.position, mech.transform.position) >= mech.radius + Players.GetSlot(0).radius - 0.01f);
         }
 
         // Shift and the attack button in the mech: the strong attack plays its "strongpunch" state and ends.
