@@ -32,7 +32,7 @@ namespace SydaVio.Tests
         }
 
         // Walks the hero with the move keys (relative to the camera) until he is within `near` of the target.
-        static void WalkTo(Vector3 target, float near)
+        internal static void WalkTo(Vector3 target, float near)
         {
             string held = null;
             for (int i = 0; i < 3000; i++)

@@ -215,7 +215,7 @@ namespace SydaVio.Tests
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
 
-        // The mace-man throws his molotov from afar (AIRM_MolotovAttack) and closes in with the mace.
+        // The mace-man throws his molotov from afar (AIRM_MolotovAttack) and closes in with the mace: near, he swings it.
         [Fact]
         public void RetkinMaceThrowsAMolotovFromAfar()
         {
@@ -224,6 +224,8 @@ namespace SydaVio.Tests
             var states = States(retkin, () => HeroHealth.Amount < HeroHealth.MaxAmount, 900);
             Assert.Contains("Throw", states);
             Assert.True(HeroHealth.Amount < HeroHealth.MaxAmount);
+            Assert.Contains("Attack", States(retkin, () => retkin.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Attack"), 900));
+            Assert.Equal("retkin_mace", retkin.GetComponent<WeaponManager>().GetCurrent().Name);
             StrikeDown(retkin);
             Assert.Equal(exceptions, Engine.exceptionCount);
         }

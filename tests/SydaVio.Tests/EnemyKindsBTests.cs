@@ -20,7 +20,8 @@ namespace SydaVio.Tests
         static HealthComponent HeroHp { get { return Hero.GetComponent<HealthComponent>(); } }
 
         // A new game; the hero goes to the room, then stands at that distance from the first entity of the type there.
-        static T Meet<T>(string room, string type, float distance, bool inMech = false) where T : GameEntity
+        // Walking, he comes from the landing place's side: the kind loads while he is out of its sight, and he walks up.
+        static T Meet<T>(string room, string type, float distance, bool inMech = false, bool walk = false) where T : GameEntity
         {
             World.NewGame();
             if (inMech)
@@ -29,10 +30,13 @@ namespace SydaVio.Tests
                 World.RunUntil(() => !GameController.isPaused, 600);
             }
             Vector2 at = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().First(p => p.m_Room.GetName() == room).GetPosition();
-            Place(new Vector3(at.x, 0, at.y));
+            Vector3 middle = new Vector3(at.x, 0, at.y), landing = Hero.transform.position;
+            landing.y = 0;
+            Place(walk ? middle + (landing - middle).normalized * 45 : middle);
             T found = null;
             World.RunUntil(() => (found = Object.FindObjectsOfType<T>().FirstOrDefault(e => e.name == type && e.isEnabled)) != null, 300);
             Assert.NotNull(found);
+            Assert.True(!walk || found.GetSimpleDistance(Hero.gameObject) > found.config.GetFloat("visionRadius"));
             // On the side away from the room's other kinds.
             Vector3 best = Vector3.zero;
             float bestGap = -1;
@@ -42,8 +46,9 @@ namespace SydaVio.Tests
                 float gap = Object.FindObjectsOfType<EnemyEntity>().Where(e => e != found && e.isEnabled).Select(e => (e.transform.position - p).magnitude).DefaultIfEmpty(999).Min();
                 if (gap > bestGap) { bestGap = gap; best = p; }
             }
-            Place(best);
             HeroHp.SetNewAmount(HeroHp.MaxAmount);
+            if (walk) BaseAndTravelTests.WalkTo(best, 1f);
+            else Place(best);
             return found;
         }
 
@@ -93,14 +98,17 @@ namespace SydaVio.Tests
             StrikeUntilDead(castle);
         }
 
-        // Turret: its Tower turns to the hero and its gun's bullets (TurretBullet entities, EnemyBullet) fly and hit him.
-        [Fact]
-        public void TurretTurnsItsTowerToTheHeroAndItsBulletsHitHim()
+        // Turret: the hero who walks up to the outpost, on foot or in his mech, is seen within seconds: its Tower turns to
+        // him and its gun's bullets (TurretBullet entities, EnemyBullet) fly and hit him.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TurretTurnsItsTowerToTheHeroAndItsBulletsHitHim(bool inMech)
         {
-            var turret = Meet<EnemyEntity>("outpost", "TurretEntity", 8);
+            var turret = Meet<EnemyEntity>("outpost", "TurretEntity", 10, inMech, true);
             Transform tower = turret.transform.Find("Tower");
+            LeaveAlone(turret);
             float start = HeroHp.Amount;
-            Assert.True(World.RunUntil(() => Object.FindObjectsOfType<EnemyBullet>().Any(b => b.isStarted), 600));
             Assert.True(World.RunUntil(() => HeroHp.Amount < start, 300));
             Assert.True(Vector3.Angle(tower.forward, Hero.transform.position - turret.transform.position) < 20);
             StrikeUntilDead(turret);

@@ -138,9 +138,10 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => Inventory.GetItemCount("mech_dront") == 1, 300));
         }
 
-        // The outpost's pet: the hero who comes up to it takes it along (its script's TogglePetAction); gone to the
-        // farthest room of the valley (not the start or camp room, whose people E would talk to), he finds it brought
-        // beside him, also in the saved world continued. There E takes it into the bag (simple_pet).
+        // The outpost's pet waits at its place (the room's behaviour for it) for the hero, who comes up to it and takes it
+        // along (its script's TogglePetAction); it follows him then. Gone to the farthest room of the valley (not the start
+        // or camp room, whose people E would talk to), he finds it brought beside him, also in the saved world continued.
+        // There E takes it into the bag (simple_pet).
         [Fact]
         public void OutpostPetJoinsTheHeroWhoComesUpToItAndIsBroughtAfterHim()
         {
@@ -148,8 +149,14 @@ namespace SydaVio.Tests
             Assert.Equal("outpost_pet", pet.GUID);
             int exceptions = Engine.exceptionCount;
             ClearAround(pet.transform.position, pet);
+            Vector3 waits = pet.transform.position;
+            Program.Run(300);
+            Assert.True((pet.transform.position - waits).magnitude < 1, "the pet left its place for " + pet.transform.position);
             World.WalkUpTo(Character.transform, pet.transform);
-            Assert.True(World.RunUntil(() => UnityEngine.Object.FindObjectsOfType<SimplePetEntity>().Any(e => e.isEnabled && e.GUID != "outpost_pet"), 300));
+            SimplePetEntity taken = null;
+            Assert.True(World.RunUntil(() => (taken = UnityEngine.Object.FindObjectsOfType<SimplePetEntity>().FirstOrDefault(e => e.isEnabled && e.GUID != "outpost_pet")) != null, 300));
+            Place(Character.transform.position + new Vector3(15, 0, 0));
+            Assert.True(World.RunUntil(() => taken.GetSimpleDistance(Character.gameObject) < 6, 600));
 
             Vector3 outpost = Character.transform.position;
             Vector2 far = GameController.instance.worldFacade.roomDistribution.GetRoomPoints().Where(p => p.m_Room.GetName() != "start" && p.m_Room.GetName() != "camp").Select(p => p.GetPosition()).OrderBy(p => -(p - new Vector2(outpost.x, outpost.z)).magnitude).First();
