@@ -212,14 +212,15 @@ namespace SydaVio.Tests
             StrikeUntilDead(fighter);
         }
 
-        // The outpost's pet: it follows the hero (AI_FollowingHero beyond following_distance) and bites the robot scorpion
-        // that comes at him (enemy_N).
+        // The outpost's pet, taken along by the hero who comes up to it (PetTests: it follows him then), bites the robot
+        // scorpion that comes at him (enemy_N).
         [Fact]
-        public void PetFollowsTheHeroAndBitesTheScorpionThatComesAtHim()
+        public void PetTakenAlongBitesTheScorpionThatComesAtTheHero()
         {
-            var pet = Meet<SimplePetEntity>("outpost", "SimplePetEntity", 10);
-            float distance = pet.GetSimpleDistance(Hero.gameObject);
-            Assert.True(World.RunUntil(() => pet.GetSimpleDistance(Hero.gameObject) < distance - 3, 600));
+            var waiting = Meet<SimplePetEntity>("outpost", "SimplePetEntity", 10);
+            World.WalkUpTo(Hero.transform, waiting.transform);
+            SimplePetEntity pet = null;
+            Assert.True(World.RunUntil(() => (pet = Object.FindObjectsOfType<SimplePetEntity>().FirstOrDefault(e => e.isEnabled && e.GUID != "outpost_pet")) != null, 300));
 
             var scorpion = Object.FindObjectsOfType<EnemyEntity>().First(e => e.name == "RobotScorpionEntity" && e.isEnabled);
             Place(scorpion.transform.position + Vector3.Cross(pet.transform.position - scorpion.transform.position, Vector3.up).normalized * 8);
