@@ -210,14 +210,7 @@ namespace SydaVio.Tests
 
             Program.Execute("press E");
             Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/inventory-window/chest-window") != null, 120));
-            const string hero = "UI/Canvas/inventory-window/";
-            int i = System.Array.FindIndex(Inventory.grids["inventory"].GetItems(), it => it != null && it.Name == "grenade" && it.Count > 0);
-            var rt = (RectTransform)GameObject.Find(hero + "inventory-contents/right/mech-info/inventory-grid/inventory").transform.GetChild(i);
-            Input.mousePosition = rt.TransformPoint(new Vector3(rt.rect.x + rt.rect.width / 2f, rt.rect.y + rt.rect.height / 2f, 0f));
-            Program.Execute("button 1 down");
-            Program.Execute("button 1 up");
-            string entry = Program.Texts().Split('\n').Single(l => l.StartsWith(hero + "menu-window/contents/item") && l.EndsWith(": Put in the fire"));
-            Program.Click(entry.Substring(0, entry.IndexOf(':')));
+            World.FromMenu("grenade", "Put in the fire");
             Assert.Equal(0, Inventory.GetItemCount("grenade"));
 
             Assert.True(World.RunUntil(() => Object.FindObjectsOfType<Transform>().Any(t => t.name == "FX_MineExplotion"), 600));

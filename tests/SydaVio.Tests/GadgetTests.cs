@@ -13,24 +13,12 @@ using Xunit;
 
 namespace SydaVio.Tests
 {
-    // Issue 25's gadgets, the mine and the trap: each item got where a player gets it and used from its item menu (a
+    // The gadgets, the mine and the trap: each item got where a player gets it and used from its item menu (a
     // right click on its slot in the inventory, Tab).
     public class GadgetTests
     {
-        const string Menu = "UI/Canvas/inventory-window/menu-window/contents/";
-
         static GameEntity Hero { get { return GameController.instance.playerEntity.GetCurrentCharacter(); } }
         static InventoryService Inventory { get { return GameController.Service<InventoryService>(); } }
-
-        // The item's menu and a click on its entry of that text.
-        static void FromMenu(string item, string entry)
-        {
-            if (GameObject.Find("UI/Canvas/inventory-window") == null) Program.Execute("press Tab");
-            World.RightClick(World.SlotOf(item));
-            string line = Program.Texts().Split('\n').FirstOrDefault(l => l.StartsWith(Menu) && l.EndsWith(": " + entry));
-            Assert.True(line != null, item + ": no " + entry + " in\n" + Program.Texts());
-            Program.Click(line.Substring(0, line.IndexOf(':')));
-        }
 
         // The hero gone to the room of the valley (as a walk brings him) and the first entity of the kind there, loaded.
         static T Into<T>(string room) where T : GameEntity
@@ -49,7 +37,7 @@ namespace SydaVio.Tests
             World.NewGame();
             var bases = GameController.Service<PlayerBaseService>();
             Assert.False(bases.IsPlayerOnBase());
-            FromMenu("base_teleport", "Use");
+            World.FromMenu("base_teleport", "Use");
             Assert.True(World.RunUntil(() => bases.IsPlayerOnBase(), 120));
             Assert.Equal(0, Inventory.GetItemCount("base_teleport"));
         }
@@ -60,7 +48,7 @@ namespace SydaVio.Tests
         {
             World.NewGame();
             int wood = Inventory.GetItemCount("wood");
-            FromMenu("supply_box", "Open");
+            World.FromMenu("supply_box", "Open");
             Assert.Equal(wood + 5, Inventory.GetItemCount("wood"));
             Assert.Equal(3, Inventory.GetItemCount("stone"));
             Assert.Equal(0, Inventory.GetItemCount("supply_box"));
@@ -82,7 +70,7 @@ namespace SydaVio.Tests
             Program.Run(2);
 
             var mech = PlayerJobsTests.Mech();
-            FromMenu("mech_booster", "Use");
+            World.FromMenu("mech_booster", "Use");
             Assert.True(mech.GetComponent<DamageEffectProcessor>().IsEffectActive("adrenaline"));
             Assert.Equal(0, Inventory.GetItemCount("mech_booster"));
         }
@@ -99,7 +87,7 @@ namespace SydaVio.Tests
             World.WalkUpTo(Hero.transform, placed.transform);
             Program.Execute("press E");
             Assert.True(World.RunUntil(() => Inventory.GetItemCount("mine") == 1, 300));
-            FromMenu("mine", "Equip in slot 4");
+            World.FromMenu("mine", "Equip in slot 4");
             Program.Execute("press Tab");
 
             var spider = Object.FindObjectsOfType<EnemyEntity>().Where(e => e.eType == "SpiderEntity" && e.isEnabled)
@@ -146,7 +134,7 @@ namespace SydaVio.Tests
             Vector3 to = rabbit.transform.position - Hero.transform.position;
             to.y = 0f;
             Hero.transform.position = rabbit.transform.position - to.normalized * 8f;
-            FromMenu("trap", "Use");
+            World.FromMenu("trap", "Use");
             Program.Execute("press Tab");
             TrapEntity trap = Object.FindObjectsOfType<TrapEntity>().Single(t => t.isEnabled);
             Assert.True(trap.IsOpen());

@@ -11,21 +11,13 @@ using Xunit;
 
 namespace SydaVio.Tests
 {
-    // Issue 25 (items2): items that the player gets by play (the start inventory, a chest, a treasure) and uses from
+    // Items that the player gets by play (the start inventory, a chest, a treasure) and uses from
     // their item menu (a right click on the inventory slot).
     public class ItemUseTests
     {
         const string Hero = "UI/Canvas/inventory-window/";
 
         static InventoryService Items { get { return GameController.Service<InventoryService>(); } }
-
-        // The entry of the item's menu (inventory open), clicked.
-        static void Use(string item, string entry)
-        {
-            World.RightClick(World.SlotOf(item));
-            string line = Program.Texts().Split('\n').Single(l => l.StartsWith(Hero + "menu-window/contents/item") && l.EndsWith(": " + entry));
-            Program.Click(line.Substring(0, line.IndexOf(':')));
-        }
 
         // E at the nearest thing of the name that holds items (a chest, the treasure), and Take all.
         static void TakeAll(string name)
@@ -44,7 +36,7 @@ namespace SydaVio.Tests
             Assert.Equal(1, Items.GetItemCount("treasure_map"));
             var places = GameController.Service<WorldPlaceManager>();
             Vector2 at = places.GetWorldPlace("treasure");
-            Use("treasure_map", "Read");
+            World.FromMenu("treasure_map", "Read");
             Program.Execute("press Escape");
             Assert.False(places.isPlaceExists("treasure"));
             GameController.instance.playerEntity.Teleport(new Vector3(at.x + 6f, GameController.instance.worldFacade.GetHeight(at.x + 6f, at.y), at.y));
@@ -61,7 +53,7 @@ namespace SydaVio.Tests
             float hurt = health.Amount;
 
             Program.Execute("press Tab");
-            Use("repair_kit", "Repair Mech");
+            World.FromMenu("repair_kit", "Repair Mech");
             Assert.Equal(hurt + health.MaxAmount / 2f, health.Amount, 1);
             Assert.Equal(0, Items.GetItemCount("repair_kit"));
         }
@@ -73,7 +65,7 @@ namespace SydaVio.Tests
             World.NewGame();
             Assert.False(GameController.Service<CraftService>().FindRecipe("repair_kit").IsVisible());
             Program.Execute("press Tab");
-            Use("scroll_repair_kit", "Learn scroll_repair_kit");
+            World.FromMenu("scroll_repair_kit", "Learn scroll_repair_kit");
             Program.Execute("press Escape");
             Assert.Equal(0, Items.GetItemCount("scroll_repair_kit"));
 
@@ -102,7 +94,7 @@ namespace SydaVio.Tests
             var profile = GameController.instance.currentProfile;
             Assert.False(profile.IsWorldUnlocked(1));
             Program.Execute("press Tab");
-            Use("map_forest", "Read");
+            World.FromMenu("map_forest", "Read");
             Program.Execute("press Escape");
             Assert.True(profile.IsWorldUnlocked(1));
             Assert.False(profile.IsWorldUnlocked(3));
@@ -131,7 +123,7 @@ namespace SydaVio.Tests
         {
             World.NewGame();
             Program.Execute("press Tab");
-            Use("hero_knife", "Equip");
+            World.FromMenu("hero_knife", "Equip");
             Program.Execute("press Escape");
             ReadTheTreasureMap();
             GameObject spider = EconomyTests.WalkTo("SpiderEntity", 1.8f);
@@ -140,12 +132,12 @@ namespace SydaVio.Tests
             for (int i = 0; i < 2; i++) Assert.True(hero.GetComponent<WeaponManager>().GetCurrent().OnAnimationAttack(0));
 
             TakeAll("TreasureCross");
-            Use("hero_knife", "Equip");
+            World.FromMenu("hero_knife", "Equip");
             Item[] bag = Items.grids["inventory"].GetItems();
             int worn = System.Array.FindIndex(bag, it => it != null && it.Name == "hero_knife" && it.Count > 0);
             Assert.Equal(198, System.Convert.ToInt32(bag[worn].data["punch_count"]));
             World.RightClick(World.Slots + (worn + 1));
-            Program.Click(Program.Texts().Split('\n').Single(l => l.StartsWith(Hero + "menu-window/contents/item") && l.EndsWith(": Repair")).Split(':')[0]);
+            World.MenuEntry("Repair");
             Assert.Equal(200, System.Convert.ToInt32(bag[worn].data["punch_count"]));
         }
     }

@@ -90,6 +90,22 @@ namespace SydaVio.Tests
             return Slots + (Array.FindIndex(GameController.Service<InventoryService>().grids["inventory"].GetItems(), it => it != null && it.Name == item && it.Count > 0) + 1);
         }
 
+        // The item's menu (a right click on its slot; Tab opens the bag first if it is closed) and a click on its entry.
+        public static void FromMenu(string item, string entry)
+        {
+            if (GameObject.Find("UI/Canvas/inventory-window") == null) Program.Execute("press Tab");
+            RightClick(SlotOf(item));
+            MenuEntry(entry);
+        }
+
+        // A click on the open item menu's entry of that text.
+        public static void MenuEntry(string entry)
+        {
+            string line = Array.Find(Program.Texts().Split('\n'), l => l.StartsWith("UI/Canvas/inventory-window/menu-window/contents/") && l.EndsWith(": " + entry));
+            Assert.True(line != null, "no " + entry + " in\n" + Program.Texts());
+            Program.Click(line.Substring(0, line.IndexOf(':')));
+        }
+
         public static void RightClick(string path)
         {
             var rt = (RectTransform)GameObject.Find(path).transform;
