@@ -15,7 +15,7 @@ using Xunit;
 
 namespace SydaVio.Tests
 {
-    // The objects that rooms place (issue 25): the powered portal, the storage keeper, the plain constructions and blockers.
+    // The objects that rooms place: the powered portal, the storage keeper, the plain constructions and blockers.
     public class RoomObjectTests
     {
         const string Dialogue = "UI/Canvas/ui-dialogues/";
