@@ -122,5 +122,22 @@ namespace SydaVio.Tests
             Program.Execute("key W up");
             Assert.True(Vector3.Dot(Hero.position - box.position, ahead) < -0.4f, "the hero got to " + Hero.position);
         }
+
+        // The ruined wall turns see-through (TransparentForwardService, 0.2) while it stands between the camera and the hero,
+        // and solid again when he comes out; in the test world (start and wild rooms), where no boss draws the camera away.
+        [Fact]
+        public void TheRuinWallTurnsSeeThroughWhileTheHeroIsBehindIt()
+        {
+            World.NewGame();
+            EditorTests.LoadFromMainMenu("Canvas/ui-network/NetworkGame");
+            Assert.True(World.RunUntil(() => !GameController.isPaused, 600));
+            Renderer wall = Placed("RuinWall").GetComponent<Renderer>();
+            Vector3 ahead = Vector3.forward.RotateAroundY(CameraEntity.current.angle);
+            Vector3 behind = wall.transform.position + ahead * 2.5f;
+            BaseAndTravelTests.WalkTo(behind, 0.5f);
+            Assert.Equal(0.2f, wall.material.GetColor("_Color").a, 2);
+            BaseAndTravelTests.WalkTo(behind + new Vector3(ahead.z, 0f, -ahead.x) * 8f, 0.5f);
+            Assert.Equal("Standard", wall.material.shader.name);
+        }
     }
 }

@@ -81,6 +81,7 @@ namespace SydaVio.Core.LoaderTasks
                 typeof(TargetListService),
                 typeof(WorldPlaceManager),
                 typeof(WorldShelterManager),
+                typeof(TransparentForwardService),
                 typeof(MoneyService),
                 typeof(WeaponModifierService),
                 typeof(FXService),
