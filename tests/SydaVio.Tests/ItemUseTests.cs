@@ -6,7 +6,9 @@ using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
 using SydaVio.Services;
 using SydaVio.Services.Craft;
+using SydaVio.UI.UISystem.HeroWindow;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace SydaVio.Tests
@@ -28,6 +30,13 @@ namespace SydaVio.Tests
             Program.Click(Hero + "chest-window/content-buttons/button1");
         }
 
+        // The map window's marks of a treasure (prefabs.ini [TreasureCross] minimapicon).
+        static int TreasureMarks()
+        {
+            Sprite cross = GameController.instance.gameFacadeInstance.textureDatabase.GetSprite(GameController.instance.database.GetTable("prefabs").GetString("TreasureCross", "minimapicon", ""));
+            return GameController.Service<UIWindowServices>().GetWindow<UIHeroWindow>().GetControl<UIMap>().GetComponentsInChildren<Image>(true).Count(i => i.sprite == cross);
+        }
+
         // The treasure map of the start room's chest, read: the cross is marked at the valley's treasure place (the wild
         // room); the hero is put beside it and it loads there.
         static void ReadTheTreasureMap()
@@ -39,6 +48,7 @@ namespace SydaVio.Tests
             World.FromMenu("treasure_map", "Read");
             Program.Execute("press Escape");
             Assert.False(places.isPlaceExists("treasure"));
+            Assert.Equal(1, TreasureMarks());
             GameController.instance.playerEntity.Teleport(new Vector3(at.x + 6f, GameController.instance.worldFacade.GetHeight(at.x + 6f, at.y), at.y));
             Assert.True(World.RunUntil(() => Object.FindObjectsOfType<GameEntity>().Any(e => e.name == "TreasureCross" && e.gameObject.activeInHierarchy), 600));
         }
@@ -75,14 +85,17 @@ namespace SydaVio.Tests
             Assert.NotNull(EconomyTests.Recipe("Repair kit"));
         }
 
-        // The start room's chest holds a treasure map: read, it marks the treasure, which holds a forge's crystals.
+        // The start room's chest holds a treasure map: read, it marks the treasure on the map; dug, the treasure holds a
+        // forge's crystals and its mark is gone.
         [Fact]
         public void ATreasureMapFromTheChestMarksTheTreasure()
         {
             World.NewGame();
             ReadTheTreasureMap();
+            Assert.Equal(1, TreasureMarks());
             TakeAll("TreasureCross");
             Assert.Equal(100, Items.GetItemCount("crystal"));
+            Assert.Equal(0, TreasureMarks());
         }
 
         // The map to the forest a new hero carries opens world 1 before the base's upgrade: the global map of the

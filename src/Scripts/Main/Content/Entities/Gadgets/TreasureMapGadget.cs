@@ -43,6 +43,7 @@ namespace SydaVio.Entities.Gadgets
 					var deposit = GameController.Service<WorldPlaceManager>().GetWorldPlaceForUse("treasure");
 					var guid = System.Guid.NewGuid().ToString();
 					EntityFactory.CreateInWorld("TreasureCross", new Vector3(deposit.x, 0, deposit.y), null, true, guid);
+					GameController.Service<UIWindowServices>().GetWindow<UIHeroWindow>().GetControl<UIMap>().AddContentFromConfig("TreasureCross", new Vector3(deposit.x, 0, deposit.y), guid);
 				}
 				else
 				{
