@@ -273,7 +273,7 @@ namespace SydaVio.Tests
         }
 
         // The base window's rows after the main building (base.xml): the building stands on its place (base_template.xml).
-        static T BuildAtTheBase<T>(int down) where T : GameEntity
+        internal static T BuildAtTheBase<T>(int down) where T : GameEntity
         {
             WalkTo(BasePlace + Vector3.right * 4f, 1f);
             int wood = Inventory.GetItemCount("wood");

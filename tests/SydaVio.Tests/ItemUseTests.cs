@@ -129,29 +129,49 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == "1", 3000));
         }
 
-        // The knife, worn by blows on a spider of the wild room, comes back to the bag when the hero equips the knife of
-        // the treasure; "Repair" in its item menu gives it its full count of blows again.
+        // The wooden sword that the weapon maker crafts (the supply box's wood pays for it and the mech), equipped in the wooden mech, wears by the blows that hit a spider
+        // (wood.xml punchLimit); unequipped into the bag, "Repair" in its item menu gives it its full count of blows again.
         [Fact]
-        public void AWornKnifeIsRepairedInTheBag()
+        public void TheMechsSwordWearsByBlowsAndIsRepairedInTheBag()
         {
             World.NewGame();
-            Program.Execute("press Tab");
-            World.FromMenu("hero_knife", "Equip");
+            World.FromMenu("supply_box", "Open");
             Program.Execute("press Escape");
-            ReadTheTreasureMap();
-            GameObject spider = EconomyTests.WalkTo("SpiderEntity", 1.8f);
-            Transform hero = GameController.instance.playerEntity.GetCurrentCharacter().transform;
-            hero.rotation = Quaternion.LookRotation(spider.transform.position - hero.position);
-            for (int i = 0; i < 2; i++) Assert.True(hero.GetComponent<WeaponManager>().GetCurrent().OnAnimationAttack(0));
+            var maker = BaseAndTravelTests.BuildAtTheBase<SydaVio.Entities.Constructions.WeaponMakerEntity>(1);
+            BaseAndTravelTests.WalkTo(maker.transform.position, 2f);
+            Program.Execute("press E");
+            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/camp-window") != null, 300));
+            Program.Execute("press Alpha4");
+            Program.Execute("press Escape");
+            GameEntity mech = PlayerJobsTests.Mech();
+            World.FromMenu("WoodMech_1_Sword", "Equip");
+            Program.Execute("press Escape");
+            Weapon sword = mech.GetComponent<WeaponManager>().GetCurrent();
+            Assert.Equal("WoodMech_1_Sword", sword.Name);
 
-            TakeAll("TreasureCross");
-            World.FromMenu("hero_knife", "Equip");
-            Item[] bag = Items.grids["inventory"].GetItems();
-            int worn = System.Array.FindIndex(bag, it => it != null && it.Name == "hero_knife" && it.Count > 0);
-            Assert.Equal(198, System.Convert.ToInt32(bag[worn].data["punch_count"]));
-            World.RightClick(World.Slots + (worn + 1));
-            World.MenuEntry("Repair");
-            Assert.Equal(200, System.Convert.ToInt32(bag[worn].data["punch_count"]));
+            HealthComponent spider = EconomyTests.WalkTo("SpiderEntity", 2.5f).GetComponent<HealthComponent>();
+            int hits = 0;
+            for (int i = 0; i < 6; i++)
+            {
+                Program.Execute("button 0 down");
+                Program.Execute("button 0 up");
+                for (int f = 0; f < 60; f++)
+                {
+                    float before = spider.Amount;
+                    Engine.Step();
+                    if (spider.Amount < before) hits++;
+                }
+            }
+            Assert.True(hits > 0);
+            Assert.Equal(100 - hits, System.Convert.ToInt32(sword.data["punch_count"]));
+
+            Program.Execute("press Tab");
+            World.RightClick("UI/Canvas/inventory-window/inventory-contents/left/mech-panel/mech-info/left/mech/weapon1");
+            World.MenuEntry("Unequip");
+            Item worn = Items.grids["inventory"].GetItems().Single(it => it != null && it.Name == "WoodMech_1_Sword" && it.Count > 0);
+            Assert.Equal(100 - hits, System.Convert.ToInt32(worn.data["punch_count"]));
+            World.FromMenu("WoodMech_1_Sword", "Repair");
+            Assert.Equal(100, System.Convert.ToInt32(worn.data["punch_count"]));
         }
     }
 }
