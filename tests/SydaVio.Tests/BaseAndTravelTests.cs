@@ -156,13 +156,10 @@ namespace SydaVio.Tests
             Assert.True(profile.IsWorldUnlocked(1) && profile.IsWorldUnlocked(3));
 
             var map = GameController.Service<UIWindowServices>().GetWindow<global::SydaVio.UI.UISystem.GlobalMap.UIGlobalMap>();
-            Program.Execute("press E");
-            Assert.Equal(1, main.GetLevel());
+            World.PressEUntil(() => main.GetLevel() == 1);
             Assert.False(map.gameObject.activeSelf);
-            Program.Run(30);
             int exceptions = Engine.exceptionCount;
-            Program.Execute("press E");
-            Assert.True(map.gameObject.activeSelf);
+            World.PressEUntil(() => map.gameObject.activeSelf);
             Assert.Equal(exceptions, Engine.exceptionCount);
 
             const string worlds = "UI/Canvas/ui-global-map/content/worlds/";

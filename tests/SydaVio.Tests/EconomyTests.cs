@@ -155,8 +155,7 @@ namespace SydaVio.Tests
             Assert.Equal(0, Items.GetItemCount("stone"));
 
             Assert.True(World.RunUntil(() => GameController.instance.inputService.currentLayer == "Default Layer", 600)); // the first build's cutscene
-            Program.Execute("press E");
-            Program.Run(30);
+            World.PressEUntil(() => GameObject.Find("UI/Canvas/ui-mech-window") != null);
             CharacterEntity mech = players.GetSlot(-1);
             Assert.Equal("WoodMech_1", mech.name);
             Assert.Equal("Wood", mech.GetMechType());

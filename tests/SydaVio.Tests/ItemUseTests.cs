@@ -118,9 +118,8 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => quests.GetQuestByTag("122_homemade_4") != null, 3000));
             BaseAndTravelTests.BuildMainBuilding();
             Assert.True(World.RunUntil(() => quests.GetQuestByTag("122_homemade_4").GetStatus() == global::SydaVio.QuestSystem.Quests.eQuestStatus.COMPLETED, 600));
-            Program.Execute("press E");
-            Program.Run(30);
-            Program.Execute("press E");
+            var map = GameController.Service<UIWindowServices>().GetWindow<global::SydaVio.UI.UISystem.GlobalMap.UIGlobalMap>();
+            World.PressEUntil(() => map.gameObject.activeSelf);
             var popup = GameController.Service<UIWindowServices>().GetWindowByName("ui-global-map-popup");
             Program.Click("UI/Canvas/ui-global-map/content/worlds/world3");
             Assert.False(popup.gameObject.activeSelf);

@@ -93,9 +93,7 @@ namespace SydaVio.Tests
             }
             Assert.DoesNotContain(stock.GetItems(), it => it != null && it.Count > 0);
             Program.Execute("press Escape");
-            Program.Run(30);
-            Program.Execute("press E");
-            Assert.True(World.RunUntil(() => GameController.Service<DialoguesService>().enabled, 60));
+            World.PressEUntil(() => GameController.Service<DialoguesService>().enabled);
             Program.Click(Dialogue + "answers/answer1");
             Assert.Equal("The stores are empty. Come back in a few days.", Say("talks/Text"));
             Assert.Equal(exceptions, Engine.exceptionCount);

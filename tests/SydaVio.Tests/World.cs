@@ -136,6 +136,20 @@ namespace SydaVio.Tests
             Assert.True(RunUntil(() => !GameController.isPaused, 600));
         }
 
+        // E until it has done its work, as a player presses it again when a blow cut his interaction (PlayerActionInteract):
+        // each time once no interaction runs.
+        public static void PressEUntil(Func<bool> done)
+        {
+            var pc = GameController.instance.playerEntity.GetCurrentCharacter().GetComponent<SydaVio.Components.ControlSystem.PlayerController>();
+            for (int i = 0; i < 5 && !done(); i++)
+            {
+                RunUntil(() => !pc.actionMachine.IsActionExists("interact"), 300);
+                Program.Execute("press E");
+                RunUntil(done, 60);
+            }
+            Assert.True(done(), "E did not do its work");
+        }
+
         public static bool RunUntil(Func<bool> done, int maxFrames)
         {
             for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
