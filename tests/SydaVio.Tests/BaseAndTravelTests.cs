@@ -290,8 +290,7 @@ namespace SydaVio.Tests
             WeaponMakerEntity maker = BuildAtTheBase<WeaponMakerEntity>(1);
             int wood = Inventory.GetItemCount("wood");
             WalkTo(maker.transform.position, 2f);
-            Program.Execute("press E");
-            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/camp-window") != null, 300));
+            World.PressEUntil(() => GameObject.Find("UI/Canvas/camp-window") != null);
             Assert.NotNull(GameObject.Find(CampTabs + "weaponmaker"));
             Assert.Null(GameObject.Find(CampTabs + "alchemy"));
             Assert.Contains(": Wooden sword [", Program.Texts());
@@ -312,8 +311,7 @@ namespace SydaVio.Tests
             Inventory.AddItem("stone", 1);
             int elixirs = Inventory.GetItemCount("elixir_regeneration");
             WalkTo(maker.transform.position, 2f);
-            Program.Execute("press E");
-            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/camp-window") != null, 300));
+            World.PressEUntil(() => GameObject.Find("UI/Canvas/camp-window") != null);
             Program.Click(CampTabs + "alchemy");
             Assert.DoesNotContain(": Wooden sword [", Program.Texts());
             Program.Execute("press Alpha4");
@@ -333,8 +331,7 @@ namespace SydaVio.Tests
             var players = GameController.instance.playerEntity.GetComponent<global::SydaVio.Components.Character.PlayerManager>();
             var mech = players.GetSlot(1);
             WalkTo(garage.transform.position, 2f);
-            Program.Execute("press E");
-            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/garage-window") != null, 300));
+            World.PressEUntil(() => GameObject.Find("UI/Canvas/garage-window") != null);
             const string slot1 = "UI/Canvas/garage-window/MenuGarage/AnyAction/Item(Clone)";
             Assert.Contains(slot1 + "/Text: 1. WoodMech_1", Program.Texts());
             Program.Click(slot1);

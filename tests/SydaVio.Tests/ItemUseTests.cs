@@ -128,8 +128,9 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == "1", 3000));
         }
 
-        // The wooden sword that the weapon maker crafts (the supply box's wood pays for it and the mech), equipped in the wooden mech, wears by the blows that hit a spider
-        // (wood.xml punchLimit); unequipped into the bag, "Repair" in its item menu gives it its full count of blows again.
+        // The wooden sword that the weapon maker crafts (the supply box's wood pays for it and the mech), equipped in the
+        // wooden mech, wears by the blows that hit a spider (wood.xml punchLimit); unequipped into the bag, "Repair" in its
+        // item menu gives it its full count of blows again.
         [Fact]
         public void TheMechsSwordWearsByBlowsAndIsRepairedInTheBag()
         {
@@ -138,8 +139,7 @@ namespace SydaVio.Tests
             Program.Execute("press Escape");
             var maker = BaseAndTravelTests.BuildAtTheBase<SydaVio.Entities.Constructions.WeaponMakerEntity>(1);
             BaseAndTravelTests.WalkTo(maker.transform.position, 2f);
-            Program.Execute("press E");
-            Assert.True(World.RunUntil(() => GameObject.Find("UI/Canvas/camp-window") != null, 300));
+            World.PressEUntil(() => GameObject.Find("UI/Canvas/camp-window") != null);
             Program.Execute("press Alpha4");
             Program.Execute("press Escape");
             GameEntity mech = PlayerJobsTests.Mech();
