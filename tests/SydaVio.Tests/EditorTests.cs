@@ -104,7 +104,7 @@ namespace SydaVio.Tests
         }
 
         // Back to the main menu as the pause menu's exit does it; then the given start, until the world is loaded.
-        internal static string LoadFromMainMenu(string click)
+        static string LoadFromMainMenu(string click)
         {
             GameController.instance.FullUnload();
             Preloader.instance.SetLevelLoadedCallback(() => { });

@@ -122,13 +122,11 @@ namespace SydaVio.Tests
         }
 
         // The ruined wall turns see-through (TransparentForwardService, 0.2) while it stands between the camera and the hero,
-        // and solid again when he comes out; in the test world (start and wild rooms), where no boss draws the camera away.
+        // and solid again when he comes out; the giant and the void sentinel, in view some 75 m off, are not framed.
         [Fact]
         public void TheRuinWallTurnsSeeThroughWhileTheHeroIsBehindIt()
         {
             World.NewGame();
-            EditorTests.LoadFromMainMenu("Canvas/ui-network/NetworkGame");
-            Assert.True(World.RunUntil(() => !GameController.isPaused, 600));
             Renderer wall = Placed("RuinWall").GetComponent<Renderer>();
             Vector3 ahead = Vector3.forward.RotateAroundY(CameraEntity.current.angle);
             Vector3 behind = wall.transform.position + ahead * 2.5f;

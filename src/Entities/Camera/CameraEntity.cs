@@ -5,8 +5,8 @@ using UnityEngine;
 namespace SydaVio.Entities.Camera
 {
     // The game camera: sits on the scene's main camera, follows its target entity at angle (radians around Y), zoom
-    // (0..1, near..far) and targetHeight, hands its pose to the current animation, frames stacked bosses, shakes, and
-    // sets the image effects (DepthOfFieldScatter, Blur) of its camera.
+    // (0..1, near..far) and targetHeight, hands its pose to the current animation, frames stacked bosses nearby, shakes,
+    // and sets the image effects (DepthOfFieldScatter, Blur) of its camera.
     public class CameraEntity : BaseEntity
     {
         public const float minDistance = 6f;
@@ -15,6 +15,8 @@ namespace SydaVio.Entities.Camera
         public const float maxPitch = 60f;
         public const float shakeDuration = 0.4f;
         public const float shakePower = 0.3f;
+        // A stacked boss is framed while it stands within this reach of the point the camera looks at.
+        public const float bossReach = 50f;
 
         public static CameraEntity current;
         public static UnityEngine.Camera _camera;
@@ -125,6 +127,10 @@ namespace SydaVio.Entities.Camera
             GameEntity nearest = null;
             foreach (GameEntity boss in bosses)
             {
+                if (Vector3.Distance(point, boss.cachedTransform.position) > bossReach)
+                {
+                    continue;
+                }
                 if (nearest == null || Vector3.Distance(point, boss.cachedTransform.position) < Vector3.Distance(point, nearest.cachedTransform.position))
                 {
                     nearest = boss;
