@@ -125,15 +125,14 @@ namespace SydaVio.Entities.Camera
         {
             bosses.RemoveAll(x => x == null);
             GameEntity nearest = null;
+            float nearestDistance = bossReach;
             foreach (GameEntity boss in bosses)
             {
-                if (Vector3.Distance(point, boss.cachedTransform.position) > bossReach)
-                {
-                    continue;
-                }
-                if (nearest == null || Vector3.Distance(point, boss.cachedTransform.position) < Vector3.Distance(point, nearest.cachedTransform.position))
+                float distance = Vector3.Distance(point, boss.cachedTransform.position);
+                if (distance <= bossReach && (nearest == null || distance < nearestDistance))
                 {
                     nearest = boss;
+                    nearestDistance = distance;
                 }
             }
             return nearest;
