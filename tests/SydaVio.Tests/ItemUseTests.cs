@@ -129,8 +129,8 @@ namespace SydaVio.Tests
         }
 
         // The wooden sword that the weapon maker crafts (the supply box's wood pays for it and the mech), equipped in the
-        // wooden mech, wears by the blows that hit a spider (wood.xml punchLimit); unequipped into the bag, "Repair" in its
-        // item menu gives it its full count of blows again.
+        // wooden mech, wears by the blows that hit a spider (wood.xml punchLimit); unequipped into the bag, its slot's bar
+        // shows the wear, and "Repair" in its item menu gives it its full count of blows again.
         [Fact]
         public void TheMechsSwordWearsByBlowsAndIsRepairedInTheBag()
         {
@@ -169,6 +169,9 @@ namespace SydaVio.Tests
             World.MenuEntry("Unequip");
             Item worn = Items.grids["inventory"].GetItems().Single(it => it != null && it.Name == "WoodMech_1_Sword" && it.Count > 0);
             Assert.Equal(100 - hits, System.Convert.ToInt32(worn.data["punch_count"]));
+            Image bar = GameObject.Find(World.SlotOf("WoodMech_1_Sword") + "/progress").GetComponent<Image>();
+            Assert.True(bar.enabled);
+            Assert.Equal((100 - hits) / 100f, bar.fillAmount, 3);
             World.FromMenu("WoodMech_1_Sword", "Repair");
             Assert.Equal(100, System.Convert.ToInt32(worn.data["punch_count"]));
         }

@@ -1,5 +1,6 @@
 using System.Linq;
 using SydaVio.Components.Character;
+using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.Entities.Camera;
 using SydaVio.Entities.Constructions;
@@ -163,6 +164,20 @@ namespace SydaVio.Tests
             Assert.Equal("Training complete. Press Continue to set out.", Info.text.text);
             Program.Click(Panel + "Continue");
             Assert.True(World.RunUntil(() => GameController.isLoaded && GameController.instance != null && GameController.instance.worldLoadInfo.uuid == "Talsacentavr-303", 3000));
+
+            // In the bag the hammer it gives goes into the stone mech (heroes.ini weaponTag = the item's subTag), not into
+            // the hero: with the hero chosen in the mech selector its item menu offers no Equip.
+            Program.Execute("press Tab");
+            Transform selector = GameObject.Find("UI/Canvas/inventory-window/inventory-contents/left/mech-selector").transform;
+            Transform[] controls = Enumerable.Range(0, selector.childCount).Select(selector.GetChild).Where(c => c.name == "control").ToArray();
+            World.ClickOn(controls[0].gameObject);
+            World.RightClick(World.SlotOf("StoneMech_1_Molot"));
+            Assert.DoesNotContain(": Equip", Program.Texts());
+            int stone = Enumerable.Range(0, 4).First(i => Players.GetSlot(i) != null && Players.GetSlot(i).name == "StoneMech_1");
+            World.ClickOn(controls[stone].gameObject);
+            World.FromMenu("StoneMech_1_Molot", "Equip");
+            Assert.Equal("StoneMech_1_Molot", Players.GetSlot(stone).GetComponent<WeaponManager>().GetCurrent().Name);
+            Assert.Equal(0, GameController.Service<SydaVio.Extensions.Components.Inventory.InventoryService>().GetItemCount("StoneMech_1_Molot"));
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
     }
