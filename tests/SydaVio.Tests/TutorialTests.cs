@@ -6,6 +6,7 @@ using SydaVio.Entities.Camera;
 using SydaVio.Entities.Constructions;
 using SydaVio.Entities.Enemies;
 using SydaVio.Extensions;
+using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
 using SydaVio.Main.Services;
 using SydaVio.Services;
@@ -172,12 +173,13 @@ namespace SydaVio.Tests
             Transform[] controls = Enumerable.Range(0, selector.childCount).Select(selector.GetChild).Where(c => c.name == "control").ToArray();
             World.ClickOn(controls[0].gameObject);
             World.RightClick(World.SlotOf("StoneMech_1_Molot"));
+            Assert.Contains("UI/Canvas/inventory-window/menu-window/contents/", Program.Texts());
             Assert.DoesNotContain(": Equip", Program.Texts());
             int stone = Enumerable.Range(0, 4).First(i => Players.GetSlot(i) != null && Players.GetSlot(i).name == "StoneMech_1");
             World.ClickOn(controls[stone].gameObject);
             World.FromMenu("StoneMech_1_Molot", "Equip");
             Assert.Equal("StoneMech_1_Molot", Players.GetSlot(stone).GetComponent<WeaponManager>().GetCurrent().Name);
-            Assert.Equal(0, GameController.Service<SydaVio.Extensions.Components.Inventory.InventoryService>().GetItemCount("StoneMech_1_Molot"));
+            Assert.Equal(0, GameController.Service<InventoryService>().GetItemCount("StoneMech_1_Molot"));
             Assert.Equal(exceptions, Engine.exceptionCount);
         }
     }
