@@ -42,6 +42,8 @@ namespace SydaVio.Entities.Effects
 
 
             start = true;
+            prestop = false;
+            timeout = 0f;
 
             for (int index = 0; index < particleSystems.Length; index++)
             {
