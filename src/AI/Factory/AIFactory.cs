@@ -81,9 +81,11 @@ namespace SydaVio.AI.Factory
                     }
                 }
 		
+                int valueIndex = 0;
                 for(int i = 0; i < data_list.Count; ++i)
                 {
-                    data_list[i].InnerText = varNamesValue[i];
+                    if(data_list[i].InnerText.Split(new char[]{':'}, System.StringSplitOptions.RemoveEmptyEntries).Length > 1)
+                        data_list[i].InnerText = varNamesValue[valueIndex++];
                 }
 		
                 for (int i = 0; i < newNodeList.Count; ++i)
