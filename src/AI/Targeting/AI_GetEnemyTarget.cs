@@ -24,6 +24,10 @@ namespace SydaVio.AI.Targeting
                 {
                     entity.AddTarget(target);
                 }
+                else
+                {
+                    target = null;
+                }
             }
 
             if (target == null || !InteractionHelper.IsAttackable(target, entity))
