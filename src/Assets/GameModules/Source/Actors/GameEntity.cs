@@ -323,7 +323,7 @@ public class GameEntity : BaseEntity, ISpatialData, IVisible, IEnable
         }
         set
         {
-            _capsuleOffset = Vector3.zero;
+            _capsuleOffset = value;
         } 
     }
 
