@@ -43,6 +43,14 @@ namespace SydaVio.DamageSystem.Effects.Custom
             return base.Update();
         }
 
+        public override void Stop()
+        {
+            (mover as CharacterMover).RemoveSpeedAffector(this.name);
+            mover.ResetMoveType();
+
+            base.Stop();
+        }
+
         public void OnApply()
         {
             if (weatherService.GetRunningWeatherName() == "cold wind")
