@@ -148,7 +148,7 @@ namespace SydaVio.AI.Custom.RetkinKnife
             {
                 points[i] = target.cachedTransform.position + Quaternion.Euler(0, 30 * i, 0) * dir * weaponManager.GetCurrent().GetAttackDistance(0);
                 var grid = Apex.WorldGeometry.GridManager.instance.GetGrid(new Vector3(points[i].x, 50, points[i].z));
-                var cell = grid.GetCell(new Vector3(points[i].x, 50, points[i].z));
+                var cell = grid != null ? grid.GetCell(new Vector3(points[i].x, 50, points[i].z)) : null;
                 if (cell != null && cell.isWalkable(Apex.Common.AttributeMask.All) && Apex.PathFinding.PathingAStar.CheckWalkable(cell, entity.GetComponent<Apex.Units.UnitComponent>()))
                     return points[i];
             }
@@ -161,6 +161,10 @@ namespace SydaVio.AI.Custom.RetkinKnife
             parent.storage["reloadTimeout"] = reload;
             (entity as EnemyEntity).isAtackable = true;
             entity.gameObject.layer = LayerMask.NameToLayer("Enemy");
+            for (int i = 0; i < entity.cachedTransform.childCount; i++)
+            {
+                entity.cachedTransform.GetChild(i).gameObject.SetActive(true);
+            }
             for (int i = 0; i < effects.Length; i++)
             {
                 damageEffectProcessor.RemoveEffect(effects[i]);
