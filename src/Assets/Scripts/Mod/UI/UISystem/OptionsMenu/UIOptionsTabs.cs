@@ -13,6 +13,7 @@ namespace SydaVio.UI.UISystem.OptionsMenu
         public const string EVENT_TAB_CHANGED = "EVENT_OPTION_TAB_CHANGED";
 
         private UIRefHelper[] helpers;
+        private string[] labelKeys;
 
         public void Awake()
         {
@@ -21,11 +22,13 @@ namespace SydaVio.UI.UISystem.OptionsMenu
             Transform container = this.transform.FindTransformByName("tab-container");
 
             this.helpers = this.transform.GetComponentsInChildren<UIRefHelper>();
+            this.labelKeys = new string[this.helpers.Length];
 
             for (int i = 0; i < this.helpers.Length; i++)
             {
                 var button = this.helpers[i].gameObject.GetComponent<UnityEngine.UI.Button>();
-                button.GetComponentInChildren<UnityEngine.UI.Text>().text = T._(button.GetComponentInChildren<UnityEngine.UI.Text>().text);
+                this.labelKeys[i] = button.GetComponentInChildren<UnityEngine.UI.Text>().text;
+                button.GetComponentInChildren<UnityEngine.UI.Text>().text = T._(this.labelKeys[i]);
 
                 string tmpValue = this.helpers[i].id;
                 button.onClick.AddListener((() =>
@@ -102,12 +105,12 @@ namespace SydaVio.UI.UISystem.OptionsMenu
 
         public void Retranslate()
         {
-            var helper = this.transform.GetComponentsInChildren<UIRefHelper>();
+            var helper = this.helpers;
 
             for (int i = 0; i < helper.Length; i++)
             {
                 var button = helper[i].gameObject.GetComponent<UnityEngine.UI.Button>();
-                button.GetComponentInChildren<UnityEngine.UI.Text>().text = T._(button.GetComponentInChildren<UnityEngine.UI.Text>().text);
+                button.GetComponentInChildren<UnityEngine.UI.Text>(true).text = T._(this.labelKeys[i]);
             }
         }
 
