@@ -39,7 +39,7 @@ namespace SydaVio.Extensions
 
         public static float GetFloatAttribute(this System.Xml.XmlNode self, string name, float defaultValue = 0)
         {
-            if (self.Attributes[name] != null) return float.Parse(self.Attributes[name].Value);
+            if (self.Attributes[name] != null) return float.Parse(self.Attributes[name].Value, System.Globalization.CultureInfo.InvariantCulture);
             return defaultValue;
         }
 
