@@ -11,7 +11,8 @@ namespace SydaVio.GoliathScriptMachine.Actions.EntityBased
         public override void Do()
         {
 			float speedModifier = 1.0f;
-			float.TryParse(GetValueMeta("modifier") as string, out speedModifier);
+			if(!float.TryParse(GetValueMeta("modifier") as string, out speedModifier))
+				speedModifier = 1.0f;
 			
 			GameEntity entity = this.GetMeta("Entity") as GameEntity;
 			
