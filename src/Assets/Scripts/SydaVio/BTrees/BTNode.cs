@@ -231,8 +231,8 @@ namespace SydaVio.BTrees
 
 		public float GetConfigFloat(string key, float defaultValue=0.0f)
 		{
-			string valStr = GetConfigString (key, defaultValue.ToString ());
-			float val = float.Parse (valStr);
+			string valStr = GetConfigString (key, defaultValue.ToString (System.Globalization.CultureInfo.InvariantCulture));
+			float val = float.Parse (valStr, System.Globalization.CultureInfo.InvariantCulture);
 			return val;
 		}
 
