@@ -42,7 +42,7 @@ namespace SydaVio.Helpers {
         public static void DropFromEntityRandomSequence(GameEntity source, params string[] sequences) {
             List<string> seqs = new List<string>(sequences);
             System.Random r = new System.Random();
-            seqs.Sort((x, y) => r.Next(-1, 1));
+            for (int i = seqs.Count - 1; i > 0; i--) { int j = r.Next(i + 1); string tmp = seqs[i]; seqs[i] = seqs[j]; seqs[j] = tmp; }
 
             foreach (var sequence in seqs)
             {
