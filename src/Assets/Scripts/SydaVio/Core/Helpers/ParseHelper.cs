@@ -29,12 +29,12 @@ namespace SydaVio.Helpers {
             string[] minmaxarr = data.Split(new char[]{splitter}, System.StringSplitOptions.RemoveEmptyEntries);
             if (minmaxarr.Length == 1)
             {
-                a1 = float.Parse(minmaxarr[0], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint);
+                a1 = float.Parse(minmaxarr[0], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
                 a2 = a1;
             }
             else {
-                a1 = float.Parse(minmaxarr[0], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint);
-                a2 = float.Parse(minmaxarr[1], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint);
+                a1 = float.Parse(minmaxarr[0], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
+                a2 = float.Parse(minmaxarr[1], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -43,12 +43,12 @@ namespace SydaVio.Helpers {
             float a1, a2;
             if (minmaxarr.Length == 1)
             {
-                a1 = float.Parse(minmaxarr[0], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint);
+                a1 = float.Parse(minmaxarr[0], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
                 a2 = a1;
             }
             else {
-                a1 = float.Parse(minmaxarr[0], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint);
-                a2 = float.Parse(minmaxarr[1], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint);
+                a1 = float.Parse(minmaxarr[0], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
+                a2 = float.Parse(minmaxarr[1], System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
             }
             return new FloatRange(a1,a2);
         }
