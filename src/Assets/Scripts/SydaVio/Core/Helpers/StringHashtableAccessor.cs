@@ -2,6 +2,7 @@ using System;
 
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -49,7 +50,7 @@ namespace SydaVio.Helpers {
                 return defaultValue;
             }
 
-            return mHashtable.ContainsKey(key) ? float.Parse((string)mHashtable[key]) : defaultValue;
+            return mHashtable.ContainsKey(key) ? float.Parse((string)mHashtable[key], CultureInfo.InvariantCulture) : defaultValue;
         }
 
         public bool GetBool(string key, bool defaultValue = false) {
@@ -101,7 +102,7 @@ namespace SydaVio.Helpers {
                 float[] arr = new float[strarr.Length];
                 for (int i = 0; i < strarr.Length; i++)
                 {
-                    arr[i] = float.Parse( strarr[i]);
+                    arr[i] = float.Parse( strarr[i], CultureInfo.InvariantCulture);
                 }
                 return arr;
             }
