@@ -420,7 +420,7 @@ namespace SydaVio.DamageSystem
 			bool chance = MathfHelper.Chance(	GetSummaryFloat(effect + "_chance") + 
 			                                 	GetSummaryFloat(effect + "_" + damageSubType.ToString().ToLower() + "_chance") +
 			                                 	GetSummaryFloat(effect + "_" + damageType.ToLower() + "_chance") +
-			                                 	GetSummaryFloat(effect + "_" + damageType.ToLower() + damageSubType.ToString().ToLower() + "_chance") +
+			                                 	GetSummaryFloat(effect + "_" + damageType.ToLower() + "_" + damageSubType.ToString().ToLower() + "_chance") +
 			                                 	ConfigDatabase.instance.GetSection("damageeffects", effect).GetFloat("chance", 0)
 			             );
 
