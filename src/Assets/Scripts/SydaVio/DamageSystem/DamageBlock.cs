@@ -176,7 +176,7 @@ namespace SydaVio.DamageSystem
 			} 
 
 			if(GetSourceEntity() is SydaVio.Entities.Player.CharacterEntity) {
-				def += GameController.Service<GlobalPerkService>().GetFloatValue (key);
+				def += GameController.Service<GlobalPerkService>().GetFloatValue (key) / 100;
 			}
 
 			return def;
