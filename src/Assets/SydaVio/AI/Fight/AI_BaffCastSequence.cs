@@ -69,6 +69,7 @@ namespace SydaVio.AI.Fight
                     if (entities[i].name == entityTypes[j] || entities[i].CheckType(entityTypes[j]))
                     {
                         enemies.Add(entities[i]);
+                        break;
                     }
                 }
             }
@@ -145,8 +146,8 @@ namespace SydaVio.AI.Fight
                 return;
             }
 
-            var val = UnityEngine.Random.Range(count, maxCount - 1);
-            if (!list.Contains(val))
+            var val = UnityEngine.Random.Range(0, maxCount);
+            if (count > 0 && !list.Contains(val))
             {
                 list.Add(val);
                 count--;
