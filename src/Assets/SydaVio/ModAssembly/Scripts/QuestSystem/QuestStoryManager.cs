@@ -115,7 +115,7 @@ namespace SydaVio.QuestSystem {
 		public bool IsStoryCompleted(string story)
 		{
 			QuestStoryLine QPStory = GameController.Service<QuestStoryManager>().GetStory(story);
-			return QPStory.IsStoryFinished();
+			return QPStory != null && QPStory.IsStoryFinished();
 		}
 
 		public bool IsStoryAvailable(string story)
