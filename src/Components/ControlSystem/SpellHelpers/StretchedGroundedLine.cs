@@ -65,6 +65,7 @@ namespace SydaVio.Components.ControlSystem.SpellHelpers
 			var direction = (targetPosition - mainTransform.position);
 			direction.y = 0;
 			direction.Normalize();
+			transform.rotation = Quaternion.LookRotation(direction);
 			
 			float distanceBetweenTargets = 
 				Vector3.Distance(mainTransform.position, targetPosition);
