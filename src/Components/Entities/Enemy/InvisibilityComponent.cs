@@ -88,7 +88,7 @@ namespace SydaVio.Components.Enemy
 
 		public bool IsInvisible()
 		{
-			return this.isMeshVisible;
+			return !this.isMeshVisible;
 		}
     }
 }
