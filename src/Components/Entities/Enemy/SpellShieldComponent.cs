@@ -25,7 +25,7 @@ namespace SydaVio.Components.Enemy
 		{
 			base.OnUpdate();
 			
-			if(((EnemyEntity)this.Entity).healthComponent.BafHealth && !this.isBafActive) {
+			if(this.shieldAnimator != null && ((EnemyEntity)this.Entity).healthComponent.BafHealth && !this.isBafActive) {
 				this.shieldAnimator.gameObject.SetActive(true);
 				this.shieldAnimator.CrossFadeIfExist("Idle", 0f, 0);
 				this.isBafActive = true;
