@@ -62,7 +62,7 @@ namespace SydaVio.Components.Enemy
 				{
 					if (renderers[i].materials.Length > 1)
 					{
-						renderers[i].materials[1].SetColor("_ReflectColor", currentColor);
+						renderers[i].materials[renderers[i].materials.Length - 1].SetColor("_ReflectColor", currentColor);
 					}    
 				}
 
@@ -126,7 +126,7 @@ namespace SydaVio.Components.Enemy
 				{
 					if (renderers[i].materials.Length > 1)
 					{
-						renderers[i].materials[1].SetColor("_ReflectColor", currentColor);
+						renderers[i].materials[renderers[i].materials.Length - 1].SetColor("_ReflectColor", currentColor);
 					}    
 				}
 
@@ -186,7 +186,7 @@ namespace SydaVio.Components.Enemy
 				{
 					if (renderers[i].materials.Length > 1)
 					{
-						renderers[i].materials[1].SetColor("_ReflectColor", currentColor);
+						renderers[i].materials[renderers[i].materials.Length - 1].SetColor("_ReflectColor", currentColor);
 					}    
 				}
 
@@ -208,7 +208,7 @@ namespace SydaVio.Components.Enemy
 				{
 					if (renderers[i].materials.Length > 1)
 					{
-						renderers[i].materials[1].SetColor("_ReflectColor", currentColor);
+						renderers[i].materials[renderers[i].materials.Length - 1].SetColor("_ReflectColor", currentColor);
 					}    
 				}
 
