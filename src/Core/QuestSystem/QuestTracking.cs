@@ -65,6 +65,7 @@ namespace SydaVio.QuestSystem
 			var currentQuest = GameController.Service<QuestSystem> ().GetTrackingQuest ();
 
 			if (currentQuest != null) {
+				trackingQuest = currentQuest;
 				UpdateTracking (currentQuest);
 			}
 
