@@ -80,13 +80,17 @@ namespace SydaVio.UI.UISystem.BaseWindow {
                 if (GameController.instance.inputService.GetKeyDown(KeyCode.DownArrow, UIBaseWindow.inputlayer)) {
                     MoveSelected(1);
                     AudioHelper.PostEvent("Play_MenuPressButton");
-                    ScrollToTransform(m_CurrentItems[m_SelectedItem].GetComponent<RectTransform>());
+                    if (m_SelectedItem >= 0) {
+                        ScrollToTransform(m_CurrentItems[m_SelectedItem].GetComponent<RectTransform>());
+                    }
                 }
 
                 if (GameController.instance.inputService.GetKeyDown(KeyCode.UpArrow, UIBaseWindow.inputlayer)) {
                     MoveSelected(-1);
                     AudioHelper.PostEvent("Play_MenuPressButton");
-                    ScrollToTransform(m_CurrentItems[m_SelectedItem].GetComponent<RectTransform>());
+                    if (m_SelectedItem >= 0) {
+                        ScrollToTransform(m_CurrentItems[m_SelectedItem].GetComponent<RectTransform>());
+                    }
                 }
 
                 if (GameController.instance.inputService.DPadDawnWasPressed(UIBaseWindow.inputlayer)) {
