@@ -19,7 +19,7 @@ namespace SydaVio.Components.Nature
 		{
 			base.OnLoad(storage);
 
-			bool isScaled = storage.GetBool("isScaled", false);
+			isScaled = storage.GetBool("isScaled", false);
 			if (!isScaled)
 			{
 				this.isScaled = true;
