@@ -20,7 +20,7 @@ namespace SydaVio.Components.Nature
 		{
 			base.OnLoad(storage);
 
-			bool isTinted = storage.GetBool("isTinted", false);
+			isTinted = storage.GetBool("isTinted", false);
 			color = storage.GetVector3("color");
 			if (!isTinted)
 			{
