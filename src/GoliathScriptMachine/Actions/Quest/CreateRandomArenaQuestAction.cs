@@ -85,7 +85,7 @@ namespace SydaVio.GoliathScriptMachine.Actions.Quest
             mainQuest.SetTag("main");
             mainQuest.SetDescription("NO_HEADER", "NO_DESCRIPTION", pack.GetValueFromPack("quest_objective"));
             var returnPackQuest = new ClosePackQuest(manager, id);
-            var sequence = new SequenceQuest(manager, new IQuestInterface[] { mainQuest});
+            var sequence = new SequenceQuest(manager, new IQuestInterface[] { mainQuest, returnPackQuest});
             sequence.SetExp(int.Parse(GetStringValueForPack("exp", "0")));
             sequence.SetAdditionalStringVariables(new Hashtable{{"owner", pack.ownerName}});
             sequence.SetDescription(pack.GetValueFromPack("quest_header"), pack.GetValueFromPack("quest_description"), pack.GetValueFromPack("quest_objective"));
