@@ -34,7 +34,7 @@ namespace SydaVio.GoliathScriptMachine.Actions
         
         public BaseEntity SpawnEntity(string eType, Vector3 position, Hashtable storageData)
         {
-            var d = new Hashtable();
+            var d = storageData;
             
             var newGuid = Guid.NewGuid().ToString();
             
