@@ -218,6 +218,8 @@ namespace SydaVio.Helpers
 		public static bool IsAvaliblePlace(Vector3 position)
 		{
 			var grid = GridManager.instance.GetGrid(new Vector3(position.x, 50f, position.z));
+			if (grid == null)
+				return false;
 			var cell = grid.GetCell(new Vector3(position.x, 50f, position.z));
 			return cell != null && cell.isWalkable(Apex.Common.AttributeMask.All);
 		}
