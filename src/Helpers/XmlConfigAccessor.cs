@@ -89,7 +89,7 @@ namespace SydaVio.Helpers
 					var nodeOtherinclude = configOther.GetSection(include).GetNode();
 
 					var newNodeInclude = mXmlDocument.ImportNode(nodeOtherinclude, true);
-					mXmlDocument.FirstChild.AppendChild(newNodeInclude);
+					mXmlDocument.DocumentElement.AppendChild(newNodeInclude);
 					retVal |= section.Value.Include(newNodeInclude, false);
 				}
 			}
