@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using SydaVio;
 using SydaVio.Extensions;
@@ -58,7 +59,7 @@ namespace SydaVio.Helpers
 			var res = mXmlNode.SelectSingleNode(key);
 			if (res != null && res.Attributes["val"] != null)
 			{
-				retVal = float.Parse(res.Attributes["val"].InnerText);
+				retVal = float.Parse(res.Attributes["val"].InnerText, CultureInfo.InvariantCulture);
 			}
 			_floatCache.Add(key, retVal);
 			return retVal;
@@ -137,7 +138,7 @@ namespace SydaVio.Helpers
 				retVal = new float[nodes.Count];
 				for(int i=0; i < nodes.Count; i++)
 				{
-					retVal[i] = float.Parse(nodes[i].Attributes["val"].InnerText);
+					retVal[i] = float.Parse(nodes[i].Attributes["val"].InnerText, CultureInfo.InvariantCulture);
 				}
 			}
 			_floatArrayCache.Add(key, retVal);
