@@ -438,7 +438,7 @@ namespace SydaVio.DamageSystem.Components
 
         public void StopAllEffectsExcluding(string effect)
         {
-            DamageEffect rEffect = null;
+            List<DamageEffect> rEffect = new List<DamageEffect>();
 
             for (int i = 0; i < activeEffects.Count; i++)
             {
@@ -448,7 +448,7 @@ namespace SydaVio.DamageSystem.Components
                 }
                 else if (activeEffects[i].GetName() == effect)
                 {
-                    rEffect = activeEffects[i];
+                    rEffect.Add(activeEffects[i]);
                 }
             }
 
@@ -456,7 +456,7 @@ namespace SydaVio.DamageSystem.Components
 
             if (rEffect != null)
             {
-                activeEffects.Add(rEffect);
+                activeEffects.AddRange(rEffect);
             }
         }
 
