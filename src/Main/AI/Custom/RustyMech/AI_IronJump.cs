@@ -34,6 +34,8 @@ namespace SydaVio.Main.AI.Custom.RustyMech
 		{
 			if (!this.parent.storage.Contains("target"))
 			{
+				if (this.status == BTStatus.NODE_RUNNING)
+					OnStop();
 				this.status = BTStatus.NODE_FAILURE;
 				return;
 			}
@@ -42,6 +44,8 @@ namespace SydaVio.Main.AI.Custom.RustyMech
 
 			if (target == null)
 			{
+				if (this.status == BTStatus.NODE_RUNNING)
+					OnStop();
 				this.status = BTStatus.NODE_FAILURE;
 				return;
 			}
