@@ -42,6 +42,7 @@ namespace SydaVio.Main.AI.Custom.Stomper
 				if (!InteractionHelper.IsAttackable(target, this.entity))
 				{
 					this.status = BTStatus.NODE_FAILURE;
+					return;
 				}
 
 				this.lookAtTargetBeforePunch = this.weaponManager.GetCurrent().config.GetBool("lookBeforePunch", false);
