@@ -50,7 +50,7 @@ namespace SydaVio.Main.Services.Encounters.Conditionals
                     craftDatabases.Select(
                         database =>
                             database.GetRecipes().Where(x => x.GetResultItem(false).Name == items[i])).Any(
-                                    recipes => recipes.All(x => x.IsVisible())));
+                                    recipes => recipes.Any() && recipes.All(x => x.IsVisible())));
             }
 
             return tmp.All(x => x) == result;
