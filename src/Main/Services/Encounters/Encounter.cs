@@ -128,6 +128,9 @@ namespace SydaVio.Services.Encounters  {
 		 * Execute conditions
 		 */
 		public bool CheckConditions() {
+			if (conditionsMachines.Length != conditions.Length) {
+				conditionsMachines = BuildMachines(conditions);
+			}
 			for (var i = 0; i < conditionsMachines.Length; i++) {
 				if (conditionsMachines[i].ExecuteResult() < 1) {
 					return false;
@@ -164,9 +167,21 @@ namespace SydaVio.Services.Encounters  {
 		 */
 		public void Execute() {
 			nextExecuteDay = GameController.Service<DayTimeService>().currentDay + Random.Range(delayDayMin, delayDayMax);
+			if (actionsMachines.Length != actions.Length) {
+				actionsMachines = BuildMachines(actions);
+			}
 			for (var i = 0; i < actionsMachines.Length; i++) {
 				actionsMachines[i].Execute();
 			}
+		}
+
+		private static ScriptMachine[] BuildMachines(string[] files) {
+			var machines = new ScriptMachine[files.Length];
+			for (var i = 0; i < files.Length; i++) {
+				machines[i] = ScriptMachine.DeserializeLocal(files[i]);
+				machines[i].CreateNodeAssembly(GameController.Service<GlobalStorageService>().GetScriptMachineContext(files[i]));
+			}
+			return machines;
 		}
 	}
 }
