@@ -250,7 +250,9 @@ namespace SydaVio.Services.Quest {
                 string status = (string)data["status"];
 
                 string questType = ConfigDatabase.instance.GetTable("quest").GetString(name, "type");
+                if (string.IsNullOrEmpty(questType)) continue;
                 Type questClass = CodeLoader.instance.LoadClass(questType);
+                if (questClass == null) continue;
 
                 Quest quest = Activator.CreateInstance(questClass, name, this) as Quest;
                 if (quest == null) {
