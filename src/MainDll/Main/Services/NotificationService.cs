@@ -68,7 +68,7 @@ namespace SydaVio.Main.Services
                     current.DropTimeout();
                 }
             } else {
-                int index = 0;
+                int index = queue.Count;
                 for (int i = 0; i < queue.Count; i++) {
                     if ((int) item.GetPriority() > (int) queue[i].GetPriority()) {
                         index = i;
