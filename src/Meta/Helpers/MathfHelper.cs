@@ -12,7 +12,7 @@ namespace SydaVio.Helpers
 
         public static float SecToMin(float sec)
         {
-            return sec * 60;
+            return sec / 60;
         }
 
         public static float Frac(float val)
