@@ -310,7 +310,11 @@ namespace SydaVio.DamageSystem.Effects
             var value = ConfigDatabase.instance.GetSection("damageeffects", this.name).GetStringArray(key);
             if (this.damageBlock != null && this.damageBlock.GetSourceWeapon() != null)
             {
-                return this.damageBlock.GetSourceWeapon().config.GetStringArray(this.name + "_" + key);
+                var weaponValue = this.damageBlock.GetSourceWeapon().config.GetStringArray(this.name + "_" + key);
+                if (weaponValue != null && weaponValue.Length > 0)
+                {
+                    return weaponValue;
+                }
             }
             return value;
         }
