@@ -106,12 +106,15 @@ namespace SydaVio.UI
         public void RemoveIcon(string name)
         {
             if (Sprites == null || Names == null)return;
-            var i = Names.IndexOf(name);
-            if (i < 0)return;
-            DestroyImmediate(Sprites[i].gameObject);
-            if (ScaledTransform.ContainsKey(name))ScaledTransform.Remove(name);
-            Sprites.RemoveAt(i);
-            Names.RemoveAt(i);
+            LoadQueue.Enqueue(() =>
+            {
+                var i = Names.IndexOf(name);
+                if (i < 0)return;
+                DestroyImmediate(Sprites[i].gameObject);
+                if (ScaledTransform.ContainsKey(name))ScaledTransform.Remove(name);
+                Sprites.RemoveAt(i);
+                Names.RemoveAt(i);
+            });
         }
 
         private Queue<Action> LoadQueue;
