@@ -41,7 +41,7 @@ namespace SydaVio.UI
                 for (float j = ty - tr; j < ty+tr; j++)
                 {
                     float dist = Vector2.Distance(new Vector2(i, j), new Vector2(tx, ty));
-                    if (dist <= tr)
+                    if (dist <= tr && i >= 0 && j >= 0 && i < texture.width && j < texture.height)
                     {
                         texture.SetPixel((int)i, (int)j, new Color(0, 0, 0, 0));
                     }
