@@ -47,6 +47,10 @@ namespace SydaVio.Zentevel.WorldStream.Loader
             if (spaceData == null || _listOfObjects.Count <= _currentObjectIdx)
             {
                 spaceData?.Clear();
+                if (_listOfObjects.Count <= _currentObjectIdx)
+                {
+                    _stream.ReleaseChunk(spaceChunk);
+                }
                 return true;
             }
             if (_currentObjectIdx == 0)
