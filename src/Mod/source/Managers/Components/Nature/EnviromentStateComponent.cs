@@ -281,11 +281,11 @@ namespace SydaVio.Components.Nature
 					string[] tiggerData = actions[batteryActionName].Split('~');
 					if(tiggerData.Length == 1)
 					{
-						timeManagerComponent.Add(tiggerData[0], float.Parse(actions[batteryTimeoutName]), "", "default");
+						timeManagerComponent.Add(tiggerData[0], float.Parse(actions[batteryTimeoutName], System.Globalization.CultureInfo.InvariantCulture), "", "default");
 					}
 					if(tiggerData.Length > 1)
 					{
-						timeManagerComponent.Add(tiggerData[0], float.Parse(actions[batteryTimeoutName]), tiggerData[1], "default");
+						timeManagerComponent.Add(tiggerData[0], float.Parse(actions[batteryTimeoutName], System.Globalization.CultureInfo.InvariantCulture), tiggerData[1], "default");
 					}
 				}
 				else
