@@ -77,7 +77,7 @@ namespace SydaVio.AI.Custom.RootMotionAngryRun
                             Follow(target);
                         }
 
-                        if (!mover.IsHaveTarget())
+                        if (status == BTStatus.NODE_RUNNING && !mover.IsHaveTarget())
                         {
                             status = BTStatus.NODE_SUCCESS;
                         }
