@@ -155,7 +155,7 @@ namespace SydaVio.Main.AI.RootMotion
             Vector3 dist = target.cachedTransform.position + shotDirection.normalized*distance;
 
             var grid = GridManager.instance.GetGrid(new Vector3(dist.x, 50, dist.z));
-            var cell = grid.GetCell(new Vector3(dist.x, 50, dist.z));
+            var cell = grid != null ? grid.GetCell(new Vector3(dist.x, 50, dist.z)) : null;
 
             if (cell != null && cell.isWalkable(AttributeMask.All) && Apex.PathFinding.PathingAStar.CheckWalkable(cell, entity.GetComponent<Apex.Units.UnitComponent>()))
             {
@@ -180,6 +180,15 @@ namespace SydaVio.Main.AI.RootMotion
             parent.storage["reloadTimeout"] = reload;
             (entity as EnemyEntity).isAtackable = true;
             entity.gameObject.layer = LayerMask.NameToLayer("Enemy");
+            if(inSmoke)
+            {
+                for(int i = 0; i<entity.cachedTransform.childCount; i++)
+                {
+                    entity.cachedTransform.GetChild(i).gameObject.SetActive(true);
+                }
+                (entity as EnemyEntity).EnableConstantFxEffects();
+                inSmoke = false;
+            }
             for(int i = 0; i<effects.Length; i++)
             {
                 damageEffectProcessor.RemoveEffect(effects[i]);
