@@ -25,7 +25,7 @@ namespace SydaVio.Extensions
         {
             PropertyInfo pInfo = typeof(T).GetProperty("enabled");
 
-            Component[] components = transform.GetComponentsInChildren<T>(true);
+            Component[] components = includeChildren ? transform.GetComponentsInChildren<T>(true) : transform.GetComponents<T>();
             components.ToList().Where(x => x.name != "frustum").ToList().ForEach(x => pInfo.SetValue(x, flag, null));
         }
 
@@ -266,6 +266,14 @@ namespace SydaVio.Extensions
                         begin_result.AddRange(result);
                     }
                 }
+                else
+                {
+                    ParticleSystem leaf = t.GetComponent<ParticleSystem>();
+                    if (leaf != null)
+                    {
+                        begin_result.Add(leaf);
+                    }
+                }
             }
 
             return begin_result.ToArray();
@@ -289,6 +297,14 @@ namespace SydaVio.Extensions
                     if (res != null)
                     {
                         result.AddRange(res);
+                    }
+                }
+                else
+                {
+                    MeshRenderer leaf = t.GetComponent<MeshRenderer>();
+                    if (leaf != null)
+                    {
+                        result.Add(leaf);
                     }
                 }
             }
