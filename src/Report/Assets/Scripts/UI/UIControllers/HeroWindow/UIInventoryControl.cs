@@ -74,7 +74,7 @@ namespace SydaVio.UI.UISystem.HeroWindow
                     {
                         if (data.ContainsKey("guid"))
                         {
-                            if (data["guid"] == mSlots[i].GetItem().data["guid"])
+                            if (object.Equals(data["guid"], mSlots[i].GetItem().data["guid"]))
                             {
                                 mSlots[i].GetItem().data = (Hashtable)data.Clone();
                                 mSlots[i].SetItem(mSlots[i].GetItem());
