@@ -84,7 +84,12 @@ namespace SydaVio.GoliathScriptMachine
 			
 			if (string.IsNullOrEmpty(result))
 			{
-				result = GetValueMeta(key) as string;
+				var meta = base.GetValueMeta(key) as string;
+				if (meta != null && meta.StartsWith("&"))
+				{
+					meta = meta.Substring(1) == key ? null : GetStringValueForPack(meta.Substring(1));
+				}
+				result = meta;
 			}
 
 			if (string.IsNullOrEmpty(result))
