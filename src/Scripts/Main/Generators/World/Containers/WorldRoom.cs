@@ -153,8 +153,8 @@ namespace SydaVio.WorldGenerator.Containers
                 }
 
                 ArrowNavPoint arrowNavPoint = new ArrowNavPoint(id, new Vector2(
-                    float.Parse(x), 
-                    float.Parse(y)
+                    float.Parse(x, System.Globalization.CultureInfo.InvariantCulture), 
+                    float.Parse(y, System.Globalization.CultureInfo.InvariantCulture)
                 ), bool.Parse(portal), connects);
 
                 arrowNavPoints[i] = arrowNavPoint;
