@@ -311,6 +311,7 @@ namespace SydaVio.Main.Helpers
                     {
                         Visible = false;
                         selected = "";
+                        Libs.Input.InputService.adaptiveControll.RemoveFrame("console");
                         ChangeWorld(allWorlds[i]);
                     }
                 }
@@ -324,13 +325,14 @@ namespace SydaVio.Main.Helpers
             GameController.instance.SaveWorld();
             Visible = false;
             selected = "";
+            Libs.Input.InputService.adaptiveControll.RemoveFrame("console");
             return -1;
         }
 
         private static int DrawDestroyEntityInWorld()
         {
             GUILayout.Label("REMOVE MODE: CLICK CAREFULLY!");
-            if (Input.GetMouseButtonDown(0))
+            if (Event.current.type == EventType.MouseDown && Event.current.button == 0)
             {
                 RaycastHit hit;
                 var ray = Camera.main.ScreenPointToRay(Input.mousePosition);
