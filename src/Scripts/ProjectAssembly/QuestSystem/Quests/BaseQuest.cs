@@ -165,6 +165,7 @@ namespace SydaVio.QuestSystem.Quests
             data.Add("isRewarded", this.isRewarded);
             data.Add("status", this.status);
             data.Add("startTime", this.startTime);
+            data.Add("fullTime", this.fullTime);
             data.Add("description", this.description);
             data.Add("header", this.header);
             data.Add("objective", this.objective);
@@ -191,6 +192,11 @@ namespace SydaVio.QuestSystem.Quests
             this.isRewarded = (bool)data["isRewarded"];
             this.status = (eQuestStatus)data["status"];
             this.startTime = (float)data["startTime"];
+
+            if (data.ContainsKey("fullTime"))
+            {
+                this.fullTime = (float)data["fullTime"];
+            }
             this.trackingTarget = new QuestTrackingTarget();
             this.description = data["description"] as string;
             this.header = data["header"] as string;
