@@ -29,7 +29,7 @@ namespace SydaVio.QuestSystem.Quests
         public override bool ProcessEvent(QuestSystemEvent qEvent)
         {
             var ret = base.ProcessEvent(qEvent);
-            if(ret)
+            if(ret && qEvent.eventName != "FORCE_COMPLETE_QUEST")
             {
                 this.eventCount = eventCountMax - GameController.Service<InventoryService>().GetItemCount(this.eventParams[0]);
                 if (this.eventCount < 0)
