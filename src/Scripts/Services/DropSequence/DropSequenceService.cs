@@ -133,7 +133,7 @@ namespace SydaVio.Services.DropSequence
 					chances[i] = items[i].chance;
 				}
 
-				currentIndex = RandomHelper.SelectIndexByPriorities(chances);
+				currentIndex = Array.IndexOf(dropSequenceItems, items[RandomHelper.SelectIndexByPriorities(chances)]);
 			}
 
             var iter = 0;
