@@ -228,7 +228,7 @@ namespace SydaVio.Components.GDS
 
         public void OnTriggerExitEx(GameEntity entity)
         {
-            if (mScriptMachine != null && entity != null && entity.CheckType("Character") )
+            if (mScriptMachine != null && entity != null && ( entity.CheckType("Character") || entity.CheckType("Player") ) )
             {
                 mScriptMachine.SetMeta("STATE", "TRIGGEREXIT");
                 mScriptMachine.SetMeta("TARGET", entity);
