@@ -144,7 +144,8 @@ namespace SydaVio.Components.Weapons
 				weapon.ApplyDamage(entity);
 				damagedEnemies.Add(entity.GUID);
 				isFirstEnemy = false;
-				direction = (target.cachedTransform.position-sourceEntity.cachedTransform.position).normalized;
+				if (target != null)
+					direction = (target.cachedTransform.position-sourceEntity.cachedTransform.position).normalized;
 				direction.y = 0f;
 			}
 		}
