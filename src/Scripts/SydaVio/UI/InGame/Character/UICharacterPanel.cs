@@ -128,8 +128,8 @@ namespace SydaVio.UI.InGame.Character
 
         public void RemoveBaf(string bafname)
         {
-            var baf = BafPool.transform.FindChild(bafname);
-            if (baf != null && currentBafs.ContainsKey(bafname))
+            GameObject baf;
+            if (currentBafs.TryGetValue(bafname, out baf) && baf != null)
             {
                 baf.gameObject.SetActive(false);
                 BafPool.Release(baf.gameObject);
