@@ -352,7 +352,7 @@ namespace SydaVio.UI.UISystem.GlobalMap
                     }
                 }
 
-                if (nextMapPointProduct > 0)
+                if (nextMapPointProduct > 0 && IsAvailable(Array.IndexOf<UIMapPoint>(worldPoints, nextMapPoint)))
                 {
                     currentSelected = Array.IndexOf<UIMapPoint>(worldPoints, nextMapPoint);
                     isStickMoved = true;
