@@ -78,7 +78,7 @@ namespace SydaVio.UI.UISystem.HeroWindow.Contents
 
 		public int GetLayer(int layer)
 		{
-			return layer;
+			return this.layer;
 		}
 
         public void SetId(String id)
