@@ -27,7 +27,7 @@ namespace SydaVio.Services.Craft
             foreach (var req in require)
             {
                 string[] strs = req.Split(':');
-                int reqCount = 0;
+                int reqCount = 1;
                 string reqItem = strs[0];
                 if (strs.Length > 1)
                 {
