@@ -366,7 +366,9 @@ namespace SydaVio.Services
 
             foreach (var item in phaseTimesBounds)
             {
-                if (currentPhaseTime > item.Value.Key && currentPhaseTime < item.Value.Value)
+                if (item.Value.Value < item.Value.Key
+                    ? (currentPhaseTime > item.Value.Key || currentPhaseTime < item.Value.Value)
+                    : (currentPhaseTime > item.Value.Key && currentPhaseTime < item.Value.Value))
                 {
                     currentPhase = item.Key;
                 }
