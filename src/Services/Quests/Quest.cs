@@ -62,7 +62,7 @@ namespace SydaVio.Services.Quest
             string completeActionsRaw = config.GetString("completeAction", "");
             completeActions = string.IsNullOrEmpty(completeActionsRaw) ? null : completeActionsRaw.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
 
-            reward = LoadReward();
+            reward = LoadReward() ?? new Item[0];
             owner = config.GetString("owner", "none");
 
             Timer = config.GetFloat("timer", -1);
