@@ -55,7 +55,7 @@ namespace SydaVio.Services.Quest
                     return true;
                 }
             }
-            return true;
+            return false;
         }
     }
 }
