@@ -8,10 +8,13 @@ namespace SydaVio.Main.AI.Blocks
 
         public override void Visit()
         {
-            if (status == BTStatus.NODE_READY)
+            if (status == BTStatus.NODE_READY || status == BTStatus.NODE_RUNNING)
             {
                 childNodes[0].Visit();
-                status = childNodes[0].status == BTStatus.NODE_SUCCESS ? BTStatus.NODE_FAILURE : BTStatus.NODE_SUCCESS;
+                if (childNodes[0].status == BTStatus.NODE_RUNNING)
+                    status = BTStatus.NODE_RUNNING;
+                else
+                    status = childNodes[0].status == BTStatus.NODE_SUCCESS ? BTStatus.NODE_FAILURE : BTStatus.NODE_SUCCESS;
             }
         }
     }
