@@ -97,14 +97,14 @@ namespace SydaVio.Achievements
                     } else
                         if (value is int && m_ComparsionTypes[i] == "gte")
                         {
-                            if (!((int)value > (int)m_Values[i]))
+                            if (!((int)value >= (int)m_Values[i]))
                             {
                                 matched = false;
                             }
                         } else
                             if (value is int && m_ComparsionTypes[i] == "lte")
                             {
-                                if (!((int)value < (int)m_Values[i]))
+                                if (!((int)value <= (int)m_Values[i]))
                                 {
                                     matched = false;
                                 }
