@@ -137,7 +137,7 @@ namespace SydaVio.Main.AI.Moving
 			{
 				poss[i] = target.cachedTransform.position + Quaternion.Euler(0, i * 30, 0) * (-a) * value;
 				IGrid grid = GridManager.instance.GetGrid (new Vector3 (poss[i].x, 50, poss[i].z));
-				Cell c = grid.GetCell(new Vector3 (poss[i].x, 50, poss[i].z));
+				Cell c = grid != null ? grid.GetCell(new Vector3 (poss[i].x, 50, poss[i].z)) : null;
 				
 				if (c != null && c.isWalkable(AttributeMask.All) && PathingAStar.CheckWalkable(c, entity.GetComponent<Apex.Units.UnitComponent>()))
 				{
