@@ -767,9 +767,9 @@ public class EnemyEntity : GameEntity, IAttackable, ITerrible, ITargetable, ILev
 						}
 				);
 			}
-
-			Death();
 		}
+
+		Death();
 	}
 
 	public void OnHitEffect(DamageBlock damageBlock)
@@ -983,7 +983,7 @@ public class EnemyEntity : GameEntity, IAttackable, ITerrible, ITargetable, ILev
 
 		oldYposition = cachedTransform.position.y;
 
-		GameController.Service<FXService>().StopShaderEffect(gameObject, "data/config/FX/shaderEffects/", config.GetString("deathShaderEffectReset", "DeathEffectReset"));
+		GameController.Service<FXService>().StopShaderEffect(gameObject, config.GetString("deathShaderEffectReset", "DeathEffectReset"));
 		GameController.Service<FXService>().StartShaderEffect(gameObject, "data/config/FX/shaderEffects/", config.GetString("deathShaderEffect", "DeathEffect"), "Untagged");
 
 		yield return new WaitForSeconds(2.7f);
@@ -994,7 +994,7 @@ public class EnemyEntity : GameEntity, IAttackable, ITerrible, ITargetable, ILev
 		mover.StopExternalForces();
 		mover.Stop();
 
-		GameController.Service<FXService>().StopShaderEffect(gameObject, "data/config/FX/shaderEffects/", config.GetString("deathShaderEffect", "DeathEffect"));
+		GameController.Service<FXService>().StopShaderEffect(gameObject, config.GetString("deathShaderEffect", "DeathEffect"));
 		GameController.Service<FXService>().StartShaderEffect(gameObject, "data/config/FX/shaderEffects/", config.GetString("deathShaderEffectReset", "DeathEffectReset"), "Untagged");
 
 		if (isRespawnable)
@@ -1012,7 +1012,7 @@ public class EnemyEntity : GameEntity, IAttackable, ITerrible, ITargetable, ILev
 	{
 		oldYposition = cachedTransform.position.y;
 
-		GameController.Service<FXService>().StopShaderEffect(gameObject, "data/config/FX/shaderEffects/", config.GetString("deathShaderEffectReset", "DeathEffectReset"));
+		GameController.Service<FXService>().StopShaderEffect(gameObject, config.GetString("deathShaderEffectReset", "DeathEffectReset"));
 		GameController.Service<FXService>().StartShaderEffect(gameObject, "data/config/FX/shaderEffects/", config.GetString("deathShaderEffect", "DeathEffect"), "Untagged");
 
 		transform.position = new Vector3(transform.position.x, oldYposition, transform.position.z) - Vector3.up * 100;
@@ -1021,7 +1021,7 @@ public class EnemyEntity : GameEntity, IAttackable, ITerrible, ITargetable, ILev
 		mover.StopExternalForces();
 		mover.Stop();
 
-		GameController.Service<FXService>().StopShaderEffect(gameObject, "data/config/FX/shaderEffects/", config.GetString("deathShaderEffect", "DeathEffect"));
+		GameController.Service<FXService>().StopShaderEffect(gameObject, config.GetString("deathShaderEffect", "DeathEffect"));
 		GameController.Service<FXService>().StartShaderEffect(gameObject, "data/config/FX/shaderEffects/", config.GetString("deathShaderEffectReset", "DeathEffectReset"), "Untagged");
 
 		if (isRespawnable)
