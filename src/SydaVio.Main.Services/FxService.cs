@@ -110,7 +110,7 @@ namespace SydaVio.Main.Services
 
                         FxEffectData effectData = new FxEffectData(effect, effects[i]);
 
-                        if (fxData.ContainsKey(target) && fxData[target].Contains(effectData))
+                        if (fxData.ContainsKey(target) && fxData[target].Any(d => d.name == effectData.name))
                         {
                             GameController.instance.pooler.Release(effectData.gameObject);
                         }
