@@ -75,7 +75,7 @@ namespace SydaVio.WorldGenerator.Utils
             {
                 for (int j = 0; j < array.GetLength(1); j++)
                 {
-                    newArray[j, array.GetLength(1) - 1 - i] = array[i, j];
+                    newArray[j, array.GetLength(0) - 1 - i] = array[i, j];
                 }
             }
             return newArray;
@@ -422,7 +422,7 @@ namespace SydaVio.WorldGenerator.Utils
 
                     foreach (WorldPrefab child in tempPrefab.GetObjects())
                     {
-                        ScatterGeneratorObject data = new ScatterGeneratorObject(child.GetName(), vectorPos + child.GetOffset().RotateAroundY(rotationRadians), child.GetRadius(), child.GetData(), cell, child.GetRotation() + Vector3.up * rotationRadians);
+                        ScatterGeneratorObject data = new ScatterGeneratorObject(child.GetName(), vectorPos + child.GetOffset().RotateAroundY(rotationRadians), child.GetRadius(), child.GetData(), cell, child.GetRotation() - Vector3.up * rotationRadians * Mathf.Rad2Deg);
                         m_Map.Insert(data);
                     }
                 }
@@ -580,6 +580,7 @@ namespace SydaVio.WorldGenerator.Utils
             if (cells[i].customData != null)
             {
                 string texture = (cells[i].customData as WorldRoom).GetTexture();
+                if (string.IsNullOrEmpty(texture)) return;
                 TerrainBrush brush = m_BrushHash[texture];
                 brush.Apply(alphaMaps, maps, terrainGenerator.GetTerrain(), cells[i]);
             }
