@@ -77,7 +77,7 @@ namespace SydaVio.AI.Moving
                         }
                         lookAtTargetBeforePunch = weaponManager.GetCurrent().config.GetBool("lookBeforePunch", false);
                         lookBeforeStop = weaponManager.GetCurrent().config.GetBool("lookBeforeStop", false);
-                        targetTransform = mEntity.transform;
+                        targetTransform = mEntity != null ? mEntity.transform : null;
 
                         if(status != BTStatus.NODE_FAILURE)
                             weaponManager.GetCurrent().Attack(-1);
