@@ -308,7 +308,11 @@ namespace SydaVio.Components.Weapons
                     .Select((x) => sourceEntity.transform.AdvancedFind(x))
                     .Where((x) => x != null)
                     .ToList()
-                    .ForEach((x) => x.ToggleComponent<Renderer>(true, true));
+                    .ForEach((x) =>
+                    {
+                        x.ToggleComponent<Renderer>(true, true);
+                        x.gameObject.SetActive(true);
+                    });
             }
 
             if (sourceEntity != null)
@@ -445,7 +449,7 @@ namespace SydaVio.Components.Weapons
                 amount = new float[] { config.GetFloat("damage", 0) };
             }
             if (chance.Length == 0) {
-                chance = new float[] { 100f };
+                chance = Enumerable.Repeat(100f, types.Length).ToArray();
             }
             bool isWeaponBroken = CheckBroken();
 
