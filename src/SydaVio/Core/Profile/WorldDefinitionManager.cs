@@ -304,7 +304,7 @@ namespace SydaVio.Main.Profile
         public static string GetWorldFraction(string uuid)
         {
             int index = int.Parse(uuid);
-            if (index >= worldNodes.Count)
+            if (index < 0 || index >= worldNodes.Count)
             {
                 return "NO";
             }
@@ -330,7 +330,7 @@ namespace SydaVio.Main.Profile
         public static bool IsWorldKnown(string uuid)
         {
             int index = int.Parse(uuid);
-            if (index >= worldNodes.Count)
+            if (index < 0 || index >= worldNodes.Count)
             {
                 return false;
             }
@@ -348,7 +348,7 @@ namespace SydaVio.Main.Profile
             int index = 0;
             if (int.TryParse(uuid, out index))
             {
-                if (index >= worldNodes.Count)
+                if (index < 0 || index >= worldNodes.Count)
                 {
                     return "_WORLD_UNKNOWN";
                 }
@@ -377,7 +377,7 @@ namespace SydaVio.Main.Profile
         public static float GetWorldSize(string uuid)
         {
             int index = int.Parse(uuid);
-            if (index > worldNodes.Count - 1)
+            if (index < 0 || index > worldNodes.Count - 1)
             {
                 return 0;
             }
