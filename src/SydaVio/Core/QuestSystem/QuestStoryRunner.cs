@@ -111,7 +111,10 @@ namespace SydaVio.Main.QuestSystem
             if(entity != null)
             {
                 pack.AddOwnerId(entity.GUID);
-                pack.ownerName = entity.GetComponent<SydaVio.Components.Nature.InteractReceiverComponent>().GetInteractLabel();
+                if (entity.GetComponent<SydaVio.Components.Nature.InteractReceiverComponent>() != null)
+                {
+                    pack.ownerName = entity.GetComponent<SydaVio.Components.Nature.InteractReceiverComponent>().GetInteractLabel();
+                }
             }
             runList.Add(pack);
             pack.RunStart();
