@@ -130,10 +130,11 @@ namespace SydaVio.DialogueSystem
 		private void OnChooseAnswerId(int id)
 		{
 			Hide();
-			if (OnProceduralAnswer != null)
+			var callback = OnProceduralAnswer;
+			OnProceduralAnswer = null;
+			if (callback != null)
 			{
-				OnProceduralAnswer((id));
-				OnProceduralAnswer = null;
+				callback((id));
 			}
 		}
 
@@ -189,7 +190,7 @@ namespace SydaVio.DialogueSystem
 
 			if (dialogue != null)
 			{
-				for (int i = 0; i < dialogue.nodes.Length; i++)
+				for (int i = 0; dialogue.nodes != null && i < dialogue.nodes.Length; i++)
 				{
 					dialogue.nodes[i].globalContext = parentContext;
 					if (dialogue.nodes[i].gdsMachine != null)
@@ -199,7 +200,7 @@ namespace SydaVio.DialogueSystem
 					}
 				}
 
-				for (int i = 0; i < dialogue.transitions.Length; i++)
+				for (int i = 0; dialogue.transitions != null && i < dialogue.transitions.Length; i++)
 				{
 					if (dialogue.transitions[i].actionMachine != null)
 					{
@@ -228,6 +229,10 @@ namespace SydaVio.DialogueSystem
 			else
 			{
 				Debug.LogError("Not Found dialogID:" + dialogueId);
+				stateMachine.EndDialogue();
+				if (GameController.instance.playerEntity.GetCurrentCharacter().characterClass != CharacterClass.Tank)
+					GameController.Service<UIRageBar>().SetVisible(true);
+				needToDisable = true;
 				enabled = false;
 			}
 		}
@@ -292,8 +297,8 @@ namespace SydaVio.DialogueSystem
 				return false;
 			}
 
-			allNodes.AddRange(dialogue.nodes);
-			allTransition.AddRange(dialogue.transitions);
+			if (dialogue.nodes != null) allNodes.AddRange(dialogue.nodes);
+			if (dialogue.transitions != null) allTransition.AddRange(dialogue.transitions);
 
 			defaultIcon = dialogue.icon;
 
@@ -348,9 +353,8 @@ namespace SydaVio.DialogueSystem
 					{
 						if (allTransition[i].source == currentNode.name)
 						{
-							if (allTransition[i].conditionMachine != null)
 							{
-								var conditionResult =
+								var conditionResult = allTransition[i].conditionMachine == null ? 1 :
 									allTransition[i].conditionMachine.ExecuteResult();
 								if (conditionResult > 0)
 								{
