@@ -66,7 +66,10 @@ namespace SydaVio.Entities.Gadgets
                 actionList.Insert(0, new UIDelegatePopupAction("Bait "+ stringesRus[i], () => {
                     GameController.Service<InventoryService>().RemoveItems(value,1); 
                     GameController.Service<InventoryService>().RemoveFromSlot(slot.container, slot.transform.GetSiblingIndex(), 1);
-                    GameController.Service<InventoryService>().grids[slot.container].SetItemWithEvent(slot.transform.GetSiblingIndex(), new Item(baitresults[Array.IndexOf(baits, value)],1));
+                    if (GameController.Service<InventoryService>().GetSlotCount(slot.container, slot.transform.GetSiblingIndex()) > 0)
+                        GameController.Service<InventoryService>().AddItem(baitresults[Array.IndexOf(baits, value)], 1, null, slot.container);
+                    else
+                        GameController.Service<InventoryService>().grids[slot.container].SetItemWithEvent(slot.transform.GetSiblingIndex(), new Item(baitresults[Array.IndexOf(baits, value)],1));
                 }));
             }
 
