@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace SydaVio.Main.Helpers
@@ -229,7 +230,7 @@ namespace SydaVio.Main.Helpers
 			{
 				float numVal = defaultValue;
 
-				float.TryParse(value, out numVal);
+				float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out numVal);
 
 				return numVal;
 			}
@@ -238,8 +239,8 @@ namespace SydaVio.Main.Helpers
 				float numMinVal = defaultValue;
 				float numMaxVal = defaultValue;
 
-				float.TryParse(tempArray[0], out numMinVal);
-				float.TryParse(tempArray[1], out numMaxVal);
+				float.TryParse(tempArray[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out numMinVal);
+				float.TryParse(tempArray[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out numMaxVal);
 
 				return Random.Range(numMinVal, numMaxVal);
 			}
@@ -382,7 +383,7 @@ namespace SydaVio.Main.Helpers
 		{
 			if (m_InternalData != null && m_InternalData.ContainsKey(key))
 			{
-				var val = m_InternalData[key] as string;
+				var val = m_InternalData[key] != null ? m_InternalData[key].ToString() : null;
 
 				if (!string.IsNullOrEmpty(val))
 				{
