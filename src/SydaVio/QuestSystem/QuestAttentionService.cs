@@ -36,11 +36,13 @@ namespace SydaVio.QuestSystem
 		{
 			for (int i = 0; i < storyCharacters.Length; i++)
 			{
+				bool available = false;
 				for (int line = 0; line < storyLines[i].Length; line++)
 				{
 					string packId = storyLines[i][line];
-					SetState(i, GameController.Service<QuestStoryManager>().IsStoryAvailableForEntity(packId, storyCharacters[i], GameController.instance.worldLoadInfo.uuid));
+					available |= GameController.Service<QuestStoryManager>().IsStoryAvailableForEntity(packId, storyCharacters[i], GameController.instance.worldLoadInfo.uuid);
 				}
+				SetState(i, available);
 			}
 		}
 
