@@ -93,23 +93,33 @@ namespace SydaVio.Services
         internal string[] GetConfigStringArray(string mechType, string head, string body, string hand, string leg, string key, float default_val = 0f, bool track = false)
         {
             List<string> data = new List<string>();
-            data.AddRange(GetConfig(mechType, head, "Head").GetStringArray(key));
-            data.AddRange(GetConfig(mechType, body, "Body").GetStringArray(key));
-            data.AddRange(GetConfig(mechType, hand, "Hand").GetStringArray(key));
-            data.AddRange(GetConfig(mechType, leg, "Leg").GetStringArray(key));
+            data.AddRange(GetStringArrayOrEmpty(GetConfig(mechType, head, "Head"), key));
+            data.AddRange(GetStringArrayOrEmpty(GetConfig(mechType, body, "Body"), key));
+            data.AddRange(GetStringArrayOrEmpty(GetConfig(mechType, hand, "Hand"), key));
+            data.AddRange(GetStringArrayOrEmpty(GetConfig(mechType, leg, "Leg"), key));
 
             return data.ToArray();
         }
 
         internal float GetConfigSumFloatValue(string mechType, string head, string body, string hand, string leg, string key, float default_val = 0f, bool track = false) {
             float result = 0;
-            result += GetConfig(mechType, head, "Head").GetFloat(key, default_val);
-            result += GetConfig(mechType, body, "Body").GetFloat(key, default_val);
-            result += GetConfig(mechType, hand, "Hand").GetFloat(key, default_val);
-            result += GetConfig(mechType, leg, "Leg").GetFloat(key, default_val);
+            result += GetFloatOrDefault(GetConfig(mechType, head, "Head"), key, default_val);
+            result += GetFloatOrDefault(GetConfig(mechType, body, "Body"), key, default_val);
+            result += GetFloatOrDefault(GetConfig(mechType, hand, "Hand"), key, default_val);
+            result += GetFloatOrDefault(GetConfig(mechType, leg, "Leg"), key, default_val);
 
             return result;
 		}
+
+        private float GetFloatOrDefault(IniSectionAccessor config, string key, float default_val)
+        {
+            return config != null ? config.GetFloat(key, default_val) : default_val;
+        }
+
+        private string[] GetStringArrayOrEmpty(IniSectionAccessor config, string key)
+        {
+            return config != null ? config.GetStringArray(key) : new string[0];
+        }
 
         private void Instance_OnDatabaseReloaded()
         {
