@@ -233,7 +233,7 @@ namespace SydaVio.Extensions.Components.Inventory
             if (item.IsQuest() && result.Count > 0)
             {
                 DropAnyNonQuestItem(container);
-                result = grids[container].AddItem(item);
+                result = grids[container].AddItem(result);
             }
 
             for (int i = 0; i < count; i++)
