@@ -70,7 +70,7 @@ namespace SydaVio.AI.Fight
                 for (int j = 0; j < names.Length; j++)
                 {
                     if (gameEntities[i].name == names[j] || gameEntities[i].CheckType(names[j]))
-                        temp.Add(gameEntities[i], gameEntities[i].GetComponent<HealthComponent>());
+                        temp[gameEntities[i]] = gameEntities[i].GetComponent<HealthComponent>();
                 }
             }
 
