@@ -58,7 +58,7 @@ namespace SydaVio.AI.Moving
         private bool IsHaveTarget(GameEntity target)
         {
             var bait = entity.GetPriorityBait();
-            return bait != null && bait.gameObject != target.gameObject;
+            return bait != null && bait.gameObject == target.gameObject;
         }
     }
 }
