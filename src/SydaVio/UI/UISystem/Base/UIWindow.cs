@@ -99,7 +99,7 @@ namespace SydaVio.UI.UISystem.Base
 			gameObject.SetActive(flag);
 			if(mf != null)
 			{
-				mf.blocksRaycasts = !flag;
+				mf.blocksRaycasts = flag;
 				mf.interactable = flag;
 			}
 
