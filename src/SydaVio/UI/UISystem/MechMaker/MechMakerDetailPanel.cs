@@ -141,7 +141,8 @@ namespace SydaVio.UI.UISystem.MechMaker
 				currentIdx = DetailsLists [SelectedDetail].childCount-1;
 			}
 			if (currentIdx >= DetailsLists [SelectedDetail].childCount) currentIdx = 0;
-			while (currentIdx >= 0 && currentIdx < DetailsLists [SelectedDetail].childCount) {
+			int steps = 0;
+			while (currentIdx >= 0 && currentIdx < DetailsLists [SelectedDetail].childCount && steps++ < DetailsLists [SelectedDetail].childCount) {
 				Image b = DetailsLists [SelectedDetail].GetChild (currentIdx).GetComponent<Image> ();
 				if (b.color.a > 0f) {
 					break;
