@@ -313,7 +313,7 @@ namespace SydaVio.WorldGenerator.Utils
                 {
                     if (z == texIndex)
                         continue;
-                    alphaMaps[y, x, z] = alphaMaps[y, x, z] / otherSumm * s;
+                    alphaMaps[y, x, z] = otherSumm > 0f ? alphaMaps[y, x, z] / otherSumm * s : 0f;
                 }
             }
         }
@@ -359,6 +359,8 @@ namespace SydaVio.WorldGenerator.Utils
             int ey = iY + radiusD;
             if (sx < 0) sx = 0;
             if (sy < 0) sy = 0;
+            if (ex > terrain.terrainData.detailWidth) ex = terrain.terrainData.detailWidth;
+            if (ey > terrain.terrainData.detailHeight) ey = terrain.terrainData.detailHeight;
 
             for (int i = 0; i < max; i++)
             {
