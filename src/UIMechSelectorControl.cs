@@ -158,7 +158,7 @@ namespace SydaVio.UI.UISystem.HeroWindow
                 m_Selected = 0;
 
             if(!m_Controls[m_Selected].gameObject.activeSelf)
-                m_Selected = 0;
+                m_Selected = System.Math.Max(0, System.Array.FindIndex(m_Controls, c => c.gameObject.activeSelf));
 
             CharacterEntity slot1 = GameController.instance.playerEntity.GetComponent<PlayerManager>().GetSlot(m_Selected);
             m_Controls[m_Selected].GetChild(0).GetComponent<Image>().sprite = GameFacadeSingleton.Instance.textureDatabase.GetSprite(slot1.config.GetString("inventory_selector_icon_on", ""));
