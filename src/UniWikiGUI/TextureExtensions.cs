@@ -20,7 +20,10 @@ public static class Texture2DExtensions
                     (rowStarts, rowIndex) => rowStarts.Select(i => originalPixels[i + rowIndex])
                 );
 
-        texture.SetPixels32((rotation == Rotation.Right ? rotatedPixels.Reverse() : rotatedPixels).ToArray());
+        var finalPixels = (rotation == Rotation.Right ? rotatedPixels.Reverse() : rotatedPixels).ToArray();
+        if (rotation != Rotation.HalfCircle)
+            texture.Resize(texture.height, texture.width);
+        texture.SetPixels32(finalPixels);
         texture.Apply();
         SydaVio.Helpers.DebugProfileTimer.StaticResult();
     }
