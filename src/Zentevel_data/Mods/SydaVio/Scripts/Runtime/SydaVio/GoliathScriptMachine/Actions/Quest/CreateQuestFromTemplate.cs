@@ -18,21 +18,21 @@ namespace SydaVio.GoliathScriptMachine.Actions.Quest
 
 			this.CopyAllToContext(pack);
 
-			parent_machine.globalContext["owner"] = pack.ownerName;
+			parent_machine.globalContext["owner"] = pack?.ownerName;
 
 			QuestSystem questSystem = GameController.Service<QuestSystem>();
 
 			string templatePath = this.GetValueMeta("template") as string;
-			if (!File.Exists(PathUtils.GetPath(templatePath)))
+			if (pack != null && !File.Exists(PathUtils.GetPath(templatePath)))
 			{
 				templatePath = "data/config/qpacks/" + pack.directoryName + "/" + templatePath;
 			}
 
 			IQuestInterface questInterface = questSystem.DeserializeXMLTemplate(templatePath, parent_machine.globalContext);
 			questInterface.SetExp(int.Parse(this.GetStringValueForPack("exp", "0")));
-			questInterface.SetAdditionalStringVariables(new System.Collections.Hashtable() { { "owner", pack.ownerName } }, true);
+			questInterface.SetAdditionalStringVariables(new System.Collections.Hashtable() { { "owner", pack?.ownerName } }, true);
 
-			this.CheckAutoTrack(questInterface, pack.GetOwnerId(0), pack);
+			this.CheckAutoTrack(questInterface, pack?.GetOwnerId(0), pack);
 
 			questSystem.RegisterQuest(questInterface);
 
