@@ -115,7 +115,7 @@ namespace SydaVio.Components.Nature
                 if(ent.IsAttackable() == true && ent.IsHaveTarget())return false;
             }
 
-            var sector = Entity.config.GetInt("interact_sector", -1);
+            var sector = Entity.config != null ? Entity.config.GetInt("interact_sector", -1) : -1;
             if (sector > 0)
             {
                 if (!HitHelper.CheckHitEntity(Entity, GameController.instance.playerEntity, sector))
@@ -124,7 +124,7 @@ namespace SydaVio.Components.Nature
                 }
             }
 
-            sector = Entity.config.GetInt("non_interact_sector", -1);
+            sector = Entity.config != null ? Entity.config.GetInt("non_interact_sector", -1) : -1;
             if (sector > 0)
             {
                 if (HitHelper.CheckHitEntity(Entity, GameController.instance.playerEntity, sector))
@@ -133,7 +133,7 @@ namespace SydaVio.Components.Nature
                 }
             }
 
-            var minDot = Entity.config.GetFloat("interact_dot", -2);
+            var minDot = Entity.config != null ? Entity.config.GetFloat("interact_dot", -2) : -2;
             if (minDot > -2)
             {
                 if (!HitHelper.IsPointHitted(
