@@ -18,9 +18,10 @@ namespace SydaVio.Core
 
         public void Execute(Object[] param)
         {
-            for (int i = 0; i < funcs.Count; i++)
+            Action<string, object[]>[] snapshot = funcs.ToArray();
+            for (int i = 0; i < snapshot.Length; i++)
             {
-                funcs[i](this.name, param);
+                snapshot[i](this.name, param);
             }
         }
 
@@ -36,9 +37,10 @@ namespace SydaVio.Core
 
         public void ExecuteOverrideName(String overridedName, Object[] param)
         {
-            for (int i = 0; i < funcs.Count; i++)
+            Action<string, object[]>[] snapshot = funcs.ToArray();
+            for (int i = 0; i < snapshot.Length; i++)
             {
-                funcs[i](overridedName, param);
+                snapshot[i](overridedName, param);
             }
         }
     }
