@@ -322,7 +322,7 @@ namespace SydaVio.Components.Avoiding
 			Quaternion rotation = Entity.cachedTransform.rotation;
 			Quaternion b = rotateTarget;
 			Quaternion quaternion = Quaternion.Lerp(rotation, b, Mathf.Clamp01(rotateTime / maxRotateTime));
-			if (Entity.cachedTransform.rotation.eulerAngles.y - quaternion.eulerAngles.y < 3f)
+			if (Mathf.Abs(Mathf.DeltaAngle(quaternion.eulerAngles.y, rotateTarget.eulerAngles.y)) < 3f)
 			{
 				rotateTime = float.MinValue;
 			}
