@@ -160,7 +160,7 @@ namespace SydaVio.Services
 
             bool f = AlignRectTransformToScreen(icon.assignedImage.rectTransform);
             Vector3 sPos = Camera.main.WorldToScreenPoint(icon.GetPosition());
-            if (sPos.x > 0 && sPos.x < Screen.width &&
+            if (sPos.z > 0 && sPos.x > 0 && sPos.x < Screen.width &&
                 sPos.y > 0 && sPos.y < Screen.height)
                 {
                     f = false;
