@@ -107,7 +107,7 @@ namespace SydaVio.Main.Components.Character
 			{
 				var materials = renderers[i].materials;
 				Array.Resize<Material>(ref materials, renderers[i].materials.Length + 1);
-				materials[1] = yourMaterial;
+				materials[materials.Length - 1] = yourMaterial;
 				renderers[i].materials = materials;
 			}
 
@@ -151,7 +151,7 @@ namespace SydaVio.Main.Components.Character
 
 					if (renderers[i].materials.Length > 1)
 					{
-						renderers[i].materials[1].SetColor("_ReflectColor", currentColor);
+						renderers[i].materials[renderers[i].materials.Length - 1].SetColor("_ReflectColor", currentColor);
 					}
 
 					renderers[i].materials[0].SetFloat("_Burn", 0.5f);
@@ -181,7 +181,7 @@ namespace SydaVio.Main.Components.Character
 
 					if (renderers[i].materials.Length > 1)
 					{
-						renderers[i].materials[1].SetColor("_ReflectColor", currentColor);
+						renderers[i].materials[renderers[i].materials.Length - 1].SetColor("_ReflectColor", currentColor);
 					}
 				}
 
