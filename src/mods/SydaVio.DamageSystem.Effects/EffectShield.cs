@@ -137,7 +137,7 @@ namespace SydaVio.DamageSystem.Effects
         {
             for (int i = 0; i < protectShield.Count; i++)
             {
-                if (protectShield[i].activeSelf)
+                if (protectShield[i] != null && protectShield[i].activeSelf)
                 {
                     return protectShield[i].GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).normalizedTime > 2f;
                 }
@@ -197,6 +197,7 @@ namespace SydaVio.DamageSystem.Effects
                 fxObject.SetActive(true);
                 foreach (var CachedRenderer in protectShield)
                 {
+                    if (CachedRenderer == null) continue;
                     Animator CachedAnimator = CachedRenderer.GetComponent<Animator>();
                     CachedAnimator.enabled = false;
                     CachedRenderer.transform.GetChild(0).gameObject.SetActive(true);
