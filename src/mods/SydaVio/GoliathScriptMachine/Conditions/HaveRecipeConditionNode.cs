@@ -27,7 +27,7 @@ namespace SydaVio.GoliathScriptMachine.Conditions
                         )
                     ).Any(
                         (recipes) => (
-                            recipes.All((CraftRecipe x) => x.IsVisible())
+                            recipes.Any() && recipes.All((CraftRecipe x) => x.IsVisible())
                         )
                     ) 
                 );
