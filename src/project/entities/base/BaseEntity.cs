@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using SydaVio.Components.Character;
 using SydaVio.Entities.Player;
 using SydaVio.Extensions;
@@ -222,7 +223,7 @@ using EntityConfig = SydaVio.Main.Helpers.EntityConfig;
             string scale = storage.GetString("local_scale", "");
             if (!string.IsNullOrEmpty(scale))
             {
-                transform.localScale = Vector3.one * float.Parse(scale);
+                transform.localScale = Vector3.one * float.Parse(scale, CultureInfo.InvariantCulture);
             }
             gameObject.SetActive(true); 
             gameObject.SendMessage("OnFetch", SendMessageOptions.DontRequireReceiver);
