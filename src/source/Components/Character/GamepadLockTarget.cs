@@ -247,7 +247,7 @@ namespace SydaVio.Components.Character
             {
                 vec1.x = 0;
                 vec1.y = vec1.y - 360f;
-                vec3.x = 360 - vec1.y;
+                vec3.x = angle1;
                 vec3.y = 360;
             }
             if (vec2.y < 0f)
