@@ -63,7 +63,7 @@ namespace SydaVio.Services
         public static TutorialHelperService Deserialize(string directory, Hashtable dt, Hashtable dtWorld)
         {
             Dictionary<string, int> ndata = dt["tutorialdata"] as Dictionary<string, int>;
-            return new TutorialHelperService(ndata);
+            return new TutorialHelperService(ndata ?? new Dictionary<string, int>());
         }
     }
 }
