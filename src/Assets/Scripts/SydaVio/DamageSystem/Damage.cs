@@ -311,7 +311,7 @@ namespace SydaVio.DamageSystem
 			}
 
 			if (parentBlock.sourceEntity is CharacterEntity) {
-				value += GameController.Service<GlobalPerkService>().GetFloatValue (key);
+				value += GameController.Service<GlobalPerkService>().GetFloatValue (key) / 100;
 			}
 			
 			return value;
