@@ -187,16 +187,19 @@ namespace SydaVio.UI.UISystem.HeroWindow
         {
             if (Sprites == null || Names == null)
                 return;
-            var ind = Names.IndexOf(name);
-            if (ind < 0)
-                return;
+            LoadQueue.Enqueue(() =>
+            {
+                var ind = Names.IndexOf(name);
+                if (ind < 0)
+                    return;
 
-            GameObject.Destroy(Sprites[ind].gameObject);
-            if (ScaledTransform.ContainsKey(name))
-                ScaledTransform.Remove(name);
+                GameObject.Destroy(Sprites[ind].gameObject);
+                if (ScaledTransform.ContainsKey(name))
+                    ScaledTransform.Remove(name);
 
-            Sprites.RemoveAt(ind);
-            Names.RemoveAt(ind);
+                Sprites.RemoveAt(ind);
+                Names.RemoveAt(ind);
+            });
         }
 
         public override bool NeedSpecialUpdate()
