@@ -32,6 +32,7 @@ namespace SydaVio.Main.AI.Custom.GnarkBoss.General
             target = parent.storage["target"] as GameEntity;
             if (target == null)
             {
+                Stop();
                 status = BTStatus.NODE_FAILURE;
                 return;
             }
