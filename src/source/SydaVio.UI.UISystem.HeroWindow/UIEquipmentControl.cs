@@ -71,7 +71,7 @@ namespace SydaVio.UI.UISystem.HeroWindow
             {
                 for ( int i = 0; i < mSlots.Length; i++ )
                 {
-                    if ( mSlots[i].GetItem() != null && mSlots[i].GetItem().Name == name && data.ContainsKey( "guid" ) && data["guid"] == mSlots[i].GetItem().data["guid"] )
+                    if ( mSlots[i].GetItem() != null && mSlots[i].GetItem().Name == name && data.ContainsKey( "guid" ) && object.Equals( data["guid"], mSlots[i].GetItem().data["guid"] ) )
                     {
                         mSlots[i].GetItem().data = (Hashtable) data.Clone();
                         mSlots[i].SetItem( mSlots[i].GetItem() );
