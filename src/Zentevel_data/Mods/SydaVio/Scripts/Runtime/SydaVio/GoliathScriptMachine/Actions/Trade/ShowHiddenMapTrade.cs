@@ -13,8 +13,8 @@ namespace SydaVio.GoliathScriptMachine.Actions.Trade {
 			var guid = this.GetValueMeta("guid") as string;
 			var icon = this.GetValueMeta("icon") as string;
 			int dayRot = int.Parse(this.GetValueMeta("dayrot") as string);
-			float sellRate = float.Parse(this.GetValueMeta("sellRate") as string);
-			float buyRate = float.Parse(this.GetValueMeta("buyRate") as string);
+			float sellRate = float.Parse(this.GetValueMeta("sellRate") as string, System.Globalization.CultureInfo.InvariantCulture);
+			float buyRate = float.Parse(this.GetValueMeta("buyRate") as string, System.Globalization.CultureInfo.InvariantCulture);
 
 			var grid = GameController.Service<GridServiceManager>().GetGrid(guid, "data/config/trade/empty.xml", 0);
 
