@@ -363,7 +363,7 @@ namespace SydaVio.QuestSystem
 
 			Vector3 p = Camera.main.WorldToScreenPoint (icon.GetPosition ());
 
-			if (!icon.IsPlace () && p.x > 0 && p.x < Screen.width && p.y > 0 && p.y < Screen.height) {
+			if (!icon.IsPlace () && p.z > 0 && p.x > 0 && p.x < Screen.width && p.y > 0 && p.y < Screen.height) {
 				isOffscreen = false;
 			} else {
 				isOffscreen = true;
