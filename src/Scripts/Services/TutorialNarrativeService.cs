@@ -159,7 +159,7 @@ namespace SydaVio.Services
 		public static TutorialNarrativeService Deserialize(string directory, Hashtable dt, Hashtable dtWorld)
 		{
 			Dictionary<string, int> tutorialdata = dt["tutorialdata"] as Dictionary<string, int>;
-			return new TutorialNarrativeService(tutorialdata);
+			return new TutorialNarrativeService(tutorialdata ?? new Dictionary<string, int>());
 		}
 	}
 }
