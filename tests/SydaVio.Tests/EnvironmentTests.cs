@@ -105,6 +105,10 @@ namespace SydaVio.Tests
             Assert.InRange(sun.intensity, 1.1f, 1.25f);
             Assert.True(sun.color.b > morning.b + 0.1f);
             Assert.True(Quaternion.Angle(rotation, sun.transform.rotation) > 20f);
+
+            // Set to 23 h (as a script's SetCurrentPhase does): the night (21 h to 1 h) across midnight, not the day.
+            GameController.Service<DayTimeService>().SetHours(23f);
+            Assert.Equal(DayTimeService.ePhase.PHASE_NIGHT, GameController.Service<DayTimeService>().currentPhase);
         }
 
         [Fact]
