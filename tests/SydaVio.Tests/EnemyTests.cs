@@ -66,6 +66,9 @@ namespace SydaVio.Tests
             float hurt = farHealth.Amount;
             World.RunUntil(() => false, 70);
             Assert.InRange(farHealth.Amount - hurt, 0.1f * far.config.GetFloat("hp"), 0.1f * farHealth.MaxAmount);
+            // Health run out with no blow (no hitter, as a burn or a poison takes it) is death all the same.
+            farHealth.Decrease(farHealth.MaxAmount);
+            Assert.True(far.isDeath);
             EntityFactory.Destroy(far);
 
             EnemyEntity spider = SpawnSpider();
