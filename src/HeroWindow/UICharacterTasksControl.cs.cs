@@ -35,7 +35,7 @@ namespace SydaVio.UI.UISystem.HeroWindow
 
 			InitLayouts ();
 
-			GlobalEvents.AttachToEvent ("EVENT_CHARACTER_TASK_MECH_SELECTOR_CHANGED", (System.Action<string, object[]>)((eventName, objects) => {
+			GlobalEvents.AttachToEvent ("EVENT_CHARACTER_TASK_MECH_SELECTOR_CHANGED", (eventName, objects) => {
 				if ((int)objects [0] == tabSelected) {
 					return;
 				}
@@ -47,27 +47,27 @@ namespace SydaVio.UI.UISystem.HeroWindow
 				} else {
 					UpdateTree ();
 				}
-			}));
+			});
 
-            GlobalEvents.AttachToEvent("EVENT_PART_PROGRESS", (Action<string, object[]>)((eventName, objects) => {
+            GlobalEvents.AttachToEvent("EVENT_PART_PROGRESS", (eventName, objects) => {
                 int oldSelectedIndex = m_Selected;
 
                 UpdateTree ();
                 SelectTreeItem (oldSelectedIndex);
-            }));
-            GlobalEvents.AttachToEvent("EVENT_PART_UNLOCKED", (Action<string, object[]>)((eventName, objects) => {
+            });
+            GlobalEvents.AttachToEvent("EVENT_PART_UNLOCKED", (eventName, objects) => {
                 int oldSelectedIndex = m_Selected;
 
                 UpdateTree ();
                 SelectTreeItem (oldSelectedIndex);
-            }));
+            });
 
-            GlobalEvents.AttachToEvent("EVENT_SUBTYPE_UNLOCKED", (Action<string, object[]>)((eventName, objects) => {               
+            GlobalEvents.AttachToEvent("EVENT_SUBTYPE_UNLOCKED", (eventName, objects) => {               
                 int oldSelectedIndex = m_Selected;
 
                 UpdateTree ();
                 SelectTreeItem (oldSelectedIndex);
-            }));
+            });
 		}
 
 		public void InitLayouts ()

@@ -23,7 +23,7 @@ namespace SydaVio.Services
             GameObject t = RaycastHelper.RaycastTargetEntity(Input.mousePosition);
             if (t != null)
             {
-                currentTarget = t.GetGameEntity() as GameEntity;
+                currentTarget = t.GetGameEntity();
             }
             else
             {

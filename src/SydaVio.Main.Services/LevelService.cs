@@ -53,7 +53,7 @@ namespace SydaVio.Main.Services
 
         public float GetMoneyReward(float level)
         {
-            return RpgStaticFormulas.process_money_reward(level, (float)maxLevel);
+            return RpgStaticFormulas.process_money_reward(level, maxLevel);
         }
 
         public float EvaluateSendDamage(GameEntity sourceEntity, GameEntity targetEntity, float damage)

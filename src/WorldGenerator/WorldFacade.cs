@@ -78,7 +78,7 @@ namespace SydaVio.WorldGenerator
 		{
 			foreach (VoronoiPoint room in roomDistribution.GetRoomPoints()){
 				
-				ArrowNavPoint[] roomArrowNavPoints = (ArrowNavPoint[]) room.m_Room.GetArrowNavPoints();
+				ArrowNavPoint[] roomArrowNavPoints = room.m_Room.GetArrowNavPoints();
 				for (int i = 0; i < roomArrowNavPoints.Length; i++){
 					roomArrowNavPoints[i].position = roomArrowNavPoints[i].position.RotateAroundY(room.m_Room.GetPoint().GetRotationType() * (-90 * 1.0f) * Mathf.Deg2Rad) + room.GetPosition();
 				}

@@ -98,7 +98,7 @@ namespace SydaVio.WorldGenerator.Containers
 		private double GetMaxDensityForRadius(float radius){
 		   var square = GameController.instance.worldFacade.worldSize * GameController.instance.worldFacade.worldSize;
 		   var maxCounts = (int) (square / (8*radius*radius));
-		   return ((double)maxCounts) / (double) square;
+		   return maxCounts / (double) square;
 		}
 		
 

@@ -117,7 +117,7 @@ namespace SydaVio.Components.Character
 
 		public override void OnReset()
 		{
-			this.slots = new CharacterEntity[(int)ConfigDatabase.instance.GetTable("heroes").GetInt("Common", "maxCountSlots", 4)];
+			this.slots = new CharacterEntity[ConfigDatabase.instance.GetTable("heroes").GetInt("Common", "maxCountSlots", 4)];
 			this.currentSlotId = -1; 
 			this._characterGear.SetupFinalCallback(new CharacterGear.FinalSelectionCallback(this.OnUIFinalSelectionCallback));
 		}

@@ -150,7 +150,7 @@ namespace SydaVio.Helpers
 
 					if (dotValueFilter > -2f)
 					{
-						var forw = (Vector3)(ge.transform.position - ray.origin);
+						var forw = ge.transform.position - ray.origin;
 						forw.y = 0f;
 						isSight = Vector3.Dot(ray.direction, forw) > dotValueFilter;
 					}
@@ -181,7 +181,7 @@ namespace SydaVio.Helpers
 
 					if (dotValueFilter > -2f)
 					{
-						var forw = (Vector3)(ge.transform.position - ray.origin);
+						var forw = ge.transform.position - ray.origin;
 						forw.y = 0f;
 						isSight = Vector3.Dot(ray.direction, forw) > dotValueFilter;
 					}

@@ -15,7 +15,7 @@ namespace SydaVio.Helpers
 				var arg = args[i];
 				if (arg is IDictionary)
 				{
-					var map = arg as IDictionary;
+					var map = arg;
 
 					foreach (var key in map.Keys)
 					{
@@ -50,7 +50,7 @@ namespace SydaVio.Helpers
                     if (arg == null)
                         continue;
                     
-                    var map = arg as IDictionary;
+                    var map = arg;
 
                     foreach (DictionaryEntry entry in map)
                     {

@@ -205,7 +205,7 @@ namespace SydaVio.Services.Quest
 
             for (int i = 0; i < count; i++)
             {
-                string name = (string) rewardSaver[(int) i];
+                string name = (string) rewardSaver[i];
                 int count1 = (int) rewardSaver[i + count];
                 reward.Add(new Item(name, count1));
             }
@@ -246,7 +246,7 @@ namespace SydaVio.Services.Quest
 
         public bool Equals(Quest p)
         {
-            if ((object)p == null)
+            if (p == null)
             {
                 return false;
             }

@@ -143,7 +143,7 @@ namespace SydaVio.WorldGenerator.Utils
 
 
                     float[,] terrainHeights = terrain.terrainData.GetHeights(0, 0, terrain.terrainData.heightmapWidth, terrain.terrainData.heightmapHeight);
-                    float scale = (float)terrain.terrainData.heightmapWidth / terrain.terrainData.size.x;
+                    float scale = terrain.terrainData.heightmapWidth / terrain.terrainData.size.x;
 
                     for (int x = fillx; x < filltox; x++)
                     {

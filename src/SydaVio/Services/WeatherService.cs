@@ -121,8 +121,8 @@ namespace SydaVio.Services
 				
 				if (runningWeather.IsNeedToCanceling())
 				{
-					(runningWeather as BaseWeather).Canceling();
-					(runningWeather as BaseWeather).Stop();
+					runningWeather.Canceling();
+					runningWeather.Stop();
 					
 				}
 				
@@ -163,8 +163,8 @@ namespace SydaVio.Services
 			{
 				if (loadedWeathers[i].isRunning)
 				{
-					(loadedWeathers[i] as BaseWeather).Canceling();
-					(loadedWeathers[i] as BaseWeather).Stop();
+					loadedWeathers[i].Canceling();
+					loadedWeathers[i].Stop();
 				}
 			}
 			runningWeather = null;

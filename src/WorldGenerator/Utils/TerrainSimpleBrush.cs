@@ -67,7 +67,7 @@ namespace SydaVio.WorldGenerator.Utils
         {
             base.Apply(alphaMaps, detailMaps, terrain, cell);
             UnityEngine.Bounds bound = cell.GetBounds();
-            float r = (float)SydaVio.Core.GameController.instance.worldFacade.worldSize / (float)terrain.terrainData.alphamapResolution * 0.5f;
+            float r = SydaVio.Core.GameController.instance.worldFacade.worldSize / (float)terrain.terrainData.alphamapResolution * 0.5f;
 
             for (float i = bound.min.x - r; i < bound.max.x + r; i += r)
             {

@@ -27,7 +27,7 @@ namespace SydaVio.Zentevel.WorldStream
             
         public int GetTextureIdByPixel(int x, int z)
         {
-            var color = _texture.GetPixelBilinear((float)x / (float)_texture.width, (float)z / (float)_texture.height);
+            var color = _texture.GetPixelBilinear(x / (float)_texture.width, z / (float)_texture.height);
             var max = Mathf.Max(color.r, color.g, color.b);
             if (color.r == max)
                 return 0;

@@ -129,7 +129,7 @@ namespace SydaVio.Components.Nature
 
 				for (int i = 1; i < m_Transforms.Count; i++)
 				{
-					Vector3 localPos = m_Transforms[i].localPosition + direction * (float)i * 0.4f;
+					Vector3 localPos = m_Transforms[i].localPosition + direction * i * 0.4f;
 					m_Transforms[i].localPosition = Vector3.Lerp(m_Transforms[i].localPosition, localPos, Time.deltaTime * 5);
 
 					m_Transforms[i - 1].right = -(m_Transforms[i].localPosition - m_Transforms[i - 1].localPosition);
@@ -169,12 +169,12 @@ namespace SydaVio.Components.Nature
 					totalForce += vec;
 				}
 
-				totalForce /= (float)m_AffectEntities.Count;
+				totalForce /= m_AffectEntities.Count;
 				totalForce = -transform.InverseTransformVector(totalForce);
 
 				for (int i = 1; i < m_Transforms.Count; i++)
 				{
-					Vector3 localPos = m_OriginalPositions[i] + totalForce * (float)i * 0.4f;
+					Vector3 localPos = m_OriginalPositions[i] + totalForce * i * 0.4f;
 					m_Transforms[i].localPosition = Vector3.Lerp(m_Transforms[i].localPosition, localPos, Time.deltaTime * 10);
 
 					m_Transforms[i - 1].right = -(m_Transforms[i].localPosition - m_Transforms[i - 1].localPosition);

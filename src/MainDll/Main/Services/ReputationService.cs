@@ -63,11 +63,11 @@ namespace SydaVio.Main.Services
             foreach (eFraction item in Enum.GetValues(typeof(eFraction))) {
                 if (GUILayout.Button("Increase " + item.ToString()))
                 {
-                    ChangeReputation((eFraction)item, 50);
+                    ChangeReputation(item, 50);
                 }
                 if (GUILayout.Button("Decrease " + item.ToString()))
                 {
-                    ChangeReputation((eFraction)item, -50);
+                    ChangeReputation(item, -50);
                 }
             }                
             GUILayout.EndVertical();

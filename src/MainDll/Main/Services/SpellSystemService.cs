@@ -43,9 +43,9 @@ namespace SydaVio.Main.Services
             ltOn = LT.FindChild("LtON").gameObject;
             ltOff = LT.FindChild("LtOff").gameObject;
 
-            ((window.transform.Find("SpellSlot 1") as Transform).GetComponent<UnityEngine.UI.Button>()).onClick.AddListener(SpellSlotClick1);
-            ((window.transform.Find("SpellSlot 2") as Transform).GetComponent<UnityEngine.UI.Button>()).onClick.AddListener(SpellSlotClick2);
-            ((window.transform.Find("SpellSlot 3") as Transform).GetComponent<UnityEngine.UI.Button>()).onClick.AddListener(SpellSlotClick3);
+            (window.transform.Find("SpellSlot 1").GetComponent<UnityEngine.UI.Button>()).onClick.AddListener(SpellSlotClick1);
+            (window.transform.Find("SpellSlot 2").GetComponent<UnityEngine.UI.Button>()).onClick.AddListener(SpellSlotClick2);
+            (window.transform.Find("SpellSlot 3").GetComponent<UnityEngine.UI.Button>()).onClick.AddListener(SpellSlotClick3);
             keyboardHelper = window.transform.FindChild("kbhelper").gameObject;
             statuses = new Dictionary<string, SpellStatus[]>();
         }

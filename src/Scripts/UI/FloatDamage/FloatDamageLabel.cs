@@ -42,7 +42,7 @@ namespace SydaVio.UI.FloatDamage
         {
 
             RectTransform rectTransform = GetComponent<RectTransform>();
-            rectTransform.position = CameraEntity.mainCamera.WorldToScreenPoint(position) + Vector3.right *(float)Random.Range(-10,10);
+            rectTransform.position = CameraEntity.mainCamera.WorldToScreenPoint(position) + Vector3.right *Random.Range(-10,10);
 
             float t = 1;
             float st = 1;

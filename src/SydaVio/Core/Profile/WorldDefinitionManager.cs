@@ -383,7 +383,7 @@ namespace SydaVio.Main.Profile
             }
 
             var nodes = worldNodes[index].SelectNodes("rooms/room");
-            return Mathf.Clamp01((float)nodes.Count / 10f);
+            return Mathf.Clamp01(nodes.Count / 10f);
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace SydaVio.WorldGenerator.Utils
             base.Apply(alphaMaps, detailMaps, terrain, cell);
 
             Bounds bounds = cell.GetBounds();
-            float deltaStep = ((float)GameController.instance.worldFacade.worldSize / (float)terrain.terrainData.alphamapResolution) * 0.9f;
+            float deltaStep = (GameController.instance.worldFacade.worldSize / (float)terrain.terrainData.alphamapResolution) * 0.9f;
 
             // Перебираем все точки ландшафта, которые лежат внутри ячейки.
             for (float x = bounds.min.x - deltaStep; x < bounds.max.x + deltaStep; x += deltaStep)

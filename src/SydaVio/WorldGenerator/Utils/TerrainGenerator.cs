@@ -162,8 +162,8 @@ namespace SydaVio.WorldGenerator.Utils
             for (int y = 0; y < heights.GetLength(0); y++)
                 for (int x = 0; x < heights.GetLength(1); x++)
                 {
-                    float wx = (float)y / (float)m_Terrain.terrainData.heightmapWidth * m_WorldSize;
-                    float wy = (float)x / (float)m_Terrain.terrainData.heightmapHeight * m_WorldSize;
+                    float wx = y / (float)m_Terrain.terrainData.heightmapWidth * m_WorldSize;
+                    float wy = x / (float)m_Terrain.terrainData.heightmapHeight * m_WorldSize;
                     if (roomDistribution.GetRoom(wx, wy) != null)
                     {
                         heights[x, y] = 0.5f;

@@ -34,7 +34,7 @@ namespace SydaVio.UI.UISystem.LoadWindow
 		{
 			Texture2D image = goliath.core.databases.TextureDatabase.LoadTexturePNG(slotData.GetScreenFile());
 
-			Sprite sprite = Sprite.Create(image, new Rect(0f, 0f, (float)image.width, (float)image.height), Vector2.zero, 100f);
+			Sprite sprite = Sprite.Create(image, new Rect(0f, 0f, image.width, image.height), Vector2.zero, 100f);
 			
 			screenImage.sprite = sprite;
 

@@ -183,7 +183,7 @@ namespace SydaVio.Services
             }
             else
             {
-                icon.assignedImage.rectTransform.position = Camera.main.WorldToScreenPoint(icon.GetPosition() + Vector3.up * (1.0f + ((float)i/2.0f)));
+                icon.assignedImage.rectTransform.position = Camera.main.WorldToScreenPoint(icon.GetPosition() + Vector3.up * (1.0f + (i/2.0f)));
 
                 if (icon.GetRotate())
                 {

@@ -53,7 +53,7 @@ namespace SydaVio.AI.DangerZone
                     status = BTStatus.NODE_FAILURE;
                     break;
                 case BTStatus.NODE_RUNNING:
-                    if (InteractionHelper.IsAttackable((GameEntity)GameController.instance.playerEntity.GetCurrentCharacter(), entity) && !InteractionHelper.IsInvisible(GameController.instance.playerEntity.GetCurrentCharacter()))
+                    if (InteractionHelper.IsAttackable(GameController.instance.playerEntity.GetCurrentCharacter(), entity) && !InteractionHelper.IsInvisible(GameController.instance.playerEntity.GetCurrentCharacter()))
                     {
                         entity.AddTarget(GameController.instance.playerEntity.GetCurrentCharacter());
                     }

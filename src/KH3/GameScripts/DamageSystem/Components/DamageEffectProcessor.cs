@@ -51,7 +51,7 @@ namespace SydaVio.DamageSystem.Components
 
         public DamageEffect CreateEffect(string name)
         {
-            DamageEffect damageEffect = InstancingHelper.CreateInstanceByClasspath<DamageEffect>(ConfigDatabase.instance.GetSection("damageeffects", name).GetString("class"), new object[] { name }) as DamageEffect;
+            DamageEffect damageEffect = InstancingHelper.CreateInstanceByClasspath<DamageEffect>(ConfigDatabase.instance.GetSection("damageeffects", name).GetString("class"), new object[] { name });
 
             if (damageEffect != null)
             {
@@ -67,7 +67,7 @@ namespace SydaVio.DamageSystem.Components
 
         public DamageEffect AddEffect(string name)
         {
-            DamageEffect damageEffect = InstancingHelper.CreateInstanceByClasspath<DamageEffect>(ConfigDatabase.instance.GetSection("damageeffects", name).GetString("class"), new object[] { name }) as DamageEffect;
+            DamageEffect damageEffect = InstancingHelper.CreateInstanceByClasspath<DamageEffect>(ConfigDatabase.instance.GetSection("damageeffects", name).GetString("class"), new object[] { name });
 
             if (damageEffect != null)
             {

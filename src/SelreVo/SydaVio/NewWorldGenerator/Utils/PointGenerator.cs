@@ -1019,7 +1019,7 @@ namespace SydaVio.WorldGenerator.Utils
                 List<Voronoi.Point> voroPoints = new List<Voronoi.Point>();
 
                 float dist = 0f;
-                float p = 1f / (float)graph.cells.Count * 0.1f;
+                float p = 1f / graph.cells.Count * 0.1f;
 
                 Voronoi.Point c;
 

@@ -56,7 +56,7 @@ namespace SydaVio.AI.Fight
             {
                 for (int i = 0; i < effects.Length; i++)
                 {
-                    damageEffectProcessor.AddEffect(effects[i] as string);
+                    damageEffectProcessor.AddEffect(effects[i]);
                 }
             }
         }

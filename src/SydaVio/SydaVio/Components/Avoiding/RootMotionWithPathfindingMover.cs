@@ -351,13 +351,13 @@ namespace SydaVio.Components.Avoiding
 				if (!PathingAStar.CheckWalkable(cell, unitComponent))
 				{
 					float radius = unitComponent.radius;
-					for (int i = (int)(-3f - radius); (float)i < 3f + radius; i++)
+					for (int i = (int)(-3f - radius); i < 3f + radius; i++)
 					{
-						for (int j = (int)(-3f - radius); (float)j < 3f + radius; j++)
+						for (int j = (int)(-3f - radius); j < 3f + radius; j++)
 						{
 							if (i != 0 || j != 0)
 							{
-								Cell cell2 = grid.GetCell(new Vector3(from.x + (float)i, yOffsetTerrain, from.z + (float)j));
+								Cell cell2 = grid.GetCell(new Vector3(from.x + i, yOffsetTerrain, from.z + j));
 								if (cell2 != null && PathingAStar.CheckWalkable(cell2, unitComponent))
 								{
 									return cell2.position;

@@ -78,7 +78,7 @@ namespace SydaVio.UI.UISystem.MechMaker
             for (var i =0;i<helpers.Length;i++)
             {
                 helpers[i].GetComponent<Image>().color = new Color(1,1,
-                    1,(float)(helpers[i].reference==gameObject?1:0));                                
+                    1,(helpers[i].reference==gameObject?1:0));                                
                 helpers[i].GetComponentInChildren<Text>().color = helpers[i].reference==gameObject?Color.white :new Color (0.3764706f,0.4862745f,0.4392157f,0.5f);
                 helpers[i].GetComponentInChildren<Outline>().enabled = (helpers[i].reference==gameObject)?true : false;
 

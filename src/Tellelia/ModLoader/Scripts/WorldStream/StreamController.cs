@@ -278,7 +278,7 @@ namespace SydaVio.Zentevel.WorldStream
 
                                     tagDatabase.AddEntity(t);
 
-                                    string guid = (string) t.GetString("GUID", "");
+                                    string guid = t.GetString("GUID", "");
 
                                     if (!string.IsNullOrEmpty(guid))
                                     {
@@ -507,7 +507,7 @@ namespace SydaVio.Zentevel.WorldStream
             }
 
 
-            float maxDistance = ((float) streamRadius) * Mathf.Sqrt(2);
+            float maxDistance = streamRadius * Mathf.Sqrt(2);
 
             for (int i = 0; i < arr.Length; i++)
             {

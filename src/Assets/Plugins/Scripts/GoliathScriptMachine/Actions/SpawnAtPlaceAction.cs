@@ -21,8 +21,8 @@ namespace SydaVio.GoliathScriptMachine.Actions
             bool removeIfInvisible = GetValueMeta("removeIfInvisible") as string == "true";
             bool isRespawnable = GetValueMeta("isRespawnable") as string == "true";
 
-            string[] storageKeys = ((object[])GetArrayValueMeta("storageKey")).Select(x => x as string).ToArray();
-            string[] storageValues = ((object[])GetArrayValueMeta("storageData")).Select(x => x as string).ToArray();
+            string[] storageKeys = GetArrayValueMeta("storageKey").Select(x => x as string).ToArray();
+            string[] storageValues = GetArrayValueMeta("storageData").Select(x => x as string).ToArray();
 
             if (string.IsNullOrEmpty(guidCreate))
             {

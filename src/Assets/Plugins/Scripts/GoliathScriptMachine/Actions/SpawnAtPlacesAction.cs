@@ -19,8 +19,8 @@ namespace SydaVio.GoliathScriptMachine.Actions
 			{
 				entity = GameController.instance.playerEntity.GetCurrentCharacter();
 			}
-			string[] keys = ((object[])GetArrayValueMeta("entity")).Select(x => x as string).ToArray();
-			string[] values = ((object[])GetArrayValueMeta("place")).Select(x => x as string).ToArray();
+			string[] keys = GetArrayValueMeta("entity").Select(x => x as string).ToArray();
+			string[] values = GetArrayValueMeta("place").Select(x => x as string).ToArray();
 			bool angry = GetValueMeta("angryOnPlayer") as string == "true";
 			for(int i = 0; i < values.Length; i++)
 			{

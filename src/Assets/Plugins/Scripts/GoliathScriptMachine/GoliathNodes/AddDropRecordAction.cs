@@ -14,9 +14,9 @@ namespace SydaVio.GoliathScriptMachine.Actions
 			string item = GetValueMeta("item") as string;
 			string count = GetValueMeta("count") as string;
 			string chance = GetValueMeta("chance") as string;
-			string[] entities = ((object[])GetArrayValueMeta("entity_type")).Select(x => x as string).ToArray();
-            string[] family = ((object[])GetArrayValueMeta("biom_group")).Select(x => x as string).ToArray();
-            string[] phases = ((object[])GetArrayValueMeta("phases")).Select(x => x as string).ToArray();
+			string[] entities = GetArrayValueMeta("entity_type").Select(x => x as string).ToArray();
+            string[] family = GetArrayValueMeta("biom_group").Select(x => x as string).ToArray();
+            string[] phases = GetArrayValueMeta("phases").Select(x => x as string).ToArray();
 
 			Core.GameController.Service<DropVariableService>().AddRecord(id, item + ":" + count, entities, family, phases, Int32.Parse(chance));
 		}

@@ -104,7 +104,7 @@ namespace SydaVio.UI.UISystem.HeroWindow
 			{
 			    if (helpers[i].gameObject.activeSelf)
 			    {
-			        helpers[i].GetComponent<Image>().color = new Color(1f, 1f, 1f, (float) ((helpers[i].id == owner) ? 1 : 0));
+			        helpers[i].GetComponent<Image>().color = new Color(1f, 1f, 1f, ((helpers[i].id == owner) ? 1 : 0));
 			        helpers[i].GetComponentInChildren<Text>().color = ((helpers[i].id == owner) ? Color.white : new Color(1f, 1f, 1f, 0.5f));
 			        helpers[i].GetComponentInChildren<Outline>().enabled = (helpers[i].id == owner);
 			        if (helpers[i].id == owner)

@@ -31,7 +31,7 @@ namespace SydaVio.Core.LoaderTasks
 
         public virtual void _BuildReport(StringBuilder reportBuilder)
         {
-            reportBuilder.AppendLine(ToString() + " time: " + ((double)(stopTime - startTime) / 1000.0));
+            reportBuilder.AppendLine(ToString() + " time: " + ((stopTime - startTime) / 1000.0));
         }
     }
 }

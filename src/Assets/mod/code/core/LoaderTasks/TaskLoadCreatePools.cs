@@ -53,7 +53,7 @@ namespace SydaVio.Core.LoaderTasks
                 InitPoolLazy(section.GetString("bundle", ""), m_SectionNames[m_CurrentIndex], capacityBank, section.GetString("pmaterial", ""));
                 m_CurrentIndex++;
                 
-                float s = Mathf.Clamp01( (float)m_CurrentIndex / (float)m_SectionNames.Length );
+                float s = Mathf.Clamp01( m_CurrentIndex / (float)m_SectionNames.Length );
                 return Mathf.FloorToInt(s * 99f);
             }
 

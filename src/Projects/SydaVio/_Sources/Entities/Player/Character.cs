@@ -665,7 +665,7 @@ namespace SydaVio.Entities.Player
 			isStayAlive = false;
 			GlobalEvents.Execute(ON_SELECT_CHARACTER, gameObject);
 
-			SydaVio.Components.ShaderManagerComponent.ShaderManagerComponent _ShaderManagerComponent = gameObject.GetComponent<SydaVio.Components.ShaderManagerComponent.ShaderManagerComponent>() as SydaVio.Components.ShaderManagerComponent.ShaderManagerComponent;
+			SydaVio.Components.ShaderManagerComponent.ShaderManagerComponent _ShaderManagerComponent = gameObject.GetComponent<SydaVio.Components.ShaderManagerComponent.ShaderManagerComponent>();
 			if (_ShaderManagerComponent != null)
 			{
 				_ShaderManagerComponent.SelectCharacter();
@@ -733,7 +733,7 @@ namespace SydaVio.Entities.Player
 			GameController.Service<RageCollector>().Clear();
 			GetComponent<AttackQTEController>().ResetQTE();
 			
-			SydaVio.Components.ShaderManagerComponent.ShaderManagerComponent _ShaderManagerComponent = gameObject.GetComponent<SydaVio.Components.ShaderManagerComponent.ShaderManagerComponent>() as SydaVio.Components.ShaderManagerComponent.ShaderManagerComponent;
+			SydaVio.Components.ShaderManagerComponent.ShaderManagerComponent _ShaderManagerComponent = gameObject.GetComponent<SydaVio.Components.ShaderManagerComponent.ShaderManagerComponent>();
 			if (_ShaderManagerComponent != null)
 			{
 				_ShaderManagerComponent.DeselectCharacter();

@@ -119,7 +119,7 @@ namespace SydaVio.UI.UISystem.HeroWindow.Contents
 				dir.Normalize();
 
 				float atan = Mathf.Atan2(dir.y, dir.x)*Mathf.Rad2Deg - CameraEntity.current.angle*Mathf.Rad2Deg;
-				Vector2 el = (Vector2)(Vector2Extensions.RotateAroundY(new Vector2(92,0), atan*Mathf.Deg2Rad));
+				Vector2 el = Vector2Extensions.RotateAroundY(new Vector2(92,0), atan*Mathf.Deg2Rad);
 				this.stickImage.rectTransform.localPosition = el;
 
 				this.stickImage.rectTransform.localRotation = Quaternion.identity;

@@ -105,7 +105,7 @@ namespace SydaVio.Core.LoaderTasks
             }
             else
             {
-                return Mathf.FloorToInt((float)currentIndex / (float)taskCount * 99.0f);
+                return Mathf.FloorToInt(currentIndex / (float)taskCount * 99.0f);
             }
         }
     }

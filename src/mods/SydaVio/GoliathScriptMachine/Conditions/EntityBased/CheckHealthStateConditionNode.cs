@@ -14,7 +14,7 @@ namespace SydaVio.GoliathScriptMachine.Conditions.EntityBased
         {
                 bool executed = false;
 
-                IEnumerable<string> states = (this.GetArrayValueMeta("states") as object[]).Select(x => x as string);
+                IEnumerable<string> states = this.GetArrayValueMeta("states").Select(x => x as string);
 				                
                 BaseEntity parentEntity = GetMeta("Entity") as GameEntity;
 				string current=parentEntity.GetComponent<HealthComponent>().GetState().ToString().ToUpper();

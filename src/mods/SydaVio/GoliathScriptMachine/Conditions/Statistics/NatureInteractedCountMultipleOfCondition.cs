@@ -13,7 +13,7 @@ namespace SydaVio.GoliathScriptMachine.Conditions.Statistics
         public override bool Check()
         {
             bool executed = false;
-            string[] enemy=(this.GetArrayValueMeta("nature") as object[]).Select(x=>x as string).ToArray();            
+            string[] enemy=this.GetArrayValueMeta("nature").Select(x=>x as string).ToArray();            
             
             int multiple=1;
             int.TryParse(this.GetValueMeta("multiple") as string,out multiple);

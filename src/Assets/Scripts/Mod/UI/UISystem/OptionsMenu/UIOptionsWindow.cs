@@ -21,7 +21,7 @@ namespace SydaVio.UI.UISystem.OptionsMenu
 
             var tabs = (UIOptionsTab) this.CreateControl(typeof (UIOptionsTab), "container/header/tabs");
             var buttons = this.CreateControl<UIContextButtonPanel>("container/content-buttons");
-            var content = (UIOptionsList) CreateControl<UIOptionsList>("container/options-content/content");
+            var content = CreateControl<UIOptionsList>("container/options-content/content");
             var control = (UIOptionsController)this.CreateControl(typeof(UIOptionsController), "container/options-content");
             
             this.group = this.GetComponent<CanvasGroup>();

@@ -20,8 +20,8 @@ namespace SydaVio.GoliathScriptMachine.Actions.EntityBased
 			}
 			
 			string entityType = GetValueMeta("entity") as string;
-			string[] storageKeys = (this.GetArrayValueMeta("storageKey") as object[]).Select(x => x as string).ToArray();
-			string[] storageData = (this.GetArrayValueMeta("storageData") as object[]).Select(x => x as string).ToArray();
+			string[] storageKeys = this.GetArrayValueMeta("storageKey").Select(x => x as string).ToArray();
+			string[] storageData = this.GetArrayValueMeta("storageData").Select(x => x as string).ToArray();
 			
 			Hashtable storage = new Hashtable();
 			storage.Add("isRespawnable", "false");

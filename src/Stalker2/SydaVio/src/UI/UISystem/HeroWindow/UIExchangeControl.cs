@@ -86,7 +86,7 @@ namespace SydaVio.UI.UISystem.HeroWindow
 					{
 						this.mSlots[i].SetColor(Color.red);
 					}
-					int num = Mathf.RoundToInt(this.GetBuyRateForItem(this.mSlots[i].GetItem()) * (float)this.mSlots[i].GetItem().GetPrice());
+					int num = Mathf.RoundToInt(this.GetBuyRateForItem(this.mSlots[i].GetItem()) * this.mSlots[i].GetItem().GetPrice());
 					if (!GameController.Service<MoneyService>().CanDecrease(num))
 					{
 						this.mSlots[i].SetColor(Color.red);
@@ -322,7 +322,7 @@ namespace SydaVio.UI.UISystem.HeroWindow
 			}
 			Item item = this.mSlots[slotIndex].GetItem();
 			bool result = false;
-			int num = Mathf.RoundToInt((float)item.GetFullPrice() * this.GetBuyRateForItem(item));
+			int num = Mathf.RoundToInt(item.GetFullPrice() * this.GetBuyRateForItem(item));
 			if (GameController.Service<MoneyService>().CanDecrease(num))
 			{
 				GameController.Service<AchievementService>().IncreaseRealtimeCounter("TRADE_MONEY_SPEND", num);
@@ -355,7 +355,7 @@ namespace SydaVio.UI.UISystem.HeroWindow
 			}
 			Item item = this.mSlots[slotIndex].GetItem();
 			bool result = false;
-			int num = Mathf.RoundToInt((float)item.GetPrice() * this.GetBuyRateForItem(item));
+			int num = Mathf.RoundToInt(item.GetPrice() * this.GetBuyRateForItem(item));
 			if (GameController.Service<MoneyService>().CanDecrease(num))
 			{
 				GameController.Service<AchievementService>().IncreaseRealtimeCounter("TRADE_MONEY_SPEND", num);

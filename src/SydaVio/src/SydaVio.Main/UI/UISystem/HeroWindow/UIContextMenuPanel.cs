@@ -39,7 +39,7 @@ namespace SydaVio.Main.UI.UISystem.HeroWindow
                 if (exchangeMode)
                 {
                     string text = "green";
-                    float num = sellMode ? (((float)item.GetSellPrice() * GetControl<UIExchangeControl>().GetSellRateForItem(item))) : (((float)item.GetPrice() * GetControl<UIExchangeControl>().GetBuyRateForItem(item)));
+                    float num = sellMode ? (item.GetSellPrice() * GetControl<UIExchangeControl>().GetSellRateForItem(item)) : (item.GetPrice() * GetControl<UIExchangeControl>().GetBuyRateForItem(item));
                     int num2 = UnityEngine.Mathf.RoundToInt(num);
                     if (sellMode)
                     {

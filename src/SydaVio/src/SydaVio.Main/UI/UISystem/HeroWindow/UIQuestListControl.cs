@@ -28,8 +28,8 @@ namespace SydaVio.Main.UI.UISystem.HeroWindow
         {
             base.Awake();
             m_Pool = (ObjectPool)base.gameObject.AddComponent(typeof(ObjectPool));
-            ((Component)base.transform.GetChild(0)).gameObject.AddComponent<UIQuestListElement>();
-            m_Pool.Setup(((Component)base.transform.GetChild(0)).gameObject, 10);
+            base.transform.GetChild(0).gameObject.AddComponent<UIQuestListElement>();
+            m_Pool.Setup(base.transform.GetChild(0).gameObject, 10);
             
             SydaVio.QuestSystem.QuestSystem questService = GameController.Service<SydaVio.QuestSystem.QuestSystem>();
             

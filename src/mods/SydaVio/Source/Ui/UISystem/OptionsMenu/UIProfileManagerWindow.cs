@@ -137,7 +137,7 @@ namespace SydaVio.Profile{
 
 	    public void SelectProfile(UserProfile profile){
 			for(int i=0; i<profiles.Length; i++){
-				if ((object)profiles[i] == (object)profile){
+				if (profiles[i] == profile){
 					profile.selected = true;
 				}else{
 					profiles[i].selected = false;

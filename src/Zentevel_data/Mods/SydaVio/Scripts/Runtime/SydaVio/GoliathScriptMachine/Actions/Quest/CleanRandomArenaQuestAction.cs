@@ -12,7 +12,7 @@ namespace SydaVio.GoliathScriptMachine.Actions.Quest
 	{
 		public override void Do() {
 			string packId = this.GetStringFromContextRecursively("pack_id");
-			string g = parent_machine.globalContext["arena_quest_guids" + packId] as string;
+			string g = parent_machine.globalContext["arena_quest_guids" + packId];
 
 			if (!string.IsNullOrEmpty(g)) {
 				string[] arr = g.Split(new char[]{','});
