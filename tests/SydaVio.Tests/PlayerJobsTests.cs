@@ -23,7 +23,7 @@ using Xunit;
 
 namespace SydaVio.Tests
 {
-    // Issue 14: the player's jobs from a new game with the shipped data, by keys, clicks, pad buttons and frames.
+    // The player's jobs from a new game with the shipped data, by keys, clicks, pad buttons and frames.
     public class PlayerJobsTests
     {
         static PlayerManager Players { get { return GameController.instance.playerEntity.GetComponent<PlayerManager>(); } }
