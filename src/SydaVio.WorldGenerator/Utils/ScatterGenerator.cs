@@ -248,8 +248,8 @@ namespace SydaVio.WorldGenerator.Utils
                         Vector2 vector = objects[i].GetPosition();
                         vector += new Vector2(0, objects[i].GetRadius()).RotateAroundY(x * Mathf.Deg2Rad);
 
-                        int rrrr = objects[i].cell.PointIntersection(vector.x, vector.y);
-                        if (rrrr < 0)
+                        int intersection = objects[i].cell.PointIntersection(vector.x, vector.y);
+                        if (intersection < 0)
                         {
                             m_Map.Remove(objects[i]);
                             wasDeleted = true;

@@ -61,10 +61,10 @@ namespace SydaVio.Services
                     {
                         string wu = slot.worldGuid;
                         GameObject controller = new GameObject("GameController");
-                        GameController gamec = controller.AddComponent<GameController>();
+                        GameController gameController = controller.AddComponent<GameController>();
                         UserProfile profile = UserProfileManager.instance.GetCurrentProfile();
                         WorldLoadInfo wi = profile.GetWorldManager().GetByUUID(wu);
-                        gamec.LoadWorld(profile, wi);
+                        gameController.LoadWorld(profile, wi);
                     });
 
                     AudioHelper.SetSwitch("Music", "loading");

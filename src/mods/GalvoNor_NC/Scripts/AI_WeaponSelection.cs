@@ -69,18 +69,18 @@ namespace SydaVio.Main.AI.Interacting
 
 						//делаем каст, обработка:
 						// б - шанс
-						List<string> nnweapons = new List<string>();
+						List<string> weaponsByChance = new List<string>();
 						for (int i = 0; i < weapons.Length; i++)
 						{
 							if (nweapons.Contains(weapons[i]))
 							{
 								if (MathfHelper.Chance(chances[i]))
 								{
-									nnweapons.Add(weapons[i]);
+									weaponsByChance.Add(weapons[i]);
 								}
 							}
 						}
-						nweapons = nnweapons;
+						nweapons = weaponsByChance;
 
 						nweapons.Remove(selectedWeapon);
 

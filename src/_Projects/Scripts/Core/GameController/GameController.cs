@@ -175,8 +175,8 @@ namespace SydaVio.Core
 
                 DepthOfFieldScatter dofScatter = Camera.main.GetComponent<DepthOfFieldScatter>();
                 Blur blur = Camera.main.GetComponent<Blur>();
-                bool dofr = dofScatter.enabled;
-                bool blrr = blur.enabled;
+                bool dofWasEnabled = dofScatter.enabled;
+                bool blurWasEnabled = blur.enabled;
                 dofScatter.enabled = false;
                 blur.enabled = false;
 
@@ -184,8 +184,8 @@ namespace SydaVio.Core
                 Camera.main.Render();
                 Camera.main.targetTexture = previusRT;
 
-                dofScatter.enabled = dofr;
-                blur.enabled = blrr;
+                dofScatter.enabled = dofWasEnabled;
+                blur.enabled = blurWasEnabled;
 
                 previusRT = RenderTexture.active;
                 Texture2D rttex = new Texture2D(scaledRenderTexture.width, scaledRenderTexture.height, TextureFormat.RGB24, false);

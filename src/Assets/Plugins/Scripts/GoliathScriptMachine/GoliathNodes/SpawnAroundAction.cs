@@ -24,7 +24,7 @@ namespace SydaVio.GoliathScriptMachine.Actions
             }
 			bool angry = GetValueMeta("angry") as string == "true";
 			bool angryOnPlayer = GetValueMeta("angryOnPlayer") as string == "true";
-			bool enemyung = GetValueMeta("meangry") as string == "true";
+			bool meAngry = GetValueMeta("meangry") as string == "true";
 			bool removeIfInvisible = GetValueMeta("removeIfInvisible") as string == "true";
 			string variable = GetValueMeta("variable") as string;
 			GameEntity owner = GetMeta("Entity") as GameEntity;
@@ -68,7 +68,7 @@ namespace SydaVio.GoliathScriptMachine.Actions
 						entity.SetInvisibleTimeout(entity.invisibleTimeoutMax);
 					}
 
-					if (enemyung && owner is EnemyEntity)
+					if (meAngry && owner is EnemyEntity)
 					{
 						(owner as EnemyEntity).AddTarget(entity as GameEntity);
 					}

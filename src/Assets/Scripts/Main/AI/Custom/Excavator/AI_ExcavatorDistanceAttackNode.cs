@@ -75,12 +75,12 @@ namespace SydaVio.AI.Custom.Excovator
                     status = BTStatus.NODE_RUNNING;
                     isAnimationStarted = false;
                     {
-                        string[] strwep = GetConfigStringArray("weapons");
-                        weapons = new SydaVio.Components.Weapons.Weapon[strwep.Length];
+                        string[] weaponNames = GetConfigStringArray("weapons");
+                        weapons = new SydaVio.Components.Weapons.Weapon[weaponNames.Length];
 
                         for (int i = 0; i < weapons.Length; i++)
                         {
-                            weapons[i] = entity.gameObject.LoadWeaponByName(strwep[i]);
+                            weapons[i] = entity.gameObject.LoadWeaponByName(weaponNames[i]);
                         }
                     }
                     animator.PlayIfExist("Excavator_Punch_2_Prepare");
