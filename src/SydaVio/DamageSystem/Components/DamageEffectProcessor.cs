@@ -453,11 +453,7 @@ namespace SydaVio.DamageSystem.Components
             }
 
             activeEffects.Clear();
-
-            if (rEffect != null)
-            {
-                activeEffects.AddRange(rEffect);
-            }
+            activeEffects.AddRange(rEffect);
         }
 
         public void StopAllEffects()
