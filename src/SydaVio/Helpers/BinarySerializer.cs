@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using SydaVio.Main.Helpers;
 using UnityEngine;
@@ -7,6 +9,41 @@ using Object = UnityEngine.Object;
 
 namespace SydaVio.Helpers
 {
+	/// <summary>
+	/// Типы, которые могут быть в сохранённых данных: простые типы, строки, перечисления, Guid, DateTime,
+	/// Hashtable, ArrayList, List, Dictionary (с их компараторами), массивы этих типов и типы самой игры
+	/// </summary>
+	sealed class SaveDataBinder : SerializationBinder
+	{
+		private static readonly string[] generics = {
+			"System.Collections.Generic.List`1", "System.Collections.Generic.Dictionary`2", "System.Collections.Generic.KeyValuePair`2",
+			"System.Collections.Generic.GenericEqualityComparer`1", "System.Collections.Generic.ObjectEqualityComparer`1",
+			"System.Collections.Generic.EnumEqualityComparer`1"
+		};
+
+		private static readonly Type[] types = {
+			typeof(string), typeof(decimal), typeof(Guid), typeof(DateTime), typeof(System.Collections.Hashtable), typeof(System.Collections.ArrayList)
+		};
+
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			var type = Type.GetType(typeName + ", " + assemblyName);
+			if (type != null && IsAllowed(type))
+				return type;
+			throw new SerializationException("Unexpected type in save data: " + typeName);
+		}
+
+		private static bool IsAllowed(Type type)
+		{
+			if (type.IsArray)
+				return IsAllowed(type.GetElementType());
+			if (type.IsGenericType)
+				return (type.Assembly == typeof(SaveDataBinder).Assembly || type.Assembly == typeof(object).Assembly
+					&& generics.Contains(type.GetGenericTypeDefinition().FullName)) && type.GetGenericArguments().All(IsAllowed);
+			return type.IsPrimitive || type.IsEnum || types.Contains(type) || type.Assembly == typeof(SaveDataBinder).Assembly;
+		}
+	}
+
 	/// <summary>
 	/// Сохранение бинарных данных
 	/// </summary>
@@ -51,7 +88,7 @@ namespace SydaVio.Helpers
 			var stream = Deserialize(path) as byte[];
 			if (stream == null) return null;
 			var data = new MemoryStream(CompressHelper.ZlibCodecDecompress(stream));
-			var binFmt = new BinaryFormatter();
+			var binFmt = new BinaryFormatter{ Binder = new SaveDataBinder() };
 			var obj = binFmt.Deserialize(data);
 			data.Close();
 			return obj;
@@ -66,7 +103,7 @@ namespace SydaVio.Helpers
 		{
 			if (!File.Exists(path)) return null;
 			var data = new FileStream(path, FileMode.Open);
-			var binFmt = new BinaryFormatter();
+			var binFmt = new BinaryFormatter{ Binder = new SaveDataBinder() };
 
 			var bytes = CompressHelper.ZlibCodecDecompress((byte[]) binFmt.Deserialize(data));
 			var stream = new MemoryStream(bytes);
