@@ -23,9 +23,12 @@ namespace SydaVio.GoliathScriptMachine.Actions
                 storageDataHashtable.Add(storageKeys[i], storageData[i]);
             }
             
-            var entityObj = EntityFactory.Create(entity, new UnityEngine.Vector3(placePos.x, placePos.y, placePos.z));
+            var entityObj = EntityFactory.CreateNoLoad(entity, new UnityEngine.Vector3(placePos.x, placePos.y, placePos.z), true);
             if(entityObj!=null)
             {
+                var storage = EntityFactory.CreateStorage(entity, entityObj.transform.position, storageDataHashtable);
+                storage.SetScale(entityObj.transform.localScale);
+                entityObj.Load(storage);
                 GameController.Service<PlayerBaseService>().AddNewEntity(entityObj);
             }                                       
             
