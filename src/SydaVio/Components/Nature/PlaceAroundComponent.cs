@@ -42,10 +42,10 @@ namespace SydaVio.Components.Nature
 
         public Vector3 BindPlace(GameEntity visitor)
         {
-            if (currentVisitors.Count >= positions.Count)
-                return Vector3.zero;
             if (currentVisitors.ContainsKey(visitor.gameObject))
                 return currentVisitors[visitor.gameObject];
+            if (currentVisitors.Count >= positions.Count)
+                return Vector3.zero;
             IGrid target = GridManager.instance.GetGrid(Entity.cachedTransform.position);
             float dist = float.MaxValue;
             int index = -1;
