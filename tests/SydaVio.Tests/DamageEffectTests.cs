@@ -1,11 +1,7 @@
-using System.Collections.Generic;
-using System.Linq;
 using SydaVio.Components.Character;
 using SydaVio.Core;
 using SydaVio.DamageSystem.Components;
-using SydaVio.Entities.Gadgets;
-using SydaVio.Main.Interfaces;
-using SydaVio.UI.Inventory;
+using SydaVio.Extensions.Components.Inventory;
 using UnityEngine;
 using Xunit;
 
@@ -13,8 +9,8 @@ namespace SydaVio.Tests
 {
     public class DamageEffectTests
     {
-        // The elixir's "drink" popup action (items.ini: effect = elixir_regeneration) hangs the damageeffects effect
-        // on the hero: SetHpPerSecond, +5 hp every second for its 10 s timeout, then the effect is gone.
+        // The elixir's "Drink" in the bag (items.ini: effect = elixir_regeneration) hangs the damageeffects effect
+        // on the hero: SetHpPerSecond, +5 hp every second for its 10 s timeout, then the effect is gone; the elixir is used up.
         [Fact]
         public void RegenerationElixirHealsTheHeroEverySecondUntilItsTimeout()
         {
@@ -23,17 +19,19 @@ namespace SydaVio.Tests
             GameEntity hero = GameController.instance.playerEntity.GetCurrentCharacter();
             HealthComponent health = hero.GetComponent<HealthComponent>();
             DamageEffectProcessor effects = hero.GetComponent<DamageEffectProcessor>();
+            InventoryService bag = GameController.Service<InventoryService>();
             health.Decrease(health.Amount - 20f);
-            var actions = new List<UIPopupAction>();
-            ((IInventoryAction)new ElixirGadget(hero, "elixir_regeneration")).ProcessPopupActions(null, actions, false);
+            bag.AddItem("elixir_regeneration", 1);
+            int elixirs = bag.GetItemCount("elixir_regeneration");
 
-            actions[0].Execute();
+            World.FromMenu("elixir_regeneration", "Drink");
+            Assert.Equal(elixirs - 1, bag.GetItemCount("elixir_regeneration"));
             Assert.Contains("positive", effects.GetTags());
             World.RunUntil(() => false, 150);
             Assert.Equal(35f, health.Amount, 3);
 
             // A second elixir while the first works adds no second effect and doesn't lengthen it (no summaryTimeout).
-            actions[0].Execute();
+            World.FromMenu("elixir_regeneration", "Drink");
             Assert.Single(effects.GetActiveEffects(), e => e.GetName() == "elixir_regeneration");
             World.RunUntil(() => false, 450);
             Assert.DoesNotContain(effects.GetActiveEffects(), e => e.GetName() == "elixir_regeneration");

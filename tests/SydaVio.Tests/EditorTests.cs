@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Scripts.IngameMenu;
@@ -7,9 +6,6 @@ using SydaVio.Components.Character;
 using SydaVio.Components.Weapons;
 using SydaVio.Core;
 using SydaVio.Entities.Enemies;
-using SydaVio.Entities.Gadgets;
-using SydaVio.Main.Interfaces;
-using SydaVio.UI.Inventory;
 using SydaVio.Extensions.Components.Inventory;
 using SydaVio.Host;
 using SydaVio.Main.Helpers;
@@ -141,9 +137,8 @@ namespace SydaVio.Tests
             Assert.True(World.RunUntil(() => (turret = UnityEngine.Object.FindObjectsOfType<EnemyEntity>().FirstOrDefault(e => e.name == "TurretEntity" && e.isEnabled)) != null, 300));
             Vector3 place = turret.transform.position + new Vector3(6f, 0f, 0f);
             hero.transform.position = new Vector3(place.x, GameController.instance.worldFacade.GetHeight(place), place.z);
-            var actions = new List<UIPopupAction>();
-            ((IInventoryAction)new ElixirGadget(hero, "elixir_reflection")).ProcessPopupActions(null, actions, false);
-            actions[0].Execute();
+            Inventory.AddItem("elixir_reflection", 1);
+            World.FromMenu("elixir_reflection", "Drink");
 
             HealthComponent health = hero.GetComponent<HealthComponent>();
             float start = health.Amount;

@@ -62,6 +62,8 @@ namespace SydaVio.Entities.Gadgets
 
 					GameController.Service<QuestSystem.QuestSystem>().ProcessEvent("DRINK_ELIXIR", name);
 
+					slot.RemoveItem(1);
+
 					var closeInventory = ConfigDatabase.instance.GetSection("items", name).GetBool("closeInventory", false);
 
 					if (closeInventory)
