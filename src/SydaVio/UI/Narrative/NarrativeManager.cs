@@ -115,10 +115,6 @@ namespace SydaVio.UI.Narrative
             canvasGroup      = narrativeNewQuestPanel.gameObject.GetComponent<CanvasGroup>();
 
             text = narrativeNewQuestPanel.transform.Find("discription").GetComponent<Text>();
-
-                      canvasGroup.alpha = 0;
-                      canvasGroup.interactable = false;
-                      canvasGroup.blocksRaycasts = false;
             
             this.duration = duration;
             
@@ -134,7 +130,9 @@ namespace SydaVio.UI.Narrative
 
         public IEnumerator Show()
         {
-
+                      canvasGroup.alpha = 0;
+                      canvasGroup.interactable = false;
+                      canvasGroup.blocksRaycasts = false;
 
             imageBig.sprite = bigIcon;
             titleText.text = title;
