@@ -94,10 +94,9 @@ namespace SydaVio.UI.UISystem.MechMaker.Destruct
 
 		public void Deconstruct()
 		{
-			GetControl<UIDestructPrice>().Increase();
-
 			if(selectedEntity != null)
 			{
+				GetControl<UIDestructPrice>().Increase();
 				AudioHelper.PostEvent("Play_Mechmaker_Deconstruct");
 
 				selectedEntity.OnDeselectCharacter();
