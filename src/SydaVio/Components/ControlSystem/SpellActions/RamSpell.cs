@@ -103,13 +103,13 @@ namespace SydaVio.Components.ControlSystem.SpellActions {
 
         public override void OnStopRunning() {
             if (IsStarted()) {
+                spellCollider.collision = null;
                 GameController.instance.pooler.Release(spellCollider.gameObject);
             }
             mover.Stop();
             stop = false;
             mover.ResetSpeed();
             mover.MoveToUpdate = false;
-            spellCollider.collision = null;
             characterEntity.gameObject.layer = LayerMask.NameToLayer("Player");
             this.RemoveDuringEffect();
             GameController.Service<FXService>().DeattachEffects(this.characterEntity.gameObject, characterEntity.config.GetString("fxBank", ""), new string[]
