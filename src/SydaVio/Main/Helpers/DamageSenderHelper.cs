@@ -105,7 +105,7 @@ namespace SydaVio.Main.Helpers
 
 			bool isMissing = true;
 
-			var damageBlock = weapon.GetDamageBlock(punchIndex, isImproved);
+			var damageBlock = (weapon ?? new Weapon(config, sourceEntity)).GetDamageBlock(punchIndex, isImproved);
 			if (hittedEntities.Length > 1)
 			{
 				damageBlock.rage = damageBlock.rage / hittedEntities.Length;
@@ -117,7 +117,7 @@ namespace SydaVio.Main.Helpers
 
 				if ((onlyForEntity == null || onlyForEntity.gameObject == entity.gameObject) && hitted)
 				{
-					var damageFxs = weapon.config.GetStringArray("damageFx");
+					var damageFxs = config.GetStringArray("damageFx");
 
 					ShowDamageEffect(damageFxs == null || damageFxs.Length == 0  || damageFxs.Length <= punchIndex || string.IsNullOrEmpty(damageFxs[punchIndex]) ? "FX_SmokePuff" : damageFxs[punchIndex], sourceEntity, entity);
 
@@ -141,7 +141,7 @@ namespace SydaVio.Main.Helpers
 				{
 					if (!hittedObjects.Contains(radiusEntities[i].gameObject))
 					{
-						var damageFxs = weapon.config.GetStringArray("damageFx");
+						var damageFxs = config.GetStringArray("damageFx");
 
 						ShowDamageEffect(damageFxs == null || damageFxs.Length == 0 || damageFxs.Length <= punchIndex || string.IsNullOrEmpty(damageFxs[punchIndex]) ? "FX_SmokePuff" : damageFxs[punchIndex], sourceEntity, radiusEntities[i]);
 
