@@ -81,7 +81,7 @@ namespace SydaVio.Main.SpellsEntities
             {
                 start = false;
                 Punch();
-                StartCoroutine(StartRelease());
+                GameController.instance.StartCoroutine(StartRelease());
             }
         }
     }
