@@ -56,14 +56,14 @@ namespace SydaVio.Services
 								entity.Load(storage);
 								entitys.Add(entity);
 								TerrainGenerator.ClearDetailRuntime(entity.transform.position, 5f);
+								string icon = GameController.instance.database.GetTable("prefabs").GetString(entity.name, "minimapicon", "");
+								if (icon != "")
+								{
+									map.AddContentFromConfig(entity.name, offsetPos, entity.GUID);
+								}
+								GameController.instance.streamController.AddHash(entity.GUID, entity.gameObject);
+								GameController.instance.streamController.AddHash(entity.GUID, storage);
 							}
-							string icon = GameController.instance.database.GetTable("prefabs").GetString(entity.name, "minimapicon", "");
-							if (icon != "")
-							{
-								map.AddContentFromConfig(entity.name, offsetPos, entity.GUID);
-							}
-							GameController.instance.streamController.AddHash(entity.GUID, entity.gameObject);
-							GameController.instance.streamController.AddHash(entity.GUID, storage);
 						}
 					}
 				}
