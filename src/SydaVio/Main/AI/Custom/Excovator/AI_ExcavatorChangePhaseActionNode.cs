@@ -120,11 +120,11 @@ namespace SydaVio.Main.AI.Custom.Excovator
                     break;
 
                 case "left":
-                    basicDirection = entity.cachedTransform.right;
+                    basicDirection = -entity.cachedTransform.right;
                     break;
 
                 case "right":
-                    basicDirection = -entity.cachedTransform.right;
+                    basicDirection = entity.cachedTransform.right;
                     break;
             }
 
