@@ -36,6 +36,7 @@ namespace SydaVio.Components.Weapons
         public Hashtable data;
 
         private string _cachedSoundKey = "none";
+        private ConfigDatabase.DatabaseReload reloadHandler;
 
         public string Name
         {
@@ -48,7 +49,7 @@ namespace SydaVio.Components.Weapons
             this.config = config;
             name = config.sectionName;
             sourceEntity = entity;
-            ConfigDatabase.instance.OnDatabaseReloaded += new ConfigDatabase.DatabaseReload(OnDatabaseReloaded);
+            ConfigDatabase.instance.OnDatabaseReloaded += reloadHandler = ReloadHandler(new WeakReference<Weapon>(this));
             data = new Hashtable();
             data.Add("itemType", "weapon");
             data.Add("punch_count", config.GetFloat("punchLimit", 0));            
@@ -57,7 +58,7 @@ namespace SydaVio.Components.Weapons
             data.Add("name", name);
             data.Add("guid", Guid.NewGuid());
             GlobalEvents.Execute(EVENT_MECH_WEAPON_CHANGED, new object[] { name, data, "equipment" });
-            GlobalEvents.AttachToEvent(EVENT_MECH_WEAPON_CHANGED, OnWeaponDataChanged);
+            GlobalEvents.AttachToEvent(EVENT_MECH_WEAPON_CHANGED, DataChangedHandler(new WeakReference<Weapon>(this)));
             LoadConfig();
         }
 
@@ -98,7 +99,7 @@ namespace SydaVio.Components.Weapons
             this.config = config;
             name = config.sectionName;
             sourceEntity = entity;
-            ConfigDatabase.instance.OnDatabaseReloaded += new ConfigDatabase.DatabaseReload(OnDatabaseReloaded);
+            ConfigDatabase.instance.OnDatabaseReloaded += reloadHandler = ReloadHandler(new WeakReference<Weapon>(this));
 
             this.data = (Hashtable)data.Clone();
             if (this.data == null)
@@ -118,7 +119,7 @@ namespace SydaVio.Components.Weapons
                 this.data.Add("name", name);
 
             GlobalEvents.Execute(EVENT_MECH_WEAPON_CHANGED, new object[] { name, data, "equipment" });
-            GlobalEvents.AttachToEvent(EVENT_MECH_WEAPON_CHANGED, OnWeaponDataChanged);
+            GlobalEvents.AttachToEvent(EVENT_MECH_WEAPON_CHANGED, DataChangedHandler(new WeakReference<Weapon>(this)));
             LoadConfig();
         }
 
@@ -150,10 +151,28 @@ namespace SydaVio.Components.Weapons
             }
         }
 
+        // The events hold the weapon weakly, so that a weapon no one keeps is collected: its finalizer unsubscribes from
+        // the database, and its handler of the weapon events detaches itself at the next event (on the game's thread).
+        private static ConfigDatabase.DatabaseReload ReloadHandler(WeakReference<Weapon> weak)
+        {
+            return () => { Weapon weapon; if (weak.TryGetTarget(out weapon)) weapon.OnDatabaseReloaded(); };
+        }
+
+        private static Action<string, object[]> DataChangedHandler(WeakReference<Weapon> weak)
+        {
+            Action<string, object[]> handler = null;
+            handler = (eventName, objects) =>
+            {
+                Weapon weapon;
+                if (weak.TryGetTarget(out weapon)) weapon.OnWeaponDataChanged(eventName, objects);
+                else GlobalEvents.DetachFromEvent(EVENT_MECH_WEAPON_CHANGED, handler);
+            };
+            return handler;
+        }
+
         ~Weapon()
         {
-            if (ConfigDatabase.instance != null) ConfigDatabase.instance.OnDatabaseReloaded -= new ConfigDatabase.DatabaseReload(OnDatabaseReloaded);
-            GlobalEvents.DetachFromEvent(EVENT_MECH_WEAPON_CHANGED, OnWeaponDataChanged);
+            if (ConfigDatabase.instance != null) ConfigDatabase.instance.OnDatabaseReloaded -= reloadHandler;
         }
 
         public virtual void OnDatabaseReloaded()
