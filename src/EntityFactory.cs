@@ -55,12 +55,13 @@ public static class EntityFactory
         return entity;
     }
 
-    public static BaseEntity Create(string type, Vector3 position, bool inWorld = true)
+    // data: keys for the entity's storage, as CreateStorage takes them.
+    public static BaseEntity Create(string type, Vector3 position, bool inWorld = true, Hashtable data = null)
     {
         BaseEntity entity = CreateNoLoad(type, position, inWorld);
         if (entity != null)
         {
-            SpaceStorage storage = CreateStorage(type, position, null);
+            SpaceStorage storage = CreateStorage(type, position, data);
             storage.SetScale(entity.transform.localScale);
             entity.Load(storage);
         }

@@ -23,12 +23,9 @@ namespace SydaVio.GoliathScriptMachine.Actions
                 storageDataHashtable.Add(storageKeys[i], storageData[i]);
             }
             
-            var entityObj = EntityFactory.CreateNoLoad(entity, new UnityEngine.Vector3(placePos.x, placePos.y, placePos.z), true);
+            var entityObj = EntityFactory.Create(entity, new UnityEngine.Vector3(placePos.x, placePos.y, placePos.z), true, storageDataHashtable);
             if(entityObj!=null)
             {
-                var storage = EntityFactory.CreateStorage(entity, entityObj.transform.position, storageDataHashtable);
-                storage.SetScale(entityObj.transform.localScale);
-                entityObj.Load(storage);
                 GameController.Service<PlayerBaseService>().AddNewEntity(entityObj);
             }                                       
             

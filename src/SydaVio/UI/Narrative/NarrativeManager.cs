@@ -130,9 +130,9 @@ namespace SydaVio.UI.Narrative
 
         public IEnumerator Show()
         {
-                      canvasGroup.alpha = 0;
-                      canvasGroup.interactable = false;
-                      canvasGroup.blocksRaycasts = false;
+            canvasGroup.alpha = 0;
+            canvasGroup.interactable = false;
+            canvasGroup.blocksRaycasts = false;
 
             imageBig.sprite = bigIcon;
             titleText.text = title;
